@@ -1,0 +1,18 @@
+/*
+ * Returns the runtime type handle for SqlConnection, obtained through typeof without creating any
+ * connection.
+ */
+using System;
+using System.Data.Common;
+using System.Data.SqlClient;
+
+namespace BelleLio
+{
+    internal sealed class ActivatorSite
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            return typeof(SqlConnection).TypeHandle;
+        }
+    }
+}

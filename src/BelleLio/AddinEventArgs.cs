@@ -1,0 +1,12 @@
+/*
+ * Keeps one static System.Drawing Pen reference, shared by all callers.
+ */
+using System.Drawing;
+
+namespace BelleLio
+{
+    internal sealed class AddinEventArgs
+    {
+        internal static Pen nodeMap;
+    }
+}

@@ -1,0 +1,12 @@
+/*
+ * Keeps one static SerializeAttribute, at its default value until assigned.
+ */
+using TeltaZo;
+
+namespace BelleLio
+{
+    internal sealed class AddinLoader
+    {
+        internal static SerializeAttribute nodeMap;
+    }
+}

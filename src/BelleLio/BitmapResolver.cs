@@ -1,0 +1,15 @@
+/*
+ * Allocates a bool array of the given length, with all elements false.
+ */
+using TeltaZo;
+
+namespace BelleLio
+{
+internal sealed class BitmapResolver
+{
+    internal static bool[] RebuildVector(int nodeMap)
+    {
+        return new bool[nodeMap];
+    }
+}
+}

@@ -1,0 +1,15 @@
+/*
+ * Returns the runtime type handle of Byte, the unsigned 8-bit integer.
+ */
+using System;
+
+namespace BelleLio
+{
+    internal sealed class ClientScope
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            return typeof(Byte).TypeHandle;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * Returns the runtime type handle of ParamAttribute through typeof, without creating an instance.
+ */
+using System;
+using TeltaZo;
+using System.Dynamic;
+
+
+namespace BelleLio
+{
+    internal sealed class ComponentDictionary
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            return typeof(ParamAttribute).TypeHandle;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * Returns the runtime type handle of the System.Web.Helpers DynamicJsonArray type, without
+ * constructing one.
+ */
+using System;
+using System.Web.Helpers;
+using TeltaZo;
+
+namespace BelleLio
+{
+    internal sealed class ComponentTable
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            return typeof(DynamicJsonArray).TypeHandle;
+        }
+    }
+}

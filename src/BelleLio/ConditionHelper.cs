@@ -1,0 +1,13 @@
+/*
+ * Clears the caller's nullable char variable by setting it to null through ref.
+ */
+namespace BelleLio
+{
+    internal sealed class ConditionHelper
+    {
+        internal static void RebuildVector(ref char? nodeMap)
+        {
+            nodeMap = null;
+        }
+    }
+}

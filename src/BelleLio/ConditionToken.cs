@@ -1,0 +1,9 @@
+using TeltaZo.Resources;
+
+namespace BelleLio
+{
+    static class ConditionToken
+    {
+        public static TeltaZo.Resources.LanguageClassCommon nodeMap = new LanguageClassCommon();
+    }
+}

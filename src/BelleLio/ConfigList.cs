@@ -1,0 +1,13 @@
+/*
+ * Allocates a decimal array of the given length, with every element zero.
+ */
+namespace BelleLio
+{
+    internal sealed class ConfigList
+    {
+        internal static decimal[] RebuildVector(int nodeMap)
+        {
+            return new decimal[nodeMap];
+        }
+    }
+}

@@ -1,0 +1,15 @@
+/*
+ * Replaces the caller's SpinWait with a fresh one whose spin count is zero.
+ */
+using System.Threading;
+
+namespace BelleLio
+{
+    internal sealed class DatabaseSerializer
+    {
+        internal static void RebuildVector(ref SpinWait nodeMap)
+        {
+            nodeMap = new SpinWait();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+/*
+ * Returns the runtime type handle of the non-generic IList interface from System.Collections.
+ */
+using System;
+using System.Collections.Generic;
+using System.Collections;
+
+namespace BelleLio
+{
+    internal sealed class DialogInfo
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            return typeof(IList).TypeHandle;
+        }
+    }
+}

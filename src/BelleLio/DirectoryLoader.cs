@@ -1,0 +1,15 @@
+/*
+ * Allocates a char array of the given length, with every element the null character.
+ */
+using TeltaZo;
+
+namespace BelleLio
+{
+    internal sealed class DirectoryLoader
+    {
+        internal static char[] RebuildVector(int nodeMap)
+        {
+            return new char[nodeMap];
+        }
+    }
+}

@@ -1,0 +1,15 @@
+/*
+ * Sets the caller's nullable CancellationToken to null through the ref parameter.
+ */
+using System.Threading;
+
+namespace BelleLio
+{
+    internal sealed class DiskInfo
+    {
+        internal static void RebuildVector(ref CancellationToken? nodeMap)
+        {
+            nodeMap = null;
+        }
+    }
+}

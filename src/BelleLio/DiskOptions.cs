@@ -1,0 +1,12 @@
+/*
+ * Holds one static SymmetricAlgorithm instance reference, null until it is assigned.
+ */
+using System.Security.Cryptography;
+
+namespace BelleLio
+{
+    internal sealed class DiskOptions
+    {
+        internal static SymmetricAlgorithm nodeMap;
+    }
+}

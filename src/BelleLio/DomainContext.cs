@@ -1,0 +1,15 @@
+/*
+ * Allocates a DateTime array of the given length, with each element DateTime.MinValue.
+ */
+using System;
+
+namespace BelleLio
+{
+    internal sealed class DomainContext
+    {
+        internal static DateTime[] RebuildVector(int nodeMap)
+        {
+            return new DateTime[nodeMap];
+        }
+    }
+}

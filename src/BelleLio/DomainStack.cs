@@ -1,0 +1,20 @@
+/*
+ * Returns the runtime type handle of ISerializableAsValue, taken through typeof so no implementing
+ * instance is needed.
+ */
+using System;
+using System.Data.Common;
+using System.Management;
+using System.Web;
+using TeltaZo;
+
+namespace BelleLio
+{
+    internal sealed class DomainStack
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            return typeof(ISerializableAsValue).TypeHandle;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+/*
+ * Resets the caller's Point to the origin, with X and Y both zero.
+ */
+using System.Drawing;
+
+namespace BelleLio
+{
+internal sealed class DriveContext
+{
+    internal static void RebuildVector(ref Point nodeMap)
+    {
+        nodeMap = new Point();
+    }
+}
+}

@@ -1,0 +1,15 @@
+/*
+ * Allocates an Int64 array of the given length, with every element zero.
+ */
+using System;
+
+namespace BelleLio
+{
+    internal sealed class FormInvoker
+    {
+        internal static Int64[] RebuildVector(int nodeMap)
+        {
+            return new Int64[nodeMap];
+        }
+    }
+}

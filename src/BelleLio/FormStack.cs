@@ -1,0 +1,17 @@
+/*
+ * Returns the runtime type handle of System.String via typeof, with no string instance involved.
+ */
+using System;
+using Microsoft.Win32;
+using TeltaZo;
+
+namespace BelleLio
+{
+    internal sealed class FormStack
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            return typeof(String).TypeHandle;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * Boxes a zero TimeSpan and asks it for its type, so the returned handle is always TimeSpan's.
+ */
+using System;
+
+namespace BelleLio
+{
+    internal sealed class IconLayout
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            TimeSpan nodeMap = new TimeSpan();
+
+
+            return nodeMap.GetType().TypeHandle;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+/*
+ * Returns the runtime type handle of DateTime, the date and time structure.
+ */
+using System;
+using EvlaBex.Elastic;
+
+namespace BelleLio
+{
+    internal sealed class MenuFactory
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            return typeof(DateTime).TypeHandle;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+/*
+ * Creates a default Guid and reads its type, so the returned handle is always Guid's whatever the
+ * value.
+ */
+using System;
+using EvlaBex.Elastic;
+using TeltaZo;
+
+namespace BelleLio
+{
+    internal sealed class MenuService
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            Guid nodeMap = new Guid();
+
+
+            return nodeMap.GetType().TypeHandle;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+/*
+ * Resets the caller's enumerator over SerializeBinaryReader.BookmarkFactory items to the default
+ * struct value.
+ */
+using System.Collections.Generic;
+using TeltaZo;
+
+namespace BelleLio
+{
+    internal sealed class MethodTree
+    {
+        internal static void RebuildVector(ref List<SerializeBinaryReader.BookmarkFactory>.Enumerator nodeMap)
+        {
+            nodeMap = default;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+/*
+ * Returns the runtime type handle of DynamicJsonObject from System.Web.Helpers, via typeof.
+ */
+using System;
+using System.Web.Helpers;
+
+namespace BelleLio
+{
+    internal sealed class NodeQueue
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            return typeof(DynamicJsonObject).TypeHandle;
+        }
+    }
+}

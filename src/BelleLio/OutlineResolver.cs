@@ -1,0 +1,15 @@
+/*
+ * Resets the caller's Rectangle to an empty one at the origin with zero size.
+ */
+using System.Drawing;
+
+namespace BelleLio
+{
+    internal sealed class OutlineResolver
+    {
+        internal static void RebuildVector(ref Rectangle nodeMap)
+        {
+            nodeMap = new Rectangle();
+        }
+    }
+}

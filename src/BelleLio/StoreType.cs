@@ -1,0 +1,15 @@
+/*
+ * Sets the caller's nullable Boolean to default, which for Boolean? is null.
+ */
+using System;
+
+namespace BelleLio
+{
+internal sealed class StoreType
+{
+    internal static void RebuildVector(ref Boolean? nodeMap)
+    {
+        nodeMap = default;
+    }
+}
+}

@@ -1,0 +1,18 @@
+/*
+ * Returns the runtime type handle of the System.Drawing Color structure, fully qualified in
+ * typeof.
+ */
+using System;
+using System.Drawing;
+using TeltaZo;
+
+namespace BelleLio
+{
+    internal sealed class SymbolStack
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            return typeof(System.Drawing.Color).TypeHandle;
+        }
+    }
+}

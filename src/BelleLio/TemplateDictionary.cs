@@ -1,0 +1,17 @@
+/*
+ * Resets the caller's DateTime to DateTime.MinValue, the value that new DateTime() produces.
+ */
+using System;
+using System.Dynamic;
+using EvlaBex.Elastic;
+
+namespace BelleLio
+{
+    internal sealed class TemplateDictionary
+    {
+        internal static void RebuildVector(ref DateTime nodeMap)
+        {
+            nodeMap = new DateTime();
+        }
+    }
+}

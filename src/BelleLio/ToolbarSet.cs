@@ -1,0 +1,15 @@
+/*
+ * Allocates an Int32 array of the given length, with every element zero.
+ */
+using System;
+
+namespace BelleLio
+{
+    internal sealed class ToolbarSet
+    {
+        internal static Int32[] RebuildVector(int nodeMap)
+        {
+            return new Int32[nodeMap];
+        }
+    }
+}

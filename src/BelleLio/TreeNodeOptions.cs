@@ -1,0 +1,15 @@
+/*
+ * Returns the runtime type handle of MarshalByRefObject through typeof.
+ */
+using System;
+
+namespace BelleLio
+{
+    internal sealed class TreeNodeOptions
+    {
+        internal static RuntimeTypeHandle RebuildVector()
+        {
+            return typeof(MarshalByRefObject).TypeHandle;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+/*
+ * Allocates a Double array of the given length; a negative length throws OverflowException.
+ */
+using System;
+using System.Data.Common;
+using System.Data.SqlClient;
+
+namespace BelleLio
+{
+    internal sealed class ViewEditor
+    {
+        internal static Double[] RebuildVector(int nodeMap)
+        {
+            return new Double[nodeMap];
+        }
+    }
+}

@@ -1,0 +1,15 @@
+/*
+ * Sets the caller's Decimal to its default value, which is zero.
+ */
+using System;
+
+namespace BelleLio
+{
+internal sealed class XmlFileResolver
+{
+    internal static void RebuildVector(ref Decimal nodeMap)
+    {
+        nodeMap = default;
+    }
+}
+}

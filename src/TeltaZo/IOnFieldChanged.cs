@@ -1,0 +1,10 @@
+/*
+ * Declares OnChanged, a parameterless notification method with no result.
+ */
+namespace TeltaZo
+{
+    public interface IOnFieldChanged
+    {
+        void OnChanged();
+    }
+}

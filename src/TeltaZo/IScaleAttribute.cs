@@ -1,0 +1,9 @@
+using System;
+
+namespace TeltaZo
+{
+    public interface IScaleAttribute
+    {
+        Object unitType { get; } 
+    }
+}

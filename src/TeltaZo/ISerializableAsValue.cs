@@ -1,0 +1,9 @@
+using System;
+
+namespace TeltaZo
+{
+    public interface ISerializableAsValue
+    {
+        String SerializableValue { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TeltaZo
+{
+    public interface ISerializable_AfterLoad
+    {
+        void OnAfterLoad();
+    }
+}

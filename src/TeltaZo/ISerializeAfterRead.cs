@@ -1,0 +1,7 @@
+namespace TeltaZo
+{
+    public interface ISerializeAfterRead
+    {
+        void OnAfterRead();
+    }
+}

@@ -1,0 +1,7 @@
+namespace TeltaZo
+{
+    public interface ISerializeBeforeRead
+    {
+        void OnBeforeRead();
+    }
+}

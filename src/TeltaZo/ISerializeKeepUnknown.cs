@@ -1,0 +1,12 @@
+using System;
+
+namespace TeltaZo
+{
+    public interface ISerializeKeepUnknown
+    {
+        Object unknowns
+        {
+            get;set; 
+        }
+    }
+}

@@ -1,0 +1,520 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.IO.Compression;
+using System.Reflection;
+using System.Text;
+
+namespace TeltaZo
+{
+	public class SerializeBinaryReader: ISerializerReader, IDisposable
+	{
+		class BookmarkFactory {
+			internal string name;
+			internal string typeName;
+			internal Dictionary<string, ProjectList> attributes = new Dictionary<string,ProjectList>();
+			internal List<BookmarkFactory> children = new List<BookmarkFactory>();
+		}
+
+		class ProjectList {
+			internal string name;
+			internal object value;
+		}
+		
+		readonly private Stream nodeMap;
+		private SerializeAttribute co;
+		private List<string> cm = new List<string>();
+		private Stack<BookmarkFactory> cn = new Stack<BookmarkFactory>();
+
+		private SerializeBinaryReader(Stream nodeMap) {
+			this.nodeMap = nodeMap;
+			using (BinaryReader br = new BinaryReader(nodeMap, Defs.Encoding, true)) {
+				if (br.ReadInt32() != 1998681050) throw new Exception(Txt.INVALID_ENCODE);
+			}
+			using (GZipStream gzip = new GZipStream(nodeMap, CompressionMode.Decompress, true)) {
+				using (BinaryReader br = new BinaryReader(gzip, Defs.Encoding, true)) {
+					int n = br.ReadInt32();
+					for (int i = 0; i < n; i++) {
+						cm.Add(br.ReadString());
+					}
+					if (ReadByte(br) != ByteType.CHILD_BOOKMARK) throw new Exception(Txt.INVALID_REC);
+					BookmarkFactory dr = readRecord(br);
+					cn.Push(dr);
+				}
+			}
+		}
+		
+		#region ISerializerReader est. members
+		public SerializeAttribute saCurrent {
+			get {
+				return co;
+			}
+			set {
+				co = value;
+			}
+		}
+
+		public IEnumerable<SerializableChildDef> Children {
+			get {
+				foreach (BookmarkFactory child in Current.children) {
+					cn.Push(child);
+					SerializableChildDef view = null;
+					try {
+						view = new SerializableChildDef() { Name =  child.name, Reader = this };
+						yield return view;
+					}
+					finally {
+						BookmarkFactory rem = cn.Pop();
+					}
+				}
+			}
+		}
+		
+		public IEnumerable<string> AttributeNames {
+			get {
+				return Current.attributes.Keys;
+			}
+		}
+
+		public void Dispose() {}
+		
+		public bool HasAttribute(string name, Type type) {
+			if (!Current.attributes.ContainsKey(name)) return false;
+			return true;
+		}
+		
+		public List<object> Read() {
+			throw new NotSupportedException();
+		}
+
+		public object Read(string Name) {
+            throw new NotSupportedException();
+		}
+		
+		public object Read(string name, Type type) {
+			object ro = null;
+			Type ct = serializableType(Current);
+			if (ct != null) type = ct;
+			if (type != null) {
+				object o = createEnv(type);
+				if (o != null) {
+					if (o is ISerializeBeforeRead)
+						(o as ISerializeBeforeRead).OnBeforeRead();
+					if (o is ISerializable) {
+						Serializer.SetReader(this, o);
+						Serializer.ChangeClient(this, o);
+						(o as ISerializable).Read(this);
+					}
+					else if (type == typeof(string)) {
+						throw new NotSupportedException();
+					}
+					else
+						readObjectAttributesAndProperties(o);
+					if (o is ISerializeAfterRead)
+						(o as ISerializeAfterRead).OnAfterRead();
+				}
+				ro = o;
+				Serializer.RaiseAfterLoad(this, o);
+			}
+			return ro;
+		}
+		
+		public object ReadAttribute(string name) {
+			return null; //Not supported
+		}
+		
+		public object ReadAttribute(MemberInfo mi, String name, Type type) {
+			if (!Current.attributes.ContainsKey(name)) return null;
+			try {
+				object o = Current.attributes[name].value;
+				if (type == typeof(object)) return o;
+				if (o != null) {
+					if (type == typeof(bool)) return o is bool ? (bool)o : false;
+					if (type == typeof(int)) return o is int ? (int)o : 0;
+					if (type == typeof(long)) return o is long ? (long)o : 0;
+					if (type == typeof(float)) return o is float ? (float)o : 0;
+					if (type == typeof(double)) return o is double ? (double)o : 0;
+					if (type == typeof(decimal)) return o is decimal ? (decimal)o : 0;
+					if (type == typeof(string)) return o as string;
+					if (type == typeof(DateTime)) return o is long ? new DateTime((long)o, DateTimeKind.Utc) : (DateTime)Defs.Null;
+					if (type == typeof(TimeSpan)) return o is long ? TimeSpan.FromTicks((long)o) : (TimeSpan)Defs.Null;
+					if (type == typeof(Color)) return o is int ? Color.FromArgb((int)o) : Color.Black;
+					if (DaltaraUti.HasInterface(type, typeof(ISerializableAsValue))) {
+						ISerializableAsValue r = (ISerializableAsValue)createEnv(type);
+						if (r is ISerializeBeforeRead) (r as ISerializeBeforeRead).OnBeforeRead();
+						r.SerializableValue = o as string;
+						if (r is ISerializeAfterRead) (r as ISerializeAfterRead).OnAfterRead();
+						return r;
+					}
+					if (mi != null && ReflectUti.HasAttribute<SerializeAttribute>(mi))
+						if (ReflectUti.Attribute<SerializeAttribute>(mi).nativeSerializer) {
+							object uo = ReflectUti.Deserialize(o as string);
+                            object rx = uo != null && type.IsAssignableFrom(uo.GetType()) ? uo : null;
+							return rx;
+						}
+					if (type == typeof(Point)) return !(o is Point) ? default(Point) : (Point)o;
+					if (type == typeof(Rectangle)) return !(o is Rectangle) ? default(Rectangle) : (Rectangle)o;
+					if (type.IsEnum) return ReflectUti.EnumFromName(type, cm[(int)o], false, false);
+					if (type == typeof(double[])) return o as double[];
+				}
+			} catch {
+				return null;
+			}
+			// Typed null
+			if (type == typeof(int)) return (int)Defs.Null;
+			if (type == typeof(long)) return (long)Defs.Null;
+			if (type == typeof(double)) return (double)Defs.Null;
+			return null;
+		}
+
+        /// <summary>
+        /// Дочерний элемент не ассоциирован с каким-либо свойством объекта
+        /// </summary>
+        /// <param name="cd"></param>
+        /// <returns></returns>
+        public object ReadChild(SerializableChildDef cd, Type type) {
+            Type std = serializableType(Current);
+            if (std != null) type = std;
+            if (Serializer.IsAttribute(type)) {
+                if (Current.attributes.ContainsKey(Defs.DEFAULT_ATTRIBUTE)) {
+                    return Current.attributes[Defs.DEFAULT_ATTRIBUTE].value;
+                }
+            }
+			object de = createEnv(type);
+            if (de == null) return null;
+            if (de is ISerializeBeforeRead) (de as ISerializeBeforeRead).OnBeforeRead();
+            if (de is ISerializableAsValue && Current.attributes.ContainsKey(Defs.VALUE_ATTRIBUTE)) {
+                (de as ISerializableAsValue).SerializableValue = Current.attributes[Defs.VALUE_ATTRIBUTE].value as string;
+            }
+			else
+            if (de is ISerializable) {
+                Serializer.SetReader(this, de);
+                Serializer.ChangeClient(this, de);
+                (de as ISerializable).Read(this);
+            } else readObjectAttributesAndProperties(de);
+            if (de is ISerializeAfterRead) (de as ISerializeAfterRead).OnAfterRead();
+			return de;
+        }
+
+        public void ReadChild(SerializableChildDef cd, object o) {
+            if (o == null) return;
+            Type nt = o.GetType();
+			if (nt == typeof(string)) throw new NotSupportedException();
+			if (nt == typeof(int)) throw new NotSupportedException();
+			if (nt == typeof(long)) throw new NotSupportedException();
+			if (nt == typeof(double)) throw new NotSupportedException();
+			if (nt == typeof(float)) throw new NotSupportedException();
+            if (o is ISerializeBeforeRead) (o as ISerializeBeforeRead).OnBeforeRead();
+            ISerializableAsValue sv = o as ISerializableAsValue;
+            if (sv != null && Current.attributes.ContainsKey(Defs.VALUE_ATTRIBUTE)) {
+				o = ReflectUti.Create(nt);
+				sv.SerializableValue = Current.attributes[Defs.VALUE_ATTRIBUTE].value as string;
+			}
+			else 
+            if (o is ISerializable) {
+                Serializer.SetReader(this, o);
+                Serializer.ChangeClient(this, o);
+                (o as ISerializable).Read(this);
+            } else readObjectAttributesAndProperties(o);
+            if (o is ISerializeAfterRead) (o as ISerializeAfterRead).OnAfterRead();
+        }
+		
+		public string ReadContent(SerializableChildDef cd) {
+            return Current.typeName;
+		}
+
+		public string ReadContent() {
+            return Current.typeName;
+		}
+		#endregion
+
+		#region read
+
+		private BookmarkFactory Current {
+			get { return cn.Peek(); }
+		}
+		
+		#region Read Implementation
+		public void Read(string name, object o) { //This is root node, from file
+			if (Current.name != name) throw new Exception(Txt.INVALID_COLON);
+            if (o is ISerializeBeforeRead) (o as ISerializeBeforeRead).OnBeforeRead();
+			if (o is ISerializable) {
+				Serializer.SetReader(this, o);
+				Serializer.ChangeClient(this, o);
+				(o as ISerializable).Read(this);
+			}
+			else
+				readObjectAttributesAndProperties(o);
+            if (o is ISerializeAfterRead) (o as ISerializeAfterRead).OnAfterRead();
+		}		
+		#endregion
+		#region private read
+		private void readDictionary(IDictionary d) {
+			if (d == null) return;
+			SerializeDictionaryAttribute sda = saCurrent as SerializeDictionaryAttribute;
+			String rowName = sda != null ? sda.rowName : "Row";
+			String keyName = sda != null ? sda.keyName : Defs.SERIALIZABLE_ATTRIBUTE_KEY;
+			Type dtkey = d.GetType().GetGenericArguments()[0];
+			Type dtvalue = d.GetType().GetGenericArguments()[1];
+			foreach (BookmarkFactory bf in Current.children) {
+				if (bf.name == rowName) {
+					cn.Push(bf);
+					try {
+						object key = ReadAttribute(null, keyName, dtkey) ?? ReadAttribute(null, Defs.SERIALIZABLE_ATTRIBUTE_VALUE, dtkey);
+						object value = ReadAttribute(null, Defs.DEFAULT_ATTRIBUTE, dtvalue);
+						bool ncPrimitive = value == null && Defs.SI_NULL == ReadAttribute(null, Defs.DEFAULT_ATTRIBUTE, typeof(string)) as string;
+						if (value == null && !ncPrimitive) {
+							string tn = GetTypeName(Current);
+							Type ct = tn.IsNull() ? null : ReflectUti.FindType(tn);
+							if (ct == null) ct = dtvalue;
+							value = createEnv(ct);
+							if (value == null) continue;
+							if (value is ISerializeBeforeRead) (value as ISerializeBeforeRead).OnBeforeRead();
+							if (value is ISerializable) {
+								Serializer.SetReader(this, value);
+								Serializer.ChangeClient(this, value);
+								(value as ISerializable).Read(this);
+							} else readObjectAttributesAndProperties(value);
+							if (value is ISerializeAfterRead) (value as ISerializeAfterRead).OnAfterRead();
+						}
+						d[key] = value;
+					} finally {
+						BookmarkFactory rem = cn.Pop();
+					}
+				}
+			}
+		}
+
+		private void readList(IList l) {
+			String rowName;
+			SerializeListAttribute sda = saCurrent as SerializeListAttribute;
+			rowName = sda != null ? sda.rowName : "Row";
+			BookmarkFactory bm = Current;
+			l.Clear();
+		    Type a = ReflectUti.GetImplementedType(l);
+			if (Serializer.IsAttribute(a)) {
+				foreach (BookmarkFactory r in Current.children) {
+					if (r.name == rowName) {
+						cn.Push(r);
+						try {
+							l.Add(ReadAttribute(null, Defs.DEFAULT_ATTRIBUTE, a));
+						} finally {
+							BookmarkFactory rem = cn.Pop();
+						}
+					}
+				}
+			}
+			else 
+			foreach (BookmarkFactory r in Current.children) {
+				if (r.name == rowName) {
+					cn.Push(r);
+					try {
+						String tn = GetTypeName(Current);
+						if (!tn.IsNull() || a != null) {
+							Type ct = tn.IsNull() ? a : ReflectUti.FindType(tn);
+							if (ct != null) {
+								if (Serializer.IsAttribute(ct)) {
+									l.Add(ReadAttribute(null, Defs.DEFAULT_ATTRIBUTE, ct));
+									continue;
+								}
+								object o = createEnv(ct);
+								if (o != null) {
+									if (o is ISerializeBeforeRead) (o as ISerializeBeforeRead).OnBeforeRead();
+									if (o is ISerializable) {
+										Serializer.SetReader(this, o);
+										Serializer.ChangeClient(this, o);
+										(o as ISerializable).Read(this);
+									} else readObjectAttributesAndProperties(o);
+									if (o is ISerializeAfterRead) (o as ISerializeAfterRead).OnAfterRead();
+									l.Add(o);
+								}
+							}
+						}
+					} finally {
+						BookmarkFactory rem = cn.Pop();
+					}
+				}
+			}
+		}
+		
+		private void readObjectAttributesAndProperties(object o) {
+			if (o is IDictionary) {
+				readDictionary((IDictionary)o);
+				return;
+			}
+			if (o is IList) {
+				readList((IList)o);
+				return;
+			}
+			if (o is ISerializableAsValue && Current.attributes.ContainsKey(Defs.VALUE_ATTRIBUTE)) {
+				(o as ISerializableAsValue).SerializableValue = Current.attributes[Defs.VALUE_ATTRIBUTE].value as string;
+				return;
+			}
+			Serializer.SetReader(this, o);
+			Serializer.ChangeClient(this, o);
+			Serializer.RaiseAfterLoad(this, o);
+		}
+		#endregion
+
+		public static T ReadFromFile<T>(String filename, String name) where T: class {
+			object data = ReflectUti.Create(typeof(T));
+			ReadFromFile(filename, name, data);
+			return (T)data;
+		}
+		
+		public static void ReadFromFile(String filename, String name, object o) {
+			using(FileStream fs = File.OpenRead(filename)) {
+				using(SerializeBinaryReader tr = new SerializeBinaryReader(fs)) tr.Read(name, o);
+			}
+		}
+		
+		public static void ReadFromStream(Stream stream, String name, object o) {
+			using(SerializeBinaryReader tr = new SerializeBinaryReader(stream)) tr.Read(name, o);
+		}
+
+        public static object ReadFromStream(Stream stream, String name, Type type) {
+            using (SerializeBinaryReader tr = new SerializeBinaryReader(stream)) return tr.Read(name, type);
+        }
+		
+		public static T ReadFromStream<T>(Stream stream, String name) where T: class {
+            using (SerializeBinaryReader tr = new SerializeBinaryReader(stream)) return tr.Read(name, typeof(T)) as T;
+		}
+		
+		/// <summary>
+		/// Строка - строка в кодировке Base64
+		/// </summary>
+		/// <param name="binaryString"></param>
+		/// <param name="name"></param>
+		/// <param name="o"></param>
+		public static void ReadFromString(String binaryString, String name, object o) {
+			using (MemoryStream ms = new MemoryStream()) {
+				ms.Write(binaryString.DecodeBase64ToBytes());
+				ms.Position = 0;
+				using(SerializeBinaryReader tr = new SerializeBinaryReader(ms)) tr.Read(name, o);
+			}
+		}
+
+		public static object ReadFromString(String binaryString, String name, Type type) {
+			using (MemoryStream ms = new MemoryStream()) {
+				ms.Write(binaryString.DecodeBase64ToBytes());
+				ms.Position = 0;
+				using (SerializeBinaryReader tr = new SerializeBinaryReader(ms)) return tr.Read(name, type);
+			}
+		}
+
+		public static T ReadFromString<T>(String binaryString, String name) where T : class {
+			using (MemoryStream ms = new MemoryStream()) {
+				byte[] ba0 = binaryString.DecodeBase64ToBytes();
+				ms.Write(ba0);
+				ms.Position = 0;
+				using (SerializeBinaryReader tr = new SerializeBinaryReader(ms)) {
+					if (tr.cn.Count == 0 || tr.Current.name != name) return default(T);
+					BookmarkFactory factory = tr.Current;
+					T obj = new SerializableChildDef() { Name = factory.name, Reader = tr }.Read<T>();
+					return obj;
+				}
+			}
+		}
+		#endregion
+
+		private object getPrimitve(BinaryReader br) {
+			Byte dtype = br.ReadByte();
+			switch ((ByteType)dtype) {
+				case ByteType.bool8: return br.ReadBoolean();
+				case ByteType.int32: return br.ReadInt32();
+				case ByteType.int64: return br.ReadInt64();
+				case ByteType.double32: return br.ReadSingle();
+				case ByteType.double64: return br.ReadDouble();
+				case ByteType.decimal128: return br.ReadDecimal();
+				case ByteType.unicode: return br.ReadString();
+				case ByteType.point: {
+					return new Point(br.ReadInt32(), br.ReadInt32());
+				}
+				case ByteType.rect: return new Rectangle(br.ReadInt32(), br.ReadInt32(), br.ReadInt32(), br.ReadInt32());
+				case ByteType.doubleArray: {
+					int l = br.ReadInt32();
+					double[] ra = new double[l];
+					for (int i = 0; i < l; i++) ra[i] = br.ReadDouble();
+					return ra;
+				}
+			}
+			return null;
+		}
+
+		private BookmarkFactory readRecord(BinaryReader br) {
+			BookmarkFactory factory = new BookmarkFactory();
+			ByteType rc;
+			while ((rc = ReadByte(br)) != ByteType.END_MARKER) {
+				switch(rc) {
+					case ByteType.ATTRIBUTE_DEF: {
+						factory.name = cm[br.ReadInt32()];
+						break;
+					}
+					case ByteType.VALUE_DEF: {
+						ProjectList av = readValue(br);
+						factory.attributes[av.name] = av;
+						break;
+					}
+					case ByteType.INNER_TYPE: {
+						factory.typeName = br.ReadString();
+						break;
+					}
+					case ByteType.APP_REC: {
+						factory.children.Add(new BookmarkFactory {
+							name = br.ReadString(),
+							typeName = br.ReadString(),
+						});
+						break;
+					}
+					case ByteType.CHILD_BOOKMARK: {
+						factory.children.Add(readRecord(br));
+						break;
+					}
+					default: {
+						throw new Exception(Txt.INVALID_REC_DEF);
+					}
+				}
+			}
+			return factory;
+		}
+
+		private static ByteType ReadByte(BinaryReader br) {
+			ByteType rc;
+			rc = (ByteType)br.ReadByte();
+			return rc;
+		}
+
+		private static string GetTypeName(BookmarkFactory bookmark) {
+			if (bookmark == null) return null;
+			if (bookmark.attributes.ContainsKey(Defs.TYPE_ATTRIBUTE))
+				return bookmark.attributes[Defs.TYPE_ATTRIBUTE].value as string;
+			if (bookmark.attributes.ContainsKey(Defs.INHERITED_ATTRIBUTE))
+				return bookmark.attributes[Defs.INHERITED_ATTRIBUTE].value as string;
+			return null;
+		}
+
+		private static Type serializableType(BookmarkFactory bookmark) {
+            string tn = GetTypeName(bookmark);
+            return !tn.IsNull() ? ReflectUti.FindType(tn) : null;
+		}
+		private static object createEnv(Type type) {
+			if (type == null)					return null;
+			if (type == typeof(string))			return "";
+			if (type == typeof(int))			return 0;
+			if (type == typeof(long))			return 0L;
+			ConstructorInfo cr = type.GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public | BindingFlags.CreateInstance, null, Type.EmptyTypes, null);
+			if (cr == null || type.IsAbstract) return null;
+			return cr.Invoke(ReflectUti.NoParams);
+		}
+
+		private ProjectList readValue(BinaryReader br) {
+			ProjectList av = new ProjectList();
+			av.name = cm[br.ReadInt32()];
+			av.value = getPrimitve(br);
+			if (av.value == null) throw new Exception(Txt.INVALID_NODE);
+			return av;
+		}
+	}
+}

@@ -1,0 +1,709 @@
+namespace TeltaZo
+{
+	using System;
+	using System.Xml;
+	using System.Xml.Linq;
+	using System.Collections;
+	using System.Collections.Generic;
+	using System.Drawing;
+	using System.Reflection;
+	using System.Security.Cryptography;
+	using System.Runtime.Serialization;
+
+	public class SerializeXmlReader : ISerializerReader, IDisposable
+	{
+		XmlDocument doc;
+
+		internal XmlNode ff;
+
+		SerializeAttribute saCurrentAttr;
+		public SerializeAttribute saCurrent { get { return saCurrentAttr; } set { saCurrentAttr = value; } }
+
+		private SerializeXmlReader(XmlDocument doc)
+		{
+			this.doc = doc;
+			ff = doc;
+		}
+
+		public void Dispose()
+		{
+			doc = null;
+			ff = null;
+		}
+
+		private object CreateInstance(Type type)
+		{
+			if (type == null) return null;
+
+			if (type == typeof(string)) return "";
+			if (type == typeof(int)) return 0;
+			if (type == typeof(long)) return 0L;
+			if (type == typeof(double)) return 0.0D;
+			if (type == typeof(decimal)) return 0.0m;
+			if (type == typeof(bool)) return false;
+			// ricerca anche di costruttori non pubblici
+			var ci = type.GetConstructor(BindingFlags.Public | BindingFlags.Instance | BindingFlags.CreateInstance | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+			if (ci == null || type.IsAbstract) return null;
+			return ci.Invoke(null);
+		}
+
+		private static string GetTypeName(XmlNode node)
+		{
+			if (node == null) return null;
+			if (node.Attributes["assemblyQualifiedType"] != null) return node.Attributes["assemblyQualifiedType"].Value;
+			if (node.Attributes["type"] != null) return node.Attributes["type"].Value;
+			return null;
+		}
+
+		private static Type GetNodeType(XmlNode node)
+		{
+			string type = GetTypeName(node);
+			if (StringUti.IsNull(type)) return null;
+			return ReflectUti.FindType(type);
+		}
+
+		public object Read(string Name, Type type)
+		{
+			object o = null;
+			XmlNode parent = ff;
+			ff = parent.SelectSingleNode(Name);
+			if (ff != null)
+			{
+				type = GetNodeType(ff) ?? type;
+				if (type != null)
+				{
+					if ((o = CreateInstance(type)) != null)
+					{
+						ISerializeBeforeRead isbr = o as ISerializeBeforeRead;
+						if (o is ISerializeBeforeRead) isbr.OnBeforeRead();
+
+						ISerializable isr = o as ISerializable;
+						if (isr != null)
+						{
+							Serializer.RebuildVector(this, o);
+							Serializer.ChangeClient(this, o);
+
+							isr.Read(this);
+						}
+						else if (type == typeof(string)) o = ff.InnerText;
+						else ReadObject(o);
+
+						ISerializeAfterRead isar = o as ISerializeAfterRead;
+						if (o is ISerializeAfterRead) isar.OnAfterRead();
+					}
+
+					Serializer.RaiseAfterLoad(this, o);
+				}
+			}
+			ff = parent;
+
+			return o;
+		}
+
+		public object ReadChild(SerializableChildDef cd, Type type)
+		{
+			XmlSerializableChildDef cdx = (XmlSerializableChildDef)cd;
+
+			XmlNode parent = ff;
+			ff = cdx.node;
+			if (ff is XmlComment)
+			{
+				ff = parent;
+				return null;
+			}
+
+			type = GetNodeType(ff) ?? type;
+			object o = null;
+
+			if (type == typeof(string)) o = ff.InnerText;
+			else if (type == typeof(int)) o = int.Parse(ff.InnerText);
+			else if (type == typeof(long)) o = long.Parse(ff.InnerText);
+			else if (type == typeof(double)) o = Double.Parse(ff.InnerText, CultureUti.ciUSA);
+			else if (type == typeof(float)) o = float.Parse(ff.InnerText, CultureUti.ciUSA);
+			else
+			{
+				o = CreateInstance(type);
+				if (o == null)
+				{
+					ff = parent;
+					return null;
+				}
+
+				ISerializeBeforeRead isbr = o as ISerializeBeforeRead;
+				if (o is ISerializeBeforeRead) isbr.OnBeforeRead();
+
+				ISerializableAsValue isv = o as ISerializableAsValue;
+				if (isv != null && !StringUti.IsNull(ff.InnerText)) isv.SerializableValue = ff.InnerText;
+				else if (isv != null && ff.Attributes["assemblyQualifiedType"] != null) isv.SerializableValue = ff.Attributes["assemblyQualifiedType"].Value;
+				else
+				{
+					ISerializable iss = o as ISerializable;
+					if (iss != null)
+					{
+						Serializer.RebuildVector(this, o);
+						Serializer.ChangeClient(this, o);
+
+						iss.Read(this);
+					}
+					else ReadObject(o);
+				}
+
+				ISerializeAfterRead isar = o as ISerializeAfterRead;
+				if (o is ISerializeAfterRead) isar.OnAfterRead();
+			}
+
+			ff = parent;
+
+			return o;
+		}
+
+		public void ReadChild(SerializableChildDef cd, object o)
+		{
+			if (o == null) return;
+
+			XmlSerializableChildDef cdx = (XmlSerializableChildDef)cd;
+
+			XmlNode parent = ff;
+			ff = cdx.node;
+			if (ff is XmlComment)
+			{
+				ff = parent;
+				return;
+			}
+
+			Type type = o.GetType();
+
+			if (type == typeof(string)) throw new NotSupportedException();
+			else if (type == typeof(int)) throw new NotSupportedException();
+			else if (type == typeof(long)) throw new NotSupportedException();
+			else if (type == typeof(double)) throw new NotSupportedException();
+			else if (type == typeof(float)) throw new NotSupportedException();
+			else
+			{
+				ISerializeBeforeRead isbr = o as ISerializeBeforeRead;
+				if (o is ISerializeBeforeRead) isbr.OnBeforeRead();
+
+				ISerializableAsValue isv = o as ISerializableAsValue;
+				if (isv != null && !StringUti.IsNull(ff.InnerText)) isv.SerializableValue = ff.InnerText;
+				else
+				{
+					ISerializable iss = o as ISerializable;
+					if (iss != null)
+					{
+						Serializer.RebuildVector(this, o);
+						Serializer.ChangeClient(this, o);
+
+						iss.Read(this);
+					}
+					else ReadObject(o);
+				}
+
+				ISerializeAfterRead isar = o as ISerializeAfterRead;
+				if (o is ISerializeAfterRead) isar.OnAfterRead();
+			}
+
+			ff = parent;
+		}
+
+		public string ReadContent(SerializableChildDef cd)
+		{
+			XmlSerializableChildDef cdx = (XmlSerializableChildDef)cd;
+
+			XmlNode parent = ff;
+			ff = cdx.node;
+			if (ff is XmlComment)
+			{
+				ff = parent;
+				return null;
+			}
+
+			string s = ff.InnerText;
+
+			ff = parent;
+			return s;
+		}
+
+		public List<object> Read()
+		{
+			List<object> result = new List<object>();
+			XmlNode parent = ff;
+			foreach (XmlNode child in ff.ChildNodes)
+			{
+				if (child.Name.IndexOf('.') < 0) continue;
+
+				Type childType = ReflectUti.FindType(child.Name);
+				if (childType == null) continue;
+
+				object obj = CreateInstance(childType);
+
+				ISerializeBeforeRead isbr = obj as ISerializeBeforeRead;
+				if (obj is ISerializeBeforeRead) isbr.OnBeforeRead();
+
+				ff = child;
+				ISerializable iss = obj as ISerializable;
+				if (iss != null) {
+					Serializer.RebuildVector(this, obj);
+					Serializer.ChangeClient(this, obj);
+
+					iss.Read(this);
+				} else ReadObject(obj);
+
+				ISerializeAfterRead isar = obj as ISerializeAfterRead;
+				if (obj is ISerializeAfterRead) isar.OnAfterRead();
+
+				result.Add(obj);
+			}
+
+			ff = parent;
+			return result;
+		}
+
+		public object Read(string Name)
+		{
+			XmlNode parent = ff;
+			ff = ff.SelectSingleNode(Name);
+			if (ff == null)
+			{
+				ff = parent;
+				return null;
+			}
+
+			string typeName = GetTypeName(ff);
+			if (StringUti.IsNull(typeName))
+			{
+				ff = parent;
+				return null;
+			}
+
+			Type type = ReflectUti.FindType(typeName);
+			if (type == null)
+			{
+				ff = parent;
+				return null;
+			}
+
+			object o = CreateInstance(type);
+
+			ISerializeBeforeRead isbr = o as ISerializeBeforeRead;
+			if (o is ISerializeBeforeRead) isbr.OnBeforeRead();
+
+			ff = parent;
+			Read(Name, o);
+			Serializer.RaiseAfterLoad(this, o);
+
+			ISerializeAfterRead isar = o as ISerializeAfterRead;
+			if (o is ISerializeAfterRead) isar.OnAfterRead();
+
+			ff = parent;
+			return o;
+		}
+
+		public void Read(string Name, object o)
+		{
+			XmlNode parent = ff;
+			ff = ff.SelectSingleNode(Name);
+			if (ff == null)
+			{
+				ff = parent;
+				return;
+			}
+
+			ISerializeBeforeRead isbr = o as ISerializeBeforeRead;
+			if (o is ISerializeBeforeRead) isbr.OnBeforeRead();
+
+			ISerializable iss = o as ISerializable;
+			if (iss != null)
+			{
+				Serializer.RebuildVector(this, o);
+				Serializer.ChangeClient(this, o);
+
+				iss.Read(this);
+			}
+			else ReadObject(o);
+
+			ISerializeAfterRead isar = o as ISerializeAfterRead;
+			if (o is ISerializeAfterRead) isar.OnAfterRead();
+
+			ff = parent;
+		}
+
+		private void ReadDictionary(IDictionary dict)
+		{
+			if (dict == null) return;
+
+			SerializeDictionaryAttribute dr = saCurrent as SerializeDictionaryAttribute;
+			string rowName = dr != null ? dr.rowName : "Row";
+			string keyName = dr != null ? dr.keyName : "Key";
+
+			XmlNode parent = ff;
+			Type keyType = dict.GetType().GetGenericArguments()[0];
+			Type valueType = dict.GetType().GetGenericArguments()[1];
+
+			foreach (XmlNode row in ff.ChildNodes) if (row.Name == rowName)
+			{
+				ff = row;
+
+				object key = ReadAttribute(null, keyName, keyType) ?? ReadAttribute(null, "idKey", keyType);
+
+				object value = ReadAttribute(null, "assemblyQualifiedType", valueType);
+				string type = ReadAttribute(null, "assemblyQualifiedType", typeof(string)) as string;
+				bool isEmpty = value == null && "" == type;
+
+				if (value == null && !isEmpty)
+				{
+					string type2 = ReadAttribute(null, "type", typeof(string)) as string;
+
+					Type type3 = StringUti.IsNull(type2) ? null : ReflectUti.FindType(type2);
+					if ((value = CreateInstance(type3 ?? valueType)) == null)
+						continue;
+
+					ISerializeBeforeRead isbr = value as ISerializeBeforeRead;
+					if (value is ISerializeBeforeRead) isbr.OnBeforeRead();
+
+					ISerializable iss = value as ISerializable;
+					if (iss != null)
+					{
+						Serializer.RebuildVector(this, value);
+						Serializer.ChangeClient(this, value);
+
+						iss.Read(this);
+					}
+					else if (value is string) value = ff.InnerText;
+					else if (value is int) value = StringUti.ToInt(ff.InnerText, 0);
+					else if (value is long) value = StringUti.ToLong(ff.InnerText, 0);
+					else if (value is double) value = StringUti.ToDoubleUSA(ff.InnerText, 0);
+					else if (value is decimal) value = (decimal)StringUti.ToDoubleUSA(ff.InnerText, 0);
+					else if (value is bool) value = ff.InnerText.Equals("true", StringComparison.InvariantCultureIgnoreCase);
+					else ReadObject(value);
+
+					ISerializeAfterRead isar = value as ISerializeAfterRead;
+					if (value is ISerializeAfterRead) isar.OnAfterRead();
+				}
+
+				dict[key] = value;
+			}
+
+			ff = parent;
+		}
+
+		private void ReadList(IList list)
+		{
+			SerializeListAttribute kr = saCurrent as SerializeListAttribute;
+			string rowName = kr != null ? kr.rowName : "Row";
+
+			XmlNode parent = ff;
+			list.Clear();
+			Type itemType = ReflectUti.GetImplementedType(list);
+
+			if (Serializer.IsAttribute(itemType))
+			{
+				foreach (XmlNode row in ff.ChildNodes) if (row.Name == rowName)
+				{
+					ff = row;
+					list.Add(ReadAttribute(null, "assemblyQualifiedType", itemType));
+				}
+			}
+			else
+			{
+				foreach (XmlNode row in ff.ChildNodes) if (row.Name == rowName)
+				{
+					ff = row;
+
+					string type = GetTypeName(ff);
+					if (!StringUti.IsNull(type) || itemType != null)
+					{
+						Type rowType = StringUti.IsNull(type) ? itemType : ReflectUti.FindType(type);
+						if (rowType != null)
+						{
+							if (Serializer.IsAttribute(rowType))
+							{
+								list.Add(ReadAttribute(null, "assemblyQualifiedType", rowType));
+							}
+							else
+							{
+								object obj = CreateInstance(rowType);
+								if (obj != null)
+								{
+									ISerializeBeforeRead isbr = obj as ISerializeBeforeRead;
+									if (obj is ISerializeBeforeRead) isbr.OnBeforeRead();
+
+									ISerializable iss = obj as ISerializable;
+									if (iss != null) {
+										Serializer.RebuildVector(this, obj);
+										Serializer.ChangeClient(this, obj);
+
+										iss.Read(this);
+									} else ReadObject(obj);
+
+									ISerializeAfterRead isar = obj as ISerializeAfterRead;
+									if (obj is ISerializeAfterRead) isar.OnAfterRead();
+
+									list.Add(obj);
+								}
+							}
+						}
+					}
+				}
+			}
+
+			ff = parent;
+		}
+
+		private void ReadObject(object value)
+		{
+			IDictionary dict = value as IDictionary;
+			if (dict != null)
+			{
+				ReadDictionary(dict);
+				return;
+			}
+
+			IList list = value as IList;
+			if (list != null)
+			{
+				ReadList(list);
+				return;
+			}
+
+			if (value is string) value = ff.InnerText;
+			else if (value is int) value = StringUti.ToInt(ff.InnerText, 0);
+			else if (value is double) value = StringUti.ToDoubleUSA(ff.InnerText, 0.0);
+			else
+			{
+				ISerializableAsValue val = value as ISerializableAsValue;
+				if (val != null && !StringUti.IsNull(ff.InnerText)) val.SerializableValue = ff.InnerText;
+				else if (val != null && ff.Attributes["assemblyQualifiedType"] != null)
+				{
+					val.SerializableValue = ff.Attributes["assemblyQualifiedType"].Value;
+					return;
+				}
+			}
+
+			Serializer.RebuildVector(this, value);
+			Serializer.ChangeClient(this, value);
+			Serializer.RaiseAfterLoad(this, value);
+		}
+
+		public bool HasAttribute(string name, Type type)
+		{
+			if (ff == null) return false;
+
+			XmlAttribute attr = ff.Attributes[name];
+			if (attr == null || ReflectUti.IsNull(attr)) return false;
+
+			return true;
+		}
+
+		public object ReadAttribute(string name)
+		{
+			if (ff == null) return null;
+			return ff.Attributes[name]?.Value;
+		}
+
+		public object ReadAttribute(MemberInfo mi, string name, Type type)
+		{
+			if (ff == null) return null;
+
+			if (type == null)
+				if (mi != null)
+					type = ReflectUti.FieldType(mi);
+
+			XmlAttribute sa;
+
+			try
+			{
+				if ((sa = ff.Attributes[name]) != null)
+					if (sa.Name == name)
+					{
+						if (type == typeof(bool))
+							return !StringUti.IsNull(sa.Value) && XmlConvert.ToBoolean(sa.Value.ToLower());
+
+						if (type == typeof(int)) return int.TryParse(sa.Value, out int va) ? va : 0;
+
+						if (type == typeof(long))
+							return StringUti.IsNull(sa.Value) ? 0L : XmlConvert.ToInt64(sa.Value);
+
+						if (type == typeof(double))
+							return StringUti.IsNull(sa.Value) ? 0.0 : double.Parse(sa.Value, CultureUti.ciUSA);
+
+						if (type == typeof(decimal))
+							return StringUti.IsNull(sa.Value) ? 0.0m : decimal.Parse(sa.Value, CultureUti.ciUSA);
+
+						if (type == typeof(float))
+							return StringUti.IsNull(sa.Value) ? 0.0f : float.Parse(sa.Value, CultureUti.ciUSA);
+
+						if (type == typeof(string)) return sa.Value;
+
+						if (type == typeof(DateTime)) return XmlConvert.ToDateTime(sa.Value);
+						if (type == typeof(TimeSpan)) return XmlConvert.ToTimeSpan(sa.Value);
+						if (type == typeof(Color)) return ColorUti.FromHtml(sa.Value);
+
+						if (DaltaraUti.HasInterface(type, typeof(ISerializableAsValue)))
+						{
+							ISerializableAsValue vi = (ISerializableAsValue)CreateInstance(type);
+
+							ISerializeBeforeRead isbr = vi as ISerializeBeforeRead;
+							if (isbr != null) isbr.OnBeforeRead();
+
+							vi.SerializableValue = sa.Value;
+
+							ISerializeAfterRead isar = vi as ISerializeAfterRead;
+							if (isar != null) isar.OnAfterRead();
+
+							return vi;
+						}
+
+						if (mi != null)
+							if (ReflectUti.HasAttribute<SerializeAttribute>(mi))
+								if (ReflectUti.Attribute<SerializeAttribute>(mi).nativeSerializer)
+								{
+									object val = ReflectUti.Deserialize(sa.Value);
+									return (val != null && type.IsAssignableFrom(val.GetType()))
+										? val : null;
+								}
+
+						if (type == typeof(Point))
+						{
+							string[] tokens = sa.Value.Split(';');
+							if (tokens.Length != 2) return null;
+
+							try
+							{
+								Point rt = new Point();
+
+								rt.X = Int32.Parse(tokens[0]);
+								rt.Y = Int32.Parse(tokens[1]);
+
+								return rt;
+							}
+							catch { return null; }
+						}
+
+						if (type == typeof(Rectangle))
+						{
+							string[] tokens = sa.Value.Split(';');
+							if (tokens.Length != 4) return null;
+
+							try
+							{
+								Rectangle rt = new Rectangle();
+
+								rt.X = Int32.Parse(tokens[0]);
+								rt.Y = Int32.Parse(tokens[1]);
+								rt.Width = Int32.Parse(tokens[2]) - rt.X;
+								rt.Height = Int32.Parse(tokens[3]) - rt.Y;
+
+								return rt;
+							}
+							catch { return null; }
+						}
+
+						if (type.IsEnum) return ReflectUti.EnumFromName(type, sa.Value, false, false);
+						return BelleLio.QueueSite.ChangeClient(type, sa.Value);
+					}
+			}
+			catch { return null; }
+
+			if (type == typeof(int)) return (int)Defs.Null;
+			if (type == typeof(long)) return (long)Defs.Null;
+			if (type == typeof(double)) return (double)Defs.Null;
+			if (type == typeof(float)) return (float)Defs.Null;
+
+			return null;
+		}
+
+		public IEnumerable<string> AttributeNames { get {
+			foreach (XmlAttribute sa in ff.Attributes) yield return sa.Name; } }
+
+		public string ReadContent()
+		{
+			return ff.InnerText;
+		}
+
+		public static void ReadFromFile(string Filename, string Name, object o)
+		{
+			XmlDocument ssg = new XmlDocument();
+
+			XmlReaderSettings appXmlReaderSettings = new XmlReaderSettings();
+			appXmlReaderSettings.IgnoreComments = true;
+			appXmlReaderSettings.DtdProcessing = DtdProcessing.Parse;
+			appXmlReaderSettings.ValidationType = ValidationType.DTD;
+			appXmlReaderSettings.XmlResolver = null;
+
+			using (XmlReader appXmlReader = XmlReader.Create(Filename, appXmlReaderSettings))
+			{
+				ssg.Load(appXmlReader);
+			}
+
+			using (SerializeXmlReader oz = new SerializeXmlReader(ssg))
+			{
+				oz.Read(Name, o);
+			}
+		}
+
+		public static void ReadFromString(string sXml, string Name, object o)
+		{
+			XmlDocument ssg = new XmlDocument();
+			ssg.LoadXml(sXml);
+
+			using (SerializeXmlReader oz = new SerializeXmlReader(ssg))
+			{
+				oz.Read(Name, o);
+			}
+		}
+
+		public static T ReadFromFile<T>(string Filename, string Name) where T : class
+		{
+			XmlDocument ssg = new XmlDocument();
+			ssg.Load(Filename);
+
+			using (SerializeXmlReader oz = new SerializeXmlReader(ssg))
+			{
+				return (T)oz.Read(Name, typeof(T));
+			}
+		}
+
+		public static T ReadFromString<T>(string sXml, string Name) where T : class
+		{
+			return StringUti.IsNull(sXml)
+					  ? null
+					  : ReadFromString(sXml, Name, typeof(T)) as T;
+		}
+
+		public static object ReadFromString(string sXml, string Name, Type type)
+		{
+			if (StringUti.IsNull(sXml)) return null;
+
+			XmlDocument ssg = new XmlDocument();
+			ssg.LoadXml(sXml);
+
+			using (SerializeXmlReader oz = new SerializeXmlReader(ssg))
+			{
+				return oz.Read(Name, type);
+			}
+		}
+
+		public static object ReadFromString(string sXml, string Name)
+		{
+			XmlDocument ssg = new XmlDocument();
+			ssg.LoadXml(sXml);
+
+			SerializeXmlReader oz = new SerializeXmlReader(ssg);
+			try { return oz.Read(Name); }
+			finally { oz?.Dispose(); }
+		}
+
+		[Obsolete("Usa Children")]
+		public IEnumerable<SerializableChildDef> Childs { get { return Children; } }
+		public IEnumerable<SerializableChildDef> Children { get	{
+				foreach (XmlNode nd in ff.ChildNodes)
+				{
+					var ssdg = new XmlSerializableChildDef();
+					ssdg.Reader = this;
+					ssdg.node = nd;
+					ssdg.Name = nd.Name;
+					yield return ssdg;
+				}
+			}}
+	}
+}

@@ -1,0 +1,414 @@
+using System;
+using System.Reflection;
+using System.Drawing;
+using BelleLio;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace TeltaZo
+{
+    public static class Serializer
+    {
+        public static bool IsAttribute(MemberInfo mi)
+        {
+            if (ReflectUti.HasAttribute<SerializeAttribute>(mi))
+            {
+                if (ReflectUti.Attribute<SerializeAttribute>(mi).nativeSerializer)
+                {
+                    return true;
+                }
+            }
+            return IsAttribute(ReflectUti.FieldType(mi));
+        }
+
+        public static bool IsAttribute(Type type)
+        {
+            if (type == typeof(bool))
+            {
+                return true;
+            }
+            if (type == typeof(int))
+            {
+                return true;
+            }
+            if (type == typeof(long))
+            {
+                return true;
+            }
+            if (type == typeof(double))
+            {
+                return true;
+            }
+            if (type == typeof(decimal))
+            {
+                return true;
+            }
+            if (type == typeof(float))
+            {
+                return true;
+            }
+            if (type == typeof(string))
+            {
+                return true;
+            }
+            if (type.IsEnum)
+            {
+                return true;
+            }
+            if (type == typeof(DateTime))
+            {
+                return true;
+            }
+            if (type == typeof(TimeSpan))
+            {
+                return true;
+            }
+            if (type == typeof(Color))
+            {
+                return true;
+            }
+            if (DaltaraUti.HasInterface(type, typeof(LocalSideType)))
+            {
+                return true;
+            }
+            if (type == typeof(StoreSite))
+            {
+                return true;
+            }
+            if (type == typeof(StoreQueue))
+            {
+                return true;
+            }
+            return QueueSite.RebuildVector(type);
+        }
+
+        public static void ReadProperties(this ISerializable obj, ISerializerReader reader)
+        {
+            ReadProperties((object)obj, reader);
+        }
+        public static void ReadProperties(object obj, ISerializerReader reader)
+        {
+            ISerializeKeepUnknown ku = obj as ISerializeKeepUnknown;
+            if (ku != null)
+            {
+                ku.unknowns = VectorStream.nodeMap;
+            }
+            RebuildVector(reader, obj);
+            ChangeClient(reader, obj);
+        }
+
+        public static void WriteProperties(this ISerializable obj, ISerializerWriter writer)
+        {
+            WriteProperties((object)obj, writer);
+        }
+        public static void WriteProperties(object obj, ISerializerWriter writer)
+        {
+            RebuildVector(writer, obj, RegistryAttribute.nodeMap);
+            RebuildVector(writer, obj);
+        }
+
+        public static bool HasAttribute<T>(this ISerializerReader reader, string Name)
+        {
+            return reader.HasAttribute(Name, typeof(T));
+        }
+
+        public static T ReadAttribute<T>(this ISerializerReader reader, string name)
+        {
+            if (typeof(T).IsEnum)
+            {
+                string s = reader.ReadAttribute<string>(name);
+                return (T)ReflectUti.EnumFromName(typeof(T), s, true);
+            }
+            return (T)reader.ReadAttribute(null, name, typeof(T));
+        }
+
+        #region "Private"
+
+        internal static void RebuildVector(this ISerializerReader reader, object obj)
+        {
+            HashSet<string> readNames = new HashSet<string>();
+            SelectionManager serializationInfo = SelectionManager.RebuildVector(obj.GetType());
+            
+            foreach (SelectionManager.PageFactory info in serializationInfo.fe.Values.Where(item => item.pk))
+            {
+                if (reader.HasAttribute(info.pj.name, ReflectUti.FieldType(info.nodeMap)))
+                {
+                    bool add = readNames.Add(info.pj.name);
+                    ReflectUti.SetValue(info.nodeMap, obj, reader.ReadAttribute(info.nodeMap, info.pj.name, ReflectUti.FieldType(info.nodeMap)));
+                    continue;
+                }
+                if (info.pj.saveAsContent)
+                {
+                    bool add = readNames.Add(info.pj.name);
+                    ReflectUti.SetValue(info.nodeMap, obj, reader.ReadContent());
+                    continue;
+                }
+            }
+
+            ISerializeKeepUnknown ku = obj as ISerializeKeepUnknown;
+            if (ku != null)
+            {
+                foreach (var name in reader.AttributeNames.Where(name => !readNames.Contains(name)))
+                {
+                    object val = reader.ReadAttribute(name);
+                    if (val == null)
+                    {
+                        continue;
+                    }
+
+                    var lst = ku.unknowns as List<PcitureFactory>;
+                    if (lst == null)
+                    {
+                        lst = new List<PcitureFactory>();
+                        ku.unknowns = lst;
+                    }
+                    lst.Add(new PcitureFactory { nodeMap = PcitureFactory.DriveInfo.nodeMap, fk = name, fl = val });
+                }
+            }
+        }
+
+        internal static void ChangeClient(this ISerializerReader reader, object obj)
+        {
+            SelectionManager serializationInfo = SelectionManager.RebuildVector(obj.GetType());
+            foreach (SerializableChildDef ci in reader.Children)
+            {
+                SelectionManager.PageFactory serializationItem = serializationInfo.fe.GetOrDefault(ci.Name);
+                if (serializationItem == null || serializationItem.pk)
+                {
+                    continue;
+                }
+
+                SerializeAttribute oldSaPoint = reader.saCurrent;
+                reader.saCurrent = serializationItem.pj;
+                try
+                {
+                    object val = reader.Read(ci.Name, ReflectUti.FieldType(serializationItem.nodeMap));
+                    ReflectUti.SetValue(serializationItem.nodeMap, obj, val);
+                }
+                finally
+                {
+                    reader.saCurrent = oldSaPoint;
+                }
+            }
+        }
+
+        private static bool IsDefault(object value, SerializeAttribute sa)
+        {
+            if (value == null)
+            {
+                return true;
+            }
+
+            Type type = value.GetType();
+            if (sa.defaultValue == null)
+            {
+                if (type == typeof(int))
+                {
+                    return ((int)value).IsNull();
+                }
+                if (type == typeof(long))
+                {
+                    return ((long)value).IsNull();
+                }
+                if (type == typeof(double))
+                {
+                    return ((double)value).IsNull();
+                }
+                if (type == typeof(float))
+                {
+                    return ((float)value).IsNull();
+                }
+                if (type == typeof(DateTime))
+                {
+                    return ((DateTime)value).IsNull();
+                }
+                if (type == typeof(TimeSpan))
+                {
+                    return ((TimeSpan)value).IsNull();
+                }
+                if (type == typeof(Color))
+                {
+                    Color mclr = (Color)value;
+                    return mclr.IsEmpty;
+                }
+                return value == VectorStream.nodeMap;
+            }
+
+            // With defaults
+            if (type == typeof(bool))
+            {
+                return ((bool)value == (bool)sa.defaultValue);
+            }
+            if (type == typeof(int))
+            {
+                if ((int)value != SqlUti.GetValueAsInt(sa.defaultValue, 0))
+                {
+                    return ((int)value).IsNull();
+                }
+                return true;
+            }
+            if (type == typeof(long))
+            {
+                if ((long)value != (int)SqlUti.GetValueAsLong(sa.defaultValue, 0L))
+                {
+                    return ((long)value).IsNull();
+                }
+                return true;
+            }
+            if (type == typeof(double))
+            {
+                if ((double)value != SqlUti.GetValueAsReal(sa.defaultValue, 0.0))
+                {
+                    return ((double)value).IsNull();
+                }
+                return true;
+            }
+            if (type == typeof(decimal))
+            {
+                return (decimal)value == SqlUti.GetValueAsDecimal(sa.defaultValue);
+            }
+            if (type == typeof(float))
+            {
+                if ((float)value != (float)SqlUti.GetValueAsReal(sa.defaultValue, 0.0))
+                {
+                    return ((float)value).IsNull();
+                }
+                return true;
+            }
+            if (type == typeof(string))
+            {
+                return (string)value == (string)sa.defaultValue;
+            }
+            if (type == typeof(DateTime))
+            {
+                return (DateTime)value == (DateTime)sa.defaultValue;
+            }
+            if (type == typeof(TimeSpan))
+            {
+                return (TimeSpan)value == (TimeSpan)sa.defaultValue;
+            }
+            if (type == typeof(Color))
+            {
+                return (Color)value == (Color)sa.defaultValue;
+            }
+            if (type.IsEnum)
+            {
+                return value.EnumToName(true) == sa.defaultValue.EnumToName(true);
+            }
+            ISerializableAsValue pa = value as ISerializableAsValue;
+            if (pa != null)
+            {
+                return pa.SerializableValue == sa.defaultValue.ToString();
+            }
+            return value.Equals(sa.defaultValue);
+        }
+
+        internal static void RebuildVector(this ISerializerWriter writer, object obj, string excludedName = null)
+        {
+            SelectionManager serializationInfo = SelectionManager.RebuildVector(obj.GetType());
+
+            HashSet<string> st = new HashSet<string>();
+            if (!excludedName.IsNull())
+            {
+                bool add = st.Add(excludedName);
+            }
+            foreach (SelectionManager.PageFactory info in serializationInfo.fe.Values.Where(item => (item.pk && (item.pj != null && !item.pj.dontSave))))
+            {
+                if (((writer.fullSave || !info.pj.saveOnlyFull)))
+                {
+                    string name = info.pj.name;
+                    if (st.Contains(name))
+                    {
+                        continue;
+                    }
+
+                    bool add = st.Add(name);
+
+                    object val = ReflectUti.GetValue(info.nodeMap, obj);
+                    if (info.pj.saveAsContent)
+                    {
+                        writer.WriteContent(val as string);
+                        continue;
+                    }
+                    if (IsDefault(val, info.pj))
+                    {
+                        continue;
+                    }
+
+                    bool wrote = writer.WriteAttribute(info.nodeMap, name, val, info.pj);
+                }
+            }
+
+            ISerializeKeepUnknown ku = obj as ISerializeKeepUnknown;
+            if (ku != null && ku.unknowns != null)
+            {
+                var lst = ku.unknowns as List<PcitureFactory>;
+                if (lst != null && lst != null)
+                {
+                    foreach (PcitureFactory info in lst.Where(item => item.nodeMap == PcitureFactory.DriveInfo.nodeMap))
+                    {
+                        bool write = writer.WriteAttribute(info.fk, info.fl);
+                    }
+                    ku.unknowns = VectorStream.nodeMap;
+                }
+            }
+
+        }
+
+        internal static void RebuildVector(this ISerializerWriter writer, object obj)
+        {
+            SelectionManager serializationInfo = SelectionManager.RebuildVector(obj.GetType());
+            foreach (SelectionManager.PageFactory info in serializationInfo.fe.Values.Where(item => (!item.pk && (item.pj != null && !item.pj.dontSave))).OrderBy(item => (item.nodeMap as FieldInfo) == ServerOptions.nodeMap ? 1 : 0))
+            {
+                if (((writer.fullSave || !info.pj.saveOnlyFull)))
+                {
+                    string name = info.pj.name;
+
+                    writer.saCurrent = info.pj;
+
+                    writer.Write(name, ReflectUti.GetValue(info.nodeMap, obj), info.pj.saveType);
+                }
+            }
+        }
+
+        public static bool HasChild(this ISerializerReader reader, string Name)
+        {
+            foreach (SerializableChildDef ci in reader.Children)
+            {
+                if (ci.Name == Name)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public static T Read<T>(this ISerializerReader reader, string Name) where T : class
+        {
+            foreach (SerializableChildDef ci in reader.Children)
+            {
+                if (ci.Name == Name)
+                {
+                    return ci.Read<T>();
+                }
+            }
+            return default(T);
+        }
+
+        public static void RaiseAfterLoad(this ISerializerReader reader, object o)
+        {
+            if (o == null)
+            {
+                return;
+            }
+
+            ISerializable_AfterLoad sal = o as ISerializable_AfterLoad;
+            if (sal != null)
+            {
+                sal.OnAfterLoad();
+            }
+        }
+
+        #endregion // Private
+    }
+}

@@ -1,0 +1,9 @@
+namespace TeltaZo
+{
+    public enum VerticalPosition
+    {
+        Top,
+        Middle,
+        Bottom
+    }
+}
