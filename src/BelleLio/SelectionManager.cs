@@ -13,7 +13,6 @@ using System.Linq;
 using System.Reflection;
 using System.ComponentModel;
 
-using BelleLio.log;
 
 namespace BelleLio
 {

@@ -603,7 +603,7 @@ namespace TeltaZo
         #endregion
 
         #region "scale"
-        public static object ScaleValue(object value, ScaleAttribute sa, Dictionary<object, double> vScale, bool invert)
+        public static object ScaleValue(object value, ScaleAttribute sa, Dictionary<object, double> vScale, bool invert = false)
         {
             return ScaleValue(value, (sa == null) ? null : sa.unitType, vScale, invert);
         }
@@ -626,7 +626,7 @@ namespace TeltaZo
         /// <summary>
         /// Scales the value for 'unitType'
         /// </summary>
-        public static object ScaleValue(object value, object unitType, Dictionary<object, double> vScale, bool invert)
+        public static object ScaleValue(object value, object unitType, Dictionary<object, double> vScale, bool invert = false)
         {
             if (value == null) return value;
             double scale = FindScale(unitType, vScale);
@@ -703,7 +703,7 @@ namespace TeltaZo
         /// <summary>
         /// Scales the decimals for 'unittype'
         /// </summary>
-        public static int ScaleDecimals(int decimals, object unitType, Dictionary<object, double> vScale, bool invert)
+        public static int ScaleDecimals(int decimals, object unitType, Dictionary<object, double> vScale, bool invert = false)
         {
             double scale = FindScale(unitType, vScale);
             if (scale.IsNull()) return decimals;

@@ -553,7 +553,7 @@ namespace TeltaZo
 
 			DataColumn col = dtSchema.Columns[fieldName];
 			SqlUti.AddParameter(cmd, col, value);
-			AppendField(fieldName, SqlUti.GetParameterName(col.ColumnName, _conn), ref sqlFields, ref sqlValues);
+			AppendField(fieldName, SqlUti.ParameterName(col.ColumnName, _conn), ref sqlFields, ref sqlValues);
 		}
 
 		protected class FieldInfo
@@ -832,7 +832,7 @@ namespace TeltaZo
 						cmd.CommandText = sql;
 						cmd.Prepare();
 						if (!hasId)
-							SqlUti.ExecuteCommand(cmd);
+							SqlUti.ExecuteLogged(cmd);
 						else
 							ret = SqlUti.GetValueAsInt(cmd.ExecuteScalar(), 0);
 					}
@@ -879,19 +879,19 @@ namespace TeltaZo
 					foreach (var kv in vFields)
 					{
 						DataColumn col = parent.dtSchema.Columns[kv.Key];
-						if (!(kv.Value is SqlUti.GroupStream))
+						if (!(kv.Value is SqlUti.SqlText))
 						{
-							if (kv.Value == DBNull.Value || (kv.Value is DateTime && DateTimeUti.IsNull((DateTime)kv.Value)) || kv.Value == (object)Defs.Null)
+							if (kv.Value == DBNull.Value || (kv.Value is DateTime && ((DateTime)kv.Value).IsNull()) || kv.Value == (object)Defs.Null)
 								SqlUti.AddParameter(cmd, col, DBNull.Value);
-							else if (kv.Value == DBNull.Value || (kv.Value is TimeSpan && TimeSpanUti.IsNull((TimeSpan)kv.Value)) || kv.Value == (object)Defs.Null)
+							else if (kv.Value == DBNull.Value || (kv.Value is TimeSpan && ((TimeSpan)kv.Value).IsNull()) || kv.Value == (object)Defs.Null)
 								SqlUti.AddParameter(cmd, col, DBNull.Value);
 							else
 								SqlUti.AddParameter(cmd, col, kv.Value);
-							SqlUti.AddField(col.ColumnName, SqlUti.GetParameterName(col.ColumnName, parent._conn), ref sql, ref first, parent._conn);
+							SqlUti.AppendAssignment(col.ColumnName, SqlUti.ParameterName(col.ColumnName, parent._conn), ref sql, ref first, parent._conn);
 						}
 						else
 						{
-							SqlUti.AddField(col.ColumnName, SqlUti.ToSql(((SqlUti.GroupStream)(kv.Value)).value), ref sql, ref first, parent._conn);
+							SqlUti.AppendAssignment(col.ColumnName, SqlUti.ToSql(((SqlUti.SqlText)(kv.Value)).value), ref sql, ref first, parent._conn);
 						}
 					}
 
@@ -899,7 +899,7 @@ namespace TeltaZo
 					{
 						DataColumn col = parent.dtSchema.Columns["_upD_"];
 						SqlUti.AddParameter(cmd, col, DateTime.UtcNow);
-						SqlUti.AddField(col.ColumnName, SqlUti.GetParameterName(col.ColumnName, parent._conn), ref sql, ref first, parent._conn);
+						SqlUti.AppendAssignment(col.ColumnName, SqlUti.ParameterName(col.ColumnName, parent._conn), ref sql, ref first, parent._conn);
 					}
 
 					if (!Defs.IsNull(UserUti.idUser))
@@ -908,7 +908,7 @@ namespace TeltaZo
 							{
 								DataColumn col = parent.dtSchema.Columns["_upU_"];
 								SqlUti.AddParameter(cmd, col, UserUti.idUser);
-								SqlUti.AddField(col.ColumnName, SqlUti.GetParameterName(col.ColumnName, parent._conn), ref sql, ref first, parent._conn);
+								SqlUti.AppendAssignment(col.ColumnName, SqlUti.ParameterName(col.ColumnName, parent._conn), ref sql, ref first, parent._conn);
 							}
 
 					if (!Defs.IsNull(UserUti.idUser))
@@ -917,7 +917,7 @@ namespace TeltaZo
 							{
 								DataColumn col = parent.dtSchema.Columns["_lckU_"];
 								SqlUti.AddParameter(cmd, col, UserUti.idUser);
-								SqlUti.AddField(col.ColumnName, SqlUti.GetParameterName(col.ColumnName, parent._conn), ref sql, ref first, parent._conn);
+								SqlUti.AppendAssignment(col.ColumnName, SqlUti.ParameterName(col.ColumnName, parent._conn), ref sql, ref first, parent._conn);
 							}
 
 
@@ -925,7 +925,7 @@ namespace TeltaZo
 					cmd.CommandText = sql;
 					cmd.Prepare();
 
-					SqlUti.ExecuteCommand(cmd);
+					SqlUti.ExecuteLogged(cmd);
 				}
 				vFields.Clear();
 			}

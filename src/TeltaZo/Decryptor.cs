@@ -31,7 +31,7 @@ namespace TeltaZo
         public String Decrypt(string MainString)
         {
             using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(MainString.Trim())))
-            using (CryptoStream css = new CryptoStream(ms, transformer.ds.CreateDecryptor(), CryptoStreamMode.Read))
+            using (CryptoStream css = new CryptoStream(ms, transformer.EncAlg.CreateDecryptor(), CryptoStreamMode.Read))
             using (StreamReader sr = new StreamReader(css))
             {
                 var src = sr.ReadToEnd();
@@ -53,7 +53,7 @@ namespace TeltaZo
         /// <param name="target">The target.</param>
         public void Decrypt(Stream source, Stream target)
         {
-            using (CryptoStream css = new CryptoStream(source, transformer.ds.CreateDecryptor(), CryptoStreamMode.Read)) {
+            using (CryptoStream css = new CryptoStream(source, transformer.EncAlg.CreateDecryptor(), CryptoStreamMode.Read)) {
                 css.CopyTo(target);
                 }
         }

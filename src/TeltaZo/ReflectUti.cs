@@ -12,6 +12,7 @@ using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Text.RegularExpressions;
+using BelleLio;
 
 namespace TeltaZo {
     public static partial class ReflectUti {
@@ -36,7 +37,7 @@ namespace TeltaZo {
 
         private static Type[] emptyTypes = Type.EmptyTypes;
 
-        private static object[] emptyArgs = new object[0];
+        internal static object[] emptyArgs = new object[0];
 
         private static void EnsureTypeMap(bool force) {
             if (!force && (typesByName.Count > 0 || building))
@@ -300,6 +301,23 @@ namespace TeltaZo {
             }
             return attributeCache[type] = null;
         }
+        public static bool HasAttribute(this object o, Type attr) {
+            return o.GetType().Attribute(attr) != null;
+        }
+
+        public static bool HasAttribute(this Type type, Type attr) {
+            return type.Attribute(attr) != null;
+        }
+
+        /// <summary>A copy of a collection that other threads may change; empty when the copy fails.</summary>
+        public static List<T> Secure<T>(IEnumerable<T> items) {
+            try {
+                return items.ToList();
+            } catch (InvalidOperationException) {
+                return new List<T>();
+            }
+        }
+
         public static bool HasAttribute<T>(this object o) where T : Attribute {
             return o.HasAttribute(typeof(T));
         }
@@ -698,20 +716,20 @@ namespace TeltaZo {
         public static void CopyTo(this object source, object target, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, bool recursive = true, bool onlySameObject = true, bool onlyNamed = true, bool deepCopy = false) {
             if (source == null || target == null || (onlySameObject && source.GetType() != target.GetType()))
                 return;
-            SelectionManager ss = SelectionManager.RebuildVector(source.GetType(), false, onlyNamed);
-            SelectionManager tt = SelectionManager.RebuildVector(target.GetType(), false, onlyNamed);
-            foreach (KeyValuePair<string, SelectionManager.PageFactory> kvp in ss.fe) {
+            SelectionManager ss = SelectionManager.Get(source.GetType(), false, onlyNamed);
+            SelectionManager tt = SelectionManager.Get(target.GetType(), false, onlyNamed);
+            foreach (KeyValuePair<string, SelectionManager.MemberEntry> kvp in ss.members) {
                 string field = kvp.Key;
-                SelectionManager.PageFactory p = tt.fe.GetOrDefault(field);
+                SelectionManager.MemberEntry p = tt.members.GetOrDefault(field);
                 if (p == null)
                     continue;
-                if (kvp.Value.nodeMap.HasAttribute<NotCopyAttribute>())
+                if (kvp.Value.member.HasAttribute<NotCopyAttribute>())
                     continue;
 
-                SelectionManager.PageFactory va = kvp.Value;
-                object o = va.nodeMap.GetValue(source);
-                MemberInfo mis = va.nodeMap;
-                MemberInfo mit = p.nodeMap;
+                SelectionManager.MemberEntry va = kvp.Value;
+                object o = va.member.GetValue(source);
+                MemberInfo mis = va.member;
+                MemberInfo mit = p.member;
                 Type ft = mis.FieldType();
                 if (o == null || !ft.IsClass || ft == typeof(string) || deepCopy || (!mis.HasAttribute<DeepCopyAttribute>() && !mis.HasAttribute<SerializeAttribute>() && !ft.HasInterface(typeof(Package)))) {
                     if (ft.IsClass && ft != typeof(string) && !recursive)
@@ -899,7 +917,7 @@ namespace TeltaZo {
         /// <param name="useDefault"></param>
         /// <param name="textBeforeSerialize"></param>
         /// <returns></returns>
-        public static string EnumToName(object enumeration, bool useDefault = true, bool textBeforeSerialize = false) {
+        public static string EnumToName(this object enumeration, bool useDefault = true, bool textBeforeSerialize = false) {
             if (enumeration == null)
                 return null;
             Type type = enumeration.GetType();
@@ -1050,7 +1068,7 @@ namespace TeltaZo {
                 return null;
             if (ignoreCase)
                 text = text.ToLower();
-            StreamSerializer key = new StreamSerializer { nodeMap = type, ez = text, fa = ignoreCase };
+            StreamSerializer key = new StreamSerializer { nodeMap = type, name = text, flag = ignoreCase };
             object cached;
             lock (enumNameCache) {
                 cached = ReflectUti.enumNameCache.GetOrDefault(key);

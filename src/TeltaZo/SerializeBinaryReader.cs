@@ -11,14 +11,14 @@ namespace TeltaZo
 {
 	public class SerializeBinaryReader: ISerializerReader, IDisposable
 	{
-		class BookmarkFactory {
+		internal class BookmarkFactory {
 			internal string name;
 			internal string typeName;
 			internal Dictionary<string, ProjectList> attributes = new Dictionary<string,ProjectList>();
 			internal List<BookmarkFactory> children = new List<BookmarkFactory>();
 		}
 
-		class ProjectList {
+		internal class ProjectList {
 			internal string name;
 			internal object value;
 		}
@@ -103,7 +103,7 @@ namespace TeltaZo
 					if (o is ISerializeBeforeRead)
 						(o as ISerializeBeforeRead).OnBeforeRead();
 					if (o is ISerializable) {
-						Serializer.SetReader(this, o);
+						Serializer.RebuildVector(this, o);
 						Serializer.ChangeClient(this, o);
 						(o as ISerializable).Read(this);
 					}
@@ -190,7 +190,7 @@ namespace TeltaZo
             }
 			else
             if (de is ISerializable) {
-                Serializer.SetReader(this, de);
+                Serializer.RebuildVector(this, de);
                 Serializer.ChangeClient(this, de);
                 (de as ISerializable).Read(this);
             } else readObjectAttributesAndProperties(de);
@@ -214,7 +214,7 @@ namespace TeltaZo
 			}
 			else 
             if (o is ISerializable) {
-                Serializer.SetReader(this, o);
+                Serializer.RebuildVector(this, o);
                 Serializer.ChangeClient(this, o);
                 (o as ISerializable).Read(this);
             } else readObjectAttributesAndProperties(o);
@@ -241,7 +241,7 @@ namespace TeltaZo
 			if (Current.name != name) throw new Exception(Txt.INVALID_COLON);
             if (o is ISerializeBeforeRead) (o as ISerializeBeforeRead).OnBeforeRead();
 			if (o is ISerializable) {
-				Serializer.SetReader(this, o);
+				Serializer.RebuildVector(this, o);
 				Serializer.ChangeClient(this, o);
 				(o as ISerializable).Read(this);
 			}
@@ -273,7 +273,7 @@ namespace TeltaZo
 							if (value == null) continue;
 							if (value is ISerializeBeforeRead) (value as ISerializeBeforeRead).OnBeforeRead();
 							if (value is ISerializable) {
-								Serializer.SetReader(this, value);
+								Serializer.RebuildVector(this, value);
 								Serializer.ChangeClient(this, value);
 								(value as ISerializable).Read(this);
 							} else readObjectAttributesAndProperties(value);
@@ -323,7 +323,7 @@ namespace TeltaZo
 								if (o != null) {
 									if (o is ISerializeBeforeRead) (o as ISerializeBeforeRead).OnBeforeRead();
 									if (o is ISerializable) {
-										Serializer.SetReader(this, o);
+										Serializer.RebuildVector(this, o);
 										Serializer.ChangeClient(this, o);
 										(o as ISerializable).Read(this);
 									} else readObjectAttributesAndProperties(o);
@@ -352,7 +352,7 @@ namespace TeltaZo
 				(o as ISerializableAsValue).SerializableValue = Current.attributes[Defs.VALUE_ATTRIBUTE].value as string;
 				return;
 			}
-			Serializer.SetReader(this, o);
+			Serializer.RebuildVector(this, o);
 			Serializer.ChangeClient(this, o);
 			Serializer.RaiseAfterLoad(this, o);
 		}
@@ -506,7 +506,7 @@ namespace TeltaZo
 			if (type == typeof(long))			return 0L;
 			ConstructorInfo cr = type.GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public | BindingFlags.CreateInstance, null, Type.EmptyTypes, null);
 			if (cr == null || type.IsAbstract) return null;
-			return cr.Invoke(ReflectUti.NoParams);
+			return cr.Invoke(ReflectUti.emptyArgs);
 		}
 
 		private ProjectList readValue(BinaryReader br) {

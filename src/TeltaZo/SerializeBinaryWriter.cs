@@ -102,6 +102,10 @@ namespace TeltaZo
         {
             Write(name, o);
         }
+        public void Write(object o)
+        {
+            Write(o.GetType().FullName, o);
+        }
         /// <summary>
         /// Write attribute value
         /// </summary>

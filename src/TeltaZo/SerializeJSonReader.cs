@@ -210,7 +210,7 @@ namespace TeltaZo
                             }
                         }
                     }
-                    else if (f.FieldType==typeof (SerializableDef) || f.FieldType==typeof (SerializableChildDef))
+                    else if (f.FieldType==typeof (DynamicJsonObject) || f.FieldType==typeof (SerializableChildDef))
                     {
                         childDef.Name=f.Name;
                         current=f.GetValue(saved);
@@ -517,7 +517,7 @@ namespace TeltaZo
                 FieldInfo[] fields = current.GetType().GetFields(BindingFlags.Public|BindingFlags.Instance|BindingFlags.NonPublic);
                 foreach (FieldInfo field in fields)
                 {
-                    if (field.FieldType!=typeof(SerializableDef)&& field.FieldType!=typeof(SerializableChildDef))
+                    if (field.FieldType!=typeof(DynamicJsonObject)&& field.FieldType!=typeof(SerializableChildDef))
                     {
                         yield return field.Name;
                     }

@@ -276,7 +276,7 @@ namespace TeltaZo
                             if (value is IDictionary)
                             {
                                 SerializeAttribute dictionarySerializeAttr = ReflectUti.Attribute<SerializeAttribute>(value.GetType());
-                                RebuildVector(((IDictionary)value),
+                                WriteDictionary(((IDictionary)value),
                                                        dictionarySerializeAttr == null
                                                        || dictionarySerializeAttr.saveType);
                             }
@@ -299,12 +299,49 @@ namespace TeltaZo
             }
         }
 
+        private void WriteDictionary(IDictionary dictionary, bool saveType)
+        {
+            SerializeDictionaryAttribute dictionaryAttr = saCurrent as SerializeDictionaryAttribute;
+            string rowName = dictionaryAttr != null ? dictionaryAttr.rowName : AssemblySite.RebuildVector(11023);
+            string keyName = dictionaryAttr != null ? dictionaryAttr.keyName : AssemblySite.RebuildVector(11030);
+            if (dictionaryAttr != null)
+            {
+                saveType = dictionaryAttr.saveType;
+            }
+            if (dictionary == null || (dictionaryAttr != null && dictionaryAttr.emptyIsDefault && dictionary.Count == 0))
+            {
+                return;
+            }
+            foreach (object key in dictionary.Keys)
+            {
+                object value = dictionary[key];
+                this.xmlWriter.WriteStartElement(rowName);
+                WriteAttribute(null, keyName, key, null);
+                if (value != null)
+                {
+                    if (Serializer.IsAttribute(value.GetType()))
+                    {
+                        WriteAttribute(null, AssemblySite.RebuildVector(10980), value, null);
+                    }
+                    else
+                    {
+                        if (saveType && !StringUti.IsNull(ReflectUti.FriendlyName(value.GetType())))
+                        {
+                            WriteAttribute(null, AssemblySite.RebuildVector(11103), ReflectUti.FriendlyName(value.GetType()), null);
+                        }
+                        WriteObject(value);
+                    }
+                }
+                this.xmlWriter.WriteEndElement();
+            }
+        }
+
         private void WriteObject(object obj, string name = null)
         {
             if (obj is IDictionary)
             {
                 SerializeAttribute dictionaryAttr = ReflectUti.Attribute<SerializeAttribute>(obj.GetType());
-                RebuildVector(((IDictionary)obj), dictionaryAttr == null || dictionaryAttr.saveType);
+                WriteDictionary(((IDictionary)obj), dictionaryAttr == null || dictionaryAttr.saveType);
                 return;
             }
 
@@ -428,7 +465,7 @@ namespace TeltaZo
                                         {
                                             DateTime dateTime
                                                 = (DateTime)value;
-                                            if (!DateTimeUti.IsNull(dateTime))
+                                            if (!dateTime.IsNull())
                                             {
                                                 sValue = XmlConvert
                                                     .ToString(
@@ -446,7 +483,7 @@ namespace TeltaZo
                                             {
                                                 TimeSpan timeSpan
                                                     = (TimeSpan)value;
-                                                if (!TimeSpanUti.IsNull(timeSpan))
+                                                if (!timeSpan.IsNull())
                                                 {
                                                     sValue = XmlConvert
                                                         .ToString(timeSpan);

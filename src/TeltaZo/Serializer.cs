@@ -67,15 +67,15 @@ namespace TeltaZo
             {
                 return true;
             }
-            if (DaltaraUti.HasInterface(type, typeof(LocalSideType)))
+            if (DaltaraUti.HasInterface(type, typeof(ISerializableAsValue)))
             {
                 return true;
             }
-            if (type == typeof(StoreSite))
+            if (type == typeof(Point))
             {
                 return true;
             }
-            if (type == typeof(StoreQueue))
+            if (type == typeof(Rectangle))
             {
                 return true;
             }
@@ -127,20 +127,20 @@ namespace TeltaZo
         internal static void RebuildVector(this ISerializerReader reader, object obj)
         {
             HashSet<string> readNames = new HashSet<string>();
-            SelectionManager serializationInfo = SelectionManager.RebuildVector(obj.GetType());
+            SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
             
-            foreach (SelectionManager.PageFactory info in serializationInfo.fe.Values.Where(item => item.pk))
+            foreach (SelectionManager.MemberEntry info in serializationInfo.members.Values.Where(item => item.isAttribute))
             {
-                if (reader.HasAttribute(info.pj.name, ReflectUti.FieldType(info.nodeMap)))
+                if (reader.HasAttribute(info.attribute.name, ReflectUti.FieldType(info.member)))
                 {
-                    bool add = readNames.Add(info.pj.name);
-                    ReflectUti.SetValue(info.nodeMap, obj, reader.ReadAttribute(info.nodeMap, info.pj.name, ReflectUti.FieldType(info.nodeMap)));
+                    bool add = readNames.Add(info.attribute.name);
+                    ReflectUti.SetValue(info.member, obj, reader.ReadAttribute(info.member, info.attribute.name, ReflectUti.FieldType(info.member)));
                     continue;
                 }
-                if (info.pj.saveAsContent)
+                if (info.attribute.saveAsContent)
                 {
-                    bool add = readNames.Add(info.pj.name);
-                    ReflectUti.SetValue(info.nodeMap, obj, reader.ReadContent());
+                    bool add = readNames.Add(info.attribute.name);
+                    ReflectUti.SetValue(info.member, obj, reader.ReadContent());
                     continue;
                 }
             }
@@ -169,21 +169,21 @@ namespace TeltaZo
 
         internal static void ChangeClient(this ISerializerReader reader, object obj)
         {
-            SelectionManager serializationInfo = SelectionManager.RebuildVector(obj.GetType());
+            SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
             foreach (SerializableChildDef ci in reader.Children)
             {
-                SelectionManager.PageFactory serializationItem = serializationInfo.fe.GetOrDefault(ci.Name);
-                if (serializationItem == null || serializationItem.pk)
+                SelectionManager.MemberEntry serializationItem = serializationInfo.members.GetOrDefault(ci.Name);
+                if (serializationItem == null || serializationItem.isAttribute)
                 {
                     continue;
                 }
 
                 SerializeAttribute oldSaPoint = reader.saCurrent;
-                reader.saCurrent = serializationItem.pj;
+                reader.saCurrent = serializationItem.attribute;
                 try
                 {
-                    object val = reader.Read(ci.Name, ReflectUti.FieldType(serializationItem.nodeMap));
-                    ReflectUti.SetValue(serializationItem.nodeMap, obj, val);
+                    object val = reader.Read(ci.Name, ReflectUti.FieldType(serializationItem.member));
+                    ReflectUti.SetValue(serializationItem.member, obj, val);
                 }
                 finally
                 {
@@ -305,18 +305,18 @@ namespace TeltaZo
 
         internal static void RebuildVector(this ISerializerWriter writer, object obj, string excludedName = null)
         {
-            SelectionManager serializationInfo = SelectionManager.RebuildVector(obj.GetType());
+            SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
 
             HashSet<string> st = new HashSet<string>();
             if (!excludedName.IsNull())
             {
                 bool add = st.Add(excludedName);
             }
-            foreach (SelectionManager.PageFactory info in serializationInfo.fe.Values.Where(item => (item.pk && (item.pj != null && !item.pj.dontSave))))
+            foreach (SelectionManager.MemberEntry info in serializationInfo.members.Values.Where(item => (item.isAttribute && (item.attribute != null && !item.attribute.dontSave))))
             {
-                if (((writer.fullSave || !info.pj.saveOnlyFull)))
+                if (((writer.fullSave || !info.attribute.saveOnlyFull)))
                 {
-                    string name = info.pj.name;
+                    string name = info.attribute.name;
                     if (st.Contains(name))
                     {
                         continue;
@@ -324,18 +324,18 @@ namespace TeltaZo
 
                     bool add = st.Add(name);
 
-                    object val = ReflectUti.GetValue(info.nodeMap, obj);
-                    if (info.pj.saveAsContent)
+                    object val = ReflectUti.GetValue(info.member, obj);
+                    if (info.attribute.saveAsContent)
                     {
                         writer.WriteContent(val as string);
                         continue;
                     }
-                    if (IsDefault(val, info.pj))
+                    if (IsDefault(val, info.attribute))
                     {
                         continue;
                     }
 
-                    bool wrote = writer.WriteAttribute(info.nodeMap, name, val, info.pj);
+                    bool wrote = writer.WriteAttribute(info.member, name, val, info.attribute);
                 }
             }
 
@@ -357,16 +357,16 @@ namespace TeltaZo
 
         internal static void RebuildVector(this ISerializerWriter writer, object obj)
         {
-            SelectionManager serializationInfo = SelectionManager.RebuildVector(obj.GetType());
-            foreach (SelectionManager.PageFactory info in serializationInfo.fe.Values.Where(item => (!item.pk && (item.pj != null && !item.pj.dontSave))).OrderBy(item => (item.nodeMap as FieldInfo) == ServerOptions.nodeMap ? 1 : 0))
+            SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
+            foreach (SelectionManager.MemberEntry info in serializationInfo.members.Values.Where(item => (!item.isAttribute && (item.attribute != null && !item.attribute.dontSave))).OrderBy(item => (item.member as FieldInfo) == ServerOptions.nodeMap ? 1 : 0))
             {
-                if (((writer.fullSave || !info.pj.saveOnlyFull)))
+                if (((writer.fullSave || !info.attribute.saveOnlyFull)))
                 {
-                    string name = info.pj.name;
+                    string name = info.attribute.name;
 
-                    writer.saCurrent = info.pj;
+                    writer.saCurrent = info.attribute;
 
-                    writer.Write(name, ReflectUti.GetValue(info.nodeMap, obj), info.pj.saveType);
+                    writer.Write(name, ReflectUti.GetValue(info.member, obj), info.attribute.saveType);
                 }
             }
         }

@@ -10,6 +10,9 @@ using System.Collections.Concurrent;
 using System.Data.SqlClient;
 using System.Drawing;
 using System.Globalization;
+using EvlaBex.Elastic;
+using DataInterface = BelleLio.ImageAttribute;
+using Record = BelleLio.ImageAttribute.Record;
 
 namespace TeltaZo
 {
@@ -570,7 +573,7 @@ namespace TeltaZo
 			return SqlUti.ToSql(dt);
 		}
 
-		public static string GetValueAsString(object oField)
+		public static string GetValueAsString(this object oField)
 		{
 			if (oField == null || oField == DBNull.Value)
 			{
@@ -628,7 +631,7 @@ namespace TeltaZo
 			return Color.FromArgb((int)oField);
 		}
 
-		public static int GetValueAsInt(object oField, int _default = 0)
+		public static int GetValueAsInt(this object oField, int _default = 0)
 		{
 			if (oField == null || oField.GetType() == typeof(DBNull))
 			{
@@ -659,7 +662,7 @@ namespace TeltaZo
 			return (int)oField;
 		}
 
-		public static long GetValueAsLong(object oField, long _default = 0L)
+		public static long GetValueAsLong(this object oField, long _default = 0L)
 		{
 			if (oField == null || oField.GetType() == typeof(DBNull))
 			{
@@ -715,7 +718,7 @@ namespace TeltaZo
 			return string.Equals((string)oField, "true", StringComparison.InvariantCultureIgnoreCase);
 		}
 
-		public static decimal GetValueAsDecimal(object oField)
+		public static decimal GetValueAsDecimal(this object oField)
 		{
 			return SqlUti.GetValueAsDecimal(CultureUti.ciUSA, oField, 0M);
 		}
@@ -755,7 +758,7 @@ namespace TeltaZo
 			return _default;
 		}
 
-		public static double GetValueAsReal(object oField, double _default = 0)
+		public static double GetValueAsReal(this object oField, double _default = 0)
 		{
 			return SqlUti.GetValueAsReal(CultureUti.ciUSA, oField, _default);
 		}
@@ -1543,7 +1546,7 @@ namespace TeltaZo
 					object field = record.GetField(name);
 					if (name.Equals("Id", StringComparison.CurrentCultureIgnoreCase))
 					{
-						ObjectUti.WriteMemberValue(member, obj, field);
+						ReflectUti.SetValue(member, obj, field);
 					}
 					else if (field != null && field != DBNull.Value)
 					{
@@ -1553,10 +1556,10 @@ namespace TeltaZo
 							value = SqlUti.GetValueAsColor(value);
 						}
 						value = (ReflectUti.FieldType(member).IsAssignableFrom(value.GetType()) ? MathUti.ScaleValue(value, ReflectUti.Attribute<ScaleAttribute>(member), scale, true) : null);
-						ObjectUti.WriteMemberValue(member, obj, value);
+						ReflectUti.SetValue(member, obj, value);
 					}
 				}
-				else if (!DataInterfaceBase<Record>.IsReadable(ReflectUti.FieldType(member)) && ReflectUti.HasAttribute<SerializeAttribute>(member))
+				else if (!DataInterfaceBase<Record>.IsBasicType(ReflectUti.FieldType(member)) && ReflectUti.HasAttribute<SerializeAttribute>(member))
 				{
 					SqlUti.LoadMembers(record, ReflectUti.GetValue(member, obj), schema, name, scale);
 				}
@@ -1600,7 +1603,7 @@ namespace TeltaZo
 				{
 					continue;
 				}
-				if (!ReflectUti.HasAttribute<NoSerializeAttribute>(member) && DataInterfaceBase<Record>.IsReadable(ReflectUti.FieldType(member)))
+				if (!ReflectUti.HasAttribute<NoSerializeAttribute>(member) && DataInterfaceBase<Record>.IsBasicType(ReflectUti.FieldType(member)))
 				{
 					if (ReflectUti.HasAttribute<VisibleAttribute>(member) && !ReflectUti.Attribute<VisibleAttribute>(member).visible || !schema.Columns.Contains(name))
 					{
@@ -1621,7 +1624,7 @@ namespace TeltaZo
 					record[name] = scaled;
 					continue;
 				}
-				if (!DataInterfaceBase<Record>.IsReadable(ReflectUti.FieldType(member)) && ReflectUti.HasAttribute<SerializeAttribute>(member))
+				if (!DataInterfaceBase<Record>.IsBasicType(ReflectUti.FieldType(member)) && ReflectUti.HasAttribute<SerializeAttribute>(member))
 				{
 					SqlUti.SaveMembers(record, ReflectUti.GetValue(member, obj), schema, name, scale, false);
 				}
@@ -1721,6 +1724,37 @@ namespace TeltaZo
 				}
 			}
 			return false;
+		}
+
+		public static IEnumerable<T> GetObjects<T>(this DbConnection connection, string sql)
+		{
+			using (RecordInterface recordInterface = new RecordInterface(sql, connection, false))
+			{
+				foreach (RecordReader recordReader in recordInterface)
+				{
+					T fromType = (T)(ReflectUti.Create(typeof(T)));
+					recordReader.GetRecord(fromType, true);
+					if (fromType is IAfterLoadDb)
+						((IAfterLoadDb)fromType).OnAfterLoad();
+					else if (fromType is ISerializable_AfterLoad)
+						((ISerializable_AfterLoad)fromType).OnAfterLoad();
+					yield return fromType;
+				}
+			}
+		}
+
+		/// <summary>True when name is a view of the connection's database.</summary>
+		public static bool IsView(string name, DbConnection connection)
+		{
+			using (DbCommand command = connection.CreateCommand())
+			{
+				command.CommandText = "SELECT COUNT(*) FROM INFORMATION_SCHEMA.VIEWS WHERE TABLE_NAME=@name";
+				DbParameter parameter = command.CreateParameter();
+				parameter.ParameterName = "@name";
+				parameter.Value = name;
+				command.Parameters.Add(parameter);
+				return System.Convert.ToInt32(command.ExecuteScalar()) != 0;
+			}
 		}
 
 		public static IEnumerable<T> GetObjects<T>(this DbConnection connection, string table, string @where)
@@ -1841,7 +1875,7 @@ namespace TeltaZo
 					if (sqlText == null)
 					{
 						object value = keyValuePair.Value;
-						if ((value is DateTime && DateTimeUti.IsNull((DateTime)value)) || value is Defs.TNull)
+						if ((value is DateTime && ((DateTime)value).IsNull()) || value is Defs.TNull)
 						{
 							SqlUti.AddParameter(dbCommand, item, DBNull.Value);
 						}

@@ -39,6 +39,14 @@ namespace TeltaZo
     /// </summary>
     public static string TrimHtml(this string Text, int Length) {return TrimHtml(Text, Length, "...");}
     /// <summary>
+    /// The text of the html, cut so that with Suffix appended it is at most Length long.
+    /// </summary>
+    public static string TrimHtml(this string Text, int Length, string Suffix) {
+      string text = HTMLToText(Text);
+      if (Length <= 0 || text.Length <= Length) return text;
+      return text.Remove(Math.Max(0, Length - Suffix.Length)).TrimEnd(TrimChars) + Suffix;
+    }
+    /// <summary>
     /// Separators and spaces, including the ideographic space, stripped from the end of a cut
     /// before "..." is added, so a result never ends like "word, ...".
     /// </summary>

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Dynamic;
 using TeltaZo;
+using EvlaBex.Elastic;
 
 namespace EvlaBex.Elastic.Lib
 {
