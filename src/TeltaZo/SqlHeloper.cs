@@ -36,6 +36,7 @@ namespace TeltaZo
                 {
                     root = true;
 
+                    _transaction = connection.BeginTransaction();
                     transactions[connection] = this;
                     t = this;
                     return;

@@ -657,7 +657,7 @@ namespace TeltaZo
 			{
 				int num = _default;
 				bool dt = int.TryParse((string)oField, out num);
-				return num;
+				return dt ? num : _default;
 			}
 			return (int)oField;
 		}
@@ -692,7 +692,7 @@ namespace TeltaZo
 			{
 				long num = _default;
 				bool fi = long.TryParse((string)oField, out num);
-				return num;
+				return fi ? num : _default;
 			}
 			return (long)oField;
 		}
@@ -753,7 +753,7 @@ namespace TeltaZo
 			{
 				decimal num = _default;
 				bool @in = decimal.TryParse((string)oField, NumberStyles.Number, ci, out num);
-				return num;
+				return @in ? num : _default;
 			}
 			return _default;
 		}
@@ -799,7 +799,7 @@ namespace TeltaZo
 			}
 			double num = 0;
 			bool parsed = double.TryParse((string)oField, NumberStyles.Number, ci, out num);
-			return num;
+			return parsed ? num : _default;
 		}
 
 		public static string ToSql(this string s)
@@ -2390,7 +2390,7 @@ namespace TeltaZo
 				insertTemplate.Parameters = new Dictionary<string, DbParameter>();
 				foreach (DataColumn dataColumn in tableSchema.Columns)
 				{
-					if (dataColumn.AutoIncrement)
+					if ((fields != null && !fields.Contains(dataColumn.ColumnName) || dataColumn.AutoIncrement))
 					{
 						continue;
 					}
