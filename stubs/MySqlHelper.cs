@@ -1,7 +1,7 @@
 /*
- * Stand-in (not part of the library): the SqlHelper that a caller of the library registers with
- * SqlUti.AddHelper for MySqlConnector's MySqlConnection, so that the SQL jobs run on MariaDB
- * (sql_mode=MSSQL) where SQL Server can't run.
+ * Stand-in (not part of the library) for SQL Server's helper (SqlUti.SqlServerHelper): the SqlHelper
+ * that a caller of the library registers with SqlUti.AddHelper for MySqlConnector's MySqlConnection,
+ * so that the SQL jobs run on MariaDB (sql_mode=MSSQL) where SQL Server can't run.
  */
 using System;
 using System.Collections.Generic;
@@ -32,7 +32,7 @@ namespace TeltaZo.Stubs
 
         public override string Enclose(string name)
         {
-            return StringUti.IsNull(name) ? name : "\"" + name + "\"";
+            return StringUti.IsNull(name) ? name : "[" + name + "]";
         }
 
         public override string ToSql(DateTime dateTime, DbConnection connection)
