@@ -1749,6 +1749,7 @@ namespace TeltaZo
 			using (DbCommand command = connection.CreateCommand())
 			{
 				command.CommandText = "SELECT COUNT(*) FROM INFORMATION_SCHEMA.VIEWS WHERE TABLE_NAME=@name";
+				command.Transaction = Transaction.GetTransaction(connection);
 				DbParameter parameter = command.CreateParameter();
 				parameter.ParameterName = "@name";
 				parameter.Value = name;
