@@ -129,7 +129,7 @@ namespace TeltaZo
         /// <summary>
         /// Returns the node indices from iStart to iEnd, or null if the open list empties first.
         /// pathLength is the summed link distance to iEnd, or 0 on failure. When iStart equals iEnd
-        /// the loop never runs, and the result is [iStart] with length 0.
+        /// the loop stops at once, and the result is [iStart] with length 0.
         /// </summary>
         List<int> FindPath(List<INode> vNode, List<ILink> vLink, int iStart, int iEnd,
             out double pathLength)
@@ -158,8 +158,8 @@ namespace TeltaZo
             List<int> calculatedPath = new List<int>();
             calcActivePath.Add(iStart);
 
-            // See if the path is empty or its last node is the destination.
-            while (calcActivePath.Count > 0 && calcActivePath[calcActivePath.Count - 1] != iEnd)
+            // Runs until the open list is empty or the destination is taken from it.
+            while (calcActivePath.Count > 0)
             {
                 // Find the open node with the lowest cost
                 int currentNode = -1;
@@ -179,6 +179,8 @@ namespace TeltaZo
 
                 // Get the coordinate of the node with the lowest cost value
                 int host = calcActivePath[currentNode];
+                if (host == iEnd)
+                    break;
 
                 // remove this coordinate from the list of available sites
                 calcActivePath.RemoveAt(currentNode);
@@ -209,18 +211,6 @@ namespace TeltaZo
                     // 9.
                     double distCorie = currentSite.distanceFromOrigin + cp.distance;
                     double totalCost = distCorie + candidateSite.heuristicDistance;
-                    // Reaching the destination ends the search here. It is appended last, so the
-                    // while condition finds it at the end of the open list without it ever being
-                    // picked as lowest cost.
-                    if (lnk == iEnd)
-                    {
-                        candidateSite.parent = host;
-                        candidateSite.distanceFromOrigin = distCorie;
-                        candidateSite.totalCost = totalCost;
-                        calcActivePath.Add(lnk);
-                        break;
-                    }
-
                     // A neighbour that is already open or closed keeps its record when its cost is
                     // no worse. Otherwise it is taken out of whichever list holds it and reopened
                     // with host as parent. The start node keeps parent -1, because its closed cost
@@ -251,13 +241,13 @@ namespace TeltaZo
             }
 
             pathLength = 0;
-            // A non-empty open list here means the loop stopped on iEnd, which is its last entry.
+            // A non-empty open list here means the loop stopped on iEnd.
             if (calcActivePath.Count > 0)
             {
                 // Return the optimal distance along the path
-                pathLength = nodes[calcActivePath[calcActivePath.Count - 1]].distanceFromOrigin;
+                pathLength = nodes[iEnd].distanceFromOrigin;
                 // Re-generate the path through the site route
-                int k = calcActivePath[calcActivePath.Count - 1];
+                int k = iEnd;
                 List<int> cPath = new List<int>();
                 // Follows parents until the start's -1; the Contains check stops the walk if the
                 // parent chain ever loops back on itself.
