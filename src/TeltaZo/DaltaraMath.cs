@@ -705,6 +705,7 @@ namespace TeltaZo
         /// </summary>
         public static int ScaleDecimals(int decimals, object unitType, Dictionary<object, double> vScale, bool invert = false)
         {
+            if (unitType is IScaleAttribute) unitType = ((IScaleAttribute)unitType).unitType;
             double scale = FindScale(unitType, vScale);
             if (scale.IsNull()) return decimals;
             if (invert) { scale = 1.0 / scale; }
