@@ -47,7 +47,7 @@ namespace TeltaZo
 		public static Color ColorMultiply(Color color, float Multiply)
 		{
 			var b = color.GetBrightness() + (Multiply - 1);
-			return ColorFromAhsb(color.GetHue(), color.GetSaturation(), (float)(b * Multiply));
+			return ColorFromAhsb(color.GetHue(), color.GetSaturation(), (float)(b * Multiply), color.A);
 		}
 		public static double Distance(this Color color1, Color color2)
 		{
@@ -60,14 +60,14 @@ namespace TeltaZo
 			double B = (color1.B - color2.B)/255.0;
 			return Math.Sqrt(R*R+G*G+B*B);
 		}
-		public static Color ColorFromAhsb(float h, float s, float b)
+		public static Color ColorFromAhsb(float h, float s, float b, int a = 255)
 		{
 			h = MathUti.Range(h, 0, 360);
 			s = MathUti.Range(s, 0, 1);
 			b = MathUti.Range(b, 0, 1);
 
 			if (0 == s)
-				return Color.FromArgb(0, Convert.ToInt32(b * 255), Convert.ToInt32(b * 255), Convert.ToInt32(b * 255));
+				return Color.FromArgb(a, Convert.ToInt32(b * 255), Convert.ToInt32(b * 255), Convert.ToInt32(b * 255));
 
 			float fMax, fMid, fMin;
 			int iSextant, iMax, iMid, iMin;
@@ -106,17 +106,17 @@ namespace TeltaZo
 			switch (iSextant)
 			{
 				case 1:
-					return Color.FromArgb(0, iMid, iMax, iMin);
+					return Color.FromArgb(a, iMid, iMax, iMin);
 				case 2:
-					return Color.FromArgb(0, iMin, iMax, iMid);
+					return Color.FromArgb(a, iMin, iMax, iMid);
 				case 3:
-					return Color.FromArgb(0, iMin, iMid, iMax);
+					return Color.FromArgb(a, iMin, iMid, iMax);
 				case 4:
-					return Color.FromArgb(0, iMid, iMin, iMax);
+					return Color.FromArgb(a, iMid, iMin, iMax);
 				case 5:
-					return Color.FromArgb(0, iMax, iMin, iMid);
+					return Color.FromArgb(a, iMax, iMin, iMid);
 				default:
-					return Color.FromArgb(0, iMax, iMid, iMin);
+					return Color.FromArgb(a, iMax, iMid, iMin);
 			}
 		}
 
@@ -391,7 +391,7 @@ namespace TeltaZo
 		/// <returns>Image in Base64 encoding</returns>
 		public static string EncodeBase64(this Image img)
 		{
-			return img.EncodeBase64((img.RawFormat != ImageFormat.Jpeg && img.RawFormat != ImageFormat.Png) ? ImageFormat.Jpeg : img.RawFormat);
+			return img.EncodeBase64((!img.RawFormat.Equals(ImageFormat.Jpeg) && !img.RawFormat.Equals(ImageFormat.Png)) ? ImageFormat.Jpeg : img.RawFormat);
 		}
 
 		public static string EncodeBase64(this Image img, ImageFormat format, double quality = 0.95)
