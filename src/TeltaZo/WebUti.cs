@@ -335,7 +335,7 @@ namespace TeltaZo
 
     public static long FtpFileSize(string host, int port, string userName, string passWord, string file) {
       FtpWebRequest ftpWebRequest;
-      ftpWebRequest = WebRequest.Create("ftp://" + host + ":" + port + file) as FtpWebRequest;
+      ftpWebRequest = WebRequest.Create("ftp://" + host + ":" + port + "/" + file) as FtpWebRequest;
       ftpWebRequest.KeepAlive = true;
       ftpWebRequest.Method = WebRequestMethods.Ftp.GetFileSize;
       ftpWebRequest.Credentials = new NetworkCredential(userName, passWord);
@@ -440,6 +440,7 @@ namespace TeltaZo
       msg.SubjectEncoding = Encoding.UTF8;
       if (msg.IsBodyHtml) {
         string html = msg.Body;
+        msg.IsBodyHtml = false;
         // Line breaks are removed before "<br />" becomes "\n", so in the derived text only break
         // tags produce new lines. Tabs become spaces and the remaining tags are stripped by
         // RemoveHtmlTags.
