@@ -77,7 +77,7 @@ namespace BelleLio
         {
             StringBuilder sb = new StringBuilder();
 
-            sb.Append("Lorem ");
+            sb.Append("Lorem ipsum dolor sit amet");
             Random Randomizer = new Random();
             for (int i = 0; i < NumWords-5; i++)
             {
@@ -96,7 +96,7 @@ namespace BelleLio
             {
                 int num = NumWords - (0 != i ? 1 : 5);
                 if (i == 0)
-                    sb.Append("Lorem ");
+                    sb.Append("Lorem ipsum dolor sit amet");
                 else
                     sb.Append(nodeMap[Randomizer.Next(nodeMap.Length - 1)]);
                 for (int n = 0; n < num; n++)

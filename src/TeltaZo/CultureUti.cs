@@ -103,9 +103,9 @@ namespace TeltaZo
         public static  CultureInfo ciInvariant { get { return CultureInfo.InvariantCulture; } }
 
 
-        public static string ToString(this decimal v, int decimals, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + decimals); }
-        public static string ToString(this double  v, int decimals, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + decimals); }
-        public static string ToString(this float   v, int decimals, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + decimals); }
+        public static string ToString(this decimal v, int decimals, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + new string('0', decimals)); }
+        public static string ToString(this double  v, int decimals, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + new string('0', decimals)); }
+        public static string ToString(this float   v, int decimals, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + new string('0', decimals)); }
 
         public static string ToStringMax(this double v, int decimals) { return v.ToString("#,0.0#####################################################" + new string('#', decimals)); }
 
@@ -113,30 +113,30 @@ namespace TeltaZo
         public static string ToStringMaxUSA(this double v, int decimals) { return v.ToString("#,0.0#####################################################" + new string('#', decimals), ciUSA); }
         public static string ToCurrencyUSA(this decimal v) { return v.ToString("C2", ciUSA); }
 
-        public static string ToStringUSA(this double v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + @decimal.ToString(), ciUSA); }
+        public static string ToStringUSA(this double v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + new string('0', @decimal), ciUSA); }
         public static string ToStringUSA(this double v, bool useThousand = false) { return v.ToString(ciUSA); }
-        public static string ToStringUSA(this  float v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + @decimal.ToString(), ciUSA); }
+        public static string ToStringUSA(this  float v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + new string('0', @decimal), ciUSA); }
         public static string ToStringUSA(this  float v, bool useThousand = false) { return v.ToString(ciUSA); }
-        public static string ToStringUSA(this decimal v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + @decimal.ToString(), ciUSA); }
+        public static string ToStringUSA(this decimal v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + new string('0', @decimal), ciUSA); }
         public static string ToStringUSA(this decimal v, bool useThousand = false) { return v.ToString(ciUSA); }
          
 
         public static string ToCurrencyIT(this decimal v) { return v.ToString("C2", ciItalian); }
 
-        public static string ToStringIT(this double v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + @decimal.ToString(), ciItalian); }
+        public static string ToStringIT(this double v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + new string('0', @decimal), ciItalian); }
         public static string ToStringIT(this double v, bool useThousand = false) { return string.Format(ciItalian, useThousand ? "{0:#,##0.##########}" : "{0:0.##########}", v); }
-        public static string ToStringIT(this  float v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + @decimal.ToString(), ciItalian); }
+        public static string ToStringIT(this  float v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + new string('0', @decimal), ciItalian); }
         public static string ToStringIT(this  float v, bool useThousand = false) { return string.Format(ciItalian, useThousand ? "{0:#,##0.##########}" : "{0:0.##########}", v); }
-        public static string ToStringIT(this decimal v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + @decimal.ToString(), ciItalian); }
+        public static string ToStringIT(this decimal v, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + new string('0', @decimal), ciItalian); }
         public static string ToStringIT(this decimal v, bool useThousand = false) { return string.Format(ciItalian, useThousand ? "{0:#,##0.##########}" : "{0:0.##########}", v); }
 
         public static string ToCurrency(this decimal v, CultureInfo ci) { return v.ToString("C2", ci); }
 
-        public static string ToString(this double v, CultureInfo ci, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0." ) + @decimal.ToString(), ci); }
+        public static string ToString(this double v, CultureInfo ci, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0." ) + new string('0', @decimal), ci); }
         public static string ToString(this double v, CultureInfo ci, bool useThousand = false) { return string.Format(ci, useThousand ? "{0:#,##0.##########}" : "{0:0.##########}", v); }
-        public static string ToString(this  float v, CultureInfo ci, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0." ) + @decimal.ToString(), ci); }
+        public static string ToString(this  float v, CultureInfo ci, int @decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0." ) + new string('0', @decimal), ci); }
         public static string ToString(this  float v, CultureInfo ci, bool useThousand = false) { return string.Format(ci, useThousand ? "{0:#,##0.##########}" : "{0:0.##########}", v); }
-        public static string ToString(this decimal v, CultureInfo ci, int Decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + Decimal.ToString(), ci); }
+        public static string ToString(this decimal v, CultureInfo ci, int Decimal, bool useThousand = false) { return v.ToString((useThousand ? "#,0." : "0.") + new string('0', Decimal), ci); }
         public static string ToString(this decimal v, CultureInfo ci, bool useThousand = false) { return string.Format(ci, useThousand ? "{0:#,##0.##########}" : "{0:0.##########}", v); }
 
         public static string ToJS(this float value)   { return value.ToStringUSA(false); }

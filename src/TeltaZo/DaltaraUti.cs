@@ -111,7 +111,7 @@ namespace TeltaZo {
 			bool Completo=true;					// Applica solo alcuni checks
 			string myCF=sCFiscale.ToUpper();
 			const string sOmocodici="LMNPQRSTUV";	// Caratteri Omocodici	
-			const string sPariDispari="01234567890"+sOmocodici;
+			const string sPariDispari="ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";	// A digit counts as the letter at its place
 			const string sDispari="BAKPLCQDREVOSFTGUHMINJWZYX";
 			const string sPari="ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 			const string sRegex="^[A-Z]{6}[0-9LMNPQRSTUV]{2}[ABCDEHLMPRST][0-9LMNPQRSTUV]{2}[A-Z][0-9LMNPQRSTUV]{3}[A-Z]$";
@@ -122,10 +122,10 @@ namespace TeltaZo {
 
 			int iSomma=0;
 			for(int i=1; i<=13; i+=2) {
-				iSomma=iSomma+sDispari.IndexOf(sPari[sPariDispari.IndexOf(myCF[i])]);
+				iSomma=iSomma+sPari.IndexOf(sPari[sPariDispari.IndexOf(myCF[i])%26]);
 			}
 			for(int i=0; i<=14; i+=2) {
-				iSomma=iSomma+sPari.IndexOf(sPari[sPariDispari.IndexOf(myCF[i])]);
+				iSomma=iSomma+sDispari.IndexOf(sPari[sPariDispari.IndexOf(myCF[i])%26]);
 			}
 			if(iSomma%26!=myCF[15]-65) {
 				return false;
@@ -188,7 +188,7 @@ namespace TeltaZo {
 		[Obsolete("Usa CultureUti")]
 		static public CultureInfo ciUSA=>CultureUti.ciUSA;
 		[Obsolete("Usa CultureUti")]
-		static public CultureInfo ciGB=>CultureUti.ciUSA;
+		static public CultureInfo ciGB=>CultureUti.ciGB;
 
 		/// <summary>Converte la data in testo "Oggi, Ieri, Fra 5 giorni" eccetera.</summary>
 		public static string DateDiffToString(DateTime dt) {

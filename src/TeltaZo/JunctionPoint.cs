@@ -171,6 +171,17 @@ namespace TeltaZo {
 		}
 
 		/// <summary>
+		/// Whether path is a junction point. A path that does not exist, or is not a reparse
+		/// point, gives false without being opened.
+		/// </summary>
+		public static bool Exists(string path) {
+			if (!Directory.Exists(path) || (File.GetAttributes(path) & FileAttributes.ReparsePoint) == 0)
+				return false;
+			using (SafeFileHandle handle = OpenReparsePoint(path, EFileAccess.GenericRead))
+				return InternalGetTarget(handle) != null;
+		}
+
+		/// <summary>
 		/// Gets the target of the specified junction point.
 		/// </summary>
 		/// <remarks>
@@ -181,13 +192,6 @@ namespace TeltaZo {
 		/// <exception cref="IOException">Thrown when the specified path does not
 		/// exist, is invalid, is not a junction point, or some other error occurs
 		/// </exception>
-		public static bool Exists(string path) {
-			if (!Directory.Exists(path) || (File.GetAttributes(path) & FileAttributes.ReparsePoint) == 0)
-				return false;
-			using (SafeFileHandle handle = OpenReparsePoint(path, EFileAccess.GenericRead))
-				return InternalGetTarget(handle) != null;
-		}
-
 		public static string GetTarget(string junctionPoint) {
 			using (SafeFileHandle handle = OpenReparsePoint(junctionPoint, EFileAccess.GenericRead)) {
 				string target = InternalGetTarget(handle);

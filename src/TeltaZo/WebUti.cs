@@ -131,14 +131,14 @@ namespace TeltaZo
     /// <summary>
     /// "#000000" is tested before the general hex branch so that it round-trips to Color.Empty.
     /// Null, empty or any text that starts with neither "rgb(" nor "#" gives Transparent. A hex
-    /// string is parsed as one hexadecimal integer and passed to Color.FromArgb(int).
+    /// string (#RRGGBB) is parsed as one hexadecimal integer and made opaque (alpha 255).
     /// </summary>
     public static Color RgbToColor(string color) {
       if (color == "#000000") return Color.Empty;
       if (string.IsNullOrEmpty(color) || ((!color.StartsWith("rgb(")) && (!color.StartsWith("#"))))
         return Color.Transparent;
       if (color.StartsWith("#"))
-        return Color.FromArgb(int.Parse(color.Substring(1), System.Globalization.NumberStyles.HexNumber));
+        return Color.FromArgb(255, Color.FromArgb(int.Parse(color.Substring(1), System.Globalization.NumberStyles.HexNumber)));
       //rgb format
       string[] RGB = color.Substring(4, color.Length - 5).Split(','); //4=rgb(  -5=)
       return Color.FromArgb(int.Parse(RGB[0]), int.Parse(RGB[1]), int.Parse(RGB[2]));
@@ -1215,12 +1215,11 @@ namespace TeltaZo
       // after "youtu.be/", stopping at '&' or a line end.
       const string pattern = @"(?<=(?:v|i)=)[a-zA-Z0-9-]+(?=&)|(?<=(?:v|i)\/)[^&\n]+|(?<=embed\/)[^&\n]+|(?<=(?:v|i)=)[^&\n]+|(?<=youtu.be/)[^&\n]+";
       var match = url.Match(pattern);
-      // Null is returned when there is no match or when group 2 is missing or shorter than 11
-      // characters.
-      if (match == null || match.Groups.Count < 3 || match.Groups[2].Length < 11) {
+      // Null is returned when there is no match or when the match is shorter than 11 characters.
+      if (match == null || match.Length < 11) {
         return null;
       }
-      return match.Groups[2].Value;
+      return match.Value;
     }
 
     public static bool IsLocalIPAddress(this IPAddress ipAddress) {

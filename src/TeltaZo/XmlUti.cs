@@ -94,7 +94,7 @@ namespace TeltaZo
 
 				if (element.ChildNodes.Count > 0)
 				{
-					sb.AppendLine("<div style='padding-left:" + levelLocal.ToString() + "em;'>" + tag_e + s1 + tag_c + "&nbsp;</div>");
+					sb.AppendLine("<div style='padding-left:" + levelLocal.ToString() + "em;'>" + tag_e + s1.Insert(3, "/") + tag_c + "&nbsp;</div>");
 				}
 			}
 			else if (element is XmlText)
