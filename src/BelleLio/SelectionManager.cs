@@ -101,6 +101,11 @@ namespace BelleLio
                         if (serializedOnly)
                         {
                             TeltaZo.SerializeAttribute found = TeltaZo.ReflectUti.Attribute<TeltaZo.SerializeAttribute>(member);
+                            // A nameless attribute (a fresh instance per lookup) takes the member's name.
+                            if (found != null && found.name == null)
+                            {
+                                found.name = member.Name;
+                            }
                             // Only attributed members count in this mode, and a name already taken
                             // by an earlier member of this class or a more derived one is skipped,
                             // so the first one wins.

@@ -38,7 +38,7 @@ namespace TeltaZo
         /// </summary>
         public static string pingForInternetConnectionAvailabilityDefault = "www.google.com";
 
-        // Attribute names of the binary format: the names SerializeBinaryWriter writes.
+        // Attribute and default row names of the binary format: the names SerializeBinaryWriter writes.
         public const string TYPE_ATTRIBUTE = "BelleLio.AssemblySite.RebuildVector(1574)";
         public const string INHERITED_ATTRIBUTE = "BelleLio.AssemblySite.RebuildVector(11103)";
         public const string DEFAULT_ATTRIBUTE = "BelleLio.AssemblySite.RebuildVector(10980)";
@@ -46,6 +46,7 @@ namespace TeltaZo
         public const string SERIALIZABLE_ATTRIBUTE_KEY = "BelleLio.AssemblySite.RebuildVector(11030)";
         public const string SERIALIZABLE_ATTRIBUTE_VALUE = "BelleLio.AssemblySite.RebuildVector(10980)";
         public const string SI_NULL = "BelleLio.AssemblySite.RebuildVector(10886)";
+        public const string ROW_NAME = "BelleLio.AssemblySite.RebuildVector(11023)";
 
         public static bool IsNull(this int v) { return v == int.MaxValue; }
         public static bool IsNull(this long v) { return v == long.MaxValue; }

@@ -89,7 +89,7 @@ namespace TeltaZo {
             RegisterName(typeof(float).Name, typeof(float));
             RegisterName(typeof(decimal).Name, typeof(decimal));
             RegisterName(typeof(string).Name, typeof(string));
-            RegisterName(typeof(TemplateAttribute).Name, typeof(TemplateAttribute));
+            RegisterName(typeof(bool).Name, typeof(bool));
 
             if (Assembly.GetEntryAssembly() != null)
                 RegisterAssembly(Assembly.GetEntryAssembly());
@@ -731,7 +731,7 @@ namespace TeltaZo {
                 MemberInfo mis = va.member;
                 MemberInfo mit = p.member;
                 Type ft = mis.FieldType();
-                if (o == null || !ft.IsClass || ft == typeof(string) || deepCopy || (!mis.HasAttribute<DeepCopyAttribute>() && !mis.HasAttribute<SerializeAttribute>() && !ft.HasInterface(typeof(Package)))) {
+                if (o == null || !ft.IsClass || ft == typeof(string) || (!deepCopy && !mis.HasAttribute<DeepCopyAttribute>() && !mis.HasAttribute<SerializeAttribute>() && !ft.HasInterface(typeof(IDeepCopy)))) {
                     if (ft.IsClass && ft != typeof(string) && !recursive)
                         continue;
                     mit.SetValue(target, o);
@@ -750,8 +750,8 @@ namespace TeltaZo {
                     IList lo = (IList)o;
                     IList lt = (IList)ft.Create();
                     foreach (object oo in lo) {
-                        if (oo == null) {
-                            lt.Add(null);
+                        if (oo == null || oo is string || !oo.GetType().IsClass) {
+                            lt.Add(oo);
                             continue;
                         }
                         object nlt = oo.GetType().Create();
@@ -1081,7 +1081,7 @@ namespace TeltaZo {
             foreach (Enum value in Enum.GetValues(type)) {
                 if (first == null)
                     first = value;
-                string v = value.ToName(false);
+                string v = value.ToName(true);
                 if (ignoreCase)
                     v = v.ToLower();
                 if (v.IsNull())

@@ -254,7 +254,7 @@ namespace TeltaZo
 		private void readDictionary(IDictionary d) {
 			if (d == null) return;
 			SerializeDictionaryAttribute sda = saCurrent as SerializeDictionaryAttribute;
-			String rowName = sda != null ? sda.rowName : "Row";
+			String rowName = sda != null ? sda.rowName : Defs.ROW_NAME;
 			String keyName = sda != null ? sda.keyName : Defs.SERIALIZABLE_ATTRIBUTE_KEY;
 			Type dtkey = d.GetType().GetGenericArguments()[0];
 			Type dtvalue = d.GetType().GetGenericArguments()[1];
@@ -290,7 +290,7 @@ namespace TeltaZo
 		private void readList(IList l) {
 			String rowName;
 			SerializeListAttribute sda = saCurrent as SerializeListAttribute;
-			rowName = sda != null ? sda.rowName : "Row";
+			rowName = sda != null ? sda.rowName : Defs.ROW_NAME;
 			BookmarkFactory bm = Current;
 			l.Clear();
 		    Type a = ReflectUti.GetImplementedType(l);

@@ -68,7 +68,7 @@ namespace TeltaZo
             MemberInfo member =ReflectUti.FindField(node.GetType(), name,BindingFlags.FlattenHierarchy |BindingFlags.Public |BindingFlags.Instance |BindingFlags.NonPublic );
             if (member == null)
             {
-                member = node.GetType().GetField("_attributes",BindingFlags.FlattenHierarchy |BindingFlags.Instance |BindingFlags.NonPublic );
+                member = node.GetType().GetField("_values",BindingFlags.FlattenHierarchy |BindingFlags.Instance |BindingFlags.NonPublic );
                 if (member != null)
                 {
                     IDictionary<string, object> attributes = (IDictionary<string, object>) ReflectUti.GetValue(member, node);
@@ -194,7 +194,7 @@ namespace TeltaZo
                 FieldInfo[] fields = current.GetType().GetFields(BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic);
                 foreach (FieldInfo f in fields)
                 {
-                    if (f.Name=="_attributes")
+                    if (f.Name=="_values")
                     {
                         Dictionary<string,object> dictionary = f.GetValue(current) as Dictionary<string,object>;
                         if (dictionary!=null)
@@ -352,7 +352,7 @@ namespace TeltaZo
                 bool keyIsEnum = dictionary.GetType().GetGenericArguments()[0].IsEnum;
                 if (keyIsString | keyIsInt | keyIsEnum)
                 {
-                    FieldInfo member = current.GetType().GetField("_attributes",BindingFlags.Instance |BindingFlags.Public |BindingFlags.NonPublic );
+                    FieldInfo member = current.GetType().GetField("_values",BindingFlags.Instance |BindingFlags.Public |BindingFlags.NonPublic );
                     if (member != null)
                     {
                         Dictionary<string, object> attributes = member.GetValue(current) as Dictionary<string, object>;
@@ -445,7 +445,7 @@ namespace TeltaZo
                         return !str.IsNull() ? XmlConvert.ToInt32(str) : 0;
                     if (type == typeof (long))
                         return !str.IsNull() ? XmlConvert.ToInt64(str) : 0L;
-                    if (type == typeof (float))
+                    if (type == typeof (float) || type == typeof (double))
                         return !str.IsNull() ? XmlConvert.ToDouble(str) : 0.0;
                     if (type == typeof (decimal))
                         return !str.IsNull() ? XmlConvert.ToDecimal(str) : 0M;

@@ -294,7 +294,7 @@ namespace TeltaZo
                 if (val != (double)Defs.Null)
                 {
 
-                    nodeParent[name] = value;
+                    nodeParent[name] = val;
                 }
             }
             else if (vt == typeof(decimal))
@@ -311,7 +311,7 @@ namespace TeltaZo
 
                 if (val != (decimal)Defs.Null)
                 {
-                    nodeParent[name] = value;
+                    nodeParent[name] = val;
 
                 }
             }
@@ -334,7 +334,7 @@ namespace TeltaZo
             }
             else if (vt.IsEnum)
             {
-                var estr = ReflectUti.EnumToName(value, false, false);
+                var estr = ReflectUti.EnumToName(value, true, false);
                 if (StringUti.IsNull(estr))
                 {
                     return false;

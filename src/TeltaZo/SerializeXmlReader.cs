@@ -86,7 +86,7 @@ namespace TeltaZo
 							isr.Read(this);
 						}
 						else if (type == typeof(string)) o = ff.InnerText;
-						else ReadObject(o);
+						else o = ReadObject(o);
 
 						ISerializeAfterRead isar = o as ISerializeAfterRead;
 						if (o is ISerializeAfterRead) isar.OnAfterRead();
@@ -449,20 +449,20 @@ namespace TeltaZo
 			ff = parent;
 		}
 
-		private void ReadObject(object value)
+		private object ReadObject(object value)
 		{
 			IDictionary dict = value as IDictionary;
 			if (dict != null)
 			{
 				ReadDictionary(dict);
-				return;
+				return value;
 			}
 
 			IList list = value as IList;
 			if (list != null)
 			{
 				ReadList(list);
-				return;
+				return value;
 			}
 
 			if (value is string) value = ff.InnerText;
@@ -475,13 +475,14 @@ namespace TeltaZo
 				else if (val != null && ff.Attributes["assemblyQualifiedType"] != null)
 				{
 					val.SerializableValue = ff.Attributes["assemblyQualifiedType"].Value;
-					return;
+					return value;
 				}
 			}
 
 			Serializer.RebuildVector(this, value);
 			Serializer.ChangeClient(this, value);
 			Serializer.RaiseAfterLoad(this, value);
+			return value;
 		}
 
 		public bool HasAttribute(string name, Type type)

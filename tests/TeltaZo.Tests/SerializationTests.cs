@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using Xunit;
+
+namespace TeltaZo.Tests
+{
+    public class SerializationTests
+    {
+        public enum Shade { Light, Dark }
+
+        [Serialize("SerTests.Part")]
+        public class Part
+        {
+            [Serialize("n")] public string name;
+            [Serialize("v")] public int value;
+        }
+
+        public class Graph
+        {
+            [Serialize] public string title;
+            [Serialize("shade")] public Shade shade;
+            [Serialize("color")] public Color color;
+            [Serialize("at")] public Point at;
+            [Serialize("box")] public Rectangle box;
+            [Serialize("when")] public DateTime when;
+            [Serialize("values")] public double[] values;
+            [Serialize("angle")] public Angle angle;
+            [Serialize("part")] public Part part;
+            [Serialize("tags")] public List<string> tags;
+            [SerializeList("parts")] public List<Part> parts;
+            [Serialize("scores")] public Dictionary<string, int> scores;
+            [SerializeDictionary("map")] public Dictionary<string, Part> map;
+            [Serialize("table")] public DictionaryList<string, int> table;
+            [Serialize("extra")] public object extra;
+        }
+
+        [Serialize("SerTests.Note")]
+        public class Note : ISerializable, ISerializeBeforeRead, ISerializeAfterRead
+        {
+            [Serialize("id")] public int id;
+            [Serialize("inner")] public Note inner;
+            public string text;
+            public bool before, after;
+            public void Write(ISerializerWriter writer) { writer.WriteAttribute(null, "text", text, null); }
+            public void Read(ISerializerReader reader) { text = reader.ReadAttribute<string>("text"); }
+            public void OnBeforeRead() { before = true; }
+            public void OnAfterRead() { after = true; }
+        }
+
+        public class Flat
+        {
+            [Serialize("s")] public string s;
+            [Serialize("b")] public bool b;
+            [Serialize("i")] public int i;
+            [Serialize("d", decimals: 2)] public double d;
+            [Serialize("m")] public decimal m;
+            [Serialize("e")] public Shade e;
+            [Serialize("c")] public Color c;
+        }
+
+        public class Doc
+        {
+            public string title;
+            [DeepCopy] public Part part;
+            public List<string> tags;
+            public Angle turn;
+        }
+
+        [Fact]
+        public void J1_BinaryRoundTripOfAnObjectGraph()
+        {
+            var g = new Graph
+            {
+                title = "graph", shade = Shade.Dark, color = Color.FromArgb(10, 20, 30, 40),
+                at = new Point(3, 4), box = new Rectangle(1, 2, 30, 40),
+                when = new DateTime(2020, 5, 6, 7, 8, 9, DateTimeKind.Utc), values = new[] { 1.5, -2.25 },
+                angle = new Angle(45, Angle.Deg), part = new Part { name = "p", value = 7 },
+                tags = new List<string> { "a", "b" }, parts = new List<Part> { new Part { name = "q", value = 8 } },
+                scores = new Dictionary<string, int> { { "x", 1 }, { "y", 2 } },
+                map = new Dictionary<string, Part> { { "k", new Part { name = "r", value = 9 } } },
+                table = new DictionaryList<string, int>()
+            };
+            g.table["t"] = 5;
+            string file = Path.GetTempFileName();
+            SerializeBinaryWriter.WriteToFile(file, "graph", g);
+            var fromFile = SerializeBinaryReader.ReadFromFile<Graph>(file, "graph");
+            File.Delete(file);
+            var fromText = SerializeBinaryReader.ReadFromString<Graph>(SerializeBinaryWriter.WriteToString("graph", g), "graph");
+            foreach (var r in new[] { fromFile, fromText })
+            {
+                Assert.Equal("graph", r.title);
+                Assert.Equal(Shade.Dark, r.shade);
+                Assert.Equal(g.color.ToArgb(), r.color.ToArgb());
+                Assert.Equal(g.at, r.at);
+                Assert.Equal(g.box, r.box);
+                Assert.Equal(g.when, r.when);
+                Assert.Equal(g.values, r.values);
+                // The angle comes back as the text it was written as (its format is CultureUti's).
+                Assert.Equal(double.Parse(g.angle.SerializableValue, CultureUti.ciUSA), r.angle.deg, 6);
+                Assert.Equal(7, r.part.value);
+                Assert.Equal(g.tags, r.tags);
+                Assert.Equal("q", r.parts[0].name);
+                Assert.Equal(g.scores, r.scores);
+                Assert.Equal(9, r.map["k"].value);
+                Assert.Equal(5, r.table["t"]);
+            }
+        }
+
+        [Fact]
+        public void J6_OwnFormatsAndReadHooksThroughStreams()
+        {
+            var note = new Note { id = 3, text = "outer", inner = new Note { id = 4, text = "inner" } };
+            var stream = new MemoryStream();
+            SerializeBinaryWriter.WriteToStream(stream, "note", note);
+            stream.Position = 0;
+            var r = SerializeBinaryReader.ReadFromStream<Note>(stream, "note");
+            Assert.Equal(new object[] { 3, "outer", 4, "inner" }, new object[] { r.id, r.text, r.inner.id, r.inner.text });
+            Assert.True(r.before && r.after && r.inner.before && r.inner.after);
+        }
+
+        [Fact]
+        public void J2_XmlReadOfHandWrittenXml()
+        {
+            string xml = "<graph title=\"t\" shade=\"Dark\" color=\"#0A141E28\" at=\"3;4\" values=\"1.5|2\">"
+                + "<part n=\"p\" v=\"7\"/><tags><Row assemblyQualifiedType=\"a\"/><Row assemblyQualifiedType=\"b\"/></tags>"
+                + "<parts><Row n=\"q\" v=\"8\"/></parts><scores><Row Key=\"x\" assemblyQualifiedType=\"1\"/></scores>"
+                + "<map><Row Key=\"k\" n=\"r\" v=\"9\"/></map><extra type=\"Int32\">12</extra></graph>";
+            var g = SerializeXmlReader.ReadFromString<Graph>(xml, "graph");
+            Assert.Equal("t", g.title);
+            Assert.Equal(Shade.Dark, g.shade);
+            Assert.Equal(Color.FromArgb(10, 20, 30, 40).ToArgb(), g.color.ToArgb());
+            Assert.Equal(new Point(3, 4), g.at);
+            Assert.Equal(new[] { 1.5, 2 }, g.values);
+            Assert.Equal(7, g.part.value);
+            Assert.Equal(new[] { "a", "b" }, g.tags);
+            Assert.Equal("q", g.parts[0].name);
+            Assert.Equal(1, g.scores["x"]);
+            Assert.Equal(9, g.map["k"].value);
+            Assert.Equal(12, g.extra);
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, xml);
+            var f = new Graph();
+            SerializeXmlReader.ReadFromFile(file, "graph", f);
+            File.Delete(file);
+            Assert.Equal(9, f.map["k"].value);
+        }
+
+        [Fact]
+        public void J4_JSonWriteAndReadBack()
+        {
+            var o = new Flat { s = "x\"y", b = true, i = 42, d = 1.23456, m = 2.5m, e = Shade.Dark, c = Color.FromArgb(1, 2, 3) };
+            var r = SerializeJSonReader.ReadFromString<Flat>(SerializeJSonWriter.WriteToString(o));
+            Assert.Equal(new object[] { "x\"y", true, 42, 1.23, 2.5m, Shade.Dark, o.c.ToArgb() },
+                new object[] { r.s, r.b, r.i, r.d, r.m, r.e, r.c.ToArgb() });
+        }
+
+        [Fact]
+        public void J5_JSonReadOfListAndDictionary()
+        {
+            string json = "[{\"n\":\"a\",\"v\":1},{\"n\":\"b\",\"v\":2}]";
+            var list = SerializeJSonReader.ReadListFromString<Part>(json);
+            Assert.Equal(new[] { "a", "b" }, new[] { list[0].name, list[1].name });
+            var dict = SerializeJSonReader.ReadDictionaryFromString<int, Part>("v", json);
+            Assert.Equal("b", dict[2].name);
+            var g = SerializeJSonReader.ReadFromString<Graph>("{\"title\":\"t\",\"scores\":{\"x\":3},\"part\":{\"n\":\"p\",\"v\":7},\"parts\":" + json + "}");
+            Assert.Equal(new object[] { "t", 3, 7, "b" }, new object[] { g.title, g.scores["x"], g.part.value, g.parts[1].name });
+        }
+
+        [Fact]
+        public void J7_CloneCopiesDeepWhereAskedAndIsEqualsToSeesChanges()
+        {
+            var src = new Doc { title = "d", part = new Part { name = "p", value = 1 }, tags = new List<string> { "a" } };
+            var copy = src.Clone();
+            Assert.True(src.IsEqualsTo(copy));
+            copy.part.value = 2;
+            Assert.Equal(1, src.part.value);
+            Assert.False(src.IsEqualsTo(copy));
+            var deep = src.Clone(deepCopy: true);
+            deep.tags.Add("b");
+            Assert.Equal(new[] { "a" }, src.tags);
+            src.turn = new Angle(10, Angle.Deg);
+            Assert.NotSame(src.turn, src.Clone().turn);
+        }
+
+        [Fact]
+        public void J8_ReflectionToolkit()
+        {
+            Assert.Equal(typeof(Part), ReflectUti.FindType("SerTests.Part"));
+            Assert.Equal(typeof(bool), ReflectUti.FindType("Boolean"));
+            Assert.Equal("Dark", ReflectUti.EnumToName(Shade.Dark));
+            Assert.Equal(Shade.Dark, ReflectUti.EnumFromName(typeof(Shade), "Dark"));
+            Assert.Equal(new object[] { 12, 2.5, Shade.Dark },
+                new[] { "12".ConvertTo(typeof(int)), "2.5".ConvertTo(typeof(double)), "Dark".ConvertTo(typeof(Shade)) });
+            var bits = new[] { true, false, true, true, false, false, false, true, true };
+            Assert.Equal(bits, ReflectUti.Serialize(bits).Deserialize<bool[]>());
+            Assert.Equal(new List<int> { 1, 2 }, ReflectUti.Serialize(new List<int> { 1, 2 }).Deserialize<List<int>>());
+        }
+    }
+}
