@@ -82,7 +82,7 @@ namespace TeltaZo {
 			var newDict = new DictionaryList<TKey, TValue>();
 			for(int i = 0; i < keys.Count; i++) {
 				TValue itemValue = values[i];
-				if(cloneValues) {
+				if(cloneValues && !typeof(TValue).IsValueType && !(itemValue is string)) {
 					var aValue = itemValue as ICloneable<TValue>;
 					if(aValue != null) itemValue = aValue.Clone();
 					else {

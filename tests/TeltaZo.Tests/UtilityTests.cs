@@ -128,7 +128,7 @@ namespace TeltaZo.Tests
             finally { CultureUti.SetCulture(saved); }
         }
 
-        [Fact(Skip = "Needs the JSON reader to read DynamicJsonObject's _values (SerializeJSonReader.cs)")]
+        [Fact]
         public void CultureJsonPicksTheLanguage()
         {
             var saved = CultureInfo.CurrentCulture;
@@ -229,7 +229,7 @@ namespace TeltaZo.Tests
             Assert.Equal(3, list.value[2]);
             list["d"] = 4;
             Assert.Equal(3, list.IndexOfKey("d"));
-            var copy = list.Clone(false);
+            var copy = list.Clone();
             list["b"] = 20;
             Assert.Equal(new[] { 0, 2, 3, 4 }, copy.Select(p => p.Value).ToArray());
 
