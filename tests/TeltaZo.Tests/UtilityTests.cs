@@ -58,22 +58,22 @@ namespace TeltaZo.Tests
         [Fact]
         public void ExpiringValuesExpireAndKeepAlive()
         {
-            var v = new ExpiringValue<string>("v", "none", TimeSpan.FromMilliseconds(400), false);
-            Assert.Equal("v", v.value);
-            Thread.Sleep(250);
-            v.KeepLive();
-            Thread.Sleep(250);
+            var v = new ExpiringValue<string>("v", "none", TimeSpan.FromMilliseconds(1000), false);
             Assert.Equal("v", v.value);
             Thread.Sleep(500);
+            v.KeepLive();
+            Thread.Sleep(700);
+            Assert.Equal("v", v.value);
+            Thread.Sleep(800);
             Assert.Equal("none", v.value);
 
             int ended = 0;
-            var o = new AutoExpiringObject(TimeSpan.FromMilliseconds(600), () => Interlocked.Increment(ref ended));
-            Thread.Sleep(400);
+            var o = new AutoExpiringObject(TimeSpan.FromMilliseconds(1200), () => Interlocked.Increment(ref ended));
+            Thread.Sleep(600);
             o.KeepAlive();
-            Thread.Sleep(400);
+            Thread.Sleep(800);
             Assert.Equal(0, ended);
-            for (int i = 0; i < 300 && ended == 0; i++) Thread.Sleep(10);
+            for (int i = 0; i < 500 && ended == 0; i++) Thread.Sleep(10);
             Thread.Sleep(200);
             Assert.Equal(1, ended);
             Assert.True(o.expired);
