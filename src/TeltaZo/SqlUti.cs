@@ -1659,29 +1659,7 @@ namespace TeltaZo
 
 		public static T GetObject<T>(this DbConnection connection, string sql) where T : class
 		{
-			using (RecordInterface recordInterface = new RecordInterface(sql, connection, false))
-			{
-				foreach (RecordReader recordReader in recordInterface)
-				{
-					T fromType = (T)(ReflectUti.Create(typeof(T)));
-					recordReader.GetRecord(fromType, true);
-					IAfterLoadDb afterLoadDb = fromType as IAfterLoadDb;
-					if (afterLoadDb != null)
-					{
-						afterLoadDb.OnAfterLoad();
-					}
-					else
-					{
-						ISerializable_AfterLoad serializableAfterLoad = fromType as ISerializable_AfterLoad;
-						if (serializableAfterLoad != null)
-						{
-							serializableAfterLoad.OnAfterLoad();
-						}
-					}
-					return fromType;
-				}
-			}
-			return default(T);
+			return connection.GetObjects<T>(sql).FirstOrDefault();
 		}
 
 		public static bool GetObject<T>(this DbConnection connection, string tableName, int id, T obj) where T : class
