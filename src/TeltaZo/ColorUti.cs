@@ -12,7 +12,7 @@ namespace TeltaZo
         /// <summary>#RRGGBB, or #AARRGGBB when the colour is not opaque.</summary>
         public static string ToHtml(this Color c)
         {
-            return c.A == 255 ? ToHtmlHex(c) : "#" + c.A.ToString("X2") + c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2");
+            return c.A == 255 ? ToHtmlHex(c) : ToHtmlHex(c).Insert(1, c.A.ToString("X2"));
         }
 
         public static string ToHtmlHex(Color c) { return "#" + c.R.ToString("X2") + c.G.ToString("X2") + c.B.ToString("X2"); }

@@ -122,7 +122,7 @@ namespace TeltaZo {
 
 			int iSomma=0;
 			for(int i=1; i<=13; i+=2) {
-				iSomma=iSomma+sPari.IndexOf(sPari[sPariDispari.IndexOf(myCF[i])%26]);
+				iSomma=iSomma+sPariDispari.IndexOf(myCF[i])%26;
 			}
 			for(int i=0; i<=14; i+=2) {
 				iSomma=iSomma+sDispari.IndexOf(sPari[sPariDispari.IndexOf(myCF[i])%26]);
