@@ -172,16 +172,18 @@ namespace TeltaZo {
 		public void Read(ISerializerReader reader) {
 			Clear();
 			TKey key = default(TKey);
+			bool hasKey = false;
 			foreach(var chil in reader.Children) {
 				switch(chil.Name) {
 					case "Key":
 						key = chil.Read<TKey>();
+						hasKey = true;
 						break;
 					case "Value":
 						TValue value = chil.Read<TValue>();
-						if(!key.Equals(default(TKey))) {
+						if(hasKey) {
 							this[key] = value;
-							key = default(TKey);
+							hasKey = false;
 						}
 						break;
 				}

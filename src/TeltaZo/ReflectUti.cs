@@ -758,7 +758,7 @@ namespace TeltaZo {
                         if (nlt == null)
                             continue;
                         // per le classi deep cloniamo anche se non marcate per il package
-                        oo.CopyTo(nlt);
+                        oo.CopyTo(nlt, flags, recursive, onlySameObject, onlyNamed, deepCopy);
                         lt.Add(nlt);
                     }
                     mit.SetValue(target, lt);
@@ -767,7 +767,7 @@ namespace TeltaZo {
                 {
                     object nt = o.GetType().Create();
                     if (nt != null) {
-                        o.CopyTo(nt, flags);
+                        o.CopyTo(nt, flags, recursive, onlySameObject, onlyNamed, deepCopy);
                         mit.SetValue(target, nt);
                     } else
                         mit.SetValue(target, null);
@@ -845,18 +845,18 @@ namespace TeltaZo {
             VisibleAttribute va = fi.Attribute<VisibleAttribute>();
             if (preferSerialize) {
                 if (sa != null)
-                    name = sa.name;
+                    name = sa.name.IsNull() ? name : sa.name;
                 else if (na != null)
-                    name = na.name;
+                    name = na.name.IsNull() ? name : na.name;
                 else if (va != null) {
                     if (!va.name.IsNull())
                         name = va.name;
                 }
             } else {
                 if (na != null)
-                    name = na.name;
+                    name = na.name.IsNull() ? name : na.name;
                 else if (sa != null)
-                    name = sa.name;
+                    name = sa.name.IsNull() ? name : sa.name;
                 else if (va != null) {
                     if (!va.name.IsNull())
                         name = va.name;
@@ -1147,6 +1147,15 @@ namespace TeltaZo {
                 return false;
             if (o1.GetType() != o2.GetType())
                 return false;
+            IList l1 = o1 as IList, l2 = o2 as IList;
+            if (l1 != null) {
+                if (l1.Count != l2.Count)
+                    return false;
+                for (int i = 0; i < l1.Count; i++)
+                    if (l1[i] is string || l1[i] is ValueType ? !object.Equals(l1[i], l2[i]) : !l1[i].IsEqualsTo(l2[i], flags))
+                        return false;
+                return true;
+            }
             HashSet<Type> checks = new HashSet<Type>();
 
             checks.Add(typeof(object));

@@ -66,7 +66,13 @@ namespace TeltaZo.Tests
             [DeepCopy] public Part part;
             public List<string> tags;
             public Angle turn;
+            [DeepCopy] public Plain plain;
+            [DeepCopy] public List<Plain> plains;
         }
+
+        public class Plain { public string label; public int size; }
+
+        public class Label { [Serialize] public string Text; [Serialize] public int size; }
 
         [Fact]
         public void J1_BinaryRoundTripOfAnObjectGraph()
@@ -118,6 +124,11 @@ namespace TeltaZo.Tests
             var r = SerializeBinaryReader.ReadFromStream<Note>(stream, "note");
             Assert.Equal(new object[] { 3, "outer", 4, "inner" }, new object[] { r.id, r.text, r.inner.id, r.inner.text });
             Assert.True(r.before && r.after && r.inner.before && r.inner.after);
+            var table = new DictionaryList<int, string>();
+            table[0] = "zero";
+            table[1] = "one";
+            var back = SerializeBinaryReader.ReadFromString<DictionaryList<int, string>>(SerializeBinaryWriter.WriteToString("t", table), "t");
+            Assert.Equal(new[] { "zero", "one" }, new[] { back[0], back[1] });
         }
 
         [Fact]
@@ -164,6 +175,8 @@ namespace TeltaZo.Tests
             Assert.Equal(new[] { "a", "b" }, new[] { list[0].name, list[1].name });
             var dict = SerializeJSonReader.ReadDictionaryFromString<int, Part>("v", json);
             Assert.Equal("b", dict[2].name);
+            var labels = SerializeJSonReader.ReadDictionaryFromString<string, Label>("Text", "[{\"Text\":\"x\",\"size\":3}]");
+            Assert.Equal(3, labels["x"].size);
             var g = SerializeJSonReader.ReadFromString<Graph>("{\"title\":\"t\",\"scores\":{\"x\":3},\"part\":{\"n\":\"p\",\"v\":7},\"parts\":" + json + "}");
             Assert.Equal(new object[] { "t", 3, 7, "b" }, new object[] { g.title, g.scores["x"], g.part.value, g.parts[1].name });
         }
@@ -182,6 +195,15 @@ namespace TeltaZo.Tests
             Assert.Equal(new[] { "a" }, src.tags);
             src.turn = new Angle(10, Angle.Deg);
             Assert.NotSame(src.turn, src.Clone().turn);
+            var plain = new Doc { plain = new Plain { label = "p", size = 2 }, plains = new List<Plain> { new Plain { label = "q", size = 3 } } };
+            var plainCopy = plain.Clone();
+            Assert.Equal(new object[] { "p", 2, "q", 3 }, new object[] { plainCopy.plain.label, plainCopy.plain.size, plainCopy.plains[0].label, plainCopy.plains[0].size });
+            Assert.NotSame(plain.plains[0], plainCopy.plains[0]);
+            Assert.True(plain.IsEqualsTo(plainCopy));
+            plainCopy.plains[0].size = 4;
+            Assert.False(plain.IsEqualsTo(plainCopy));
+            var label = new Label { Text = "t", size = 5 }.Clone();
+            Assert.Equal(new object[] { "t", 5 }, new object[] { label.Text, label.size });
         }
 
         [Fact]
@@ -196,6 +218,9 @@ namespace TeltaZo.Tests
             var bits = new[] { true, false, true, true, false, false, false, true, true };
             Assert.Equal(bits, ReflectUti.Serialize(bits).Deserialize<bool[]>());
             Assert.Equal(new List<int> { 1, 2 }, ReflectUti.Serialize(new List<int> { 1, 2 }).Deserialize<List<int>>());
+            var label = new Label { Text = "t" };
+            label.SetObjectValue("size", 6);
+            Assert.Equal(new object[] { "t", 6 }, new object[] { label.GetValue("Text"), label.GetValue<int>("size") });
         }
     }
 }
