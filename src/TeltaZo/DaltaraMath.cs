@@ -191,19 +191,19 @@ namespace TeltaZo
         }
         public static int ToInteger(this double Value)
         {
-            return (int)(Math.Round(Value) + 0.01);
+            return (int)Math.Round(Value);
         }
         public static int ToInteger(this decimal Value)
         {
-            return (int)(Math.Round(Value) + 0.01M);
+            return (int)Math.Round(Value);
         }
         public static long ToLong(this double Value)
         {
-            return (long)(Math.Round(Value) + 0.01);
+            return (long)Math.Round(Value);
         }
         public static long ToLong(this decimal Value)
         {
-            return (long)(Math.Round(Value) + 0.01M);
+            return (long)Math.Round(Value);
         }
         public static double ToDouble(this decimal value)
         {
@@ -516,7 +516,7 @@ namespace TeltaZo
         public static float Round(this float v, int decimals)
         {
             float mul = (float)Math.Pow(10, (double)decimals);
-            return (int)((float)v * mul + 0.5f) / mul;
+            return (int)((float)v * mul + (v < 0 ? -0.5f : 0.5f)) / mul;
         }
 
         public static bool TryParseUSA(this string text, out double v)
@@ -635,7 +635,7 @@ namespace TeltaZo
             if (value is int)
             {
                 int nv = (int)value;
-                value = nv.IsNull() ? int.MaxValue : (int)(nv * scale + 0.5);
+                value = nv.IsNull() ? int.MaxValue : (int)(nv * scale + (nv * scale < 0 ? -0.5 : 0.5));
             }
             else if (value is double)
             {
@@ -789,7 +789,7 @@ namespace TeltaZo
         /// </summary>
         public static int CeilingInt(double value)
         {
-            return (int)(Math.Ceiling(value) + 0.1);
+            return (int)Math.Ceiling(value);
         }
         /// <summary>
         /// Floor

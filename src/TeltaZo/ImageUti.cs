@@ -398,7 +398,7 @@ namespace TeltaZo
 		{
 			using (MemoryStream stream = new MemoryStream())
 			{
-				if(format == ImageFormat.Jpeg)
+				if(format.Equals(ImageFormat.Jpeg))
 					img.SaveJpg(stream, quality);
 				else
 				using (Bitmap bmp = img.Duplicate())

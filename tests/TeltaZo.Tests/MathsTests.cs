@@ -94,6 +94,11 @@ namespace TeltaZo.Tests
             Assert.Equal(1500.0, MathUti.ScaleValue(1.5, sa, scale));
             Assert.Equal(1.5m, MathUti.ScaleValue(1500m, sa, scale, true));
             Assert.Equal(0, MathUti.ScaleDecimals(3, sa, scale));
+            Assert.Equal(new[] { -3, -3, 2, -2 }, new[] { MathUti.ToInteger(-3.0), MathUti.ToInteger(-2.6m), MathUti.ToInteger(2.4), MathUti.CeilingInt(-2.5) });
+            Assert.Equal(new[] { -7L, -7L }, new[] { MathUti.ToLong(-7.0), MathUti.ToLong(-7m) });
+            Assert.Equal(new[] { -1.3f, 1.3f }, new[] { MathUti.Round(-1.26f, 1), MathUti.Round(1.25f, 1) });
+            var tenth = new Dictionary<object, double> { { Unit.mm, 0.1 } };
+            Assert.Equal(new object[] { -2, -1, 2, 3 }, new[] { -24, -7, 24, 25 }.Select(v => MathUti.ScaleValue(v, sa, tenth)));
         }
 
         static Bitmap Png(int w, int h, Func<int, int, Color> pixel)
@@ -131,6 +136,8 @@ namespace TeltaZo.Tests
             src.SavePng(ms);
             ms.Position = 0;
             Assert.Equal(0, new Bitmap(ms).GetPixel(30, 10).A);
+            var jpeg = new Bitmap(new MemoryStream(Convert.FromBase64String(Png(64, 64, (x, y) => Color.FromArgb(x * 4, y * 4, (x * y) % 256)).EncodeBase64(ImageFormat.Jpeg))));
+            Assert.True(jpeg.EncodeBase64(jpeg.RawFormat, 0.3).Length < jpeg.EncodeBase64(jpeg.RawFormat, 0.95).Length);
             var grey = Png(4, 4, (x, y) => Color.FromArgb(128, 128, 128));
             Assert.Equal(Color.Lime.ToArgb(), grey.Recolor(Color.Lime).GetPixel(1, 1).ToArgb());
             Assert.Equal(255, grey.Adjust(brightness: 2).GetPixel(1, 1).R);
