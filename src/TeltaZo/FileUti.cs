@@ -197,7 +197,7 @@ namespace TeltaZo
         public static string GetOriginalName(string path)
         {
             if (!JunctionPoint.Exists(path))
-                return Path.GetFullPath(path);
+                return Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             return JunctionPoint.GetTarget(path);
         }
 

@@ -49,7 +49,7 @@ namespace TeltaZo
         }
         public void Dispose()
         {
-            t.nested = t.nested && !commit;
+            t.nested = t.nested || !commit;
 
             if (root)
             {

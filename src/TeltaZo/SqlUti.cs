@@ -161,6 +161,7 @@ namespace TeltaZo
 				{
 					using (DataTable schemaTable = dbDataReader.GetSchemaTable())
 					{
+						dbDataReader.Close();
 						string str1 = (string)null;
 						foreach (DataRow row in schemaTable.Rows)
 						{
@@ -290,6 +291,15 @@ namespace TeltaZo
 
 		public static void ExecuteCommands(string sql, string separator, DbConnection connection, bool useTransaction = false)
 		{
+			if (useTransaction)
+			{
+				using (Transaction transaction = new Transaction(connection))
+				{
+					SqlUti.ExecuteCommands(sql, separator, connection, false);
+					transaction.Commit();
+				}
+				return;
+			}
 			separator = separator.ToLower();
 			StringBuilder stringBuilder = new StringBuilder();
 			string[] lines = StringUti.ToLines(sql, true);

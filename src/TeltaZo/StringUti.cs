@@ -38,7 +38,12 @@ namespace TeltaZo
             var code = new StringBuilder(prefix);
             for (int j = 0; code.Length < length; j++)
             {
-                if (blockSize > 0 && (j + 1) % (blockSize + 1) == 0) code.Append('-');
+                if (blockSize > 0 && (j + 1) % (blockSize + 1) == 0)
+                {
+                    // A code never ends with the separator: it stops one character short instead.
+                    if (code.Length + 1 == length) break;
+                    code.Append('-');
+                }
                 else code.Append(digitsOnly ? (char)('0' + DaltaraUti.rand.Next(10)) : DaltaraUti.GenerateRandomCode(1)[0]);
             }
             return code.ToString();
@@ -81,7 +86,7 @@ namespace TeltaZo
                 int start = removeBegin ? ix : ix + begin.Length;
                 int stop = removeEnd ? ix1 + end.Length : ix1;
                 content = content.Remove(start, stop - start);
-                from = start + (removeBegin ? 0 : begin.Length) + (removeEnd ? 0 : end.Length);
+                from = start + (removeEnd ? 0 : end.Length);
             }
             return content;
         }

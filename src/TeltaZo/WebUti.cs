@@ -449,7 +449,7 @@ namespace TeltaZo
         // plain-text body. The view is disposed only after Send returns, because Send still reads
         // it.
         using (AlternateView view = AlternateView.CreateAlternateViewFromString(html, msg.BodyEncoding, MediaTypeNames.Text.Html)) {
-          view.TransferEncoding = TransferEncoding.SevenBit;
+          view.TransferEncoding = TransferEncoding.QuotedPrintable;
           msg.AlternateViews.Clear();
           msg.AlternateViews.Add(view);
           smtpClient.Send(msg);
@@ -698,6 +698,8 @@ namespace TeltaZo
         request.Method = method;
         request.KeepAlive = true;
         request.AllowAutoRedirect = false;
+        request.Timeout = timeoutMillis;
+        request.ReadWriteTimeout = timeoutMillis;
         if (contentType != null) request.ContentType = contentType;
         if (headers != null) foreach (var key in headers.Keys) { request.Headers.Add((string)key, headers[(string)key]); }
 
@@ -732,6 +734,8 @@ namespace TeltaZo
         request.Method = method;
         request.KeepAlive = true;
         request.AllowAutoRedirect = false;
+        request.Timeout = timeoutMillis;
+        request.ReadWriteTimeout = timeoutMillis;
         if (contentType != null) request.ContentType = contentType;
         if (headers != null) foreach (var key in headers.Keys) { request.Headers.Add((string)key, headers[(string)key]); }
 
@@ -766,6 +770,8 @@ namespace TeltaZo
         request.Method = method;
         request.KeepAlive = true;
         request.AllowAutoRedirect = false;
+        request.Timeout = timeoutMillis;
+        request.ReadWriteTimeout = timeoutMillis;
         if (contentType != null) request.ContentType = contentType;
         if (headers != null) foreach (var key in headers.Keys) { request.Headers.Add((string)key, headers[(string)key]); }
 
@@ -979,7 +985,7 @@ namespace TeltaZo
                                               Regex.Replace(
                                                 Regex.Replace(
                                                   Regex.Replace(
-                                                    html.Replace("\r", string.Empty).Replace("\n", string.Empty), "[ \\p{L}\\p{N}!?():,;’“•\\-_]{256,}|(<(.*?)>)", " ", RegexOptions.IgnoreCase),
+                                                    html.Replace("\r", string.Empty).Replace("\n", string.Empty), "[\\p{L}\\p{N}!?():,;’“•\\-_]{256,}|(<(.*?)>)", " ", RegexOptions.IgnoreCase),
                                                   @"[ \{\}]+", @" ", RegexOptions.IgnoreCase),
                                                 @"\s\s+", @" ", RegexOptions.IgnoreCase),
                                               @"/ style=""oblique-break-after:avoid""", string.Empty, RegexOptions.IgnoreCase),
@@ -1213,8 +1219,8 @@ namespace TeltaZo
 
     public static string YoutubeIdFromUrl(string url) {
       // The alternatives take the text after "v=" or "i=", after "v/" or "i/", after "embed/", or
-      // after "youtu.be/", stopping at '&' or a line end.
-      const string pattern = @"(?<=(?:v|i)=)[a-zA-Z0-9-]+(?=&)|(?<=(?:v|i)\/)[^&\n]+|(?<=embed\/)[^&\n]+|(?<=(?:v|i)=)[^&\n]+|(?<=youtu.be/)[^&\n]+";
+      // after "youtu.be/", stopping at '&', '?' or a line end.
+      const string pattern = @"(?<=(?:v|i)=)[a-zA-Z0-9-]+(?=&)|(?<=(?:v|i)\/)[^&?\n]+|(?<=embed\/)[^&?\n]+|(?<=(?:v|i)=)[^&?\n]+|(?<=youtu.be/)[^&?\n]+";
       var match = url.Match(pattern);
       // Null is returned when there is no match or when the match is shorter than 11 characters.
       if (match == null || match.Length < 11) {

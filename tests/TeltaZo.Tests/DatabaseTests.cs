@@ -47,6 +47,9 @@ namespace TeltaZo.Tests
                 connection.Delete("J9", "[Name] = 'z'");
                 Assert.Equal("b", SqlUti.GetScalarAsString("SELECT [Name] FROM [J9]", connection));
                 Assert.Equal(1, Count(connection, "J9"));
+                Assert.ThrowsAny<Exception>(() => SqlUti.ExecuteCommands("INSERT INTO [J9] VALUES (4, 'd')\nGO\nINSERT INTO [J9] VALUES (4, 'e')", connection, true));
+                Assert.Equal(0, Count(connection, "J9", "[Id] = 4"));
+                Assert.Null(Transaction.GetTransaction(connection));
             }
         }
 
@@ -67,8 +70,8 @@ namespace TeltaZo.Tests
 
                 string numeric = SqlUti.GenNumericCode("J10", "Code", 7, connection);
                 Assert.Matches("^[1-9]{3}-[1-9]{3}$", numeric);
-                string code = SqlUti.GenCode("J10", "Code", "P", 8, connection);
-                Assert.StartsWith("P", code);
+                string code = SqlUti.GenCode("J10", "Code", "P", 9, connection);
+                Assert.Matches("^P[A-Z0-9]{3}-[A-Z0-9]{3}$", code);
                 string validation = WebUti.GenValidationCode("J10", "Code", connection);
                 Assert.Matches("^[A-Z]{8}$", validation);
                 foreach (string c in new[] { numeric, code, validation })
@@ -97,6 +100,7 @@ namespace TeltaZo.Tests
                 var schema = SqlUti.GetTableSchema("J11", connection);
                 Assert.Equal("Id", schema.IdentityField());
                 Assert.True(schema.Columns["Id"].AutoIncrement);
+                Assert.Equal(new[] { "Id", "Name" }, SqlUti.GetTableSchema(null, "SELECT [Id], [Name] FROM [J11]", connection).Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
                 var page = SqlUti.GetTable(SqlUti.GetPagingSql2("J11", "[Id]", 2, 2, "[Name] <> 'a'"), connection);
                 Assert.Equal(new[] { "c", "d" }, page.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["Name"]));
             }
@@ -143,6 +147,14 @@ namespace TeltaZo.Tests
                 }
                 Assert.Equal(2, Count(connection, "J13"));
                 Assert.Null(Transaction.GetTransaction(connection));
+                using (var transaction = new Transaction(connection))
+                {
+                    connection.ExecuteCommand("INSERT INTO [J13] VALUES (7, 'outer')");
+                    using (new Transaction(connection))
+                        connection.ExecuteCommand("INSERT INTO [J13] VALUES (8, 'inner')");
+                    transaction.Commit();
+                }
+                Assert.Equal(0, Count(connection, "J13", "[Id] IN (7, 8)"));
             }
         }
     }

@@ -44,6 +44,8 @@ namespace TeltaZo.Tests
                             var ctx = listener.GetContext();
                             byte[] body;
                             var req = ctx.Request;
+                            if (req.Url.AbsolutePath == "/slow")
+                                Thread.Sleep(3000);
                             if (req.HttpMethod == "POST")
                                 body = Encoding.UTF8.GetBytes("got " + new StreamReader(req.InputStream).ReadToEnd());
                             else if (req.Url.AbsolutePath == "/page")
@@ -91,6 +93,9 @@ namespace TeltaZo.Tests
                     Assert.Equal(1.0, progress[progress.Count - 1]);
                 }
                 finally { File.Delete(target); }
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                Assert.Null(WebUti.WriteData(url + "slow", "x", timeoutMillis: 1000));
+                Assert.InRange(watch.ElapsedMilliseconds, 0, 2500);
                 listener.Stop();
             }
         }
@@ -130,7 +135,7 @@ namespace TeltaZo.Tests
             string log = Env("TELTAZO_TEST_SMTP_LOG");
             var msg = new MailMessage(new MailAddress("other@example.com", "Other"), new MailAddress("to@example.com"));
             msg.Subject = "Test " + Guid.NewGuid();
-            msg.Body = "<p>Hello<br />World</p>";
+            msg.Body = "<p>Hello<br />l'ordine è partito</p>";
             msg.IsBodyHtml = true;
             WebUti.SendMail("127.0.0.1:" + Env("TELTAZO_TEST_SMTP_PORT"), "sender@example.com", "pw", msg);
 
@@ -144,8 +149,8 @@ namespace TeltaZo.Tests
             }
             Assert.Contains("From: \"Other\" <sender@example.com>", text);
             Assert.Contains("Reply-To: \"Other\" <other@example.com>", text);
-            Assert.Matches("text/plain[^\n]*\n[^\n]*\n\nHello\nWorld\n", text);
-            Assert.Matches("text/html[^\n]*\n[^\n]*\n\n<p>Hello<br />World</p>", text);
+            Assert.Matches("text/plain[^\n]*\n[^\n]*\n\nHello\nl'ordine =C3=A8 partito\n", text);
+            Assert.Matches("text/html[^\n]*\n[^\n]*\n\n<p>Hello<br />l'ordine =C3=A8 partito</p>", text);
         }
 
         [Fact]

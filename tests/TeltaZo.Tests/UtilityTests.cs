@@ -152,6 +152,10 @@ namespace TeltaZo.Tests
         {
             Assert.Equal("Hello big world", WebUti.HTMLToText("<p>Hello <b>big</b> world</p>").Trim());
             Assert.Equal("Hello...", "<p>Hello <b>big</b> world</p>".TrimHtml(10).Trim());
+            string paragraph = string.Join(" ", Enumerable.Repeat("parola", 46));
+            Assert.Equal(paragraph, WebUti.HTMLToText("<p>" + paragraph + "</p>").Trim());
+            Assert.Equal("parola parola...", ("<p>" + paragraph + "</p>").TrimHtml(17).Trim());
+            Assert.Equal("a<!---->b<!---->c", StringUti.RemoveBetween("a<!--x-->b<!--y-->c", "<!--", "-->", false, false));
             string text = new string('a', 70) + " bcdefgh";
             Assert.Equal(new string('a', 69) + "...", WebUti.TrimText(text, 72));
             Assert.Equal("short", WebUti.TrimText("short", 72));
@@ -167,6 +171,8 @@ namespace TeltaZo.Tests
             Assert.Equal("#000000", WebUti.ColorToRgb(WebUti.RgbToColor("#000000")));
             Assert.Equal("dQw4w9WgXcQ", WebUti.YoutubeIdFromUrl("https://www.youtube.com/watch?v=dQw4w9WgXcQ&t=10"));
             Assert.Equal("dQw4w9WgXcQ", WebUti.YoutubeIdFromUrl("https://youtu.be/dQw4w9WgXcQ"));
+            Assert.Equal("Xy3_kP9-qLm", WebUti.YoutubeIdFromUrl("https://youtu.be/Xy3_kP9-qLm?t=42"));
+            Assert.Equal("Xy3_kP9-qLm", WebUti.YoutubeIdFromUrl("https://www.youtube.com/embed/Xy3_kP9-qLm?autoplay=1"));
             Assert.Null(WebUti.YoutubeIdFromUrl("https://example.com/"));
             Assert.Equal("ATOB('YWI=')", "ab".ToJS());
             Assert.Equal("null", ((string)null).ToJS());
@@ -190,6 +196,8 @@ namespace TeltaZo.Tests
                 Assert.Equal(3, FileUti.Size(a));
                 Assert.Equal(-1, FileUti.Size(a + ".missing"));
                 Assert.Equal(3, FileUti.CopyFolder(Path.Combine(root, "src"), Path.Combine(root, "dst")));
+                Assert.Equal(0, FileUti.CopyFolder(Path.Combine(root, "src"), Path.Combine(root, "src") + Path.DirectorySeparatorChar));
+                Assert.Equal("abc", File.ReadAllText(a));
                 Assert.Equal("abcd", FileUti.ReadFilename(Path.Combine(root, "dst", "sub", "b.txt"), null));
                 Assert.Equal("none", FileUti.ReadFilename(a + ".missing", "none"));
             }
