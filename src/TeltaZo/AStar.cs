@@ -2,8 +2,8 @@
  * Finds routes in an undirected graph whose nodes are addressed by their position in the node list
  * and whose links name two such positions with a length. A constructor runs the search at once and
  * stores the node sequence for bestPath. The two-point form stores one route; the three-point form
- * chains legs i1 to i2, i2 to i3 and i3 to i1 into a loop. Between legs it deletes links whose two
- * ends both lie on the previous leg, which pushes the next leg away from it. FindPath is a
+ * chains legs i1 to i2, i2 to i3 and i3 to i1 into a loop. Each later leg searches a copy of the links
+ * without those whose two ends both lie on the previous leg, which pushes it away from that leg. FindPath is a
  * best-first search that keeps per-node cost and parent records, an open list and a closed list,
  * then walks parents back from the destination.
  */
@@ -62,7 +62,7 @@ namespace TeltaZo
         public AStar(List<INode> vNode, List<ILink> vLink, int i1, int i2, int i3)
         {
             List<int> Path2, Path3;
-            List<ILink> tmpLinks = vLink;
+            List<ILink> tmpLinks = new List<ILink>(vLink);
             // Generazione del percorso da 1 a 2
             List<int> Path1 = FindPath(vNode, tmpLinks, i1, i2);
 
@@ -71,7 +71,7 @@ namespace TeltaZo
                 // nessun percorso da portare indietro
                 return;
             // Walks backwards so that RemoveAt never shifts a link that has not been visited yet.
-            // Links are removed from the list passed in, because tmpLinks refers to vLink itself.
+            // Links are removed from a copy, so the caller's list stays whole.
             for (int i = tmpLinks.Count - 1; i >= 0; i--)
             {
                 ILink lnk = tmpLinks[i];
@@ -88,7 +88,7 @@ namespace TeltaZo
             if (Path2.Count == 0)
                 return;
 
-            tmpLinks = vLink;
+            tmpLinks = new List<ILink>(vLink);
             for (int i = tmpLinks.Count - 1; i >= 0; i--)
             {
                 ILink lnk = tmpLinks[i];

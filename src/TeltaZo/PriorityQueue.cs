@@ -40,7 +40,7 @@ namespace TeltaZo
             {
                 LinkedListNode<ActionQueue> current = nodes.Last;
             
-                while (current != null && current.Value.Level > Level)
+                while (current != null && current.Value.Level >= Level)
                     current = current.Previous;
 
                 if (current == null)

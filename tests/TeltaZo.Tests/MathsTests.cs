@@ -55,6 +55,10 @@ namespace TeltaZo.Tests
             Assert.Null(new AStar(nodes, links, 0, 4).bestPath);
             var ring = Links(1, 4, 1, 4, 2, 1, 2, 5, 1, 5, 3, 1, 3, 6, 1, 6, 1, 1);
             Assert.Equal(new[] { 1, 4, 2, 5, 3, 6 }, new AStar(nodes, ring, 1, 2, 3).bestPath);
+            Assert.Equal(6, ring.Count);
+            // The way back from 3 to 1 runs through the first leg's link 4-1.
+            var back = Links(1, 4, 1, 4, 2, 1, 2, 5, 1, 5, 3, 1, 3, 6, 1, 6, 4, 1);
+            Assert.Equal(new[] { 1, 4, 2, 5, 3, 6, 4 }, new AStar(nodes, back, 1, 2, 3).bestPath);
         }
 
         [Fact]
@@ -71,6 +75,10 @@ namespace TeltaZo.Tests
             Assert.Equal(new[] { "low", "mid", "high" }, queue.ToArray());
             Assert.Equal(new[] { "high", "mid", "low" }, new[] { queue.Dequeue(), queue.Dequeue(), queue.Dequeue() });
             Assert.Null(queue.Dequeue());
+            queue.Enqueue("a");
+            queue.Enqueue("b");
+            queue.Enqueue("c");
+            Assert.Equal(new[] { "a", "b", "c" }, new[] { queue.Dequeue(), queue.Dequeue(), queue.Dequeue() });
         }
 
         enum Unit { mm }
