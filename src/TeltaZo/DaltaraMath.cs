@@ -266,9 +266,10 @@ namespace TeltaZo
             }
             else
             {
-                n = (int)(value * 1000000);
-                d = 1000000;
-                FractionSimplify(ref n, ref d);
+                long ln = (long)(value * 1000000), ld = 1000000;
+                FractionSimplify(ref ln, ref ld);
+                n = checked((int)ln);
+                d = (int)ld;
             }
         }
         public static bool FractionSimplify(ref int n, ref int d)
@@ -521,12 +522,12 @@ namespace TeltaZo
 
         public static bool TryParseUSA(this string text, out double v)
         {
-            return double.TryParse(text, System.Globalization.NumberStyles.AllowDecimalPoint, CultureUti.ciUSA, out v);
+            return double.TryParse(text, System.Globalization.NumberStyles.Float, CultureUti.ciUSA, out v);
         }
 
         public static bool TryParseUSA(this string text, out decimal v)
         {
-            return decimal.TryParse(text, System.Globalization.NumberStyles.AllowDecimalPoint, CultureUti.ciUSA, out v);
+            return decimal.TryParse(text, System.Globalization.NumberStyles.Float, CultureUti.ciUSA, out v);
         }
 
         /// <summary>

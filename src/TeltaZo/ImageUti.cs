@@ -29,7 +29,7 @@ namespace TeltaZo
 				{
 					Color newColor;
 					Color origColor = Bmp.GetPixel(C, R);
-					double newBrightness = origColor.GetBrightness() / Brightness;
+					double newBrightness = Brightness == 0 ? 1 : origColor.GetBrightness() / Brightness;
 					int Alpha = origColor.A;
 					int R1 = MathUti.Range((int)(newBrightness * NewColor.R), 0, 255);
 					int G1 = MathUti.Range((int)(newBrightness * NewColor.G), 0, 255);

@@ -96,6 +96,11 @@ namespace TeltaZo.Tests
             int n, d;
             MathUti.NumberToFraction(-0.75m, out n, out d);
             Assert.Equal(new[] { -3, 4 }, new[] { n, d });
+            MathUti.NumberToFraction(5000.5m, out n, out d);
+            Assert.Equal(new[] { 10001, 2 }, new[] { n, d });
+            double dv;
+            decimal mv;
+            Assert.True("-1.5".TryParseUSA(out dv) && dv == -1.5 && " 2.5 ".TryParseUSA(out mv) && mv == 2.5m);
             Assert.True(MathUti.IsZero(1e-9) && !MathUti.IsZero(1e-3) && (0.1 + 0.2).IsEqualTo(0.3));
             var sa = new ScaleAttribute(Unit.mm);
             var scale = new Dictionary<object, double> { { Unit.mm, 1000 } };
@@ -148,6 +153,7 @@ namespace TeltaZo.Tests
             Assert.True(jpeg.EncodeBase64(jpeg.RawFormat, 0.3).Length < jpeg.EncodeBase64(jpeg.RawFormat, 0.95).Length);
             var grey = Png(4, 4, (x, y) => Color.FromArgb(128, 128, 128));
             Assert.Equal(Color.Lime.ToArgb(), grey.Recolor(Color.Lime).GetPixel(1, 1).ToArgb());
+            Assert.Equal(Color.Lime.ToArgb(), Png(4, 4, (x, y) => Color.Black).Recolor(Color.Lime).GetPixel(1, 1).ToArgb());
             Assert.Equal(255, grey.Adjust(brightness: 2).GetPixel(1, 1).R);
             Assert.InRange(grey.Gamma(2).GetPixel(1, 1).R, 60, 70);
             grey.Multiply(1.2);
