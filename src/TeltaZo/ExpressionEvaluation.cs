@@ -367,8 +367,12 @@ namespace TeltaZo
 			{
 				case ' ':
 					{
-						//trim space
+						//trim space; a trailing space ends the input with a separator, which adds nothing
 						position++;
+						if (position == this.expression.Length)
+						{
+							return new SeparatorToken();
+						}
 						return this.NextToken(ref position, ch == ',' ? true : expectOperand);
 					}
 				case ',':
@@ -440,7 +444,7 @@ namespace TeltaZo
                             position++;
                         }
                         position++;  // skip ]
-                        return new FieldToken(nome);
+                        return new FieldToken(this.fieldsToLower ? nome.ToLower() : nome);
                     }
 
 
@@ -485,6 +489,10 @@ namespace TeltaZo
 			if (token is SeparatorToken)
 			{
 				expectOperand = true;
+				while (operators.Count > 0 && !(operators.Peek() is OpenBracketToken))
+				{
+					this.tokens.Add(operators.Pop());
+				}
 				return;
 			}
 			if (token is NumberToken || token is FieldToken)
@@ -519,7 +527,7 @@ namespace TeltaZo
 				}
 				return;
 			}
-			if (operators.Count == 0 || operators.Peek().priority < token.priority)
+			if (operators.Count == 0 || operators.Peek().priority < token.priority || !(token is BinaryOperatorToken))
 			{
 				expectOperand = true;
 				operators.Push(token);

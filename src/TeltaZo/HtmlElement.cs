@@ -22,7 +22,7 @@ namespace TeltaZo
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            yield break;
+            return GetEnumerator();
         }
 
         public IEnumerable<HtmlElement> childrenAll

@@ -159,5 +159,20 @@ namespace TeltaZo.Tests
             grey.Multiply(1.2);
             Assert.Equal(255, grey.GetPixel(1, 1).A);
         }
+
+        [Fact]
+        public void ExpressionEvaluationReadsBracketedFields()
+        {
+            var e = new ExpressionEvaluation("[Rate]");
+            e.SetField("Rate", 2);
+            Assert.Equal(2, e.Evaluate());
+        }
+
+        [Fact]
+        public void HtmlTagEnumeratesChildren()
+        {
+            var tag = new HtmlTag { children = { new HtmlLiteral { _html = "a" }, new HtmlTag { name = "b" } } };
+            Assert.Single(tag.OfType<HtmlTag>());
+        }
     }
 }
