@@ -386,7 +386,7 @@ namespace TeltaZo
                 {
                     if (bitmap == null)
                     {
-                        int width = baseElement.Image.Width + upper.Image.Width;
+                        int width = baseElement.Image.Width + Math.Max(upper.Image.Width, lower.Image.Width);
                         int height1 = Math.Max(baseElement.Image.Height / 2, upper.Image.Height);
                         int height2 = Math.Max(baseElement.Image.Height / 2, lower.Image.Height);
                         int upHeight = height1 - baseElement.Image.Height / 2;

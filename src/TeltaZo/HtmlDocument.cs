@@ -175,7 +175,8 @@ namespace TeltaZo
                 if (end > 0)
                 {
                     tag.children.Add(new HtmlLiteral { _html = html.Substring(index, end - index) });
-                    index = end + endMarker.Length;
+                    // stops before the end marker, so that Parse closes the tag there
+                    index = end - 1;
                 }
                 return tag;
             }

@@ -181,7 +181,8 @@ namespace TeltaZo.Pdf
 								}
 								else if (c == '-' && source[i + 1] == '-' && source[i + 2] == '>')
 								{
-									i += 3;
+									// the i++ below stops on '>', and the for loop steps past it
+									i += 1;
 									column += 3;
 									closed = true;
 								}
@@ -754,7 +755,6 @@ namespace TeltaZo.Pdf
 			return new HtmlParser
 			{
 				template = template,
-				tempFile = tempFile,
 				css = css,
 				js = js
 			};
@@ -1272,6 +1272,11 @@ namespace TeltaZo.Pdf
 				{
 					if (!(item is HtmlParser.RowItem rowItem))
 					{
+						// a group heading ends every merge, so no row span crosses it
+						foreach (HtmlParser.MergeState value in merges.Values)
+						{
+							value.last = null;
+						}
 						continue;
 					}
 					foreach (HtmlParser.GridCell gridCell in rowItem.cells)
@@ -1599,7 +1604,7 @@ namespace TeltaZo.Pdf
 				variableHandler(this, variableArgs);
 				if (variableArgs.value != null)
 				{
-					e.Value = double.Parse(variableArgs.value);
+					e.Value = double.Parse(variableArgs.value, CultureUti.ciUSA);
 				}
 			}
 		}
