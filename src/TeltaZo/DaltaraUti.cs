@@ -43,9 +43,10 @@ namespace TeltaZo {
 			}
 			StreamReader myStreamReader=File.OpenText(Filename);
 			string Buffer="", Riga=null;
-			while((Riga=myStreamReader.ReadLine())!=null) {
-				Buffer+=Riga+Environment.NewLine;
-			}
+			using(myStreamReader)
+				while((Riga=myStreamReader.ReadLine())!=null) {
+					Buffer+=Riga+Environment.NewLine;
+				}
 			return Buffer;
 		}
 		/// <summary>Reads the file and checks for '=' in each row, add the content of the left side as "key" and the remaining part as "value"</summary>
@@ -57,14 +58,15 @@ namespace TeltaZo {
 			Ris=new System.Collections.Specialized.NameValueCollection();
 			StreamReader myStreamReader=File.OpenText(Filename);
 			string Riga=null;
-			while((Riga=myStreamReader.ReadLine())!=null) {
-				int pos=Riga.IndexOf('=');
-				if(pos>=0) {
-					string key=Riga.Substring(0,pos);
-					string vl=Riga.Substring(pos+1);
-					Ris.Add(key,vl);
+			using(myStreamReader)
+				while((Riga=myStreamReader.ReadLine())!=null) {
+					int pos=Riga.IndexOf('=');
+					if(pos>=0) {
+						string key=Riga.Substring(0,pos);
+						string vl=Riga.Substring(pos+1);
+						Ris.Add(key,vl);
+					}
 				}
-			}
 			return Ris;
 		}
 		/// <summary>Checks the code of a italy company</summary>
@@ -79,7 +81,7 @@ namespace TeltaZo {
 				return false;
 			}
 
-			if(!double.TryParse(sz_Codice,System.Globalization.NumberStyles.Integer,System.Globalization.NumberFormatInfo.InvariantInfo,out double dummy)) {
+			if(!double.TryParse(sz_Codice,System.Globalization.NumberStyles.None,System.Globalization.NumberFormatInfo.InvariantInfo,out double dummy)) {
 				return false;
 			}
 			else if(dummy<0.0) {
@@ -237,7 +239,7 @@ namespace TeltaZo {
 		}
 		/// <summary>controllo validitÃ  numero telefono in formato internazionale, min 6-max 19 cifre</summary>
 		public static bool ValidateFixedPhone(string Phone) {
-			string TelephoneRegex="^(\\+|0+){0,4}(\\d+){6,19}$";
+			string TelephoneRegex="^(\\+|0+){0,4}\\d{6,19}$";
 
 			if(!Regex.Match(Phone.Trim(),TelephoneRegex,RegexOptions.IgnoreCase).Success) {
 				return false;
@@ -246,7 +248,7 @@ namespace TeltaZo {
 		}
 		/// <summary>controllo validitÃ  numero telefono mobile in formato internazionale</summary>
 		public static bool ValidateMobilePhone(string Phone) {
-			string TelephoneRegex="^(\\+|0+)[0-9](\\d+){6,19}$";
+			string TelephoneRegex="^(\\+|0+)[0-9]\\d{6,19}$";
 
 			if(!Regex.Match(Phone.Trim(),TelephoneRegex,RegexOptions.IgnoreCase).Success) {
 				return false;
@@ -255,7 +257,7 @@ namespace TeltaZo {
 		}
 		public static bool ValidatePhone(string Phone) {
 
-			string TelephoneRegex="^((\\+|0)(\\d+){6,19}|(\\d+){6,19})$";
+			string TelephoneRegex="^((\\+|0)\\d{6,19}|\\d{6,19})$";
 
 			if(!Regex.Match(Phone.Trim(),TelephoneRegex,RegexOptions.IgnoreCase).Success){
 				return false;

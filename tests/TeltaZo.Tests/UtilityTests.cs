@@ -209,6 +209,8 @@ namespace TeltaZo.Tests
         {
             Assert.True(DaltaraUti.PIVA_IsValid("12345678903"));
             Assert.False(DaltaraUti.PIVA_IsValid("12345678901"));
+            Assert.False(DaltaraUti.PIVA_IsValid("+2345678903"));
+            Assert.False(DaltaraUti.PIVA_IsValid(" 2345678903"));
             Assert.True(DaltaraUti.CFisc_IsValid("RSSMRA80A01H501U"));
             Assert.False(DaltaraUti.CFisc_IsValid("RSSMRA80A01H501A"));
             Assert.False(DaltaraUti.CFisc_IsValid("RSSMRA80A01H50"));
@@ -216,6 +218,20 @@ namespace TeltaZo.Tests
             Assert.True(DaltaraUti.ValidateMobilePhone("+393331234567"));
             Assert.True(DaltaraUti.ValidatePhone("+39061234567"));
             Assert.False(DaltaraUti.ValidatePhone("06-1234"));
+            string longDigits = new string('1', 40) + "x";
+            var phoneCheck = Task.Run(() => DaltaraUti.ValidateFixedPhone(longDigits) || DaltaraUti.ValidateMobilePhone("+" + longDigits)
+                || DaltaraUti.ValidatePhone(longDigits));
+            Assert.True(phoneCheck.Wait(5000));
+            Assert.False(phoneCheck.Result);
+            string file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(file, "a=1\nb=2=3\n");
+                Assert.Equal("a=1" + Environment.NewLine + "b=2=3" + Environment.NewLine, DaltaraUti.ReadFile(file));
+                Assert.Equal("2=3", DaltaraUti.ReadKeyValue(file)["b"]);
+                using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+            }
+            finally { File.Delete(file); }
             Assert.Equal("Oggi", DaltaraUti.DateDiffToString(DateTime.Now));
             Assert.Equal("Fra 3 giorni", DaltaraUti.DateDiffToString(DateTime.Today.AddDays(3)));
             Assert.Equal("2 giorni fa", DaltaraUti.DateDiffToString(DateTime.Today.AddDays(-2)));
