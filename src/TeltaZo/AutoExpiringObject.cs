@@ -53,6 +53,7 @@ namespace TeltaZo
             using (new Lock(instances))
             {
                 disposed = false;
+                toExpire = false;
                 if (!instances.Contains(this)) instances.Add(this);
             }
         }
@@ -94,8 +95,9 @@ namespace TeltaZo
                         {
                             if (token.IsCancellationRequested)
                             {
-                                stop = true;
-                                break;
+                                // Only the objects made with this token stop being watched.
+                                using (new Lock(instances))
+                                    instances.RemoveAll(i => i.cancellationToken == token);
                             }
                         }
                         if (stop) continue;

@@ -77,6 +77,23 @@ namespace TeltaZo.Tests
             Thread.Sleep(200);
             Assert.Equal(1, ended);
             Assert.True(o.expired);
+
+            var g = new AutoExpiringObject<string>("a", TimeSpan.FromMilliseconds(300));
+            for (int i = 0; i < 500 && !g.expired; i++) Thread.Sleep(10);
+            Assert.True(g.expired);
+            g.o = "b";
+            Thread.Sleep(100);
+            Assert.False(g.expired);
+            Assert.Equal("b", g.o);
+
+            var cancel = new CancellationTokenSource();
+            new AutoExpiringObject(TimeSpan.FromMinutes(10), cancel.Token);
+            cancel.Cancel();
+            Thread.Sleep(100);
+            ended = 0;
+            new AutoExpiringObject(TimeSpan.FromMilliseconds(200), () => Interlocked.Increment(ref ended));
+            for (int i = 0; i < 500 && ended == 0; i++) Thread.Sleep(10);
+            Assert.Equal(1, ended);
         }
 
         [Fact]
