@@ -102,10 +102,15 @@ namespace TeltaZo {
         public Lock(string name, TimeSpan timeout) {
             SetName(name);
             mutex = new Mutex(false, name);
-            // A timeout does not throw. ownsMutex stays false, and Dispose then closes the mutex
-            // without releasing it.
-            bool result = mutex.WaitOne(timeout);
+            // A mutex left by a dead owner is taken over. A timeout closes the mutex and throws,
+            // so the guarded block never runs without it.
+            bool result;
+            try { result = mutex.WaitOne(timeout); } catch (AbandonedMutexException) { result = true; }
             ownsMutex = result;
+            if (!result) {
+                Dispose();
+                throw new TimeoutException(name);
+            }
         }
 
         public Lock(object o) : this(o, TimeSpan.FromSeconds(60)) {
@@ -164,12 +169,16 @@ namespace TeltaZo {
                 }
 
                 stackIndex = 0;
+                var visited = new HashSet<object>();
                 log = new StringBuilder();
                 log.AppendLine(AssemblySite.RebuildVector(14488));
 
                 AppendStack(System.Environment.StackTrace);
 
                 while (target != null) {
+                    // A target met again closes a cycle among other threads, not this one.
+                    if (!visited.Add(target))
+                        return;
                     var lockMap = owners.GetOrDefault(target);
                     if (lockMap == null)
                         return;

@@ -123,6 +123,22 @@ namespace TeltaZo.Tests
             var t2 = new Thread(() => { using (var m = new Mutex(false, name)) { free = m.WaitOne(0); if (free) m.ReleaseMutex(); } });
             t2.Start(); t2.Join();
             Assert.True(free);
+
+            var holder = new Thread(() => new Mutex(false, name).WaitOne());
+            holder.Start(); holder.Join();
+            using (new Lock(name, TimeSpan.FromSeconds(5)))
+            {
+                var t3 = new Thread(() => { using (var m = new Mutex(false, name)) free = m.WaitOne(0); });
+                t3.Start(); t3.Join();
+                Assert.False(free);
+                Exception timedOut = null;
+                var t4 = new Thread(() => { try { new Lock(name, TimeSpan.FromMilliseconds(100)); } catch (Exception e) { timedOut = e; } });
+                t4.Start(); t4.Join();
+                Assert.IsType<TimeoutException>(timedOut);
+            }
+            t2 = new Thread(() => { using (var m = new Mutex(false, name)) { free = m.WaitOne(0); if (free) m.ReleaseMutex(); } });
+            t2.Start(); t2.Join();
+            Assert.True(free);
         }
 
         [Fact]
