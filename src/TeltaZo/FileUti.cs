@@ -97,8 +97,9 @@ namespace TeltaZo
             if (null != filterFolders)
                 if (!filterFolders(sourceFolder))
                     return 0;
-            // A procedure to avoid circular copy.
-            if ((GetOriginalName(sourceFolder).Equals(GetOriginalName(destFolder), StringComparison.CurrentCultureIgnoreCase)))
+            // A procedure to avoid circular copy: the destination is the source or lies inside it.
+            if ((GetOriginalName(sourceFolder).Equals(GetOriginalName(destFolder), StringComparison.CurrentCultureIgnoreCase))
+                || GetOriginalName(destFolder).StartsWith(GetOriginalName(sourceFolder) + Path.DirectorySeparatorChar, StringComparison.CurrentCultureIgnoreCase))
                 return 0;  // Avoid circular copy.
             bool y = false;
             int iCountCopied = 0;

@@ -46,7 +46,8 @@ namespace TeltaZo
 					else
 					{
 						// passo al livello successivo
-						return FindChild(node, Path);
+						XmlNode found = FindChild(node, Path);
+						if (found != null) return found;
                     }
 				}
 			}

@@ -230,6 +230,8 @@ namespace TeltaZo.Tests
                 Assert.Equal(-1, FileUti.Size(a + ".missing"));
                 Assert.Equal(3, FileUti.CopyFolder(Path.Combine(root, "src"), Path.Combine(root, "dst")));
                 Assert.Equal(0, FileUti.CopyFolder(Path.Combine(root, "src"), Path.Combine(root, "src") + Path.DirectorySeparatorChar));
+                Assert.Equal(0, FileUti.CopyFolder(Path.Combine(root, "src"), Path.Combine(root, "src", "sub", "backup")));
+                Assert.False(Directory.Exists(Path.Combine(root, "src", "sub", "backup")));
                 Assert.Equal("abc", File.ReadAllText(a));
                 Assert.Equal("abcd", FileUti.ReadFilename(Path.Combine(root, "dst", "sub", "b.txt"), null));
                 Assert.Equal("none", FileUti.ReadFilename(a + ".missing", "none"));
@@ -324,6 +326,9 @@ namespace TeltaZo.Tests
             Assert.Equal("1", doc.DocumentElement.FindChild("A/b").Attributes["x"].Value);
             Assert.Equal("b", doc.DocumentElement.FindChild("*/b").Name);
             Assert.Null(doc.DocumentElement.FindChild("a/z"));
+            doc.LoadXml("<root><a/><a><b/></a></root>");
+            Assert.Equal("b", doc.DocumentElement.FindChild("a/b").Name);
+            Assert.Equal("b", doc.DocumentElement.FindChild("*/b").Name);
             string html = XmlUti.ConvertXmlToHtml(xml);
             Assert.Contains("&ltb&gt", html);
             Assert.Contains("&lt/b&gt", html);
