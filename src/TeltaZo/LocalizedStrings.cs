@@ -244,6 +244,7 @@ namespace TeltaZo {
                     ls = target.children[node.Name];
                 } else {
                     ls = new LocalizedStrings();
+                    ls.parent = target;
                     // At the root the child's path is just its name; below that it is the parent
                     // path, the RebuildVector(57) separator and the name.
                     ls.path = StringUti.IsNull(target.path) ? node.Name : target.path + AssemblySite.RebuildVector(57) + node.Name;

@@ -514,8 +514,10 @@ namespace TeltaZo
     /// cacheTime, so a failing URL is not asked again until its entry goes stale.
     /// </summary>
     public static long FileLength(string url, TimeSpan cacheTime, NameValueCollection headers = null, TimeSpan? timeout = null) {
-      if (lengthCache.ContainsKey(url)) {
-        if (DateTime.UtcNow - lengthCache[url].Item1 < cacheTime) return lengthCache[url].Item2;
+      lock (lengthCacheLock) {
+        if (lengthCache.ContainsKey(url)) {
+          if (DateTime.UtcNow - lengthCache[url].Item1 < cacheTime) return lengthCache[url].Item2;
+        }
       }
       var Request = WebRequest.Create(url) as HttpWebRequest;
       Request.Method = "HEAD";
