@@ -77,6 +77,23 @@ namespace TeltaZo.Tests
             Thread.Sleep(200);
             Assert.Equal(1, ended);
             Assert.True(o.expired);
+
+            var g = new AutoExpiringObject<string>("a", TimeSpan.FromMilliseconds(300));
+            for (int i = 0; i < 500 && !g.expired; i++) Thread.Sleep(10);
+            Assert.True(g.expired);
+            g.o = "b";
+            Thread.Sleep(100);
+            Assert.False(g.expired);
+            Assert.Equal("b", g.o);
+
+            var cancel = new CancellationTokenSource();
+            new AutoExpiringObject(TimeSpan.FromMinutes(10), cancel.Token);
+            cancel.Cancel();
+            Thread.Sleep(100);
+            ended = 0;
+            new AutoExpiringObject(TimeSpan.FromMilliseconds(200), () => Interlocked.Increment(ref ended));
+            for (int i = 0; i < 500 && ended == 0; i++) Thread.Sleep(10);
+            Assert.Equal(1, ended);
         }
 
         [Fact]
@@ -104,6 +121,22 @@ namespace TeltaZo.Tests
                 Assert.False(free);
             }
             var t2 = new Thread(() => { using (var m = new Mutex(false, name)) { free = m.WaitOne(0); if (free) m.ReleaseMutex(); } });
+            t2.Start(); t2.Join();
+            Assert.True(free);
+
+            var holder = new Thread(() => new Mutex(false, name).WaitOne());
+            holder.Start(); holder.Join();
+            using (new Lock(name, TimeSpan.FromSeconds(5)))
+            {
+                var t3 = new Thread(() => { using (var m = new Mutex(false, name)) free = m.WaitOne(0); });
+                t3.Start(); t3.Join();
+                Assert.False(free);
+                Exception timedOut = null;
+                var t4 = new Thread(() => { try { new Lock(name, TimeSpan.FromMilliseconds(100)); } catch (Exception e) { timedOut = e; } });
+                t4.Start(); t4.Join();
+                Assert.IsType<TimeoutException>(timedOut);
+            }
+            t2 = new Thread(() => { using (var m = new Mutex(false, name)) { free = m.WaitOne(0); if (free) m.ReleaseMutex(); } });
             t2.Start(); t2.Join();
             Assert.True(free);
         }
@@ -197,6 +230,8 @@ namespace TeltaZo.Tests
                 Assert.Equal(-1, FileUti.Size(a + ".missing"));
                 Assert.Equal(3, FileUti.CopyFolder(Path.Combine(root, "src"), Path.Combine(root, "dst")));
                 Assert.Equal(0, FileUti.CopyFolder(Path.Combine(root, "src"), Path.Combine(root, "src") + Path.DirectorySeparatorChar));
+                Assert.Equal(0, FileUti.CopyFolder(Path.Combine(root, "src"), Path.Combine(root, "src", "sub", "backup")));
+                Assert.False(Directory.Exists(Path.Combine(root, "src", "sub", "backup")));
                 Assert.Equal("abc", File.ReadAllText(a));
                 Assert.Equal("abcd", FileUti.ReadFilename(Path.Combine(root, "dst", "sub", "b.txt"), null));
                 Assert.Equal("none", FileUti.ReadFilename(a + ".missing", "none"));
@@ -209,6 +244,8 @@ namespace TeltaZo.Tests
         {
             Assert.True(DaltaraUti.PIVA_IsValid("12345678903"));
             Assert.False(DaltaraUti.PIVA_IsValid("12345678901"));
+            Assert.False(DaltaraUti.PIVA_IsValid("+2345678903"));
+            Assert.False(DaltaraUti.PIVA_IsValid(" 2345678903"));
             Assert.True(DaltaraUti.CFisc_IsValid("RSSMRA80A01H501U"));
             Assert.False(DaltaraUti.CFisc_IsValid("RSSMRA80A01H501A"));
             Assert.False(DaltaraUti.CFisc_IsValid("RSSMRA80A01H50"));
@@ -216,6 +253,20 @@ namespace TeltaZo.Tests
             Assert.True(DaltaraUti.ValidateMobilePhone("+393331234567"));
             Assert.True(DaltaraUti.ValidatePhone("+39061234567"));
             Assert.False(DaltaraUti.ValidatePhone("06-1234"));
+            string longDigits = new string('1', 40) + "x";
+            var phoneCheck = Task.Run(() => DaltaraUti.ValidateFixedPhone(longDigits) || DaltaraUti.ValidateMobilePhone("+" + longDigits)
+                || DaltaraUti.ValidatePhone(longDigits));
+            Assert.True(phoneCheck.Wait(5000));
+            Assert.False(phoneCheck.Result);
+            string file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(file, "a=1\nb=2=3\n");
+                Assert.Equal("a=1" + Environment.NewLine + "b=2=3" + Environment.NewLine, DaltaraUti.ReadFile(file));
+                Assert.Equal("2=3", DaltaraUti.ReadKeyValue(file)["b"]);
+                using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+            }
+            finally { File.Delete(file); }
             Assert.Equal("Oggi", DaltaraUti.DateDiffToString(DateTime.Now));
             Assert.Equal("Fra 3 giorni", DaltaraUti.DateDiffToString(DateTime.Today.AddDays(3)));
             Assert.Equal("2 giorni fa", DaltaraUti.DateDiffToString(DateTime.Today.AddDays(-2)));
@@ -275,6 +326,9 @@ namespace TeltaZo.Tests
             Assert.Equal("1", doc.DocumentElement.FindChild("A/b").Attributes["x"].Value);
             Assert.Equal("b", doc.DocumentElement.FindChild("*/b").Name);
             Assert.Null(doc.DocumentElement.FindChild("a/z"));
+            doc.LoadXml("<root><a/><a><b/></a></root>");
+            Assert.Equal("b", doc.DocumentElement.FindChild("a/b").Name);
+            Assert.Equal("b", doc.DocumentElement.FindChild("*/b").Name);
             string html = XmlUti.ConvertXmlToHtml(xml);
             Assert.Contains("&ltb&gt", html);
             Assert.Contains("&lt/b&gt", html);
