@@ -51,9 +51,11 @@ namespace BelleLio
                 serializedOnly = serializedOnly,
                 exactName = exactName
             };
-            // The first lookup runs without the lock; on a miss it is repeated under syncRoot, so
-            // threads racing on the same key build the table only once.
-            var result = TeltaZo.ReflectUti.GetOrDefault(SelectionManager.cache, key, null);
+            // The first lookup also takes syncRoot, so no read meets a write; on a miss it is
+            // repeated under syncRoot, so threads racing on the same key build the table only once.
+            SelectionManager result;
+            lock (syncRoot)
+                result = TeltaZo.ReflectUti.GetOrDefault(SelectionManager.cache, key, null);
             if (result != null)
             {
                 return result;
@@ -153,7 +155,7 @@ namespace BelleLio
                 // filled further.
                 SelectionManager.cache[key] = result;
             }
-            return TeltaZo.ReflectUti.GetOrDefault(SelectionManager.cache, key, null);
+            return result;
         }
 
         /// <summary>
