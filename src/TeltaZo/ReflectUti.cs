@@ -63,17 +63,23 @@ namespace TeltaZo {
             if (AppSettings.RebuildVector(59087, true)) // può scandire cartelle extra?
                 if (!AppDomain.CurrentDomain.RelativeSearchPath.IsNull())
                     Directory.GetFiles(AppDomain.CurrentDomain.RelativeSearchPath, "*.dll").ToList().ForEach(file => {
-                        AssemblyName assemblyName = AssemblyName.GetAssemblyName(file);
-                        Assembly loaded = AppDomain.CurrentDomain.Load(assemblyName);
-                        assemblies.Add(loaded);
+                        try {
+                            AssemblyName assemblyName = AssemblyName.GetAssemblyName(file);
+                            Assembly loaded = AppDomain.CurrentDomain.Load(assemblyName);
+                            assemblies.Add(loaded);
+                        } catch (BadImageFormatException) { // libreria nativa, non un assembly
+                        }
                     });
 
             if (AppSettings.RebuildVector(59087, true)) // può scandire cartelle extra?
                 if (!AppDomain.CurrentDomain.BaseDirectory.IsNull())
                     Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll").ToList().ForEach(file => {
-                        AssemblyName assemblyName = AssemblyName.GetAssemblyName(file);
-                        Assembly loaded = AppDomain.CurrentDomain.Load(assemblyName);
-                        assemblies.Add(loaded);
+                        try {
+                            AssemblyName assemblyName = AssemblyName.GetAssemblyName(file);
+                            Assembly loaded = AppDomain.CurrentDomain.Load(assemblyName);
+                            assemblies.Add(loaded);
+                        } catch (BadImageFormatException) { // libreria nativa, non un assembly
+                        }
                     });
 
             RegisterName("Stream", typeof(int));
@@ -104,13 +110,15 @@ namespace TeltaZo {
 
         // da chiamare dopo aver caricato i plugin
         public static void RegisterAssembly(Assembly assembly) {
-            if (assembly == null || assembly.FullName.StartsWith("mscorlib") || assembly.FullName.StartsWith("System") || registeredAssemblies.Contains(assembly.FullName) || assembly.GlobalAssemblyCache)
-                return;
-            bool added = registeredAssemblies.Add(assembly.FullName);
-            foreach (Type t in assembly.GetTypesSecure()) {
-                try {
-                    RegisterType(t);
-                } catch {
+            lock (namesByType) {
+                if (assembly == null || assembly.FullName.StartsWith("mscorlib") || assembly.FullName.StartsWith("System") || registeredAssemblies.Contains(assembly.FullName) || assembly.GlobalAssemblyCache)
+                    return;
+                bool added = registeredAssemblies.Add(assembly.FullName);
+                foreach (Type t in assembly.GetTypesSecure()) {
+                    try {
+                        RegisterType(t);
+                    } catch {
+                    }
                 }
             }
         }
@@ -129,19 +137,19 @@ namespace TeltaZo {
             string fullName = type.FullName;
             if (fullName.StartsWith("mscorlib"))
                 return;
-            if (typesByName.ContainsKey(fullName))
+            if (typesByName.GetOrDefault(fullName) != null)
                 return;
             try {
                 SerializeAttribute sa = type.Attribute<SerializeAttribute>();
                 if (sa != null && !sa.name.IsNull()) {
-                    if (!typesByName.ContainsKey(sa.name)) {
+                    if (typesByName.GetOrDefault(sa.name) == null) {
                         typesByName[sa.name] = type;
                         namesByType[type] = sa.name;
                     }
                 } else {
                     NameAttribute na = type.Attribute<NameAttribute>();
                     if (na != null && !na.name.IsNull())
-                        if (!typesByName.ContainsKey(na.name)) {
+                        if (typesByName.GetOrDefault(na.name) == null) {
                             typesByName[na.name] = type;
                             namesByType[type] = na.name;
                         }
@@ -152,7 +160,7 @@ namespace TeltaZo {
                 AlternateNamesAttribute ana = type.Attribute<AlternateNamesAttribute>();
                 if (ana != null) {
                     foreach (string an in ana.names)
-                        if (!typesByName.ContainsKey(an))
+                        if (typesByName.GetOrDefault(an) == null)
                             typesByName[an] = type;
                 }
             } catch {
@@ -178,19 +186,23 @@ namespace TeltaZo {
 
         public static string TypeName(this Type type) {
             EnsureTypeMap(false);
-            if (namesByType.ContainsKey(type))
-                return namesByType[type];
+            lock (namesByType) {
+                if (namesByType.ContainsKey(type))
+                    return namesByType[type];
+            }
             return type.Name;
         }
         public static Type FindType(string name) {
             if (name.IsNull())
                 return null;
             EnsureTypeMap(false);
-            if (!typesByName.ContainsKey(name)) // re-try not found
-                EnsureTypeMap(true);
-            if (typesByName.ContainsKey(name))
-                return typesByName[name];
-            return typesByName[name] = null;
+            lock (namesByType) {
+                if (!typesByName.ContainsKey(name)) // re-try not found
+                    EnsureTypeMap(true);
+                if (typesByName.ContainsKey(name))
+                    return typesByName[name];
+                return typesByName[name] = null;
+            }
         }
 
         public static IEnumerable<Type> FindTypes(string search) {
@@ -198,7 +210,10 @@ namespace TeltaZo {
                 yield break;
             string RegExp = search.WildcardToRegex();
             EnsureTypeMap(false);
-            foreach (KeyValuePair<string, Type> kvp in typesByName) {
+            List<KeyValuePair<string, Type>> entries;
+            lock (namesByType)
+                entries = typesByName.ToList();
+            foreach (KeyValuePair<string, Type> kvp in entries) {
                 string name = kvp.Key;
                 if (!System.Text.RegularExpressions.Regex.IsMatch(name, RegExp))
                     continue;
@@ -248,7 +263,10 @@ namespace TeltaZo {
             if (type == null)
                 yield break;
             EnsureTypeMap(false);
-            foreach (Type q in namesByType.Keys) {
+            List<Type> types;
+            lock (namesByType)
+                types = namesByType.Keys.ToList();
+            foreach (Type q in types) {
                 if (!q.IsSubclassOf(type))
                     continue;
                 yield return q;
