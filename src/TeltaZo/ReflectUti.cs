@@ -26,7 +26,7 @@ namespace TeltaZo {
 
         private static Dictionary<string, Assembly> assembliesByName;
 
-        private static Dictionary<Type, object> attributeCache = new Dictionary<Type, object>();
+        private static Dictionary<Tuple<Type, Type>, object> attributeCache = new Dictionary<Tuple<Type, Type>, object>();
         private static Dictionary<StreamSerializer, object> enumNameCache = new Dictionary<StreamSerializer, object>();
 
         private static HashSet<string> registeredAssemblies = new HashSet<string>();
@@ -247,7 +247,7 @@ namespace TeltaZo {
             return enumerable.Max(func);
         }
         public static bool IsOrSubclassOf(this Type type, Type parentType) {
-            return type.IsAssignableFrom(parentType) || type.IsSubclassOf(parentType);
+            return parentType.IsAssignableFrom(type) || type.IsSubclassOf(parentType);
         }
 
         public static object Attribute(this MethodInfo mi, Type attr) {
@@ -310,14 +310,15 @@ namespace TeltaZo {
         public static object Attribute(this Type type, Type attr) {
             if (type == null)
                 return null;
-            if (attributeCache.ContainsKey(type))
-                return attributeCache[type];
+            var key = Tuple.Create(type, attr);
+            if (attributeCache.ContainsKey(key))
+                return attributeCache[key];
             // nb attr potrebbe essere una interfaccia e non una Attribute, cerca in tutte
             foreach (Object a in type.GetCustomAttributes(true)) {
                 if (a.GetType().IsAssignableFrom(attr) || a.GetType().IsSubclassOf(attr))
-                    return attributeCache[type] = a;
+                    return attributeCache[key] = a;
             }
-            return attributeCache[type] = null;
+            return attributeCache[key] = null;
         }
         public static bool HasAttribute(this object o, Type attr) {
             return o.GetType().Attribute(attr) != null;
@@ -615,6 +616,8 @@ namespace TeltaZo {
                     string s = value as string;
                     if (s != null)
                         return EnumFromName(target, s);
+                    if (from.IsPrimitive || from == typeof(decimal))
+                        return Enum.ToObject(target, Convert.ToInt64(value));
                 }
                 if (target == typeof(TimeSpan)) {
                     if (from == typeof(string)) {
@@ -1309,7 +1312,7 @@ namespace TeltaZo {
             List<T> l = new List<T>();
             foreach (T v in list) {
                 T va = v;
-                if (!typeof(T).IsPrimitive) {
+                if (v != null && !(v is string) && v.GetType().IsClass) {
                     if (v is ICloneable<T>)
                         va = ((ICloneable<T>)va).Clone();
                     else {
@@ -1536,7 +1539,7 @@ namespace TeltaZo {
             foreach (Type t in list.GetType().GetInterfaces()) {
                 if (t.IsGenericType) {
                     if (t.GetGenericTypeDefinition() == typeof(IList<>)) {
-                        return list.GetType().GetGenericArguments()[0];
+                        return t.GetGenericArguments()[0];
                     }
                 }
             }
@@ -1582,7 +1585,7 @@ namespace TeltaZo {
                             match = false;
                             continue;
                         }
-                        if (!ty.IsOrSubclassOf(ma.ParameterType))
+                        if (ty != typeof(object) && !ty.IsOrSubclassOf(ma.ParameterType)) // object: argomento null
                             match = false;
                     }
                     if (!match)

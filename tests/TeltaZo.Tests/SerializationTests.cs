@@ -204,7 +204,12 @@ namespace TeltaZo.Tests
             Assert.False(plain.IsEqualsTo(plainCopy));
             var label = new Label { Text = "t", size = 5 }.Clone();
             Assert.Equal(new object[] { "t", 5 }, new object[] { label.Text, label.size });
+            Assert.Equal(new List<string> { "a", null }, new List<string> { "a", null }.Clone());
+            Assert.Equal(new List<DateTime> { new DateTime(2020, 1, 2) }, new List<DateTime> { new DateTime(2020, 1, 2) }.Clone());
+            Assert.Equal(new List<Part> { null }, new List<Part> { null }.Clone());
         }
+
+        public class Taker { [Name("take")] public string Take(IComparable value) { return "took " + value; } }
 
         [Fact]
         public void J8_ReflectionToolkit()
@@ -213,14 +218,30 @@ namespace TeltaZo.Tests
             Assert.Equal(typeof(bool), ReflectUti.FindType("Boolean"));
             Assert.Equal("Dark", ReflectUti.EnumToName(Shade.Dark));
             Assert.Equal(Shade.Dark, ReflectUti.EnumFromName(typeof(Shade), "Dark"));
-            Assert.Equal(new object[] { 12, 2.5, Shade.Dark },
-                new[] { "12".ConvertTo(typeof(int)), "2.5".ConvertTo(typeof(double)), "Dark".ConvertTo(typeof(Shade)) });
+            Assert.Equal(new object[] { 12, 2.5, Shade.Dark, Shade.Dark },
+                new[] { "12".ConvertTo(typeof(int)), "2.5".ConvertTo(typeof(double)), "Dark".ConvertTo(typeof(Shade)), 1.ConvertTo(typeof(Shade)) });
             var bits = new[] { true, false, true, true, false, false, false, true, true };
             Assert.Equal(bits, ReflectUti.Serialize(bits).Deserialize<bool[]>());
             Assert.Equal(new List<int> { 1, 2 }, ReflectUti.Serialize(new List<int> { 1, 2 }).Deserialize<List<int>>());
             var label = new Label { Text = "t" };
             label.SetObjectValue("size", 6);
             Assert.Equal(new object[] { "t", 6 }, new object[] { label.GetValue("Text"), label.GetValue<int>("size") });
+            Assert.Equal(new[] { true, false }, new[] { typeof(Part).HasAttribute<SerializeAttribute>(), typeof(Part).HasAttribute<NameAttribute>() });
+            Assert.Equal("took s", new Taker().Invoke<string>("take", "s"));
+            Assert.Equal(new[] { typeof(int), typeof(Part) }, new[] { ReflectUti.GetImplementedType(new[] { 1 }), ReflectUti.GetImplementedType(new Parts()) });
+            // A native library in the base folder of a fresh domain leaves the type map whole.
+            string dir = Path.Combine(Path.GetTempPath(), "J8-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(typeof(ReflectUti).Assembly.Location), "*.dll"))
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            File.WriteAllBytes(Path.Combine(dir, "native.dll"), new byte[] { 0x7F, (byte)'E', (byte)'L', (byte)'F', 2, 1, 1, 0 });
+            AppDomain domain = AppDomain.CreateDomain("J8", null, new AppDomainSetup { ApplicationBase = dir });
+            domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("found", ReflectUti.FindType("Boolean")?.Name));
+            Assert.Equal("Boolean", domain.GetData("found"));
+            AppDomain.Unload(domain);
+            Directory.Delete(dir, true);
         }
+
+        public class Parts : List<Part> { }
     }
 }
