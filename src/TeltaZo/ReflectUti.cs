@@ -223,13 +223,15 @@ namespace TeltaZo {
         }
         public static Assembly FindAssembly(string Name) {
             if (assembliesByName == null) {
-                assembliesByName = new Dictionary<string, Assembly>();
+                // filled before it is shared, so no other thread reads it half built
+                var byName = new Dictionary<string, Assembly>();
                 foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies()) {
                     try {
-                        assembliesByName[asm.FullName.Split(',')[0]] = asm;
+                        byName[asm.FullName.Split(',')[0]] = asm;
                     } catch {
                     }
                 }
+                assembliesByName = byName;
             }
             if (assembliesByName.ContainsKey(Name))
                 return assembliesByName[Name];
@@ -311,14 +313,16 @@ namespace TeltaZo {
             if (type == null)
                 return null;
             var key = Tuple.Create(type, attr);
-            if (attributeCache.ContainsKey(key))
-                return attributeCache[key];
-            // nb attr potrebbe essere una interfaccia e non una Attribute, cerca in tutte
-            foreach (Object a in type.GetCustomAttributes(true)) {
-                if (a.GetType().IsAssignableFrom(attr) || a.GetType().IsSubclassOf(attr))
-                    return attributeCache[key] = a;
+            lock (attributeCache) {
+                if (attributeCache.ContainsKey(key))
+                    return attributeCache[key];
+                // nb attr potrebbe essere una interfaccia e non una Attribute, cerca in tutte
+                foreach (Object a in type.GetCustomAttributes(true)) {
+                    if (a.GetType().IsAssignableFrom(attr) || a.GetType().IsSubclassOf(attr))
+                        return attributeCache[key] = a;
+                }
+                return attributeCache[key] = null;
             }
-            return attributeCache[key] = null;
         }
         public static bool HasAttribute(this object o, Type attr) {
             return o.GetType().Attribute(attr) != null;
@@ -1289,8 +1293,11 @@ namespace TeltaZo {
         public static Dictionary<TKey, TValue> Clone<TKey, TValue>(this Dictionary<TKey, TValue> source) where TValue : new() {
             var ret = new Dictionary<TKey, TValue>();
             foreach (var kvp in source) {
-                TValue v = new TValue();
-                kvp.Value.CopyTo(v);
+                TValue v = kvp.Value;
+                if (v != null && v.GetType().IsClass) { // value types are copied as they are
+                    v = new TValue();
+                    kvp.Value.CopyTo(v);
+                }
                 ret[kvp.Key] = v;
             }
             return ret;

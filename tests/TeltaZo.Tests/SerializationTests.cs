@@ -207,6 +207,7 @@ namespace TeltaZo.Tests
             Assert.Equal(new List<string> { "a", null }, new List<string> { "a", null }.Clone());
             Assert.Equal(new List<DateTime> { new DateTime(2020, 1, 2) }, new List<DateTime> { new DateTime(2020, 1, 2) }.Clone());
             Assert.Equal(new List<Part> { null }, new List<Part> { null }.Clone());
+            Assert.Equal(new Dictionary<string, int> { ["a"] = 3 }, new Dictionary<string, int> { ["a"] = 3 }.Clone());
         }
 
         public class Taker { [Name("take")] public string Take(IComparable value) { return "took " + value; } }
