@@ -2119,7 +2119,7 @@ namespace TeltaZo
 				int num = 2147483647;
 				if (!item1)
 				{
-					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(Id) FROM ", tableName), connection) + 1;
+					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
 				}
 				StringBuilder stringBuilder = new StringBuilder();
 				using (DbCommand dbCommand = connection.CreateCommand())
@@ -2229,7 +2229,7 @@ namespace TeltaZo
 				int num = 2147483647;
 				if (!item1)
 				{
-					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(Id) FROM ", tableName), connection) + 1;
+					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
 				}
 				StringBuilder stringBuilder = new StringBuilder();
 				using (DbCommand dbCommand = connection.CreateCommand())
@@ -2286,7 +2286,7 @@ namespace TeltaZo
 						{
 							if (strs.ContainsKey(keyValuePair.Key))
 							{
-								strs[keyValuePair.Key].Value = keyValuePair.Value;
+								strs[keyValuePair.Key].Value = keyValuePair.Value ?? DBNull.Value;
 							}
 							if (keyValuePair.Key != str)
 							{
@@ -2423,14 +2423,14 @@ namespace TeltaZo
 			bulkInsert.Parameters = new Dictionary<string, DbParameter>();
 			foreach (KeyValuePair<string, DbParameter> keyValuePair in insertTemplate.Parameters)
 			{
-				bulkInsert.Parameters[keyValuePair.Key] = keyValuePair.Value;
+				bulkInsert.Parameters[keyValuePair.Key] = (DbParameter)((ICloneable)keyValuePair.Value).Clone();
 			}
 			if (!bulkInsert.AutoIncrement)
 			{
 				string str3 = string.Concat(new string[] { "SELECT MAX(", bulkInsert.IdentityField, ") FROM ", tableName });
 				bulkInsert.NextId = SqlUti.GetScalarAsInt(str3, connection) + 1;
 			}
-			foreach (DbParameter dbParameter in insertTemplate.Parameters.Values)
+			foreach (DbParameter dbParameter in bulkInsert.Parameters.Values)
 			{
 				int num = bulkInsert.Command.Parameters.Add(dbParameter);
 			}
@@ -2450,6 +2450,7 @@ namespace TeltaZo
 			{
 				Hashtable hashtable = SqlUti.dbTypesTable = new Hashtable();
 				hashtable.Add(typeof(bool), DbType.Boolean);
+				hashtable.Add(typeof(byte), DbType.Byte);
 				hashtable.Add(typeof(short), DbType.Int16);
 				hashtable.Add(typeof(int), DbType.Int32);
 				hashtable.Add(typeof(long), DbType.Int64);
@@ -2700,7 +2701,7 @@ namespace TeltaZo
 					{
 						continue;
 					}
-					this.Parameters[datum.Key].Value = datum.Value;
+					this.Parameters[datum.Key].Value = datum.Value ?? DBNull.Value;
 				}
 				if (this.AutoIncrement)
 				{
@@ -2739,7 +2740,7 @@ namespace TeltaZo
 					{
 						continue;
 					}
-					this.Parameters[keyValuePair.Key].Value = ReflectUti.GetValue(this.Members[keyValuePair.Key], o);
+					this.Parameters[keyValuePair.Key].Value = ReflectUti.GetValue(this.Members[keyValuePair.Key], o) ?? DBNull.Value;
 				}
 				if (!this.AutoIncrement)
 				{

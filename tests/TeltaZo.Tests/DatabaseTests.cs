@@ -123,6 +123,11 @@ namespace TeltaZo.Tests
                 var rows = SqlUti.GetTable("SELECT * FROM [J12] ORDER BY [Id]", connection).Rows.Cast<System.Data.DataRow>();
                 Assert.Equal(new[] { "1a1", "2b2", "3c", "4d4", "5e5", "6f6" }, rows.Select(r => "" + r["Id"] + r["Name"] + r["Qty"]));
             }
+            using (var connection = Open("J12b", "[Num] INT NOT NULL PRIMARY KEY, [Name] VARCHAR(20), [Small] TINYINT UNSIGNED"))
+            {
+                connection.Insert("J12b", new List<Item> { new Item { Name = "a" }, new Item { Name = "b" } });
+                Assert.Equal("1a2b", string.Concat(SqlUti.GetTable("SELECT * FROM [J12b] ORDER BY [Num]", connection).Rows.Cast<System.Data.DataRow>().Select(r => "" + r["Num"] + r["Name"])));
+            }
         }
 
         [Fact]
