@@ -837,12 +837,13 @@ namespace TeltaZo
 							ret = SqlUti.GetValueAsInt(cmd.ExecuteScalar(), 0);
 					}
 					vFields.Clear();
+					if (t != null)
+						t.Commit();
 				}
 				finally
 				{
 					if (t != null)
 					{
-						t.Commit();
 						t.Dispose();
 					}
 				}

@@ -69,6 +69,11 @@ namespace TeltaZo
                     }
                     catch
                     {
+                        if (commit && !nested)
+                        {
+                            _transaction.Dispose();
+                            throw;
+                        }
                     }
 
                     _transaction = null;

@@ -2009,12 +2009,15 @@ namespace TeltaZo
 						num = SqlUti.GetValueAsInt(dbCommand.ExecuteScalar(), 0);
 					}
 				}
+				if (transaction != null)
+				{
+					transaction.Commit();
+				}
 			}
 			finally
 			{
 				if (transaction != null)
 				{
-					transaction.Commit();
 					transaction.Dispose();
 				}
 			}
@@ -2196,12 +2199,15 @@ namespace TeltaZo
 						SqlUti.ExecuteLogged(dbCommand);
 					}
 				}
+				if (transaction != null)
+				{
+					transaction.Commit();
+				}
 			}
 			finally
 			{
 				if (transaction != null)
 				{
-					transaction.Commit();
 					transaction.Dispose();
 				}
 			}
@@ -2302,12 +2308,15 @@ namespace TeltaZo
 						SqlUti.ExecuteLogged(dbCommand);
 					}
 				}
+				if (transaction != null)
+				{
+					transaction.Commit();
+				}
 			}
 			finally
 			{
 				if (transaction != null)
 				{
-					transaction.Commit();
 					transaction.Dispose();
 				}
 			}

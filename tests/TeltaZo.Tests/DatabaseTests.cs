@@ -126,6 +126,7 @@ namespace TeltaZo.Tests
             using (var connection = Open("J12b", "[Num] INT NOT NULL PRIMARY KEY, [Name] VARCHAR(20), [Small] TINYINT UNSIGNED"))
             {
                 connection.Insert("J12b", new List<Item> { new Item { Name = "a" }, new Item { Name = "b" } });
+                Assert.ThrowsAny<Exception>(() => connection.Insert("J12b", new List<Dictionary<string, object>> { new Dictionary<string, object> { { "Num", 5 } }, new Dictionary<string, object> { { "Num", 5 } } }));
                 Assert.Equal("1a2b", string.Concat(SqlUti.GetTable("SELECT * FROM [J12b] ORDER BY [Num]", connection).Rows.Cast<System.Data.DataRow>().Select(r => "" + r["Num"] + r["Name"])));
             }
         }
@@ -160,6 +161,20 @@ namespace TeltaZo.Tests
                     transaction.Commit();
                 }
                 Assert.Equal(0, Count(connection, "J13", "[Id] IN (7, 8)"));
+                using (var lost = new MySqlConnection(Environment.GetEnvironmentVariable("TELTAZO_TEST_DB")))
+                {
+                    lost.Open();
+                    Assert.ThrowsAny<Exception>(() =>
+                    {
+                        using (var transaction = new Transaction(lost))
+                        {
+                            lost.ExecuteCommand("INSERT INTO [J13] VALUES (9, 'unsaved')");
+                            lost.Close();
+                            transaction.Commit();
+                        }
+                    });
+                }
+                Assert.Equal(0, Count(connection, "J13", "[Id] = 9"));
             }
         }
     }
