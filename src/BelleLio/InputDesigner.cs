@@ -199,7 +199,7 @@ namespace TeltaZo {
             if (oReader.IsDBNull(iField))
                 return 0;
             else if (oReader.GetFieldType(iField) == typeof(decimal))
-                return Convert.ToDouble(oReader.GetDouble(iField));
+                return Convert.ToDouble(oReader.GetDecimal(iField));
             else if (oReader.GetFieldType(iField) == typeof(float))
                 return oReader.GetFloat(iField);
             else

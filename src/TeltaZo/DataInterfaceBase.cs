@@ -150,7 +150,7 @@ namespace TeltaZo
 					if (!ReflectUti.Attribute<VisibleAttribute>(m).visible)
 						continue;
 
-				if (ReflectUti.HasAttribute<SerializableAttribute>(m))
+				if (ReflectUti.HasAttribute<SerializeAttribute>(m))
 					if (!ReflectUti.Attribute<SerializeAttribute>(m).visible)
 						continue;
 				
@@ -230,7 +230,7 @@ namespace TeltaZo
 					if (!ReflectUti.Attribute<VisibleAttribute>(m).visible)
 						continue;
 
-				if (ReflectUti.HasAttribute<SerializableAttribute>(m))
+				if (ReflectUti.HasAttribute<SerializeAttribute>(m))
 					if (!ReflectUti.Attribute<SerializeAttribute>(m).visible)
 						continue;
 				

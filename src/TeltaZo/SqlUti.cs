@@ -110,15 +110,15 @@ namespace TeltaZo
 					{
 						if (item.DataType == typeof(bool))
 						{
-							item.DefaultValue = "((1))";
+							item.DefaultValue = true;
 						}
 						else if (item.DataType == typeof(int))
 						{
-							item.DefaultValue = "((0))";
+							item.DefaultValue = 0;
 						}
 						else if (item.DataType == typeof(decimal))
 						{
-							item.DefaultValue = "((0))";
+							item.DefaultValue = 0m;
 						}
 						else if (item.DataType == typeof(string))
 						{
@@ -901,7 +901,7 @@ namespace TeltaZo
 			strArrays[6] = ") AS RowNumber, * FROM Source), Page AS (SELECT * FROM Numbered WHERE RowNumber BETWEEN ";
 			strArrays[7] = RowStart.ToString();
 			strArrays[8] = " AND ";
-			strArrays[9] = RowCount.ToString();
+			strArrays[9] = (RowStart + RowCount - 1).ToString();
 			strArrays[10] = ") SELECT ";
 			strArrays[11] = Fields ?? " *";
 			strArrays[12] = " FROM Page WHERE ";

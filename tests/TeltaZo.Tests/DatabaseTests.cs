@@ -92,7 +92,7 @@ namespace TeltaZo.Tests
         [Fact]
         public void TablesSchemaAndPaging()
         {
-            using (var connection = Open("J11", "[Id] INT NOT NULL AUTO_INCREMENT PRIMARY KEY, [Name] VARCHAR(20)"))
+            using (var connection = Open("J11", "[Id] INT NOT NULL AUTO_INCREMENT PRIMARY KEY, [Name] VARCHAR(20), [Active] BOOLEAN NOT NULL DEFAULT 1"))
             {
                 connection.ExecuteCommand("INSERT INTO [J11] ([Name]) VALUES ('a'), ('b'), ('c'), ('d')");
                 var table = SqlUti.GetTable("SELECT * FROM [J11] ORDER BY [Id]", connection);
@@ -100,6 +100,8 @@ namespace TeltaZo.Tests
                 var schema = SqlUti.GetTableSchema("J11", connection);
                 Assert.Equal("Id", schema.IdentityField());
                 Assert.True(schema.Columns["Id"].AutoIncrement);
+                SqlUti.SetColumns("J11", schema.Columns, connection);
+                Assert.Equal(true, schema.Columns["Active"].DefaultValue);
                 Assert.Equal(new[] { "Id", "Name" }, SqlUti.GetTableSchema(null, "SELECT [Id], [Name] FROM [J11]", connection).Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
                 var page = SqlUti.GetTable(SqlUti.GetPagingSql2("J11", "[Id]", 2, 2, "[Name] <> 'a'"), connection);
                 Assert.Equal(new[] { "c", "d" }, page.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["Name"]));
