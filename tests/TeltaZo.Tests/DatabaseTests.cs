@@ -92,7 +92,7 @@ namespace TeltaZo.Tests
         [Fact]
         public void TablesSchemaAndPaging()
         {
-            using (var connection = Open("J11", "[Id] INT NOT NULL AUTO_INCREMENT PRIMARY KEY, [Name] VARCHAR(20)"))
+            using (var connection = Open("J11", "[Id] INT NOT NULL AUTO_INCREMENT PRIMARY KEY, [Name] VARCHAR(20), [Active] BOOLEAN NOT NULL DEFAULT 1"))
             {
                 connection.ExecuteCommand("INSERT INTO [J11] ([Name]) VALUES ('a'), ('b'), ('c'), ('d')");
                 var table = SqlUti.GetTable("SELECT * FROM [J11] ORDER BY [Id]", connection);
@@ -100,6 +100,8 @@ namespace TeltaZo.Tests
                 var schema = SqlUti.GetTableSchema("J11", connection);
                 Assert.Equal("Id", schema.IdentityField());
                 Assert.True(schema.Columns["Id"].AutoIncrement);
+                SqlUti.SetColumns("J11", schema.Columns, connection);
+                Assert.Equal(true, schema.Columns["Active"].DefaultValue);
                 Assert.Equal(new[] { "Id", "Name" }, SqlUti.GetTableSchema(null, "SELECT [Id], [Name] FROM [J11]", connection).Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
                 var page = SqlUti.GetTable(SqlUti.GetPagingSql2("J11", "[Id]", 2, 2, "[Name] <> 'a'"), connection);
                 Assert.Equal(new[] { "c", "d" }, page.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["Name"]));
@@ -122,6 +124,12 @@ namespace TeltaZo.Tests
                 connection.Insert("J12", new List<Dictionary<string, object>> { new Dictionary<string, object> { { "Name", "f" }, { "Qty", 6 } } });
                 var rows = SqlUti.GetTable("SELECT * FROM [J12] ORDER BY [Id]", connection).Rows.Cast<System.Data.DataRow>();
                 Assert.Equal(new[] { "1a1", "2b2", "3c", "4d4", "5e5", "6f6" }, rows.Select(r => "" + r["Id"] + r["Name"] + r["Qty"]));
+            }
+            using (var connection = Open("J12b", "[Num] INT NOT NULL PRIMARY KEY, [Name] VARCHAR(20), [Small] TINYINT UNSIGNED"))
+            {
+                connection.Insert("J12b", new List<Item> { new Item { Name = "a" }, new Item { Name = "b" } });
+                Assert.ThrowsAny<Exception>(() => connection.Insert("J12b", new List<Dictionary<string, object>> { new Dictionary<string, object> { { "Num", 5 } }, new Dictionary<string, object> { { "Num", 5 } } }));
+                Assert.Equal("1a2b", string.Concat(SqlUti.GetTable("SELECT * FROM [J12b] ORDER BY [Num]", connection).Rows.Cast<System.Data.DataRow>().Select(r => "" + r["Num"] + r["Name"])));
             }
         }
 
@@ -155,6 +163,20 @@ namespace TeltaZo.Tests
                     transaction.Commit();
                 }
                 Assert.Equal(0, Count(connection, "J13", "[Id] IN (7, 8)"));
+                using (var lost = new MySqlConnection(Environment.GetEnvironmentVariable("TELTAZO_TEST_DB")))
+                {
+                    lost.Open();
+                    Assert.ThrowsAny<Exception>(() =>
+                    {
+                        using (var transaction = new Transaction(lost))
+                        {
+                            lost.ExecuteCommand("INSERT INTO [J13] VALUES (9, 'unsaved')");
+                            lost.Close();
+                            transaction.Commit();
+                        }
+                    });
+                }
+                Assert.Equal(0, Count(connection, "J13", "[Id] = 9"));
             }
         }
     }
