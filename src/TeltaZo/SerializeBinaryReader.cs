@@ -95,7 +95,7 @@ namespace TeltaZo
 		
 		public object Read(string name, Type type) {
 			object ro = null;
-			Type ct = serializableType(Current);
+			Type ct = serializableType(Current, type);
 			if (ct != null) type = ct;
 			if (type != null) {
 				object o = createEnv(type);
@@ -116,7 +116,7 @@ namespace TeltaZo
 						(o as ISerializeAfterRead).OnAfterRead();
 				}
 				ro = o;
-				Serializer.RaiseAfterLoad(this, o);
+				if (o is ISerializable) Serializer.RaiseAfterLoad(this, o);
 			}
 			return ro;
 		}
@@ -175,7 +175,7 @@ namespace TeltaZo
         /// <param name="cd"></param>
         /// <returns></returns>
         public object ReadChild(SerializableChildDef cd, Type type) {
-            Type std = serializableType(Current);
+            Type std = serializableType(Current, type);
             if (std != null) type = std;
             if (Serializer.IsAttribute(type)) {
                 if (Current.attributes.ContainsKey(Defs.DEFAULT_ATTRIBUTE)) {
@@ -209,7 +209,6 @@ namespace TeltaZo
             if (o is ISerializeBeforeRead) (o as ISerializeBeforeRead).OnBeforeRead();
             ISerializableAsValue sv = o as ISerializableAsValue;
             if (sv != null && Current.attributes.ContainsKey(Defs.VALUE_ATTRIBUTE)) {
-				o = ReflectUti.Create(nt);
 				sv.SerializableValue = Current.attributes[Defs.VALUE_ATTRIBUTE].value as string;
 			}
 			else 
@@ -256,8 +255,9 @@ namespace TeltaZo
 			SerializeDictionaryAttribute sda = saCurrent as SerializeDictionaryAttribute;
 			String rowName = sda != null ? sda.rowName : Defs.ROW_NAME;
 			String keyName = sda != null ? sda.keyName : Defs.SERIALIZABLE_ATTRIBUTE_KEY;
-			Type dtkey = d.GetType().GetGenericArguments()[0];
-			Type dtvalue = d.GetType().GetGenericArguments()[1];
+			// Also a dictionary derived from a generic one; a non-generic one holds objects.
+			Type dtkey = d.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments()[0] ?? typeof(object);
+			Type dtvalue = d.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments()[1] ?? typeof(object);
 			foreach (BookmarkFactory bf in Current.children) {
 				if (bf.name == rowName) {
 					cn.Push(bf);
@@ -268,7 +268,7 @@ namespace TeltaZo
 						if (value == null && !ncPrimitive) {
 							string tn = GetTypeName(Current);
 							Type ct = tn.IsNull() ? null : ReflectUti.FindType(tn);
-							if (ct == null) ct = dtvalue;
+							if (ct == null || !dtvalue.IsAssignableFrom(ct)) ct = dtvalue;
 							value = createEnv(ct);
 							if (value == null) continue;
 							if (value is ISerializeBeforeRead) (value as ISerializeBeforeRead).OnBeforeRead();
@@ -294,7 +294,7 @@ namespace TeltaZo
 			BookmarkFactory bm = Current;
 			l.Clear();
 		    Type a = ReflectUti.GetImplementedType(l);
-			if (Serializer.IsAttribute(a)) {
+			if (a != null && Serializer.IsAttribute(a)) {
 				foreach (BookmarkFactory r in Current.children) {
 					if (r.name == rowName) {
 						cn.Push(r);
@@ -314,7 +314,7 @@ namespace TeltaZo
 						String tn = GetTypeName(Current);
 						if (!tn.IsNull() || a != null) {
 							Type ct = tn.IsNull() ? a : ReflectUti.FindType(tn);
-							if (ct != null) {
+							if (ct != null && (a == null || a.IsAssignableFrom(ct))) {
 								if (Serializer.IsAttribute(ct)) {
 									l.Add(ReadAttribute(null, Defs.DEFAULT_ATTRIBUTE, ct));
 									continue;
@@ -495,9 +495,11 @@ namespace TeltaZo
 			return null;
 		}
 
-		private static Type serializableType(BookmarkFactory bookmark) {
+		// The type named in the data, where it fits the expected one.
+		private static Type serializableType(BookmarkFactory bookmark, Type expected) {
             string tn = GetTypeName(bookmark);
-            return !tn.IsNull() ? ReflectUti.FindType(tn) : null;
+            Type found = !tn.IsNull() ? ReflectUti.FindType(tn) : null;
+            return found != null && (expected == null || expected.IsAssignableFrom(found)) ? found : null;
 		}
 		private static object createEnv(Type type) {
 			if (type == null)					return null;

@@ -446,7 +446,8 @@ namespace TeltaZo
                 // Empty is default
                 return;
             }
-            Type valueType = dictionary.GetType().GetGenericArguments()[1];
+            // Also a dictionary derived from a generic one; a non-generic one holds objects.
+            Type valueType = dictionary.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments()[1] ?? typeof(object);
             if (Serializer.IsAttribute(valueType))
             {
                 foreach (object item in dictionary.Keys)
@@ -544,7 +545,8 @@ namespace TeltaZo
                 return;
             }
             Type listType = list.GetType();
-            Type itemType = (listType.IsArray ? listType.GetElementType() : listType.GetGenericArguments()[0]);
+            // Also a list derived from a generic one; a non-generic one holds objects.
+            Type itemType = (listType.IsArray ? listType.GetElementType() : listType.GetInterface(typeof(IList<>).Name)?.GetGenericArguments()[0] ?? typeof(object));
             if (Serializer.IsAttribute(itemType))
             {
                 foreach (object item in list)

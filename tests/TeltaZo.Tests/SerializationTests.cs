@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -11,10 +12,21 @@ namespace TeltaZo.Tests
         public enum Shade { Light, Dark }
 
         [Serialize("SerTests.Part")]
-        public class Part
+        public class Part : ISerializable_AfterLoad
         {
             [Serialize("n")] public string name;
             [Serialize("v")] public int value;
+            public int loaded;
+            public void OnAfterLoad() { loaded++; }
+        }
+
+        public class Tally : Dictionary<string, int> { }
+
+        public class Mark : ISerializableAsValue, ISerializeAfterRead
+        {
+            public string SerializableValue { get; set; }
+            public bool after;
+            public void OnAfterRead() { after = true; }
         }
 
         public class Graph
@@ -37,16 +49,26 @@ namespace TeltaZo.Tests
         }
 
         [Serialize("SerTests.Note")]
-        public class Note : ISerializable, ISerializeBeforeRead, ISerializeAfterRead
+        public class Note : ISerializable, ISerializeBeforeRead, ISerializeAfterRead, ISerializable_AfterLoad
         {
             [Serialize("id")] public int id;
             [Serialize("inner")] public Note inner;
             public string text;
-            public bool before, after;
-            public void Write(ISerializerWriter writer) { writer.WriteAttribute(null, "text", text, null); }
-            public void Read(ISerializerReader reader) { text = reader.ReadAttribute<string>("text"); }
-            public void OnBeforeRead() { before = true; }
-            public void OnAfterRead() { after = true; }
+            public Mark mark = new Mark();
+            public int before, after, loaded;
+            public void Write(ISerializerWriter writer)
+            {
+                writer.WriteAttribute(null, "text", text, null);
+                if (mark.SerializableValue != null) writer.Write("mark", mark, false);
+            }
+            public void Read(ISerializerReader reader)
+            {
+                text = reader.ReadAttribute<string>("text");
+                foreach (var c in reader.Children) if (c.Name == "mark") c.Read(mark);
+            }
+            public void OnBeforeRead() { before++; }
+            public void OnAfterRead() { after++; }
+            public void OnAfterLoad() { loaded++; }
         }
 
         public class Flat
@@ -112,18 +134,29 @@ namespace TeltaZo.Tests
                 Assert.Equal(9, r.map["k"].value);
                 Assert.Equal(5, r.table["t"]);
             }
+            Assert.Equal(1, fromText.part.loaded);
+            // Lists and dictionaries without generic arguments of their own.
+            var bag = SerializeBinaryReader.ReadFromString<ArrayList>(SerializeBinaryWriter.WriteToString("bag", new ArrayList { "a", 2 }), "bag");
+            Assert.Equal(new object[] { "a", 2 }, bag.ToArray());
+            var hash = SerializeBinaryReader.ReadFromString<Hashtable>(SerializeBinaryWriter.WriteToString("hash", new Hashtable { { "k", 3 } }), "hash");
+            Assert.Equal(3, hash["k"]);
+            var tally = SerializeBinaryReader.ReadFromString<Tally>(SerializeBinaryWriter.WriteToString("tally", new Tally { { "k", 4 } }), "tally");
+            Assert.Equal(4, tally["k"]);
         }
 
         [Fact]
         public void J6_OwnFormatsAndReadHooksThroughStreams()
         {
             var note = new Note { id = 3, text = "outer", inner = new Note { id = 4, text = "inner" } };
+            note.mark.SerializableValue = "m";
             var stream = new MemoryStream();
             SerializeBinaryWriter.WriteToStream(stream, "note", note);
             stream.Position = 0;
             var r = SerializeBinaryReader.ReadFromStream<Note>(stream, "note");
             Assert.Equal(new object[] { 3, "outer", 4, "inner" }, new object[] { r.id, r.text, r.inner.id, r.inner.text });
-            Assert.True(r.before && r.after && r.inner.before && r.inner.after);
+            Assert.Equal(new[] { 1, 1, 1, 1, 1 }, new[] { r.before, r.after, r.loaded, r.inner.before, r.inner.after });
+            Assert.Equal("m", r.mark.SerializableValue);
+            Assert.True(r.mark.after);
             var table = new DictionaryList<int, string>();
             table[0] = "zero";
             table[1] = "one";
