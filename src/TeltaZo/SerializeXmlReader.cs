@@ -55,11 +55,13 @@ namespace TeltaZo
 			return null;
 		}
 
-		private static Type GetNodeType(XmlNode node)
+		// The type named in the node, where it fits the expected one.
+		private static Type GetNodeType(XmlNode node, Type expected)
 		{
 			string type = GetTypeName(node);
 			if (StringUti.IsNull(type)) return null;
-			return ReflectUti.FindType(type);
+			Type found = ReflectUti.FindType(type);
+			return found != null && (expected == null || expected.IsAssignableFrom(found)) ? found : null;
 		}
 
 		public object Read(string Name, Type type)
@@ -69,7 +71,7 @@ namespace TeltaZo
 			ff = parent.SelectSingleNode(Name);
 			if (ff != null)
 			{
-				type = GetNodeType(ff) ?? type;
+				type = GetNodeType(ff, type) ?? type;
 				if (type != null)
 				{
 					if ((o = CreateInstance(type)) != null)
@@ -92,7 +94,7 @@ namespace TeltaZo
 						if (o is ISerializeAfterRead) isar.OnAfterRead();
 					}
 
-					Serializer.RaiseAfterLoad(this, o);
+					if (o is ISerializable) Serializer.RaiseAfterLoad(this, o);
 				}
 			}
 			ff = parent;
@@ -112,7 +114,7 @@ namespace TeltaZo
 				return null;
 			}
 
-			type = GetNodeType(ff) ?? type;
+			type = GetNodeType(ff, type) ?? type;
 			object o = null;
 
 			if (type == typeof(string)) o = ff.InnerText;
@@ -246,7 +248,7 @@ namespace TeltaZo
 					Serializer.ChangeClient(this, obj);
 
 					iss.Read(this);
-				} else ReadObject(obj);
+				} else obj = ReadObject(obj);
 
 				ISerializeAfterRead isar = obj as ISerializeAfterRead;
 				if (obj is ISerializeAfterRead) isar.OnAfterRead();
@@ -282,20 +284,8 @@ namespace TeltaZo
 				return null;
 			}
 
-			object o = CreateInstance(type);
-
-			ISerializeBeforeRead isbr = o as ISerializeBeforeRead;
-			if (o is ISerializeBeforeRead) isbr.OnBeforeRead();
-
 			ff = parent;
-			Read(Name, o);
-			Serializer.RaiseAfterLoad(this, o);
-
-			ISerializeAfterRead isar = o as ISerializeAfterRead;
-			if (o is ISerializeAfterRead) isar.OnAfterRead();
-
-			ff = parent;
-			return o;
+			return Read(Name, type);
 		}
 
 		public void Read(string Name, object o)
@@ -343,7 +333,7 @@ namespace TeltaZo
 			{
 				ff = row;
 
-				object key = ReadAttribute(null, keyName, keyType) ?? ReadAttribute(null, "idKey", keyType);
+				object key = HasAttribute(keyName, keyType) ? ReadAttribute(null, keyName, keyType) : ReadAttribute(null, "idKey", keyType);
 
 				object value = ReadAttribute(null, "assemblyQualifiedType", valueType);
 				string type = ReadAttribute(null, "assemblyQualifiedType", typeof(string)) as string;
@@ -354,6 +344,7 @@ namespace TeltaZo
 					string type2 = ReadAttribute(null, "type", typeof(string)) as string;
 
 					Type type3 = StringUti.IsNull(type2) ? null : ReflectUti.FindType(type2);
+					if (type3 != null && !valueType.IsAssignableFrom(type3)) type3 = null;
 					if ((value = CreateInstance(type3 ?? valueType)) == null)
 						continue;
 
@@ -395,7 +386,7 @@ namespace TeltaZo
 			list.Clear();
 			Type itemType = ReflectUti.GetImplementedType(list);
 
-			if (Serializer.IsAttribute(itemType))
+			if (itemType != null && Serializer.IsAttribute(itemType))
 			{
 				foreach (XmlNode row in ff.ChildNodes) if (row.Name == rowName)
 				{
@@ -413,7 +404,7 @@ namespace TeltaZo
 					if (!StringUti.IsNull(type) || itemType != null)
 					{
 						Type rowType = StringUti.IsNull(type) ? itemType : ReflectUti.FindType(type);
-						if (rowType != null)
+						if (rowType != null && (itemType == null || itemType.IsAssignableFrom(rowType)))
 						{
 							if (Serializer.IsAttribute(rowType))
 							{

@@ -223,9 +223,10 @@ namespace TeltaZo
 
             Type vectorType = list.GetType();
 
+            // Also a list derived from a generic one; a non-generic one holds objects.
             if (Serializer.IsAttribute(vectorType.IsArray
                                            ? vectorType.GetElementType()
-                                           : vectorType.GetGenericArguments()[0]))
+                                           : vectorType.GetInterface(typeof(IList<>).Name)?.GetGenericArguments()[0] ?? typeof(object)))
             {
                 foreach (object inlineData in list)
                 {

@@ -148,6 +148,8 @@ namespace TeltaZo
             ISerializeKeepUnknown ku = obj as ISerializeKeepUnknown;
             if (ku != null)
             {
+                // Each read keeps the unknowns of its own node; writes keep them for later saves.
+                ku.unknowns = VectorStream.nodeMap;
                 foreach (var name in reader.AttributeNames.Where(name => !readNames.Contains(name)))
                 {
                     object val = reader.ReadAttribute(name);
@@ -349,7 +351,6 @@ namespace TeltaZo
                     {
                         bool write = writer.WriteAttribute(info.fk, info.fl);
                     }
-                    ku.unknowns = VectorStream.nodeMap;
                 }
             }
 

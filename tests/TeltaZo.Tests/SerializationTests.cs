@@ -29,6 +29,12 @@ namespace TeltaZo.Tests
             public void OnAfterRead() { after = true; }
         }
 
+        public class Keep : ISerializeKeepUnknown
+        {
+            [Serialize("a")] public int a;
+            public object unknowns { get; set; }
+        }
+
         public class Graph
         {
             [Serialize] public string title;
@@ -183,6 +189,19 @@ namespace TeltaZo.Tests
             Assert.Equal(1, g.scores["x"]);
             Assert.Equal(9, g.map["k"].value);
             Assert.Equal(12, g.extra);
+            Assert.Equal(1, g.part.loaded);
+            Assert.Equal(12, SerializeXmlReader.ReadFromString("<n type=\"Int32\">12</n>", "n"));
+            var byName = (Note)SerializeXmlReader.ReadFromString("<note type=\"SerTests.Note\" id=\"5\" text=\"x\"/>", "note");
+            Assert.Equal(new object[] { 5, "x", 1, 1, 1 }, new object[] { byName.id, byName.text, byName.before, byName.after, byName.loaded });
+            var ids = SerializeXmlReader.ReadFromString<Dictionary<int, string>>("<ids><Row idKey=\"1\" assemblyQualifiedType=\"a\"/><Row idKey=\"2\" assemblyQualifiedType=\"b\"/></ids>", "ids");
+            Assert.Equal(new[] { "a", "b" }, new[] { ids[1], ids[2] });
+            var bag = SerializeXmlReader.ReadFromString<ArrayList>("<bag><Row type=\"SerTests.Part\" n=\"p\"/></bag>", "bag");
+            Assert.Equal("p", ((Part)bag[0]).name);
+            var keep = SerializeXmlReader.ReadFromString<Keep>("<keep a=\"1\" z=\"2\"/>", "keep");
+            SerializeJSonWriter.WriteToString(keep);
+            Assert.Single((IEnumerable)keep.unknowns);
+            SerializeXmlReader.ReadFromString("<keep a=\"1\" z=\"2\"/>", "keep", keep);
+            Assert.Single((IEnumerable)keep.unknowns);
             string file = Path.GetTempFileName();
             File.WriteAllText(file, xml);
             var f = new Graph();
