@@ -134,7 +134,7 @@ namespace TeltaZo
             {
                 if (GetMemberString(current, "Version") != null)
                 {
-                    type = ReflectUti.FindType(GetMemberString(current, "Version"));
+                    type = DataType(type);
                 }
                 if (type != null)
                 {
@@ -146,6 +146,13 @@ namespace TeltaZo
                 current = saved;
             }
             return result;
+        }
+
+        // The type named in the data, where it fits the expected one.
+        private System.Type DataType(System.Type expected)
+        {
+            System.Type found = ReflectUti.FindType(GetMemberString(current, "Version"));
+            return found != null && (expected == null || expected.IsAssignableFrom(found)) ? found : null;
         }
 
         private object ReadObject(System.Type type)
@@ -242,22 +249,8 @@ namespace TeltaZo
                 current = saved;
                 return null;
             }
-            object obj = ReflectUti.Create(type);
-            ISerializeBeforeRead serializeBeforeRead = obj as ISerializeBeforeRead;
-            if (serializeBeforeRead != null)
-            {
-                serializeBeforeRead.OnBeforeRead();
-            }
             current = saved;
-            this.Read(Name, obj);
-            Serializer.RaiseAfterLoad(this, obj);
-            ISerializeAfterRead serializeAfterRead = obj as ISerializeAfterRead;
-            if (serializeAfterRead != null)
-            {
-                serializeAfterRead.OnAfterRead();
-            }
-            current = saved;
-            return obj;
+            return this.Read(Name, type);
         }
 
         public void Read(string Name, object o)
@@ -312,12 +305,13 @@ namespace TeltaZo
             {
                 type=list.GetType().GenericTypeArguments[0];
             }
+            System.Type itemType = type;
             foreach (object item in array)
             {
                 current = item;
                 if (GetMemberString(current, "Version") != null)
                 {
-                    type = ReflectUti.FindType(GetMemberString(current, "Version"));
+                    type = DataType(itemType);
                 }
                 if (type == null)
                 {
@@ -330,7 +324,16 @@ namespace TeltaZo
                 {
                     serializeBeforeRead.OnBeforeRead();
                 }
-                this.ReadInto(obj);
+                ISerializable serializable = obj as ISerializable;
+                if (serializable != null)
+                {
+                    serializable.Read(this);
+                }
+                else
+                {
+                    this.ReadInto(obj);
+                }
+                Serializer.RaiseAfterLoad(this, obj);
                 ISerializeAfterRead serializeAfterRead = obj as ISerializeAfterRead;
                 if (serializeAfterRead != null)
                 {
@@ -545,6 +548,7 @@ namespace TeltaZo
             int num;
             bool flag;
             char ch;
+            bool escaped = false;
             if (json == null)
             {
                 return null;
@@ -568,15 +572,33 @@ namespace TeltaZo
             {
                 if (ch != '\0')
                 {
-                    if (c1 == ch)
+                    // Inside a string: keep its text, escapes included, up to the closing quote.
+                    builder.Append(c1);
+                    if (escaped)
+                    {
+                        escaped = false;
+                    }
+                    else if (c1 == '\\')
+                    {
+                        escaped = true;
+                    }
+                    else if (c1 == ch)
                     {
                         ch = '\0';
-                        builder.Append(c1);
                     }
                     continue;
                 }
                 switch (c1)
                 {
+                    case '"':
+                    case '\'':
+                        if (flag)
+                        {
+                            ch = c1;
+                            builder.Append(c1);
+                            continue;
+                        }
+                        break;
                     case '{':
                         if (num == 0)
                         {
@@ -752,6 +774,23 @@ namespace TeltaZo
                                     if (str=="\\\\")
                                     {
                                         builder.Append('\\');
+                                    }
+                                    break;
+
+                                case '/':
+                                    builder.Append('/');
+                                    break;
+
+                                case 'u':
+                                    int code;
+                                    if (i + 5 < s.Length && int.TryParse(s.Substring(i + 2, 4), System.Globalization.NumberStyles.HexNumber, null, out code))
+                                    {
+                                        builder.Append((char)code);
+                                        i += 4;
+                                    }
+                                    else
+                                    {
+                                        builder.Append(str);
                                     }
                                     break;
                             }

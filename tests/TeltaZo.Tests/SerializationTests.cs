@@ -83,7 +83,7 @@ namespace TeltaZo.Tests
             [Serialize("b")] public bool b;
             [Serialize("i")] public int i;
             [Serialize("d", decimals: 2)] public double d;
-            [Serialize("m")] public decimal m;
+            [Serialize("m", decimals: 1)] public decimal m;
             [Serialize("e")] public Shade e;
             [Serialize("c")] public Color c;
         }
@@ -213,7 +213,7 @@ namespace TeltaZo.Tests
         [Fact]
         public void J4_JSonWriteAndReadBack()
         {
-            var o = new Flat { s = "x\"y", b = true, i = 42, d = 1.23456, m = 2.5m, e = Shade.Dark, c = Color.FromArgb(1, 2, 3) };
+            var o = new Flat { s = "x\"y", b = true, i = 42, d = 1.23456, m = 2.54m, e = Shade.Dark, c = Color.FromArgb(1, 2, 3) };
             var r = SerializeJSonReader.ReadFromString<Flat>(SerializeJSonWriter.WriteToString(o));
             Assert.Equal(new object[] { "x\"y", true, 42, 1.23, 2.5m, Shade.Dark, o.c.ToArgb() },
                 new object[] { r.s, r.b, r.i, r.d, r.m, r.e, r.c.ToArgb() });
@@ -231,6 +231,13 @@ namespace TeltaZo.Tests
             Assert.Equal(3, labels["x"].size);
             var g = SerializeJSonReader.ReadFromString<Graph>("{\"title\":\"t\",\"scores\":{\"x\":3},\"part\":{\"n\":\"p\",\"v\":7},\"parts\":" + json + "}");
             Assert.Equal(new object[] { "t", 3, 7, "b" }, new object[] { g.title, g.scores["x"], g.part.value, g.parts[1].name });
+            var braced = SerializeJSonReader.ReadListFromString<Part>("[{\"n\":\"a\\\"}\",\"v\":1}]");
+            Assert.Equal(new object[] { "a\"}", 1 }, new object[] { braced[0].name, braced[0].value });
+            var note = (Note)SerializeJSonReader.ReadFromString("{\"Version\":\"SerTests.Note\",\"text\":\"x\"}");
+            Assert.Equal(new object[] { "x", 1, 1, 1 }, new object[] { note.text, note.before, note.after, note.loaded });
+            var notes = SerializeJSonReader.ReadFromString<List<Note>>("[{\"text\":\"y\"}]");
+            Assert.Equal(new object[] { "y", 1 }, new object[] { notes[0].text, notes[0].loaded });
+            Assert.Equal("\u00e9/", SerializeJSonReader.UnescapeString("\\u00e9\\/"));
         }
 
         [Fact]
