@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -11,10 +12,27 @@ namespace TeltaZo.Tests
         public enum Shade { Light, Dark }
 
         [Serialize("SerTests.Part")]
-        public class Part
+        public class Part : ISerializable_AfterLoad
         {
             [Serialize("n")] public string name;
             [Serialize("v")] public int value;
+            public int loaded;
+            public void OnAfterLoad() { loaded++; }
+        }
+
+        public class Tally : Dictionary<string, int> { }
+
+        public class Mark : ISerializableAsValue, ISerializeAfterRead
+        {
+            public string SerializableValue { get; set; }
+            public bool after;
+            public void OnAfterRead() { after = true; }
+        }
+
+        public class Keep : ISerializeKeepUnknown
+        {
+            [Serialize("a")] public int a;
+            public object unknowns { get; set; }
         }
 
         public class Graph
@@ -37,16 +55,26 @@ namespace TeltaZo.Tests
         }
 
         [Serialize("SerTests.Note")]
-        public class Note : ISerializable, ISerializeBeforeRead, ISerializeAfterRead
+        public class Note : ISerializable, ISerializeBeforeRead, ISerializeAfterRead, ISerializable_AfterLoad
         {
             [Serialize("id")] public int id;
             [Serialize("inner")] public Note inner;
             public string text;
-            public bool before, after;
-            public void Write(ISerializerWriter writer) { writer.WriteAttribute(null, "text", text, null); }
-            public void Read(ISerializerReader reader) { text = reader.ReadAttribute<string>("text"); }
-            public void OnBeforeRead() { before = true; }
-            public void OnAfterRead() { after = true; }
+            public Mark mark = new Mark();
+            public int before, after, loaded;
+            public void Write(ISerializerWriter writer)
+            {
+                writer.WriteAttribute(null, "text", text, null);
+                if (mark.SerializableValue != null) writer.Write("mark", mark, false);
+            }
+            public void Read(ISerializerReader reader)
+            {
+                text = reader.ReadAttribute<string>("text");
+                foreach (var c in reader.Children) if (c.Name == "mark") c.Read(mark);
+            }
+            public void OnBeforeRead() { before++; }
+            public void OnAfterRead() { after++; }
+            public void OnAfterLoad() { loaded++; }
         }
 
         public class Flat
@@ -55,7 +83,7 @@ namespace TeltaZo.Tests
             [Serialize("b")] public bool b;
             [Serialize("i")] public int i;
             [Serialize("d", decimals: 2)] public double d;
-            [Serialize("m")] public decimal m;
+            [Serialize("m", decimals: 1)] public decimal m;
             [Serialize("e")] public Shade e;
             [Serialize("c")] public Color c;
         }
@@ -112,18 +140,29 @@ namespace TeltaZo.Tests
                 Assert.Equal(9, r.map["k"].value);
                 Assert.Equal(5, r.table["t"]);
             }
+            Assert.Equal(1, fromText.part.loaded);
+            // Lists and dictionaries without generic arguments of their own.
+            var bag = SerializeBinaryReader.ReadFromString<ArrayList>(SerializeBinaryWriter.WriteToString("bag", new ArrayList { "a", 2 }), "bag");
+            Assert.Equal(new object[] { "a", 2 }, bag.ToArray());
+            var hash = SerializeBinaryReader.ReadFromString<Hashtable>(SerializeBinaryWriter.WriteToString("hash", new Hashtable { { "k", 3 } }), "hash");
+            Assert.Equal(3, hash["k"]);
+            var tally = SerializeBinaryReader.ReadFromString<Tally>(SerializeBinaryWriter.WriteToString("tally", new Tally { { "k", 4 } }), "tally");
+            Assert.Equal(4, tally["k"]);
         }
 
         [Fact]
         public void J6_OwnFormatsAndReadHooksThroughStreams()
         {
             var note = new Note { id = 3, text = "outer", inner = new Note { id = 4, text = "inner" } };
+            note.mark.SerializableValue = "m";
             var stream = new MemoryStream();
             SerializeBinaryWriter.WriteToStream(stream, "note", note);
             stream.Position = 0;
             var r = SerializeBinaryReader.ReadFromStream<Note>(stream, "note");
             Assert.Equal(new object[] { 3, "outer", 4, "inner" }, new object[] { r.id, r.text, r.inner.id, r.inner.text });
-            Assert.True(r.before && r.after && r.inner.before && r.inner.after);
+            Assert.Equal(new[] { 1, 1, 1, 1, 1 }, new[] { r.before, r.after, r.loaded, r.inner.before, r.inner.after });
+            Assert.Equal("m", r.mark.SerializableValue);
+            Assert.True(r.mark.after);
             var table = new DictionaryList<int, string>();
             table[0] = "zero";
             table[1] = "one";
@@ -150,6 +189,19 @@ namespace TeltaZo.Tests
             Assert.Equal(1, g.scores["x"]);
             Assert.Equal(9, g.map["k"].value);
             Assert.Equal(12, g.extra);
+            Assert.Equal(1, g.part.loaded);
+            Assert.Equal(12, SerializeXmlReader.ReadFromString("<n type=\"Int32\">12</n>", "n"));
+            var byName = (Note)SerializeXmlReader.ReadFromString("<note type=\"SerTests.Note\" id=\"5\" text=\"x\"/>", "note");
+            Assert.Equal(new object[] { 5, "x", 1, 1, 1 }, new object[] { byName.id, byName.text, byName.before, byName.after, byName.loaded });
+            var ids = SerializeXmlReader.ReadFromString<Dictionary<int, string>>("<ids><Row idKey=\"1\" assemblyQualifiedType=\"a\"/><Row idKey=\"2\" assemblyQualifiedType=\"b\"/></ids>", "ids");
+            Assert.Equal(new[] { "a", "b" }, new[] { ids[1], ids[2] });
+            var bag = SerializeXmlReader.ReadFromString<ArrayList>("<bag><Row type=\"SerTests.Part\" n=\"p\"/></bag>", "bag");
+            Assert.Equal("p", ((Part)bag[0]).name);
+            var keep = SerializeXmlReader.ReadFromString<Keep>("<keep a=\"1\" z=\"2\"/>", "keep");
+            SerializeJSonWriter.WriteToString(keep);
+            Assert.Single((IEnumerable)keep.unknowns);
+            SerializeXmlReader.ReadFromString("<keep a=\"1\" z=\"2\"/>", "keep", keep);
+            Assert.Single((IEnumerable)keep.unknowns);
             string file = Path.GetTempFileName();
             File.WriteAllText(file, xml);
             var f = new Graph();
@@ -161,7 +213,7 @@ namespace TeltaZo.Tests
         [Fact]
         public void J4_JSonWriteAndReadBack()
         {
-            var o = new Flat { s = "x\"y", b = true, i = 42, d = 1.23456, m = 2.5m, e = Shade.Dark, c = Color.FromArgb(1, 2, 3) };
+            var o = new Flat { s = "x\"y", b = true, i = 42, d = 1.23456, m = 2.54m, e = Shade.Dark, c = Color.FromArgb(1, 2, 3) };
             var r = SerializeJSonReader.ReadFromString<Flat>(SerializeJSonWriter.WriteToString(o));
             Assert.Equal(new object[] { "x\"y", true, 42, 1.23, 2.5m, Shade.Dark, o.c.ToArgb() },
                 new object[] { r.s, r.b, r.i, r.d, r.m, r.e, r.c.ToArgb() });
@@ -179,6 +231,13 @@ namespace TeltaZo.Tests
             Assert.Equal(3, labels["x"].size);
             var g = SerializeJSonReader.ReadFromString<Graph>("{\"title\":\"t\",\"scores\":{\"x\":3},\"part\":{\"n\":\"p\",\"v\":7},\"parts\":" + json + "}");
             Assert.Equal(new object[] { "t", 3, 7, "b" }, new object[] { g.title, g.scores["x"], g.part.value, g.parts[1].name });
+            var braced = SerializeJSonReader.ReadListFromString<Part>("[{\"n\":\"a\\\"}\",\"v\":1}]");
+            Assert.Equal(new object[] { "a\"}", 1 }, new object[] { braced[0].name, braced[0].value });
+            var note = (Note)SerializeJSonReader.ReadFromString("{\"Version\":\"SerTests.Note\",\"text\":\"x\"}");
+            Assert.Equal(new object[] { "x", 1, 1, 1 }, new object[] { note.text, note.before, note.after, note.loaded });
+            var notes = SerializeJSonReader.ReadFromString<List<Note>>("[{\"text\":\"y\"}]");
+            Assert.Equal(new object[] { "y", 1 }, new object[] { notes[0].text, notes[0].loaded });
+            Assert.Equal("\u00e9/", SerializeJSonReader.UnescapeString("\\u00e9\\/"));
         }
 
         [Fact]
