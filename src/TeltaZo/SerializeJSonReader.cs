@@ -350,9 +350,11 @@ namespace TeltaZo
             {
                 IDictionary dictionary = (IDictionary) target;
                 dictionary.Clear();
-                bool keyIsString = dictionary.GetType().GetGenericArguments()[0] == typeof (string);
-                bool keyIsInt = dictionary.GetType().GetGenericArguments()[0] == typeof (int);
-                bool keyIsEnum = dictionary.GetType().GetGenericArguments()[0].IsEnum;
+                // Also a dictionary derived from a generic one; a non-generic one holds objects.
+                System.Type[] keyValue = dictionary.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments() ?? new[] { typeof(object), typeof(object) };
+                bool keyIsString = keyValue[0] == typeof (string);
+                bool keyIsInt = keyValue[0] == typeof (int);
+                bool keyIsEnum = keyValue[0].IsEnum;
                 if (keyIsString | keyIsInt | keyIsEnum)
                 {
                     FieldInfo member = current.GetType().GetField("_values",BindingFlags.Instance |BindingFlags.Public |BindingFlags.NonPublic );
@@ -377,7 +379,7 @@ namespace TeltaZo
                                     }
                                     else if (keyIsEnum)
                                     {
-                                        key = ReflectUti.EnumFromName(dictionary.GetType().GetGenericArguments()[0], pair.Key,false);
+                                        key = ReflectUti.EnumFromName(keyValue[0], pair.Key,false);
                                     }
                                     if (key != null)
                                     {
@@ -385,7 +387,7 @@ namespace TeltaZo
                                         {
                                             try
                                             {
-                                                dictionary.Add(key, ReflectUti.ConvertTo(pair.Value, dictionary.GetType().GetGenericArguments()[1]));
+                                                dictionary.Add(key, ReflectUti.ConvertTo(pair.Value, keyValue[1]));
                                             }
                                             catch
                                             {
@@ -393,7 +395,7 @@ namespace TeltaZo
                                             continue;
                                         }
                                         current = pair.Value;
-                                        dictionary.Add(key, this.Read(null, dictionary.GetType().GetGenericArguments()[1]));
+                                        dictionary.Add(key, this.Read(null, keyValue[1]));
                                     }
                                 }
                             }

@@ -326,8 +326,9 @@ namespace TeltaZo
 			string keyName = dr != null ? dr.keyName : "Key";
 
 			XmlNode parent = ff;
-			Type keyType = dict.GetType().GetGenericArguments()[0];
-			Type valueType = dict.GetType().GetGenericArguments()[1];
+			// Also a dictionary derived from a generic one; a non-generic one holds objects.
+			Type keyType = dict.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments()[0] ?? typeof(object);
+			Type valueType = dict.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments()[1] ?? typeof(object);
 
 			foreach (XmlNode row in ff.ChildNodes) if (row.Name == rowName)
 			{

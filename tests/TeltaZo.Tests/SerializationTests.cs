@@ -148,6 +148,8 @@ namespace TeltaZo.Tests
             Assert.Equal(3, hash["k"]);
             var tally = SerializeBinaryReader.ReadFromString<Tally>(SerializeBinaryWriter.WriteToString("tally", new Tally { { "k", 4 } }), "tally");
             Assert.Equal(4, tally["k"]);
+            var derived = SerializeBinaryReader.ReadFromString<Parts>(SerializeBinaryWriter.WriteToString("parts", new Parts { new Part { name = "s" } }), "parts");
+            Assert.Equal("s", derived[0].name);
         }
 
         [Fact]
@@ -195,6 +197,7 @@ namespace TeltaZo.Tests
             Assert.Equal(new object[] { 5, "x", 1, 1, 1 }, new object[] { byName.id, byName.text, byName.before, byName.after, byName.loaded });
             var ids = SerializeXmlReader.ReadFromString<Dictionary<int, string>>("<ids><Row idKey=\"1\" assemblyQualifiedType=\"a\"/><Row idKey=\"2\" assemblyQualifiedType=\"b\"/></ids>", "ids");
             Assert.Equal(new[] { "a", "b" }, new[] { ids[1], ids[2] });
+            Assert.Equal(4, SerializeXmlReader.ReadFromString<Tally>("<t><Row Key=\"x\" assemblyQualifiedType=\"4\"/></t>", "t")["x"]);
             var bag = SerializeXmlReader.ReadFromString<ArrayList>("<bag><Row type=\"SerTests.Part\" n=\"p\"/></bag>", "bag");
             Assert.Equal("p", ((Part)bag[0]).name);
             var keep = SerializeXmlReader.ReadFromString<Keep>("<keep a=\"1\" z=\"2\"/>", "keep");
@@ -238,6 +241,7 @@ namespace TeltaZo.Tests
             var notes = SerializeJSonReader.ReadFromString<List<Note>>("[{\"text\":\"y\"}]");
             Assert.Equal(new object[] { "y", 1 }, new object[] { notes[0].text, notes[0].loaded });
             Assert.Equal("\u00e9/", SerializeJSonReader.UnescapeString("\\u00e9\\/"));
+            Assert.Equal(3, SerializeJSonReader.ReadFromString<Tally>("{\"x\":3}")["x"]);
         }
 
         [Fact]
