@@ -174,7 +174,9 @@ namespace TeltaZo
                 int end = html.IndexOf(endMarker, index + 1);
                 if (end > 0)
                 {
-                    tag.children.Add(new HtmlLiteral { _html = html.Substring(index, end - index) });
+                    // the content starts after the opening tag's '>'
+                    int start = html.IndexOf('>', index) + 1;
+                    tag.children.Add(new HtmlLiteral { _html = html.Substring(start, end - start) });
                     // stops before the end marker, so that Parse closes the tag there
                     index = end - 1;
                 }

@@ -1604,7 +1604,8 @@ namespace TeltaZo.Pdf
 				variableHandler(this, variableArgs);
 				if (variableArgs.value != null)
 				{
-					e.Value = double.Parse(variableArgs.value, CultureUti.ciUSA);
+					// FindValue writes numbers in the USA culture, SetValue(RecordInterface) in the current one
+					e.Value = variableArgs.value.TryParseUSA(out double number) ? number : double.Parse(variableArgs.value);
 				}
 			}
 		}
