@@ -1295,7 +1295,7 @@ namespace TeltaZo {
             foreach (var kvp in source) {
                 TValue v = kvp.Value;
                 if (v != null && v.GetType().IsClass) { // value types are copied as they are
-                    v = new TValue();
+                    v = (TValue)v.GetType().Create(); // the value's own class, so CopyTo copies its members
                     kvp.Value.CopyTo(v);
                 }
                 ret[kvp.Key] = v;
@@ -1323,7 +1323,7 @@ namespace TeltaZo {
                     if (v is ICloneable<T>)
                         va = ((ICloneable<T>)va).Clone();
                     else {
-                        T n = (T)typeof(T).Create();
+                        T n = (T)v.GetType().Create(); // the item's own class, so CopyTo copies its members
                         va.CopyTo(n);
                         va = n;
                     }

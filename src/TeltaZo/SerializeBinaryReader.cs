@@ -116,7 +116,8 @@ namespace TeltaZo
 						(o as ISerializeAfterRead).OnAfterRead();
 				}
 				ro = o;
-				if (o is ISerializable) Serializer.RaiseAfterLoad(this, o);
+				// a plain object has it from readObjectAttributesAndProperties already
+				if (o is ISerializable || o is IList || o is IDictionary || o is ISerializableAsValue) Serializer.RaiseAfterLoad(this, o);
 			}
 			return ro;
 		}

@@ -299,7 +299,7 @@ namespace TeltaZo
             System.Type type;
             if (list.GetType().GenericTypeArguments==null || list.GetType().GenericTypeArguments.Length==0)
             {
-                type=null;
+                type=ReflectUti.GetImplementedType(list); // a list derived from a generic one
             }
             else
             {

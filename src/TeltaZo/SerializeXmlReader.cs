@@ -94,7 +94,8 @@ namespace TeltaZo
 						if (o is ISerializeAfterRead) isar.OnAfterRead();
 					}
 
-					if (o is ISerializable) Serializer.RaiseAfterLoad(this, o);
+					// a plain object has it from ReadObject already
+					if (o is ISerializable || o is IList || o is IDictionary || o is ISerializableAsValue) Serializer.RaiseAfterLoad(this, o);
 				}
 			}
 			ff = parent;

@@ -20,7 +20,7 @@ namespace TeltaZo.Tests
             public void OnAfterLoad() { loaded++; }
         }
 
-        public class Tally : Dictionary<string, int> { }
+        public class Tally : Dictionary<string, int>, ISerializable_AfterLoad { public int loaded; public void OnAfterLoad() { loaded++; } }
 
         public class Mark : ISerializableAsValue, ISerializeAfterRead
         {
@@ -165,6 +165,10 @@ namespace TeltaZo.Tests
             Assert.Equal(new[] { 1, 1, 1, 1, 1 }, new[] { r.before, r.after, r.loaded, r.inner.before, r.inner.after });
             Assert.Equal("m", r.mark.SerializableValue);
             Assert.True(r.mark.after);
+            stream = new MemoryStream();
+            SerializeBinaryWriter.WriteToStream(stream, "tally", new Tally { { "k", 4 } });
+            stream.Position = 0;
+            Assert.Equal(1, SerializeBinaryReader.ReadFromStream<Tally>(stream, "tally").loaded);
             var table = new DictionaryList<int, string>();
             table[0] = "zero";
             table[1] = "one";
@@ -197,7 +201,8 @@ namespace TeltaZo.Tests
             Assert.Equal(new object[] { 5, "x", 1, 1, 1 }, new object[] { byName.id, byName.text, byName.before, byName.after, byName.loaded });
             var ids = SerializeXmlReader.ReadFromString<Dictionary<int, string>>("<ids><Row idKey=\"1\" assemblyQualifiedType=\"a\"/><Row idKey=\"2\" assemblyQualifiedType=\"b\"/></ids>", "ids");
             Assert.Equal(new[] { "a", "b" }, new[] { ids[1], ids[2] });
-            Assert.Equal(4, SerializeXmlReader.ReadFromString<Tally>("<t><Row Key=\"x\" assemblyQualifiedType=\"4\"/></t>", "t")["x"]);
+            var tally = SerializeXmlReader.ReadFromString<Tally>("<t><Row Key=\"x\" assemblyQualifiedType=\"4\"/></t>", "t");
+            Assert.Equal(new[] { 4, 1 }, new[] { tally["x"], tally.loaded });
             var bag = SerializeXmlReader.ReadFromString<ArrayList>("<bag><Row type=\"SerTests.Part\" n=\"p\"/></bag>", "bag");
             Assert.Equal("p", ((Part)bag[0]).name);
             var keep = SerializeXmlReader.ReadFromString<Keep>("<keep a=\"1\" z=\"2\"/>", "keep");
@@ -242,6 +247,7 @@ namespace TeltaZo.Tests
             Assert.Equal(new object[] { "y", 1 }, new object[] { notes[0].text, notes[0].loaded });
             Assert.Equal("\u00e9/", SerializeJSonReader.UnescapeString("\\u00e9\\/"));
             Assert.Equal(3, SerializeJSonReader.ReadFromString<Tally>("{\"x\":3}")["x"]);
+            Assert.Equal("a", SerializeJSonReader.ReadFromString<Parts>("[{\"n\":\"a\"}]")[0].name);
         }
 
         [Fact]
@@ -271,6 +277,7 @@ namespace TeltaZo.Tests
             Assert.Equal(new List<DateTime> { new DateTime(2020, 1, 2) }, new List<DateTime> { new DateTime(2020, 1, 2) }.Clone());
             Assert.Equal(new List<Part> { null }, new List<Part> { null }.Clone());
             Assert.Equal(new Dictionary<string, int> { ["a"] = 3 }, new Dictionary<string, int> { ["a"] = 3 }.Clone());
+            Assert.Equal("p", ((Part)new List<object> { new Part { name = "p" } }.Clone()[0]).name);
         }
 
         public class Taker { [Name("take")] public string Take(IComparable value) { return "took " + value; } }
