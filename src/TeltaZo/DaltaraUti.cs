@@ -239,7 +239,7 @@ namespace TeltaZo {
 		}
 		/// <summary>controllo validitÃ  numero telefono in formato internazionale, min 6-max 19 cifre</summary>
 		public static bool ValidateFixedPhone(string Phone) {
-			string TelephoneRegex="^(\\+|0+){0,4}\\d{6,19}$";
+			string TelephoneRegex="^(\\+|(?>0+)){0,4}\\d{6,19}$";
 
 			if(!Regex.Match(Phone.Trim(),TelephoneRegex,RegexOptions.IgnoreCase).Success) {
 				return false;

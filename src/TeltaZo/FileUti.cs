@@ -159,15 +159,17 @@ namespace TeltaZo
             String FileMimeType = @"Application/Unknown";
             string fileExtName = System.IO.Path.GetExtension(fileName).ToLower();
 
-            if (mimeBuf.ContainsKey(fileExtName))
-                return mimeBuf[fileExtName];
+            lock (mimeBuf)
+                if (mimeBuf.ContainsKey(fileExtName))
+                    return mimeBuf[fileExtName];
             RegistryKey rk = Registry.ClassesRoot.OpenSubKey(fileExtName);
             if (rk != null) {
                 if (rk.GetValue("Content Type") != null) {
                     FileMimeType = rk.GetValue("Content Type").ToString();
                 }
             }
-            mimeBuf[fileExtName] = FileMimeType;
+            lock (mimeBuf)
+                mimeBuf[fileExtName] = FileMimeType;
             return FileMimeType;
         }
         /// <summary>

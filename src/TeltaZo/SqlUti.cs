@@ -2347,7 +2347,11 @@ namespace TeltaZo
 				return null;
 			}
 			bool flag = false;
-			SqlUti.InsertTemplate insertTemplate = ReflectUti.GetOrDefault<string, SqlUti.InsertTemplate>(SqlUti.insertTemplates, str, null);
+			SqlUti.InsertTemplate insertTemplate;
+			using (new Lock(SqlUti.insertTemplates))
+			{
+				insertTemplate = ReflectUti.GetOrDefault<string, SqlUti.InsertTemplate>(SqlUti.insertTemplates, str, null);
+			}
 			if (insertTemplate == null)
 			{
 				using (new Lock(SqlUti.insertTemplates))
@@ -2457,7 +2461,8 @@ namespace TeltaZo
 		{
 			if (SqlUti.dbTypesTable == null)
 			{
-				Hashtable hashtable = SqlUti.dbTypesTable = new Hashtable();
+				// filled before it is shared, so no other thread reads it half built
+				Hashtable hashtable = new Hashtable();
 				hashtable.Add(typeof(bool), DbType.Boolean);
 				hashtable.Add(typeof(byte), DbType.Byte);
 				hashtable.Add(typeof(short), DbType.Int16);
@@ -2470,6 +2475,9 @@ namespace TeltaZo
 				hashtable.Add(typeof(DateTime), DbType.DateTime);
 				hashtable.Add(typeof(byte[]), DbType.Binary);
 				hashtable.Add(typeof(Guid), DbType.Guid);
+				hashtable.Add(typeof(TimeSpan), DbType.Time);
+				hashtable.Add(typeof(DateTimeOffset), DbType.DateTimeOffset);
+				SqlUti.dbTypesTable = hashtable;
 			}
 			return (DbType)SqlUti.dbTypesTable[t];
 		}

@@ -125,7 +125,7 @@ namespace TeltaZo.Tests
                 var rows = SqlUti.GetTable("SELECT * FROM [J12] ORDER BY [Id]", connection).Rows.Cast<System.Data.DataRow>();
                 Assert.Equal(new[] { "1a1", "2b2", "3c", "4d4", "5e5", "6f6" }, rows.Select(r => "" + r["Id"] + r["Name"] + r["Qty"]));
             }
-            using (var connection = Open("J12b", "[Num] INT NOT NULL PRIMARY KEY, [Name] VARCHAR(20), [Small] TINYINT UNSIGNED"))
+            using (var connection = Open("J12b", "[Num] INT NOT NULL PRIMARY KEY, [Name] VARCHAR(20), [Small] TINYINT UNSIGNED, [At] TIME"))
             {
                 connection.Insert("J12b", new List<Item> { new Item { Name = "a" }, new Item { Name = "b" } });
                 Assert.ThrowsAny<Exception>(() => connection.Insert("J12b", new List<Dictionary<string, object>> { new Dictionary<string, object> { { "Num", 5 } }, new Dictionary<string, object> { { "Num", 5 } } }));

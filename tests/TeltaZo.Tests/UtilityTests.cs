@@ -254,7 +254,7 @@ namespace TeltaZo.Tests
             Assert.True(DaltaraUti.ValidatePhone("+39061234567"));
             Assert.False(DaltaraUti.ValidatePhone("06-1234"));
             string longDigits = new string('1', 40) + "x";
-            var phoneCheck = Task.Run(() => DaltaraUti.ValidateFixedPhone(longDigits) || DaltaraUti.ValidateMobilePhone("+" + longDigits)
+            var phoneCheck = Task.Run(() => DaltaraUti.ValidateFixedPhone(longDigits) || DaltaraUti.ValidateFixedPhone(new string('0', 200) + "x") || DaltaraUti.ValidateMobilePhone("+" + longDigits)
                 || DaltaraUti.ValidatePhone(longDigits));
             Assert.True(phoneCheck.Wait(5000));
             Assert.False(phoneCheck.Result);
