@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using Xunit;
 
 namespace TeltaZo.Tests
@@ -310,6 +312,20 @@ namespace TeltaZo.Tests
             domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("found", ReflectUti.FindType("Boolean")?.Name));
             Assert.Equal("Boolean", domain.GetData("found"));
             AppDomain.Unload(domain);
+            // A name asked for before the plug-in that holds it is loaded is found once it is.
+            Assert.Null(ReflectUti.FindType("SerTests.Plugin"));
+            domain = AppDomain.CreateDomain("J8b", null, new AppDomainSetup { ApplicationBase = dir });
+            domain.DoCallBack(() =>
+            {
+                var builder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("J8Plugin"), AssemblyBuilderAccess.Save, AppDomain.CurrentDomain.BaseDirectory);
+                var type = builder.DefineDynamicModule("J8Plugin", "J8Plugin.dll").DefineType("Plugin", TypeAttributes.Public);
+                type.SetCustomAttribute(new CustomAttributeBuilder(typeof(SerializeAttribute).GetConstructors()[0], new object[] { "SerTests.Plugin", null, true, int.MaxValue, false, 0, false, false, false }));
+                type.CreateType();
+                builder.Save("J8Plugin.dll");
+            });
+            AppDomain.Unload(domain);
+            Assembly.LoadFrom(Path.Combine(dir, "J8Plugin.dll"));
+            Assert.Equal("Plugin", ReflectUti.FindType("SerTests.Plugin")?.Name);
             Directory.Delete(dir, true);
         }
 
