@@ -318,27 +318,7 @@ namespace TeltaZo
                     current = saved;
                     return;
                 }
-                object obj = ReflectUti.Create(type);
-                ISerializeBeforeRead serializeBeforeRead = obj as ISerializeBeforeRead;
-                if (serializeBeforeRead != null)
-                {
-                    serializeBeforeRead.OnBeforeRead();
-                }
-                ISerializable serializable = obj as ISerializable;
-                if (serializable != null)
-                {
-                    serializable.Read(this);
-                }
-                else
-                {
-                    this.ReadInto(obj);
-                }
-                Serializer.RaiseAfterLoad(this, obj);
-                ISerializeAfterRead serializeAfterRead = obj as ISerializeAfterRead;
-                if (serializeAfterRead != null)
-                {
-                    serializeAfterRead.OnAfterRead();
-                }
+                object obj = this.ReadObject(type);
                 list.Add(obj);
             }
             current = saved;
