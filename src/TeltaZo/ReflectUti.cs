@@ -204,6 +204,11 @@ namespace TeltaZo {
                 return typesByName[name] = null;
             }
         }
+        // The type of that name where it fits the expected one (any type when none is expected).
+        public static Type FindType(string name, Type expected) {
+            Type found = FindType(name);
+            return found != null && (expected == null || expected.IsAssignableFrom(found)) ? found : null;
+        }
 
         public static IEnumerable<Type> FindTypes(string search) {
             if (search.IsNull())
@@ -1551,6 +1556,10 @@ namespace TeltaZo {
                 }
             }
             return null;
+        }
+        // Key and value types, also of a dictionary derived from a generic one; a non-generic one holds objects.
+        public static Type[] GetImplementedTypes(this IDictionary dictionary) {
+            return dictionary.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments() ?? new[] { typeof(object), typeof(object) };
         }
 
         [Obsolete("Usa GetOrDefault")]

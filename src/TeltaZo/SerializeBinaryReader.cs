@@ -256,9 +256,8 @@ namespace TeltaZo
 			SerializeDictionaryAttribute sda = saCurrent as SerializeDictionaryAttribute;
 			String rowName = sda != null ? sda.rowName : Defs.ROW_NAME;
 			String keyName = sda != null ? sda.keyName : Defs.SERIALIZABLE_ATTRIBUTE_KEY;
-			// Also a dictionary derived from a generic one; a non-generic one holds objects.
-			Type dtkey = d.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments()[0] ?? typeof(object);
-			Type dtvalue = d.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments()[1] ?? typeof(object);
+			Type dtkey = d.GetImplementedTypes()[0];
+			Type dtvalue = d.GetImplementedTypes()[1];
 			foreach (BookmarkFactory bf in Current.children) {
 				if (bf.name == rowName) {
 					cn.Push(bf);
@@ -268,8 +267,8 @@ namespace TeltaZo
 						bool ncPrimitive = value == null && Defs.SI_NULL == ReadAttribute(null, Defs.DEFAULT_ATTRIBUTE, typeof(string)) as string;
 						if (value == null && !ncPrimitive) {
 							string tn = GetTypeName(Current);
-							Type ct = tn.IsNull() ? null : ReflectUti.FindType(tn);
-							if (ct == null || !dtvalue.IsAssignableFrom(ct)) ct = dtvalue;
+							Type ct = ReflectUti.FindType(tn, dtvalue);
+							if (ct == null) ct = dtvalue;
 							value = createEnv(ct);
 							if (value == null) continue;
 							if (value is ISerializeBeforeRead) (value as ISerializeBeforeRead).OnBeforeRead();
@@ -314,8 +313,8 @@ namespace TeltaZo
 					try {
 						String tn = GetTypeName(Current);
 						if (!tn.IsNull() || a != null) {
-							Type ct = tn.IsNull() ? a : ReflectUti.FindType(tn);
-							if (ct != null && (a == null || a.IsAssignableFrom(ct))) {
+							Type ct = tn.IsNull() ? a : ReflectUti.FindType(tn, a);
+							if (ct != null) {
 								if (Serializer.IsAttribute(ct)) {
 									l.Add(ReadAttribute(null, Defs.DEFAULT_ATTRIBUTE, ct));
 									continue;
@@ -499,8 +498,7 @@ namespace TeltaZo
 		// The type named in the data, where it fits the expected one.
 		private static Type serializableType(BookmarkFactory bookmark, Type expected) {
             string tn = GetTypeName(bookmark);
-            Type found = !tn.IsNull() ? ReflectUti.FindType(tn) : null;
-            return found != null && (expected == null || expected.IsAssignableFrom(found)) ? found : null;
+            return !tn.IsNull() ? ReflectUti.FindType(tn, expected) : null;
 		}
 		private static object createEnv(Type type) {
 			if (type == null)					return null;

@@ -446,8 +446,7 @@ namespace TeltaZo
                 // Empty is default
                 return;
             }
-            // Also a dictionary derived from a generic one; a non-generic one holds objects.
-            Type valueType = dictionary.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments()[1] ?? typeof(object);
+            Type valueType = dictionary.GetImplementedTypes()[1];
             if (Serializer.IsAttribute(valueType))
             {
                 foreach (object item in dictionary.Keys)
@@ -546,7 +545,7 @@ namespace TeltaZo
             }
             Type listType = list.GetType();
             // Also a list derived from a generic one; a non-generic one holds objects.
-            Type itemType = (listType.IsArray ? listType.GetElementType() : listType.GetInterface(typeof(IList<>).Name)?.GetGenericArguments()[0] ?? typeof(object));
+            Type itemType = (listType.IsArray ? listType.GetElementType() : list.GetImplementedType() ?? typeof(object));
             if (Serializer.IsAttribute(itemType))
             {
                 foreach (object item in list)

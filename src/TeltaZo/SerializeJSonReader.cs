@@ -134,7 +134,7 @@ namespace TeltaZo
             {
                 if (GetMemberString(current, "Version") != null)
                 {
-                    type = DataType(type);
+                    type = ReflectUti.FindType(GetMemberString(current, "Version"), type);
                 }
                 if (type != null)
                 {
@@ -146,13 +146,6 @@ namespace TeltaZo
                 current = saved;
             }
             return result;
-        }
-
-        // The type named in the data, where it fits the expected one.
-        private System.Type DataType(System.Type expected)
-        {
-            System.Type found = ReflectUti.FindType(GetMemberString(current, "Version"));
-            return found != null && (expected == null || expected.IsAssignableFrom(found)) ? found : null;
         }
 
         private object ReadObject(System.Type type)
@@ -311,7 +304,7 @@ namespace TeltaZo
                 current = item;
                 if (GetMemberString(current, "Version") != null)
                 {
-                    type = DataType(itemType);
+                    type = ReflectUti.FindType(GetMemberString(current, "Version"), itemType);
                 }
                 if (type == null)
                 {
@@ -330,8 +323,7 @@ namespace TeltaZo
             {
                 IDictionary dictionary = (IDictionary) target;
                 dictionary.Clear();
-                // Also a dictionary derived from a generic one; a non-generic one holds objects.
-                System.Type[] keyValue = dictionary.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments() ?? new[] { typeof(object), typeof(object) };
+                System.Type[] keyValue = dictionary.GetImplementedTypes();
                 bool keyIsString = keyValue[0] == typeof (string);
                 bool keyIsInt = keyValue[0] == typeof (int);
                 bool keyIsEnum = keyValue[0].IsEnum;

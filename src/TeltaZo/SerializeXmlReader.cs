@@ -60,8 +60,7 @@ namespace TeltaZo
 		{
 			string type = GetTypeName(node);
 			if (StringUti.IsNull(type)) return null;
-			Type found = ReflectUti.FindType(type);
-			return found != null && (expected == null || expected.IsAssignableFrom(found)) ? found : null;
+			return ReflectUti.FindType(type, expected);
 		}
 
 		public object Read(string Name, Type type)
@@ -327,9 +326,8 @@ namespace TeltaZo
 			string keyName = dr != null ? dr.keyName : "Key";
 
 			XmlNode parent = ff;
-			// Also a dictionary derived from a generic one; a non-generic one holds objects.
-			Type keyType = dict.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments()[0] ?? typeof(object);
-			Type valueType = dict.GetType().GetInterface(typeof(IDictionary<,>).Name)?.GetGenericArguments()[1] ?? typeof(object);
+			Type keyType = dict.GetImplementedTypes()[0];
+			Type valueType = dict.GetImplementedTypes()[1];
 
 			foreach (XmlNode row in ff.ChildNodes) if (row.Name == rowName)
 			{
@@ -345,8 +343,7 @@ namespace TeltaZo
 				{
 					string type2 = ReadAttribute(null, "type", typeof(string)) as string;
 
-					Type type3 = StringUti.IsNull(type2) ? null : ReflectUti.FindType(type2);
-					if (type3 != null && !valueType.IsAssignableFrom(type3)) type3 = null;
+					Type type3 = StringUti.IsNull(type2) ? null : ReflectUti.FindType(type2, valueType);
 					if ((value = CreateInstance(type3 ?? valueType)) == null)
 						continue;
 
@@ -405,8 +402,8 @@ namespace TeltaZo
 					string type = GetTypeName(ff);
 					if (!StringUti.IsNull(type) || itemType != null)
 					{
-						Type rowType = StringUti.IsNull(type) ? itemType : ReflectUti.FindType(type);
-						if (rowType != null && (itemType == null || itemType.IsAssignableFrom(rowType)))
+						Type rowType = StringUti.IsNull(type) ? itemType : ReflectUti.FindType(type, itemType);
+						if (rowType != null)
 						{
 							if (Serializer.IsAttribute(rowType))
 							{

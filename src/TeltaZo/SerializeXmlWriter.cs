@@ -226,7 +226,7 @@ namespace TeltaZo
             // Also a list derived from a generic one; a non-generic one holds objects.
             if (Serializer.IsAttribute(vectorType.IsArray
                                            ? vectorType.GetElementType()
-                                           : vectorType.GetInterface(typeof(IList<>).Name)?.GetGenericArguments()[0] ?? typeof(object)))
+                                           : list.GetImplementedType() ?? typeof(object)))
             {
                 foreach (object inlineData in list)
                 {
