@@ -83,8 +83,7 @@ namespace TeltaZo
 
             System.Threading.Tasks.Task watcher = System.Threading.Tasks.Task.Run(delegate ()
             {
-                bool stop = false;
-                while (!stop)
+                while (true)
                 {
                     System.Threading.Thread.Sleep(10);
 
@@ -100,7 +99,6 @@ namespace TeltaZo
                                     instances.RemoveAll(i => i.cancellationToken == token);
                             }
                         }
-                        if (stop) continue;
                         AutoExpiringObject item = null;
                         using (new Lock(instances))
                         {
