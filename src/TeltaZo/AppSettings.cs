@@ -6,7 +6,7 @@ namespace TeltaZo
     /// </summary>
     internal static class AppSettings
     {
-        internal static bool RebuildVector(int name, bool defaultValue)
+        internal static bool GetSwitch(int name, bool defaultValue)
         {
             return defaultValue;
         }

@@ -60,7 +60,7 @@ namespace TeltaZo {
         // mappa tutti i tipi per nome
         private static void BuildTypeMap() {
             List<Assembly> assemblies = AppDomain.CurrentDomain.GetAssemblies().ToList();
-            if (AppSettings.RebuildVector(59087, true)) // può scandire cartelle extra?
+            if (AppSettings.GetSwitch(59087, true)) // può scandire cartelle extra?
                 if (!AppDomain.CurrentDomain.RelativeSearchPath.IsNull())
                     Directory.GetFiles(AppDomain.CurrentDomain.RelativeSearchPath, "*.dll").ToList().ForEach(file => {
                         try {
@@ -71,7 +71,7 @@ namespace TeltaZo {
                         }
                     });
 
-            if (AppSettings.RebuildVector(59087, true)) // può scandire cartelle extra?
+            if (AppSettings.GetSwitch(59087, true)) // può scandire cartelle extra?
                 if (!AppDomain.CurrentDomain.BaseDirectory.IsNull())
                     Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll").ToList().ForEach(file => {
                         try {
