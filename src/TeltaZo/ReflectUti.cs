@@ -712,9 +712,9 @@ namespace TeltaZo {
         public static IEnumerable<FieldInfo> GetFields(this Type type, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, bool recursive = false) {
             Type tt = type;
             while (tt != typeof(object) && tt != null) {
-                FieldInfo[] tips = tt.GetFields(flags);
-                for (int kt = 0; kt < tips.Length; kt++) {
-                    FieldInfo p = tips[kt];
+                FieldInfo[] fields = tt.GetFields(flags);
+                for (int i = 0; i < fields.Length; i++) {
+                    FieldInfo p = fields[i];
                     if (p == null)
                         continue;
                     yield return p;
@@ -746,20 +746,20 @@ namespace TeltaZo {
         public static void CopyTo(this object source, object target, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, bool recursive = true, bool onlySameObject = true, bool onlyNamed = true, bool deepCopy = false) {
             if (source == null || target == null || (onlySameObject && source.GetType() != target.GetType()))
                 return;
-            SelectionManager ss = SelectionManager.Get(source.GetType(), false, onlyNamed);
-            SelectionManager tt = SelectionManager.Get(target.GetType(), false, onlyNamed);
-            foreach (KeyValuePair<string, SelectionManager.MemberEntry> kvp in ss.members) {
+            SelectionManager sourceFields = SelectionManager.Get(source.GetType(), false, onlyNamed);
+            SelectionManager targetFields = SelectionManager.Get(target.GetType(), false, onlyNamed);
+            foreach (KeyValuePair<string, SelectionManager.MemberEntry> kvp in sourceFields.members) {
                 string field = kvp.Key;
-                SelectionManager.MemberEntry p = tt.members.GetOrDefault(field);
-                if (p == null)
+                SelectionManager.MemberEntry targetEntry = targetFields.members.GetOrDefault(field);
+                if (targetEntry == null)
                     continue;
                 if (kvp.Value.member.HasAttribute<NotCopyAttribute>())
                     continue;
 
-                SelectionManager.MemberEntry va = kvp.Value;
-                object o = va.member.GetValue(source);
-                MemberInfo mis = va.member;
-                MemberInfo mit = p.member;
+                SelectionManager.MemberEntry sourceEntry = kvp.Value;
+                object o = sourceEntry.member.GetValue(source);
+                MemberInfo mis = sourceEntry.member;
+                MemberInfo mit = targetEntry.member;
                 Type ft = mis.FieldType();
                 if (o == null || !ft.IsClass || ft == typeof(string) || (!deepCopy && !mis.HasAttribute<DeepCopyAttribute>() && !mis.HasAttribute<SerializeAttribute>() && !ft.HasInterface(typeof(IDeepCopy)))) {
                     if (ft.IsClass && ft != typeof(string) && !recursive)
@@ -1133,9 +1133,9 @@ namespace TeltaZo {
             Type type = typeof(T);
             if (!type.IsEnum)
                 return defaultValue;
-            object xco = EnumFromName(type, text, false, ignoreCase);
-            if (xco != null)
-                return (T)xco;
+            object value = EnumFromName(type, text, false, ignoreCase);
+            if (value != null)
+                return (T)value;
             return defaultValue;
         }
         public static object EnumFromText(Type type, string text, bool forceValue = false) {
@@ -1443,11 +1443,11 @@ namespace TeltaZo {
             }
         }
         public static HashSet<T> ToHashSet<T>(this List<T> list) {
-            HashSet<T> chs = new HashSet<T>();
+            HashSet<T> set = new HashSet<T>();
             foreach (T t in list) {
-                bool add = chs.Add(t);
+                set.Add(t);
             }
-            return chs;
+            return set;
         }
         public static Dictionary<int, TValue> ToDictionary<TValue>(this List<TValue> list, string keyName = "Id") {
             return list.ToDictionary<int, TValue>(keyName);
@@ -1583,31 +1583,31 @@ namespace TeltaZo {
                 return null;
             if ((int)flags == 0)
                 flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy | BindingFlags.InvokeMethod;
-            foreach (MethodInfo tx in obj.GetType().GetMethods(flags)) {
-                var n = tx.GetCustomAttribute<NameAttribute>();
+            foreach (MethodInfo mi in obj.GetType().GetMethods(flags)) {
+                var n = mi.GetCustomAttribute<NameAttribute>();
                 if (n == null || n.name != name)
                     continue;
                 if (types != null) {
-                    ParameterInfo[] pm = tx.GetParameters();
-                    if (pm == null || pm.Length < types.Length)
+                    ParameterInfo[] parameters = mi.GetParameters();
+                    if (parameters == null || parameters.Length < types.Length)
                         continue;
                     bool match = true;
-                    for (int i = 0; i < pm.Length && match; i++) {
-                        ParameterInfo ma = pm[i];
-                        Type ty = types.Length > i ? types[i] : null;
-                        if (ty == null) {
-                            if (ma.IsOptional)
+                    for (int i = 0; i < parameters.Length && match; i++) {
+                        ParameterInfo parameter = parameters[i];
+                        Type argType = types.Length > i ? types[i] : null;
+                        if (argType == null) {
+                            if (parameter.IsOptional)
                                 continue;
                             match = false;
                             continue;
                         }
-                        if (ty != typeof(object) && !ty.IsOrSubclassOf(ma.ParameterType)) // object: argomento null
+                        if (argType != typeof(object) && !argType.IsOrSubclassOf(parameter.ParameterType)) // object: argomento null
                             match = false;
                     }
                     if (!match)
                         continue;
                 }
-                return tx;
+                return mi;
             }
             if (types != null)
                 return obj.GetType().GetMethod(name, flags, types);
@@ -1715,10 +1715,10 @@ namespace TeltaZo {
             if (state.visited.Contains(value) || value == null)
                 return;
             state.visited.Add(value);
-            Type w = value.GetType();
-            SerializeAttribute sa = w.Attribute<SerializeAttribute>();
+            Type type = value.GetType();
+            SerializeAttribute sa = type.Attribute<SerializeAttribute>();
             if (level > 0)
-                if (name.IsNull() && !state.saveAllNames && sa == null && !w.HasInterface(typeof(ISolution)))
+                if (name.IsNull() && !state.saveAllNames && sa == null && !type.HasInterface(typeof(ISolution)))
                     return;
             string margin = new string('\t', level);
             if (level > 0) {
@@ -1729,7 +1729,7 @@ namespace TeltaZo {
                 ++level;
             }
             margin += "    ";
-            foreach (MemberInfo fi in w.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
+            foreach (MemberInfo fi in type.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
                 Type ft = fi.FieldType();
                 object ov = fi.GetValue(value);
                 bool on = ov.IsNull();
@@ -1746,7 +1746,7 @@ namespace TeltaZo {
                     ov = Defs.NullText;
                 state.text.AppendLine(String.Format("{0} {1} = {2}", margin, fieldName, ov));
             }
-            foreach (MemberInfo fi in w.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
+            foreach (MemberInfo fi in type.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
                 Type ft = fi.FieldType();
                 object ov = fi.GetValue(value);
                 bool vn = ov.IsNull();
@@ -1775,15 +1775,15 @@ namespace TeltaZo {
                 return;
 
             state.visited.Add(value);
-            Type w = value.GetType();
-            SerializeAttribute sa = w.Attribute<SerializeAttribute>();
-            if (!state.saveAllNames && sa == null && !w.HasInterface(typeof(ISolution)))
+            Type type = value.GetType();
+            SerializeAttribute sa = type.Attribute<SerializeAttribute>();
+            if (!state.saveAllNames && sa == null && !type.HasInterface(typeof(ISolution)))
                 return;
             state.html.Append("<table border=\"1\">");
             if (name != null)
                 state.html.Append("<tr><td bgcolor=\"#66FF33\"><font size=\"2\" face=\"Verdana\">" + name + (sa != null ? "(" + sa.name + ")" : string.Empty) + "</font></td></tr>");
 
-            foreach (MemberInfo fi in w.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
+            foreach (MemberInfo fi in type.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
                 Type ft = fi.FieldType();
                 try {
                     if ((ft.IsClass && ft != typeof(string)) || fi.GetValue(value) == null)
@@ -1799,7 +1799,7 @@ namespace TeltaZo {
                     o = Defs.NullText;
                 state.html.Append("<tr><td><font size=\"2\" face=\"Verdana\">" + fieldName + "</font></td><td><font size=\"2\" face=\"Verdana\">" + o.ToString() + "</font></td></tr>");
             }
-            foreach (MemberInfo fi in w.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
+            foreach (MemberInfo fi in type.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
                 Type ft = fi.FieldType();
                 if (!ft.IsClass || ft == typeof(string))
                     continue;
