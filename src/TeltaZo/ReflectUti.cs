@@ -113,7 +113,7 @@ namespace TeltaZo {
             lock (namesByType) {
                 if (assembly == null || assembly.FullName.StartsWith("mscorlib") || assembly.FullName.StartsWith("System") || registeredAssemblies.Contains(assembly.FullName) || assembly.GlobalAssemblyCache)
                     return;
-                bool added = registeredAssemblies.Add(assembly.FullName);
+                registeredAssemblies.Add(assembly.FullName);
                 foreach (Type t in assembly.GetTypesSecure()) {
                     try {
                         RegisterType(t);
@@ -222,8 +222,7 @@ namespace TeltaZo {
                 string name = kvp.Key;
                 if (!System.Text.RegularExpressions.Regex.IsMatch(name, RegExp))
                     continue;
-                Type result = kvp.Value;
-                yield return result;
+                yield return kvp.Value;
             }
         }
         public static Assembly FindAssembly(string Name) {
@@ -1386,14 +1385,14 @@ namespace TeltaZo {
             ConcurrentDictionary<TKey, TValue> cd = dict as ConcurrentDictionary<TKey, TValue>;
             if (cd != null) {
                 TValue rv;
-                bool removeIgnore = cd.TryRemove(key, out rv);
+                cd.TryRemove(key, out rv);
                 return;
             }
 
             if (!dict.ContainsKey(key))
                 return;
 
-            bool removed = dict.Remove(key);
+            dict.Remove(key);
         }
 
         public static void RemoveOrSkip<T>(this List<T> list, T o) {
@@ -1526,7 +1525,7 @@ namespace TeltaZo {
                 return null;
 
             if (type.IsEnum)
-                return ReflectUti.EnumFromName(type, value.ToString()) ?? null;
+                return ReflectUti.EnumFromName(type, value.ToString());
             if (type == typeof(int))
                 return value.GetValueAsInt();
             if (type == typeof(long))
@@ -1568,7 +1567,7 @@ namespace TeltaZo {
         }
 
         public static MethodInfo GetMethod(this Type type, string name, BindingFlags flags = BindingFlags.Default, Type[] types = null) {
-            if ((int)flags == 0)
+            if (flags == BindingFlags.Default)
                 flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.InvokeMethod;
             if (types == null)
                 return type.GetMethod(name, flags);
@@ -1581,7 +1580,7 @@ namespace TeltaZo {
         public static MethodInfo GetMethod(this object obj, string name, BindingFlags flags = BindingFlags.Default, Type[] types = null) {
             if (obj == null)
                 return null;
-            if ((int)flags == 0)
+            if (flags == BindingFlags.Default)
                 flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy | BindingFlags.InvokeMethod;
             foreach (MethodInfo mi in obj.GetType().GetMethods(flags)) {
                 var n = mi.GetCustomAttribute<NameAttribute>();
@@ -1616,7 +1615,7 @@ namespace TeltaZo {
         public static EventInfo GetEvent(this object obj, string name, BindingFlags flags = BindingFlags.Default) {
             if (obj == null)
                 return null;
-            if ((int)flags == 0)
+            if (flags == BindingFlags.Default)
                 flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy | BindingFlags.InvokeMethod;
             foreach (EventInfo ev in obj.GetType().GetEvents(flags)) {
                 var na = ev.GetCustomAttribute<NameAttribute>();
@@ -1652,7 +1651,7 @@ namespace TeltaZo {
             MethodInfo mi = obj.GetMethod(name, BindingFlags.Default, xType);
             if (mi == null)
                 throw new Exception("Metodo " + name + " non trovato");
-            object o1 = mi.Invoke(obj, parameters);
+            mi.Invoke(obj, parameters);
         }
 
         public static T InvokeIfExist<T>(this object obj, string name, params object[] parameters) {
