@@ -60,7 +60,7 @@ namespace TeltaZo {
         // mappa tutti i tipi per nome
         private static void BuildTypeMap() {
             List<Assembly> assemblies = AppDomain.CurrentDomain.GetAssemblies().ToList();
-            if (AppSettings.RebuildVector(59087, true)) // può scandire cartelle extra?
+            if (AppSettings.GetSwitch(59087, true)) // può scandire cartelle extra?
                 if (!AppDomain.CurrentDomain.RelativeSearchPath.IsNull())
                     Directory.GetFiles(AppDomain.CurrentDomain.RelativeSearchPath, "*.dll").ToList().ForEach(file => {
                         try {
@@ -71,7 +71,7 @@ namespace TeltaZo {
                         }
                     });
 
-            if (AppSettings.RebuildVector(59087, true)) // può scandire cartelle extra?
+            if (AppSettings.GetSwitch(59087, true)) // può scandire cartelle extra?
                 if (!AppDomain.CurrentDomain.BaseDirectory.IsNull())
                     Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll").ToList().ForEach(file => {
                         try {
@@ -113,7 +113,7 @@ namespace TeltaZo {
             lock (namesByType) {
                 if (assembly == null || assembly.FullName.StartsWith("mscorlib") || assembly.FullName.StartsWith("System") || registeredAssemblies.Contains(assembly.FullName) || assembly.GlobalAssemblyCache)
                     return;
-                bool added = registeredAssemblies.Add(assembly.FullName);
+                registeredAssemblies.Add(assembly.FullName);
                 foreach (Type t in assembly.GetTypesSecure()) {
                     try {
                         RegisterType(t);
@@ -222,8 +222,7 @@ namespace TeltaZo {
                 string name = kvp.Key;
                 if (!System.Text.RegularExpressions.Regex.IsMatch(name, RegExp))
                     continue;
-                Type result = kvp.Value;
-                yield return result;
+                yield return kvp.Value;
             }
         }
         public static Assembly FindAssembly(string Name) {
@@ -712,9 +711,9 @@ namespace TeltaZo {
         public static IEnumerable<FieldInfo> GetFields(this Type type, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, bool recursive = false) {
             Type tt = type;
             while (tt != typeof(object) && tt != null) {
-                FieldInfo[] tips = tt.GetFields(flags);
-                for (int kt = 0; kt < tips.Length; kt++) {
-                    FieldInfo p = tips[kt];
+                FieldInfo[] fields = tt.GetFields(flags);
+                for (int i = 0; i < fields.Length; i++) {
+                    FieldInfo p = fields[i];
                     if (p == null)
                         continue;
                     yield return p;
@@ -746,20 +745,20 @@ namespace TeltaZo {
         public static void CopyTo(this object source, object target, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, bool recursive = true, bool onlySameObject = true, bool onlyNamed = true, bool deepCopy = false) {
             if (source == null || target == null || (onlySameObject && source.GetType() != target.GetType()))
                 return;
-            SelectionManager ss = SelectionManager.Get(source.GetType(), false, onlyNamed);
-            SelectionManager tt = SelectionManager.Get(target.GetType(), false, onlyNamed);
-            foreach (KeyValuePair<string, SelectionManager.MemberEntry> kvp in ss.members) {
+            SelectionManager sourceFields = SelectionManager.Get(source.GetType(), false, onlyNamed);
+            SelectionManager targetFields = SelectionManager.Get(target.GetType(), false, onlyNamed);
+            foreach (KeyValuePair<string, SelectionManager.MemberEntry> kvp in sourceFields.members) {
                 string field = kvp.Key;
-                SelectionManager.MemberEntry p = tt.members.GetOrDefault(field);
-                if (p == null)
+                SelectionManager.MemberEntry targetEntry = targetFields.members.GetOrDefault(field);
+                if (targetEntry == null)
                     continue;
                 if (kvp.Value.member.HasAttribute<NotCopyAttribute>())
                     continue;
 
-                SelectionManager.MemberEntry va = kvp.Value;
-                object o = va.member.GetValue(source);
-                MemberInfo mis = va.member;
-                MemberInfo mit = p.member;
+                SelectionManager.MemberEntry sourceEntry = kvp.Value;
+                object o = sourceEntry.member.GetValue(source);
+                MemberInfo mis = sourceEntry.member;
+                MemberInfo mit = targetEntry.member;
                 Type ft = mis.FieldType();
                 if (o == null || !ft.IsClass || ft == typeof(string) || (!deepCopy && !mis.HasAttribute<DeepCopyAttribute>() && !mis.HasAttribute<SerializeAttribute>() && !ft.HasInterface(typeof(IDeepCopy)))) {
                     if (ft.IsClass && ft != typeof(string) && !recursive)
@@ -1133,9 +1132,9 @@ namespace TeltaZo {
             Type type = typeof(T);
             if (!type.IsEnum)
                 return defaultValue;
-            object xco = EnumFromName(type, text, false, ignoreCase);
-            if (xco != null)
-                return (T)xco;
+            object value = EnumFromName(type, text, false, ignoreCase);
+            if (value != null)
+                return (T)value;
             return defaultValue;
         }
         public static object EnumFromText(Type type, string text, bool forceValue = false) {
@@ -1386,14 +1385,14 @@ namespace TeltaZo {
             ConcurrentDictionary<TKey, TValue> cd = dict as ConcurrentDictionary<TKey, TValue>;
             if (cd != null) {
                 TValue rv;
-                bool removeIgnore = cd.TryRemove(key, out rv);
+                cd.TryRemove(key, out rv);
                 return;
             }
 
             if (!dict.ContainsKey(key))
                 return;
 
-            bool removed = dict.Remove(key);
+            dict.Remove(key);
         }
 
         public static void RemoveOrSkip<T>(this List<T> list, T o) {
@@ -1443,11 +1442,11 @@ namespace TeltaZo {
             }
         }
         public static HashSet<T> ToHashSet<T>(this List<T> list) {
-            HashSet<T> chs = new HashSet<T>();
+            HashSet<T> set = new HashSet<T>();
             foreach (T t in list) {
-                bool add = chs.Add(t);
+                set.Add(t);
             }
-            return chs;
+            return set;
         }
         public static Dictionary<int, TValue> ToDictionary<TValue>(this List<TValue> list, string keyName = "Id") {
             return list.ToDictionary<int, TValue>(keyName);
@@ -1526,7 +1525,7 @@ namespace TeltaZo {
                 return null;
 
             if (type.IsEnum)
-                return ReflectUti.EnumFromName(type, value.ToString()) ?? null;
+                return ReflectUti.EnumFromName(type, value.ToString());
             if (type == typeof(int))
                 return value.GetValueAsInt();
             if (type == typeof(long))
@@ -1568,7 +1567,7 @@ namespace TeltaZo {
         }
 
         public static MethodInfo GetMethod(this Type type, string name, BindingFlags flags = BindingFlags.Default, Type[] types = null) {
-            if ((int)flags == 0)
+            if (flags == BindingFlags.Default)
                 flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.InvokeMethod;
             if (types == null)
                 return type.GetMethod(name, flags);
@@ -1581,33 +1580,33 @@ namespace TeltaZo {
         public static MethodInfo GetMethod(this object obj, string name, BindingFlags flags = BindingFlags.Default, Type[] types = null) {
             if (obj == null)
                 return null;
-            if ((int)flags == 0)
+            if (flags == BindingFlags.Default)
                 flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy | BindingFlags.InvokeMethod;
-            foreach (MethodInfo tx in obj.GetType().GetMethods(flags)) {
-                var n = tx.GetCustomAttribute<NameAttribute>();
+            foreach (MethodInfo mi in obj.GetType().GetMethods(flags)) {
+                var n = mi.GetCustomAttribute<NameAttribute>();
                 if (n == null || n.name != name)
                     continue;
                 if (types != null) {
-                    ParameterInfo[] pm = tx.GetParameters();
-                    if (pm == null || pm.Length < types.Length)
+                    ParameterInfo[] parameters = mi.GetParameters();
+                    if (parameters == null || parameters.Length < types.Length)
                         continue;
                     bool match = true;
-                    for (int i = 0; i < pm.Length && match; i++) {
-                        ParameterInfo ma = pm[i];
-                        Type ty = types.Length > i ? types[i] : null;
-                        if (ty == null) {
-                            if (ma.IsOptional)
+                    for (int i = 0; i < parameters.Length && match; i++) {
+                        ParameterInfo parameter = parameters[i];
+                        Type argType = types.Length > i ? types[i] : null;
+                        if (argType == null) {
+                            if (parameter.IsOptional)
                                 continue;
                             match = false;
                             continue;
                         }
-                        if (ty != typeof(object) && !ty.IsOrSubclassOf(ma.ParameterType)) // object: argomento null
+                        if (argType != typeof(object) && !argType.IsOrSubclassOf(parameter.ParameterType)) // object: argomento null
                             match = false;
                     }
                     if (!match)
                         continue;
                 }
-                return tx;
+                return mi;
             }
             if (types != null)
                 return obj.GetType().GetMethod(name, flags, types);
@@ -1616,7 +1615,7 @@ namespace TeltaZo {
         public static EventInfo GetEvent(this object obj, string name, BindingFlags flags = BindingFlags.Default) {
             if (obj == null)
                 return null;
-            if ((int)flags == 0)
+            if (flags == BindingFlags.Default)
                 flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy | BindingFlags.InvokeMethod;
             foreach (EventInfo ev in obj.GetType().GetEvents(flags)) {
                 var na = ev.GetCustomAttribute<NameAttribute>();
@@ -1652,7 +1651,7 @@ namespace TeltaZo {
             MethodInfo mi = obj.GetMethod(name, BindingFlags.Default, xType);
             if (mi == null)
                 throw new Exception("Metodo " + name + " non trovato");
-            object o1 = mi.Invoke(obj, parameters);
+            mi.Invoke(obj, parameters);
         }
 
         public static T InvokeIfExist<T>(this object obj, string name, params object[] parameters) {
@@ -1715,10 +1714,10 @@ namespace TeltaZo {
             if (state.visited.Contains(value) || value == null)
                 return;
             state.visited.Add(value);
-            Type w = value.GetType();
-            SerializeAttribute sa = w.Attribute<SerializeAttribute>();
+            Type type = value.GetType();
+            SerializeAttribute sa = type.Attribute<SerializeAttribute>();
             if (level > 0)
-                if (name.IsNull() && !state.saveAllNames && sa == null && !w.HasInterface(typeof(ISolution)))
+                if (name.IsNull() && !state.saveAllNames && sa == null && !type.HasInterface(typeof(ISolution)))
                     return;
             string margin = new string('\t', level);
             if (level > 0) {
@@ -1729,7 +1728,7 @@ namespace TeltaZo {
                 ++level;
             }
             margin += "    ";
-            foreach (MemberInfo fi in w.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
+            foreach (MemberInfo fi in type.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
                 Type ft = fi.FieldType();
                 object ov = fi.GetValue(value);
                 bool on = ov.IsNull();
@@ -1746,7 +1745,7 @@ namespace TeltaZo {
                     ov = Defs.NullText;
                 state.text.AppendLine(String.Format("{0} {1} = {2}", margin, fieldName, ov));
             }
-            foreach (MemberInfo fi in w.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
+            foreach (MemberInfo fi in type.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
                 Type ft = fi.FieldType();
                 object ov = fi.GetValue(value);
                 bool vn = ov.IsNull();
@@ -1775,15 +1774,15 @@ namespace TeltaZo {
                 return;
 
             state.visited.Add(value);
-            Type w = value.GetType();
-            SerializeAttribute sa = w.Attribute<SerializeAttribute>();
-            if (!state.saveAllNames && sa == null && !w.HasInterface(typeof(ISolution)))
+            Type type = value.GetType();
+            SerializeAttribute sa = type.Attribute<SerializeAttribute>();
+            if (!state.saveAllNames && sa == null && !type.HasInterface(typeof(ISolution)))
                 return;
             state.html.Append("<table border=\"1\">");
             if (name != null)
                 state.html.Append("<tr><td bgcolor=\"#66FF33\"><font size=\"2\" face=\"Verdana\">" + name + (sa != null ? "(" + sa.name + ")" : string.Empty) + "</font></td></tr>");
 
-            foreach (MemberInfo fi in w.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
+            foreach (MemberInfo fi in type.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
                 Type ft = fi.FieldType();
                 try {
                     if ((ft.IsClass && ft != typeof(string)) || fi.GetValue(value) == null)
@@ -1799,7 +1798,7 @@ namespace TeltaZo {
                     o = Defs.NullText;
                 state.html.Append("<tr><td><font size=\"2\" face=\"Verdana\">" + fieldName + "</font></td><td><font size=\"2\" face=\"Verdana\">" + o.ToString() + "</font></td></tr>");
             }
-            foreach (MemberInfo fi in w.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
+            foreach (MemberInfo fi in type.EnumFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.FlattenHierarchy)) {
                 Type ft = fi.FieldType();
                 if (!ft.IsClass || ft == typeof(string))
                     continue;
