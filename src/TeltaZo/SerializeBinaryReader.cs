@@ -103,8 +103,8 @@ namespace TeltaZo
 					if (o is ISerializeBeforeRead)
 						(o as ISerializeBeforeRead).OnBeforeRead();
 					if (o is ISerializable) {
-						Serializer.RebuildVector(this, o);
-						Serializer.ChangeClient(this, o);
+						Serializer.ReadAttributes(this, o);
+						Serializer.ReadChildren(this, o);
 						(o as ISerializable).Read(this);
 					}
 					else if (type == typeof(string)) {
@@ -191,8 +191,8 @@ namespace TeltaZo
             }
 			else
             if (de is ISerializable) {
-                Serializer.RebuildVector(this, de);
-                Serializer.ChangeClient(this, de);
+                Serializer.ReadAttributes(this, de);
+                Serializer.ReadChildren(this, de);
                 (de as ISerializable).Read(this);
             } else readObjectAttributesAndProperties(de);
             if (de is ISerializeAfterRead) (de as ISerializeAfterRead).OnAfterRead();
@@ -214,8 +214,8 @@ namespace TeltaZo
 			}
 			else 
             if (o is ISerializable) {
-                Serializer.RebuildVector(this, o);
-                Serializer.ChangeClient(this, o);
+                Serializer.ReadAttributes(this, o);
+                Serializer.ReadChildren(this, o);
                 (o as ISerializable).Read(this);
             } else readObjectAttributesAndProperties(o);
             if (o is ISerializeAfterRead) (o as ISerializeAfterRead).OnAfterRead();
@@ -241,8 +241,8 @@ namespace TeltaZo
 			if (Current.name != name) throw new Exception(Txt.INVALID_COLON);
             if (o is ISerializeBeforeRead) (o as ISerializeBeforeRead).OnBeforeRead();
 			if (o is ISerializable) {
-				Serializer.RebuildVector(this, o);
-				Serializer.ChangeClient(this, o);
+				Serializer.ReadAttributes(this, o);
+				Serializer.ReadChildren(this, o);
 				(o as ISerializable).Read(this);
 			}
 			else
@@ -273,8 +273,8 @@ namespace TeltaZo
 							if (value == null) continue;
 							if (value is ISerializeBeforeRead) (value as ISerializeBeforeRead).OnBeforeRead();
 							if (value is ISerializable) {
-								Serializer.RebuildVector(this, value);
-								Serializer.ChangeClient(this, value);
+								Serializer.ReadAttributes(this, value);
+								Serializer.ReadChildren(this, value);
 								(value as ISerializable).Read(this);
 							} else readObjectAttributesAndProperties(value);
 							if (value is ISerializeAfterRead) (value as ISerializeAfterRead).OnAfterRead();
@@ -323,8 +323,8 @@ namespace TeltaZo
 								if (o != null) {
 									if (o is ISerializeBeforeRead) (o as ISerializeBeforeRead).OnBeforeRead();
 									if (o is ISerializable) {
-										Serializer.RebuildVector(this, o);
-										Serializer.ChangeClient(this, o);
+										Serializer.ReadAttributes(this, o);
+										Serializer.ReadChildren(this, o);
 										(o as ISerializable).Read(this);
 									} else readObjectAttributesAndProperties(o);
 									if (o is ISerializeAfterRead) (o as ISerializeAfterRead).OnAfterRead();
@@ -352,8 +352,8 @@ namespace TeltaZo
 				(o as ISerializableAsValue).SerializableValue = Current.attributes[Defs.VALUE_ATTRIBUTE].value as string;
 				return;
 			}
-			Serializer.RebuildVector(this, o);
-			Serializer.ChangeClient(this, o);
+			Serializer.ReadAttributes(this, o);
+			Serializer.ReadChildren(this, o);
 			Serializer.RaiseAfterLoad(this, o);
 		}
 		#endregion

@@ -222,9 +222,9 @@ namespace TeltaZo
                     }
                 }
                 Serializer
-                    .RebuildVector(this, o, null);
+                    .WriteAttributes(this, o, null);
                 Serializer
-                    .RebuildVector(this, o);
+                    .WriteChildren(this, o);
 
                 serializable.Write(this);
 
@@ -485,9 +485,9 @@ namespace TeltaZo
                                 }
                             }
                             Serializer
-                                .RebuildVector(this, itemNode, keyName);
+                                .WriteAttributes(this, itemNode, keyName);
                             Serializer
-                                .RebuildVector(this, itemNode);
+                                .WriteChildren(this, itemNode);
                             ((ISerializable)itemNode).Write(this);
                         }
                         else if (itemNode is IList)
@@ -578,9 +578,9 @@ namespace TeltaZo
                         if (item is ISerializable)
                         {
                             Serializer
-                                .RebuildVector(this, item, null);
+                                .WriteAttributes(this, item, null);
                             Serializer
-                                .RebuildVector(this, item);
+                                .WriteChildren(this, item);
                             ((ISerializable)(item)).Write(this);
                         }
                         else if (item is IList)
@@ -628,9 +628,9 @@ namespace TeltaZo
             else
             {
                 Serializer
-                    .RebuildVector(this, o, null);
+                    .WriteAttributes(this, o, null);
                 Serializer
-                    .RebuildVector(this, o);
+                    .WriteChildren(this, o);
             }
         }
         /// <summary>

@@ -382,8 +382,8 @@ namespace TeltaZo
             }
             else
             {
-                Serializer.RebuildVector((ISerializerReader)this, target);
-                Serializer.ChangeClient(this, target);
+                Serializer.ReadAttributes(this, target);
+                Serializer.ReadChildren(this, target);
             }
         }
 

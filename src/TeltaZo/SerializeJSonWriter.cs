@@ -246,8 +246,8 @@ namespace TeltaZo
                 }
             }
 
-            Serializer.RebuildVector(this, obj, BelleLio.RegistryAttribute.nodeMap);
-            Serializer.RebuildVector(this, obj);
+            Serializer.WriteAttributes(this, obj, BelleLio.RegistryAttribute.nodeMap);
+            Serializer.WriteChildren(this, obj);
         }
 
 

@@ -81,8 +81,8 @@ namespace TeltaZo
 						ISerializable isr = o as ISerializable;
 						if (isr != null)
 						{
-							Serializer.RebuildVector(this, o);
-							Serializer.ChangeClient(this, o);
+							Serializer.ReadAttributes(this, o);
+							Serializer.ReadChildren(this, o);
 
 							isr.Read(this);
 						}
@@ -142,8 +142,8 @@ namespace TeltaZo
 					ISerializable iss = o as ISerializable;
 					if (iss != null)
 					{
-						Serializer.RebuildVector(this, o);
-						Serializer.ChangeClient(this, o);
+						Serializer.ReadAttributes(this, o);
+						Serializer.ReadChildren(this, o);
 
 						iss.Read(this);
 					}
@@ -192,8 +192,8 @@ namespace TeltaZo
 					ISerializable iss = o as ISerializable;
 					if (iss != null)
 					{
-						Serializer.RebuildVector(this, o);
-						Serializer.ChangeClient(this, o);
+						Serializer.ReadAttributes(this, o);
+						Serializer.ReadChildren(this, o);
 
 						iss.Read(this);
 					}
@@ -244,8 +244,8 @@ namespace TeltaZo
 				ff = child;
 				ISerializable iss = obj as ISerializable;
 				if (iss != null) {
-					Serializer.RebuildVector(this, obj);
-					Serializer.ChangeClient(this, obj);
+					Serializer.ReadAttributes(this, obj);
+					Serializer.ReadChildren(this, obj);
 
 					iss.Read(this);
 				} else obj = ReadObject(obj);
@@ -304,8 +304,8 @@ namespace TeltaZo
 			ISerializable iss = o as ISerializable;
 			if (iss != null)
 			{
-				Serializer.RebuildVector(this, o);
-				Serializer.ChangeClient(this, o);
+				Serializer.ReadAttributes(this, o);
+				Serializer.ReadChildren(this, o);
 
 				iss.Read(this);
 			}
@@ -353,8 +353,8 @@ namespace TeltaZo
 					ISerializable iss = value as ISerializable;
 					if (iss != null)
 					{
-						Serializer.RebuildVector(this, value);
-						Serializer.ChangeClient(this, value);
+						Serializer.ReadAttributes(this, value);
+						Serializer.ReadChildren(this, value);
 
 						iss.Read(this);
 					}
@@ -419,8 +419,8 @@ namespace TeltaZo
 
 									ISerializable iss = obj as ISerializable;
 									if (iss != null) {
-										Serializer.RebuildVector(this, obj);
-										Serializer.ChangeClient(this, obj);
+										Serializer.ReadAttributes(this, obj);
+										Serializer.ReadChildren(this, obj);
 
 										iss.Read(this);
 									} else ReadObject(obj);
@@ -469,8 +469,8 @@ namespace TeltaZo
 				}
 			}
 
-			Serializer.RebuildVector(this, value);
-			Serializer.ChangeClient(this, value);
+			Serializer.ReadAttributes(this, value);
+			Serializer.ReadChildren(this, value);
 			Serializer.RaiseAfterLoad(this, value);
 			return value;
 		}

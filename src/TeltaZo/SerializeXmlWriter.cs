@@ -125,8 +125,8 @@ namespace TeltaZo
                     }
                 }
 
-                Serializer.RebuildVector(this, o, null);
-                Serializer.RebuildVector(this, o);
+                Serializer.WriteAttributes(this, o, null);
+                Serializer.WriteChildren(this, o);
 
                 ISerializable serializable = (ISerializable)o;
                 serializable.Write(this);
@@ -257,9 +257,9 @@ namespace TeltaZo
 
                     if (value is ISerializable)
                     {
-                        Serializer.RebuildVector(
+                        Serializer.WriteAttributes(
                             this, value, null);
-                        Serializer.RebuildVector(
+                        Serializer.WriteChildren(
                             this, value);
                         ((ISerializable)value).Write(this);
                     }
@@ -353,8 +353,8 @@ namespace TeltaZo
                 return;
             }
 
-            Serializer.RebuildVector(this, obj, name);
-            Serializer.RebuildVector(this, obj);
+            Serializer.WriteAttributes(this, obj, name);
+            Serializer.WriteChildren(this, obj);
         }
         #endregion
 

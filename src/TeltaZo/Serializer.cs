@@ -93,8 +93,8 @@ namespace TeltaZo
             {
                 ku.unknowns = VectorStream.nodeMap;
             }
-            RebuildVector(reader, obj);
-            ChangeClient(reader, obj);
+            ReadAttributes(reader, obj);
+            ReadChildren(reader, obj);
         }
 
         public static void WriteProperties(this ISerializable obj, ISerializerWriter writer)
@@ -103,8 +103,8 @@ namespace TeltaZo
         }
         public static void WriteProperties(object obj, ISerializerWriter writer)
         {
-            RebuildVector(writer, obj, RegistryAttribute.nodeMap);
-            RebuildVector(writer, obj);
+            WriteAttributes(writer, obj, RegistryAttribute.nodeMap);
+            WriteChildren(writer, obj);
         }
 
         public static bool HasAttribute<T>(this ISerializerReader reader, string Name)
@@ -124,7 +124,7 @@ namespace TeltaZo
 
         #region "Private"
 
-        internal static void RebuildVector(this ISerializerReader reader, object obj)
+        internal static void ReadAttributes(this ISerializerReader reader, object obj)
         {
             HashSet<string> readNames = new HashSet<string>();
             SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
@@ -169,7 +169,7 @@ namespace TeltaZo
             }
         }
 
-        internal static void ChangeClient(this ISerializerReader reader, object obj)
+        internal static void ReadChildren(this ISerializerReader reader, object obj)
         {
             SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
             foreach (SerializableChildDef ci in reader.Children)
@@ -305,7 +305,7 @@ namespace TeltaZo
             return value.Equals(sa.defaultValue);
         }
 
-        internal static void RebuildVector(this ISerializerWriter writer, object obj, string excludedName = null)
+        internal static void WriteAttributes(this ISerializerWriter writer, object obj, string excludedName = null)
         {
             SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
 
@@ -356,7 +356,7 @@ namespace TeltaZo
 
         }
 
-        internal static void RebuildVector(this ISerializerWriter writer, object obj)
+        internal static void WriteChildren(this ISerializerWriter writer, object obj)
         {
             SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
             foreach (SelectionManager.MemberEntry info in serializationInfo.members.Values.Where(item => (!item.isAttribute && (item.attribute != null && !item.attribute.dontSave))).OrderBy(item => (item.member as FieldInfo) == ServerOptions.nodeMap ? 1 : 0))
