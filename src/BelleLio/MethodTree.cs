@@ -1,5 +1,5 @@
 /*
- * Resets the caller's enumerator over SerializeBinaryReader.BookmarkFactory items to the default
+ * Resets the caller's enumerator over SerializeBinaryReader.Node items to the default
  * struct value.
  */
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ namespace BelleLio
 {
     internal sealed class MethodTree
     {
-        internal static void RebuildVector(ref List<SerializeBinaryReader.BookmarkFactory>.Enumerator nodeMap)
+        internal static void RebuildVector(ref List<SerializeBinaryReader.Node>.Enumerator nodeMap)
         {
             nodeMap = default;
         }

@@ -6,12 +6,12 @@ namespace TeltaZo
 {
     internal enum ByteType : byte
     {
-        CHILD_BOOKMARK = 0,
-        END_MARKER = 1,
-        ATTRIBUTE_DEF = 2,
-        VALUE_DEF = 3,
-        INNER_TYPE = 4,
-        APP_REC = 5,
+        NODE_START = 0,
+        NODE_END = 1,
+        NODE_NAME = 2,
+        ATTRIBUTE = 3,
+        CONTENT = 4,
+        NAMED_CONTENT = 5,
 
         bool8 = 0,
         int32 = 1,

@@ -11,37 +11,37 @@ namespace TeltaZo
 {
 	public class SerializeBinaryReader: ISerializerReader, IDisposable
 	{
-		internal class BookmarkFactory {
+		internal class Node {
 			internal string name;
-			internal string typeName;
-			internal Dictionary<string, ProjectList> attributes = new Dictionary<string,ProjectList>();
-			internal List<BookmarkFactory> children = new List<BookmarkFactory>();
+			internal string content;
+			internal Dictionary<string, AttributeValue> attributes = new Dictionary<string,AttributeValue>();
+			internal List<Node> children = new List<Node>();
 		}
 
-		internal class ProjectList {
+		internal class AttributeValue {
 			internal string name;
 			internal object value;
 		}
 		
-		readonly private Stream nodeMap;
-		private SerializeAttribute co;
-		private List<string> cm = new List<string>();
-		private Stack<BookmarkFactory> cn = new Stack<BookmarkFactory>();
+		readonly private Stream stream;
+		private SerializeAttribute currentAttribute;
+		private List<string> names = new List<string>();
+		private Stack<Node> nodes = new Stack<Node>();
 
-		private SerializeBinaryReader(Stream nodeMap) {
-			this.nodeMap = nodeMap;
-			using (BinaryReader br = new BinaryReader(nodeMap, Defs.Encoding, true)) {
-				if (br.ReadInt32() != 1998681050) throw new Exception(Txt.INVALID_ENCODE);
+		private SerializeBinaryReader(Stream stream) {
+			this.stream = stream;
+			using (BinaryReader br = new BinaryReader(stream, Defs.Encoding, true)) {
+				if (br.ReadInt32() != BelleLio.BinaryFormat.Signature) throw new Exception(Txt.INVALID_ENCODE);
 			}
-			using (GZipStream gzip = new GZipStream(nodeMap, CompressionMode.Decompress, true)) {
+			using (GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress, true)) {
 				using (BinaryReader br = new BinaryReader(gzip, Defs.Encoding, true)) {
 					int n = br.ReadInt32();
 					for (int i = 0; i < n; i++) {
-						cm.Add(br.ReadString());
+						names.Add(br.ReadString());
 					}
-					if (ReadByte(br) != ByteType.CHILD_BOOKMARK) throw new Exception(Txt.INVALID_REC);
-					BookmarkFactory dr = readRecord(br);
-					cn.Push(dr);
+					if (ReadByte(br) != ByteType.NODE_START) throw new Exception(Txt.INVALID_REC);
+					Node dr = readRecord(br);
+					nodes.Push(dr);
 				}
 			}
 		}
@@ -49,24 +49,24 @@ namespace TeltaZo
 		#region ISerializerReader est. members
 		public SerializeAttribute saCurrent {
 			get {
-				return co;
+				return currentAttribute;
 			}
 			set {
-				co = value;
+				currentAttribute = value;
 			}
 		}
 
 		public IEnumerable<SerializableChildDef> Children {
 			get {
-				foreach (BookmarkFactory child in Current.children) {
-					cn.Push(child);
+				foreach (Node child in Current.children) {
+					nodes.Push(child);
 					SerializableChildDef view = null;
 					try {
 						view = new SerializableChildDef() { Name =  child.name, Reader = this };
 						yield return view;
 					}
 					finally {
-						BookmarkFactory rem = cn.Pop();
+						Node rem = nodes.Pop();
 					}
 				}
 			}
@@ -98,7 +98,7 @@ namespace TeltaZo
 			Type ct = serializableType(Current, type);
 			if (ct != null) type = ct;
 			if (type != null) {
-				object o = createEnv(type);
+				object o = createInstance(type);
 				if (o != null) {
 					if (o is ISerializeBeforeRead)
 						(o as ISerializeBeforeRead).OnBeforeRead();
@@ -143,7 +143,7 @@ namespace TeltaZo
 					if (type == typeof(TimeSpan)) return o is long ? TimeSpan.FromTicks((long)o) : (TimeSpan)Defs.Null;
 					if (type == typeof(Color)) return o is int ? Color.FromArgb((int)o) : Color.Black;
 					if (DaltaraUti.HasInterface(type, typeof(ISerializableAsValue))) {
-						ISerializableAsValue r = (ISerializableAsValue)createEnv(type);
+						ISerializableAsValue r = (ISerializableAsValue)createInstance(type);
 						if (r is ISerializeBeforeRead) (r as ISerializeBeforeRead).OnBeforeRead();
 						r.SerializableValue = o as string;
 						if (r is ISerializeAfterRead) (r as ISerializeAfterRead).OnAfterRead();
@@ -157,7 +157,7 @@ namespace TeltaZo
 						}
 					if (type == typeof(Point)) return !(o is Point) ? default(Point) : (Point)o;
 					if (type == typeof(Rectangle)) return !(o is Rectangle) ? default(Rectangle) : (Rectangle)o;
-					if (type.IsEnum) return ReflectUti.EnumFromName(type, cm[(int)o], false, false);
+					if (type.IsEnum) return ReflectUti.EnumFromName(type, names[(int)o], false, false);
 					if (type == typeof(double[])) return o as double[];
 				}
 			} catch {
@@ -183,7 +183,7 @@ namespace TeltaZo
                     return Current.attributes[Defs.DEFAULT_ATTRIBUTE].value;
                 }
             }
-			object de = createEnv(type);
+			object de = createInstance(type);
             if (de == null) return null;
             if (de is ISerializeBeforeRead) (de as ISerializeBeforeRead).OnBeforeRead();
             if (de is ISerializableAsValue && Current.attributes.ContainsKey(Defs.VALUE_ATTRIBUTE)) {
@@ -222,23 +222,23 @@ namespace TeltaZo
         }
 		
 		public string ReadContent(SerializableChildDef cd) {
-            return Current.typeName;
+            return Current.content;
 		}
 
 		public string ReadContent() {
-            return Current.typeName;
+            return Current.content;
 		}
 		#endregion
 
 		#region read
 
-		private BookmarkFactory Current {
-			get { return cn.Peek(); }
+		private Node Current {
+			get { return nodes.Peek(); }
 		}
 		
 		#region Read Implementation
 		public void Read(string name, object o) { //This is root node, from file
-			if (Current.name != name) throw new Exception(Txt.INVALID_COLON);
+			if (Current.name != name) throw new Exception(Txt.INVALID_NAME);
             if (o is ISerializeBeforeRead) (o as ISerializeBeforeRead).OnBeforeRead();
 			if (o is ISerializable) {
 				Serializer.ReadAttributes(this, o);
@@ -258,9 +258,9 @@ namespace TeltaZo
 			String keyName = sda != null ? sda.keyName : Defs.SERIALIZABLE_ATTRIBUTE_KEY;
 			Type dtkey = d.GetImplementedTypes()[0];
 			Type dtvalue = d.GetImplementedTypes()[1];
-			foreach (BookmarkFactory bf in Current.children) {
+			foreach (Node bf in Current.children) {
 				if (bf.name == rowName) {
-					cn.Push(bf);
+					nodes.Push(bf);
 					try {
 						object key = ReadAttribute(null, keyName, dtkey) ?? ReadAttribute(null, Defs.SERIALIZABLE_ATTRIBUTE_VALUE, dtkey);
 						object value = ReadAttribute(null, Defs.DEFAULT_ATTRIBUTE, dtvalue);
@@ -269,7 +269,7 @@ namespace TeltaZo
 							string tn = GetTypeName(Current);
 							Type ct = ReflectUti.FindType(tn, dtvalue);
 							if (ct == null) ct = dtvalue;
-							value = createEnv(ct);
+							value = createInstance(ct);
 							if (value == null) continue;
 							if (value is ISerializeBeforeRead) (value as ISerializeBeforeRead).OnBeforeRead();
 							if (value is ISerializable) {
@@ -281,7 +281,7 @@ namespace TeltaZo
 						}
 						d[key] = value;
 					} finally {
-						BookmarkFactory rem = cn.Pop();
+						Node rem = nodes.Pop();
 					}
 				}
 			}
@@ -291,25 +291,25 @@ namespace TeltaZo
 			String rowName;
 			SerializeListAttribute sda = saCurrent as SerializeListAttribute;
 			rowName = sda != null ? sda.rowName : Defs.ROW_NAME;
-			BookmarkFactory bm = Current;
+			Node bm = Current;
 			l.Clear();
 		    Type a = ReflectUti.GetImplementedType(l);
 			if (a != null && Serializer.IsAttribute(a)) {
-				foreach (BookmarkFactory r in Current.children) {
+				foreach (Node r in Current.children) {
 					if (r.name == rowName) {
-						cn.Push(r);
+						nodes.Push(r);
 						try {
 							l.Add(ReadAttribute(null, Defs.DEFAULT_ATTRIBUTE, a));
 						} finally {
-							BookmarkFactory rem = cn.Pop();
+							Node rem = nodes.Pop();
 						}
 					}
 				}
 			}
 			else 
-			foreach (BookmarkFactory r in Current.children) {
+			foreach (Node r in Current.children) {
 				if (r.name == rowName) {
-					cn.Push(r);
+					nodes.Push(r);
 					try {
 						String tn = GetTypeName(Current);
 						if (!tn.IsNull() || a != null) {
@@ -319,7 +319,7 @@ namespace TeltaZo
 									l.Add(ReadAttribute(null, Defs.DEFAULT_ATTRIBUTE, ct));
 									continue;
 								}
-								object o = createEnv(ct);
+								object o = createInstance(ct);
 								if (o != null) {
 									if (o is ISerializeBeforeRead) (o as ISerializeBeforeRead).OnBeforeRead();
 									if (o is ISerializable) {
@@ -333,7 +333,7 @@ namespace TeltaZo
 							}
 						}
 					} finally {
-						BookmarkFactory rem = cn.Pop();
+						Node rem = nodes.Pop();
 					}
 				}
 			}
@@ -410,16 +410,16 @@ namespace TeltaZo
 				ms.Write(ba0);
 				ms.Position = 0;
 				using (SerializeBinaryReader tr = new SerializeBinaryReader(ms)) {
-					if (tr.cn.Count == 0 || tr.Current.name != name) return default(T);
-					BookmarkFactory factory = tr.Current;
-					T obj = new SerializableChildDef() { Name = factory.name, Reader = tr }.Read<T>();
+					if (tr.nodes.Count == 0 || tr.Current.name != name) return default(T);
+					Node node = tr.Current;
+					T obj = new SerializableChildDef() { Name = node.name, Reader = tr }.Read<T>();
 					return obj;
 				}
 			}
 		}
 		#endregion
 
-		private object getPrimitve(BinaryReader br) {
+		private object readPrimitive(BinaryReader br) {
 			Byte dtype = br.ReadByte();
 			switch ((ByteType)dtype) {
 				case ByteType.bool8: return br.ReadBoolean();
@@ -443,33 +443,33 @@ namespace TeltaZo
 			return null;
 		}
 
-		private BookmarkFactory readRecord(BinaryReader br) {
-			BookmarkFactory factory = new BookmarkFactory();
+		private Node readRecord(BinaryReader br) {
+			Node node = new Node();
 			ByteType rc;
-			while ((rc = ReadByte(br)) != ByteType.END_MARKER) {
+			while ((rc = ReadByte(br)) != ByteType.NODE_END) {
 				switch(rc) {
-					case ByteType.ATTRIBUTE_DEF: {
-						factory.name = cm[br.ReadInt32()];
+					case ByteType.NODE_NAME: {
+						node.name = names[br.ReadInt32()];
 						break;
 					}
-					case ByteType.VALUE_DEF: {
-						ProjectList av = readValue(br);
-						factory.attributes[av.name] = av;
+					case ByteType.ATTRIBUTE: {
+						AttributeValue av = readValue(br);
+						node.attributes[av.name] = av;
 						break;
 					}
-					case ByteType.INNER_TYPE: {
-						factory.typeName = br.ReadString();
+					case ByteType.CONTENT: {
+						node.content = br.ReadString();
 						break;
 					}
-					case ByteType.APP_REC: {
-						factory.children.Add(new BookmarkFactory {
+					case ByteType.NAMED_CONTENT: {
+						node.children.Add(new Node {
 							name = br.ReadString(),
-							typeName = br.ReadString(),
+							content = br.ReadString(),
 						});
 						break;
 					}
-					case ByteType.CHILD_BOOKMARK: {
-						factory.children.Add(readRecord(br));
+					case ByteType.NODE_START: {
+						node.children.Add(readRecord(br));
 						break;
 					}
 					default: {
@@ -477,7 +477,7 @@ namespace TeltaZo
 					}
 				}
 			}
-			return factory;
+			return node;
 		}
 
 		private static ByteType ReadByte(BinaryReader br) {
@@ -486,7 +486,7 @@ namespace TeltaZo
 			return rc;
 		}
 
-		private static string GetTypeName(BookmarkFactory bookmark) {
+		private static string GetTypeName(Node bookmark) {
 			if (bookmark == null) return null;
 			if (bookmark.attributes.ContainsKey(Defs.TYPE_ATTRIBUTE))
 				return bookmark.attributes[Defs.TYPE_ATTRIBUTE].value as string;
@@ -496,11 +496,11 @@ namespace TeltaZo
 		}
 
 		// The type named in the data, where it fits the expected one.
-		private static Type serializableType(BookmarkFactory bookmark, Type expected) {
+		private static Type serializableType(Node bookmark, Type expected) {
             string tn = GetTypeName(bookmark);
             return !tn.IsNull() ? ReflectUti.FindType(tn, expected) : null;
 		}
-		private static object createEnv(Type type) {
+		private static object createInstance(Type type) {
 			if (type == null)					return null;
 			if (type == typeof(string))			return "";
 			if (type == typeof(int))			return 0;
@@ -510,10 +510,10 @@ namespace TeltaZo
 			return cr.Invoke(ReflectUti.emptyArgs);
 		}
 
-		private ProjectList readValue(BinaryReader br) {
-			ProjectList av = new ProjectList();
-			av.name = cm[br.ReadInt32()];
-			av.value = getPrimitve(br);
+		private AttributeValue readValue(BinaryReader br) {
+			AttributeValue av = new AttributeValue();
+			av.name = names[br.ReadInt32()];
+			av.value = readPrimitive(br);
 			if (av.value == null) throw new Exception(Txt.INVALID_NODE);
 			return av;
 		}

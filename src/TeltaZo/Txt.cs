@@ -9,6 +9,6 @@ namespace TeltaZo
         internal const string INVALID_REC = "Invalid record: a node was expected";
         internal const string INVALID_REC_DEF = "Invalid record kind";
         internal const string INVALID_NODE = "Invalid value in node";
-        internal const string INVALID_COLON = "Unexpected node name";
+        internal const string INVALID_NAME = "Unexpected node name";
     }
 }
