@@ -72,15 +72,15 @@ namespace TeltaZo
         public override object Read()
         {
             SerializeXmlReader reader = (SerializeXmlReader)Reader;
-            XmlNode oldNode = reader.ff;
+            XmlNode oldNode = reader.current;
             try
             {
-                reader.ff = node;
+                reader.current = node;
                 return base.Read();
             }
             finally
             {
-                reader.ff = oldNode;
+                reader.current = oldNode;
             }
         }
     }

@@ -14,7 +14,7 @@ namespace TeltaZo
 	{
 		XmlDocument doc;
 
-		internal XmlNode ff;
+		internal XmlNode current;
 
 		SerializeAttribute saCurrentAttr;
 		public SerializeAttribute saCurrent { get { return saCurrentAttr; } set { saCurrentAttr = value; } }
@@ -22,13 +22,13 @@ namespace TeltaZo
 		private SerializeXmlReader(XmlDocument doc)
 		{
 			this.doc = doc;
-			ff = doc;
+			current = doc;
 		}
 
 		public void Dispose()
 		{
 			doc = null;
-			ff = null;
+			current = null;
 		}
 
 		private object CreateInstance(Type type)
@@ -66,11 +66,11 @@ namespace TeltaZo
 		public object Read(string Name, Type type)
 		{
 			object o = null;
-			XmlNode parent = ff;
-			ff = parent.SelectSingleNode(Name);
-			if (ff != null)
+			XmlNode parent = current;
+			current = parent.SelectSingleNode(Name);
+			if (current != null)
 			{
-				type = GetNodeType(ff, type) ?? type;
+				type = GetNodeType(current, type) ?? type;
 				if (type != null)
 				{
 					if ((o = CreateInstance(type)) != null)
@@ -86,7 +86,7 @@ namespace TeltaZo
 
 							isr.Read(this);
 						}
-						else if (type == typeof(string)) o = ff.InnerText;
+						else if (type == typeof(string)) o = current.InnerText;
 						else o = ReadObject(o);
 
 						ISerializeAfterRead isar = o as ISerializeAfterRead;
@@ -97,7 +97,7 @@ namespace TeltaZo
 					if (o is ISerializable || o is IList || o is IDictionary || o is ISerializableAsValue) Serializer.RaiseAfterLoad(this, o);
 				}
 			}
-			ff = parent;
+			current = parent;
 
 			return o;
 		}
@@ -106,28 +106,28 @@ namespace TeltaZo
 		{
 			XmlSerializableChildDef cdx = (XmlSerializableChildDef)cd;
 
-			XmlNode parent = ff;
-			ff = cdx.node;
-			if (ff is XmlComment)
+			XmlNode parent = current;
+			current = cdx.node;
+			if (current is XmlComment)
 			{
-				ff = parent;
+				current = parent;
 				return null;
 			}
 
-			type = GetNodeType(ff, type) ?? type;
+			type = GetNodeType(current, type) ?? type;
 			object o = null;
 
-			if (type == typeof(string)) o = ff.InnerText;
-			else if (type == typeof(int)) o = int.Parse(ff.InnerText);
-			else if (type == typeof(long)) o = long.Parse(ff.InnerText);
-			else if (type == typeof(double)) o = Double.Parse(ff.InnerText, CultureUti.ciUSA);
-			else if (type == typeof(float)) o = float.Parse(ff.InnerText, CultureUti.ciUSA);
+			if (type == typeof(string)) o = current.InnerText;
+			else if (type == typeof(int)) o = int.Parse(current.InnerText);
+			else if (type == typeof(long)) o = long.Parse(current.InnerText);
+			else if (type == typeof(double)) o = Double.Parse(current.InnerText, CultureUti.ciUSA);
+			else if (type == typeof(float)) o = float.Parse(current.InnerText, CultureUti.ciUSA);
 			else
 			{
 				o = CreateInstance(type);
 				if (o == null)
 				{
-					ff = parent;
+					current = parent;
 					return null;
 				}
 
@@ -135,8 +135,8 @@ namespace TeltaZo
 				if (o is ISerializeBeforeRead) isbr.OnBeforeRead();
 
 				ISerializableAsValue isv = o as ISerializableAsValue;
-				if (isv != null && !StringUti.IsNull(ff.InnerText)) isv.SerializableValue = ff.InnerText;
-				else if (isv != null && ff.Attributes["assemblyQualifiedType"] != null) isv.SerializableValue = ff.Attributes["assemblyQualifiedType"].Value;
+				if (isv != null && !StringUti.IsNull(current.InnerText)) isv.SerializableValue = current.InnerText;
+				else if (isv != null && current.Attributes["assemblyQualifiedType"] != null) isv.SerializableValue = current.Attributes["assemblyQualifiedType"].Value;
 				else
 				{
 					ISerializable iss = o as ISerializable;
@@ -154,7 +154,7 @@ namespace TeltaZo
 				if (o is ISerializeAfterRead) isar.OnAfterRead();
 			}
 
-			ff = parent;
+			current = parent;
 
 			return o;
 		}
@@ -165,11 +165,11 @@ namespace TeltaZo
 
 			XmlSerializableChildDef cdx = (XmlSerializableChildDef)cd;
 
-			XmlNode parent = ff;
-			ff = cdx.node;
-			if (ff is XmlComment)
+			XmlNode parent = current;
+			current = cdx.node;
+			if (current is XmlComment)
 			{
-				ff = parent;
+				current = parent;
 				return;
 			}
 
@@ -186,7 +186,7 @@ namespace TeltaZo
 				if (o is ISerializeBeforeRead) isbr.OnBeforeRead();
 
 				ISerializableAsValue isv = o as ISerializableAsValue;
-				if (isv != null && !StringUti.IsNull(ff.InnerText)) isv.SerializableValue = ff.InnerText;
+				if (isv != null && !StringUti.IsNull(current.InnerText)) isv.SerializableValue = current.InnerText;
 				else
 				{
 					ISerializable iss = o as ISerializable;
@@ -204,32 +204,32 @@ namespace TeltaZo
 				if (o is ISerializeAfterRead) isar.OnAfterRead();
 			}
 
-			ff = parent;
+			current = parent;
 		}
 
 		public string ReadContent(SerializableChildDef cd)
 		{
 			XmlSerializableChildDef cdx = (XmlSerializableChildDef)cd;
 
-			XmlNode parent = ff;
-			ff = cdx.node;
-			if (ff is XmlComment)
+			XmlNode parent = current;
+			current = cdx.node;
+			if (current is XmlComment)
 			{
-				ff = parent;
+				current = parent;
 				return null;
 			}
 
-			string s = ff.InnerText;
+			string s = current.InnerText;
 
-			ff = parent;
+			current = parent;
 			return s;
 		}
 
 		public List<object> Read()
 		{
 			List<object> result = new List<object>();
-			XmlNode parent = ff;
-			foreach (XmlNode child in ff.ChildNodes)
+			XmlNode parent = current;
+			foreach (XmlNode child in current.ChildNodes)
 			{
 				if (child.Name.IndexOf('.') < 0) continue;
 
@@ -241,7 +241,7 @@ namespace TeltaZo
 				ISerializeBeforeRead isbr = obj as ISerializeBeforeRead;
 				if (obj is ISerializeBeforeRead) isbr.OnBeforeRead();
 
-				ff = child;
+				current = child;
 				ISerializable iss = obj as ISerializable;
 				if (iss != null) {
 					Serializer.ReadAttributes(this, obj);
@@ -256,45 +256,45 @@ namespace TeltaZo
 				result.Add(obj);
 			}
 
-			ff = parent;
+			current = parent;
 			return result;
 		}
 
 		public object Read(string Name)
 		{
-			XmlNode parent = ff;
-			ff = ff.SelectSingleNode(Name);
-			if (ff == null)
+			XmlNode parent = current;
+			current = current.SelectSingleNode(Name);
+			if (current == null)
 			{
-				ff = parent;
+				current = parent;
 				return null;
 			}
 
-			string typeName = GetTypeName(ff);
+			string typeName = GetTypeName(current);
 			if (StringUti.IsNull(typeName))
 			{
-				ff = parent;
+				current = parent;
 				return null;
 			}
 
 			Type type = ReflectUti.FindType(typeName);
 			if (type == null)
 			{
-				ff = parent;
+				current = parent;
 				return null;
 			}
 
-			ff = parent;
+			current = parent;
 			return Read(Name, type);
 		}
 
 		public void Read(string Name, object o)
 		{
-			XmlNode parent = ff;
-			ff = ff.SelectSingleNode(Name);
-			if (ff == null)
+			XmlNode parent = current;
+			current = current.SelectSingleNode(Name);
+			if (current == null)
 			{
-				ff = parent;
+				current = parent;
 				return;
 			}
 
@@ -314,7 +314,7 @@ namespace TeltaZo
 			ISerializeAfterRead isar = o as ISerializeAfterRead;
 			if (o is ISerializeAfterRead) isar.OnAfterRead();
 
-			ff = parent;
+			current = parent;
 		}
 
 		private void ReadDictionary(IDictionary dict)
@@ -325,13 +325,13 @@ namespace TeltaZo
 			string rowName = dr != null ? dr.rowName : "Row";
 			string keyName = dr != null ? dr.keyName : "Key";
 
-			XmlNode parent = ff;
+			XmlNode parent = current;
 			Type keyType = dict.GetImplementedTypes()[0];
 			Type valueType = dict.GetImplementedTypes()[1];
 
-			foreach (XmlNode row in ff.ChildNodes) if (row.Name == rowName)
+			foreach (XmlNode row in current.ChildNodes) if (row.Name == rowName)
 			{
-				ff = row;
+				current = row;
 
 				object key = HasAttribute(keyName, keyType) ? ReadAttribute(null, keyName, keyType) : ReadAttribute(null, "idKey", keyType);
 
@@ -358,12 +358,12 @@ namespace TeltaZo
 
 						iss.Read(this);
 					}
-					else if (value is string) value = ff.InnerText;
-					else if (value is int) value = StringUti.ToInt(ff.InnerText, 0);
-					else if (value is long) value = StringUti.ToLong(ff.InnerText, 0);
-					else if (value is double) value = StringUti.ToDoubleUSA(ff.InnerText, 0);
-					else if (value is decimal) value = (decimal)StringUti.ToDoubleUSA(ff.InnerText, 0);
-					else if (value is bool) value = ff.InnerText.Equals("true", StringComparison.InvariantCultureIgnoreCase);
+					else if (value is string) value = current.InnerText;
+					else if (value is int) value = StringUti.ToInt(current.InnerText, 0);
+					else if (value is long) value = StringUti.ToLong(current.InnerText, 0);
+					else if (value is double) value = StringUti.ToDoubleUSA(current.InnerText, 0);
+					else if (value is decimal) value = (decimal)StringUti.ToDoubleUSA(current.InnerText, 0);
+					else if (value is bool) value = current.InnerText.Equals("true", StringComparison.InvariantCultureIgnoreCase);
 					else ReadObject(value);
 
 					ISerializeAfterRead isar = value as ISerializeAfterRead;
@@ -373,7 +373,7 @@ namespace TeltaZo
 				dict[key] = value;
 			}
 
-			ff = parent;
+			current = parent;
 		}
 
 		private void ReadList(IList list)
@@ -381,25 +381,25 @@ namespace TeltaZo
 			SerializeListAttribute kr = saCurrent as SerializeListAttribute;
 			string rowName = kr != null ? kr.rowName : "Row";
 
-			XmlNode parent = ff;
+			XmlNode parent = current;
 			list.Clear();
 			Type itemType = ReflectUti.GetImplementedType(list);
 
 			if (itemType != null && Serializer.IsAttribute(itemType))
 			{
-				foreach (XmlNode row in ff.ChildNodes) if (row.Name == rowName)
+				foreach (XmlNode row in current.ChildNodes) if (row.Name == rowName)
 				{
-					ff = row;
+					current = row;
 					list.Add(ReadAttribute(null, "assemblyQualifiedType", itemType));
 				}
 			}
 			else
 			{
-				foreach (XmlNode row in ff.ChildNodes) if (row.Name == rowName)
+				foreach (XmlNode row in current.ChildNodes) if (row.Name == rowName)
 				{
-					ff = row;
+					current = row;
 
-					string type = GetTypeName(ff);
+					string type = GetTypeName(current);
 					if (!StringUti.IsNull(type) || itemType != null)
 					{
 						Type rowType = StringUti.IsNull(type) ? itemType : ReflectUti.FindType(type, itemType);
@@ -436,7 +436,7 @@ namespace TeltaZo
 				}
 			}
 
-			ff = parent;
+			current = parent;
 		}
 
 		private object ReadObject(object value)
@@ -455,16 +455,16 @@ namespace TeltaZo
 				return value;
 			}
 
-			if (value is string) value = ff.InnerText;
-			else if (value is int) value = StringUti.ToInt(ff.InnerText, 0);
-			else if (value is double) value = StringUti.ToDoubleUSA(ff.InnerText, 0.0);
+			if (value is string) value = current.InnerText;
+			else if (value is int) value = StringUti.ToInt(current.InnerText, 0);
+			else if (value is double) value = StringUti.ToDoubleUSA(current.InnerText, 0.0);
 			else
 			{
 				ISerializableAsValue val = value as ISerializableAsValue;
-				if (val != null && !StringUti.IsNull(ff.InnerText)) val.SerializableValue = ff.InnerText;
-				else if (val != null && ff.Attributes["assemblyQualifiedType"] != null)
+				if (val != null && !StringUti.IsNull(current.InnerText)) val.SerializableValue = current.InnerText;
+				else if (val != null && current.Attributes["assemblyQualifiedType"] != null)
 				{
-					val.SerializableValue = ff.Attributes["assemblyQualifiedType"].Value;
+					val.SerializableValue = current.Attributes["assemblyQualifiedType"].Value;
 					return value;
 				}
 			}
@@ -477,9 +477,9 @@ namespace TeltaZo
 
 		public bool HasAttribute(string name, Type type)
 		{
-			if (ff == null) return false;
+			if (current == null) return false;
 
-			XmlAttribute attr = ff.Attributes[name];
+			XmlAttribute attr = current.Attributes[name];
 			if (attr == null || ReflectUti.IsNull(attr)) return false;
 
 			return true;
@@ -487,13 +487,13 @@ namespace TeltaZo
 
 		public object ReadAttribute(string name)
 		{
-			if (ff == null) return null;
-			return ff.Attributes[name]?.Value;
+			if (current == null) return null;
+			return current.Attributes[name]?.Value;
 		}
 
 		public object ReadAttribute(MemberInfo mi, string name, Type type)
 		{
-			if (ff == null) return null;
+			if (current == null) return null;
 
 			if (type == null)
 				if (mi != null)
@@ -503,7 +503,7 @@ namespace TeltaZo
 
 			try
 			{
-				if ((sa = ff.Attributes[name]) != null)
+				if ((sa = current.Attributes[name]) != null)
 					if (sa.Name == name)
 					{
 						if (type == typeof(bool))
@@ -604,11 +604,11 @@ namespace TeltaZo
 		}
 
 		public IEnumerable<string> AttributeNames { get {
-			foreach (XmlAttribute sa in ff.Attributes) yield return sa.Name; } }
+			foreach (XmlAttribute sa in current.Attributes) yield return sa.Name; } }
 
 		public string ReadContent()
 		{
-			return ff.InnerText;
+			return current.InnerText;
 		}
 
 		public static void ReadFromFile(string Filename, string Name, object o)
@@ -687,7 +687,7 @@ namespace TeltaZo
 		[Obsolete("Usa Children")]
 		public IEnumerable<SerializableChildDef> Childs { get { return Children; } }
 		public IEnumerable<SerializableChildDef> Children { get	{
-				foreach (XmlNode nd in ff.ChildNodes)
+				foreach (XmlNode nd in current.ChildNodes)
 				{
 					var ssdg = new XmlSerializableChildDef();
 					ssdg.Reader = this;
