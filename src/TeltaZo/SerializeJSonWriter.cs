@@ -20,7 +20,7 @@ namespace TeltaZo
         /// <summary>
         /// Nodo json corrente
         /// </summary>
-        ExpandoObject nodeMap = new ExpandoObject();
+        ExpandoObject currentNode = new ExpandoObject();
         /// <summary>
         /// Serializzazione completa
         /// </summary>
@@ -34,7 +34,7 @@ namespace TeltaZo
         /// <inheritdoc/>
         public void Dispose()
         {
-            this.nodeMap = BelleLio.CommandHelper.nodeMap;
+            this.currentNode = BelleLio.CommandHelper.nodeMap;
         }
 
         SerializeAttribute currentAttribute;
@@ -57,7 +57,7 @@ namespace TeltaZo
         /// </summary>
         public override string ToString()
         {
-            return Json.Encode(new DynamicJsonObject(nodeMap));
+            return Json.Encode(new DynamicJsonObject(currentNode));
         }
 
         /// <inheritdoc>/>
@@ -70,20 +70,19 @@ namespace TeltaZo
         public void Write(string Name, Object o, bool saveType = false)
         {
             if (o == null) return;
-            var p = nodeMap;
 
-            IDictionary<string, object> parentNode = p;
+            IDictionary<string, object> parentNode = currentNode;
 
             var si = o as ISerializable;
 
             if (si != null)
             {
-                var lastNodeMap = nodeMap;
+                var savedNode = currentNode;
 
                 if (!StringUti.IsNull(Name))
                 {
-                    nodeMap = new ExpandoObject();
-                    parentNode[Name] = nodeMap;
+                    currentNode = new ExpandoObject();
+                    parentNode[Name] = currentNode;
                 }
 
 
@@ -101,7 +100,7 @@ namespace TeltaZo
 
                 if (!StringUti.IsNull(Name))
                 {
-                    nodeMap = lastNodeMap;
+                    currentNode = savedNode;
                 }
             }
             else if (o is IList && !StringUti.IsNull(Name))
@@ -109,7 +108,7 @@ namespace TeltaZo
                 IList list = o as IList;
                 if (list.Count == 0) return;
 
-                var lastNodeMap = nodeMap;
+                var savedNode = currentNode;
 
                 List<DynamicJsonObject> nodeBase = new List<DynamicJsonObject>();
 
@@ -126,7 +125,7 @@ namespace TeltaZo
                         current = enumerator.Current;
                         if (current != null)
                         {
-                            nodeMap = new ExpandoObject();
+                            currentNode = new ExpandoObject();
 
                             string typeName = ReflectUti.FriendlyName(current.GetType(), true);
                             if (!StringUti.IsNull(typeName))
@@ -140,7 +139,7 @@ namespace TeltaZo
 
                             WriteObject(current);
 
-                            nodeBase.Add(new DynamicJsonObject(this.nodeMap));
+                            nodeBase.Add(new DynamicJsonObject(this.currentNode));
                         }
                     }
                 }
@@ -152,7 +151,7 @@ namespace TeltaZo
                     if (disp != null) disp.Dispose();
                 }
 
-                nodeMap = lastNodeMap;
+                currentNode = savedNode;
 
                 parentNode[Name] = nodeBase;
             }
@@ -167,12 +166,12 @@ namespace TeltaZo
                 }
                 else
                 {
-                    var lastNodeMap = nodeMap;
+                    var savedNode = currentNode;
 
                     if (!StringUti.IsNull(Name))
                     {
-                        nodeMap = new ExpandoObject();
-                        parentNode[Name] = nodeMap;
+                        currentNode = new ExpandoObject();
+                        parentNode[Name] = currentNode;
                     }
 
                     if (saveType)
@@ -188,7 +187,7 @@ namespace TeltaZo
 
                     if (!StringUti.IsNull(Name))
                     {
-                        nodeMap = lastNodeMap;
+                        currentNode = savedNode;
 
                     }
 
@@ -264,7 +263,7 @@ namespace TeltaZo
             {
                 throw new Exception(BelleLio.AssemblySite.RebuildVector(1731) + name + BelleLio.AssemblySite.RebuildVector(1792));
             }
-            IDictionary<string, object> nodeParent = nodeMap;
+            IDictionary<string, object> nodeParent = currentNode;
 
             Type vt = value.GetType();
 
