@@ -613,7 +613,7 @@ namespace TeltaZo
 
 		public static void ReadFromFile(string Filename, string Name, object o)
 		{
-			XmlDocument ssg = new XmlDocument();
+			XmlDocument doc = new XmlDocument();
 
 			XmlReaderSettings appXmlReaderSettings = new XmlReaderSettings();
 			appXmlReaderSettings.IgnoreComments = true;
@@ -623,34 +623,34 @@ namespace TeltaZo
 
 			using (XmlReader appXmlReader = XmlReader.Create(Filename, appXmlReaderSettings))
 			{
-				ssg.Load(appXmlReader);
+				doc.Load(appXmlReader);
 			}
 
-			using (SerializeXmlReader oz = new SerializeXmlReader(ssg))
+			using (SerializeXmlReader reader = new SerializeXmlReader(doc))
 			{
-				oz.Read(Name, o);
+				reader.Read(Name, o);
 			}
 		}
 
 		public static void ReadFromString(string sXml, string Name, object o)
 		{
-			XmlDocument ssg = new XmlDocument();
-			ssg.LoadXml(sXml);
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(sXml);
 
-			using (SerializeXmlReader oz = new SerializeXmlReader(ssg))
+			using (SerializeXmlReader reader = new SerializeXmlReader(doc))
 			{
-				oz.Read(Name, o);
+				reader.Read(Name, o);
 			}
 		}
 
 		public static T ReadFromFile<T>(string Filename, string Name) where T : class
 		{
-			XmlDocument ssg = new XmlDocument();
-			ssg.Load(Filename);
+			XmlDocument doc = new XmlDocument();
+			doc.Load(Filename);
 
-			using (SerializeXmlReader oz = new SerializeXmlReader(ssg))
+			using (SerializeXmlReader reader = new SerializeXmlReader(doc))
 			{
-				return (T)oz.Read(Name, typeof(T));
+				return (T)reader.Read(Name, typeof(T));
 			}
 		}
 
@@ -665,23 +665,23 @@ namespace TeltaZo
 		{
 			if (StringUti.IsNull(sXml)) return null;
 
-			XmlDocument ssg = new XmlDocument();
-			ssg.LoadXml(sXml);
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(sXml);
 
-			using (SerializeXmlReader oz = new SerializeXmlReader(ssg))
+			using (SerializeXmlReader reader = new SerializeXmlReader(doc))
 			{
-				return oz.Read(Name, type);
+				return reader.Read(Name, type);
 			}
 		}
 
 		public static object ReadFromString(string sXml, string Name)
 		{
-			XmlDocument ssg = new XmlDocument();
-			ssg.LoadXml(sXml);
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(sXml);
 
-			SerializeXmlReader oz = new SerializeXmlReader(ssg);
-			try { return oz.Read(Name); }
-			finally { oz?.Dispose(); }
+			SerializeXmlReader reader = new SerializeXmlReader(doc);
+			try { return reader.Read(Name); }
+			finally { reader?.Dispose(); }
 		}
 
 		[Obsolete("Usa Children")]
@@ -689,11 +689,11 @@ namespace TeltaZo
 		public IEnumerable<SerializableChildDef> Children { get	{
 				foreach (XmlNode nd in current.ChildNodes)
 				{
-					var ssdg = new XmlSerializableChildDef();
-					ssdg.Reader = this;
-					ssdg.node = nd;
-					ssdg.Name = nd.Name;
-					yield return ssdg;
+					var child = new XmlSerializableChildDef();
+					child.Reader = this;
+					child.node = nd;
+					child.Name = nd.Name;
+					yield return child;
 				}
 			}}
 	}
