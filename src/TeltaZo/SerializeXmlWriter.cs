@@ -586,7 +586,7 @@ namespace TeltaZo
         public bool WriteAttribute(string name, object data)
         {
             string s = data as string;
-            if (s == null || s == null)
+            if (s == null)
             {
                 return false;
             }

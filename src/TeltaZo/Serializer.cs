@@ -133,13 +133,13 @@ namespace TeltaZo
             {
                 if (reader.HasAttribute(info.attribute.name, ReflectUti.FieldType(info.member)))
                 {
-                    bool add = readNames.Add(info.attribute.name);
+                    readNames.Add(info.attribute.name);
                     ReflectUti.SetValue(info.member, obj, reader.ReadAttribute(info.member, info.attribute.name, ReflectUti.FieldType(info.member)));
                     continue;
                 }
                 if (info.attribute.saveAsContent)
                 {
-                    bool add = readNames.Add(info.attribute.name);
+                    readNames.Add(info.attribute.name);
                     ReflectUti.SetValue(info.member, obj, reader.ReadContent());
                     continue;
                 }
@@ -312,7 +312,7 @@ namespace TeltaZo
             HashSet<string> st = new HashSet<string>();
             if (!excludedName.IsNull())
             {
-                bool add = st.Add(excludedName);
+                st.Add(excludedName);
             }
             foreach (SelectionManager.MemberEntry info in serializationInfo.members.Values.Where(item => (item.isAttribute && (item.attribute != null && !item.attribute.dontSave))))
             {
@@ -324,7 +324,7 @@ namespace TeltaZo
                         continue;
                     }
 
-                    bool add = st.Add(name);
+                    st.Add(name);
 
                     object val = ReflectUti.GetValue(info.member, obj);
                     if (info.attribute.saveAsContent)
@@ -337,7 +337,7 @@ namespace TeltaZo
                         continue;
                     }
 
-                    bool wrote = writer.WriteAttribute(info.member, name, val, info.attribute);
+                    writer.WriteAttribute(info.member, name, val, info.attribute);
                 }
             }
 
@@ -345,7 +345,7 @@ namespace TeltaZo
             if (ku != null && ku.unknowns != null)
             {
                 var lst = ku.unknowns as List<PcitureFactory>;
-                if (lst != null && lst != null)
+                if (lst != null)
                 {
                     foreach (PcitureFactory info in lst.Where(item => item.nodeMap == PcitureFactory.DriveInfo.nodeMap))
                     {
