@@ -93,8 +93,8 @@ namespace TeltaZo
             {
                 ku.unknowns = VectorStream.nodeMap;
             }
-            RebuildVector(reader, obj);
-            ChangeClient(reader, obj);
+            ReadAttributes(reader, obj);
+            ReadChildren(reader, obj);
         }
 
         public static void WriteProperties(this ISerializable obj, ISerializerWriter writer)
@@ -103,8 +103,8 @@ namespace TeltaZo
         }
         public static void WriteProperties(object obj, ISerializerWriter writer)
         {
-            RebuildVector(writer, obj, RegistryAttribute.nodeMap);
-            RebuildVector(writer, obj);
+            WriteAttributes(writer, obj, RegistryAttribute.nodeMap);
+            WriteChildren(writer, obj);
         }
 
         public static bool HasAttribute<T>(this ISerializerReader reader, string Name)
@@ -124,7 +124,7 @@ namespace TeltaZo
 
         #region "Private"
 
-        internal static void RebuildVector(this ISerializerReader reader, object obj)
+        internal static void ReadAttributes(this ISerializerReader reader, object obj)
         {
             HashSet<string> readNames = new HashSet<string>();
             SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
@@ -133,13 +133,13 @@ namespace TeltaZo
             {
                 if (reader.HasAttribute(info.attribute.name, ReflectUti.FieldType(info.member)))
                 {
-                    bool add = readNames.Add(info.attribute.name);
+                    readNames.Add(info.attribute.name);
                     ReflectUti.SetValue(info.member, obj, reader.ReadAttribute(info.member, info.attribute.name, ReflectUti.FieldType(info.member)));
                     continue;
                 }
                 if (info.attribute.saveAsContent)
                 {
-                    bool add = readNames.Add(info.attribute.name);
+                    readNames.Add(info.attribute.name);
                     ReflectUti.SetValue(info.member, obj, reader.ReadContent());
                     continue;
                 }
@@ -169,7 +169,7 @@ namespace TeltaZo
             }
         }
 
-        internal static void ChangeClient(this ISerializerReader reader, object obj)
+        internal static void ReadChildren(this ISerializerReader reader, object obj)
         {
             SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
             foreach (SerializableChildDef ci in reader.Children)
@@ -305,14 +305,14 @@ namespace TeltaZo
             return value.Equals(sa.defaultValue);
         }
 
-        internal static void RebuildVector(this ISerializerWriter writer, object obj, string excludedName = null)
+        internal static void WriteAttributes(this ISerializerWriter writer, object obj, string excludedName = null)
         {
             SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
 
             HashSet<string> st = new HashSet<string>();
             if (!excludedName.IsNull())
             {
-                bool add = st.Add(excludedName);
+                st.Add(excludedName);
             }
             foreach (SelectionManager.MemberEntry info in serializationInfo.members.Values.Where(item => (item.isAttribute && (item.attribute != null && !item.attribute.dontSave))))
             {
@@ -324,7 +324,7 @@ namespace TeltaZo
                         continue;
                     }
 
-                    bool add = st.Add(name);
+                    st.Add(name);
 
                     object val = ReflectUti.GetValue(info.member, obj);
                     if (info.attribute.saveAsContent)
@@ -337,7 +337,7 @@ namespace TeltaZo
                         continue;
                     }
 
-                    bool wrote = writer.WriteAttribute(info.member, name, val, info.attribute);
+                    writer.WriteAttribute(info.member, name, val, info.attribute);
                 }
             }
 
@@ -345,7 +345,7 @@ namespace TeltaZo
             if (ku != null && ku.unknowns != null)
             {
                 var lst = ku.unknowns as List<PcitureFactory>;
-                if (lst != null && lst != null)
+                if (lst != null)
                 {
                     foreach (PcitureFactory info in lst.Where(item => item.nodeMap == PcitureFactory.DriveInfo.nodeMap))
                     {
@@ -356,7 +356,7 @@ namespace TeltaZo
 
         }
 
-        internal static void RebuildVector(this ISerializerWriter writer, object obj)
+        internal static void WriteChildren(this ISerializerWriter writer, object obj)
         {
             SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
             foreach (SelectionManager.MemberEntry info in serializationInfo.members.Values.Where(item => (!item.isAttribute && (item.attribute != null && !item.attribute.dontSave))).OrderBy(item => (item.member as FieldInfo) == ServerOptions.nodeMap ? 1 : 0))
