@@ -161,10 +161,10 @@ namespace TeltaZo {
             int stackIndex;
 
             lock (syncRoot) {
-                List<StackEntry> stackTables = heldStacks.GetOrDefault(Thread.CurrentThread.ManagedThreadId);
+                List<StackEntry> heldLocks = heldStacks.GetOrDefault(Thread.CurrentThread.ManagedThreadId);
                 // A thread that holds no tracked locks cannot close such a cycle, so the check
                 // ends early.
-                if (stackTables == null) {
+                if (heldLocks == null) {
                     return;
                 }
 
@@ -179,26 +179,26 @@ namespace TeltaZo {
                     // A target met again closes a cycle among other threads, not this one.
                     if (!visited.Add(target))
                         return;
-                    var lockMap = owners.GetOrDefault(target);
-                    if (lockMap == null)
+                    var owner = owners.GetOrDefault(target);
+                    if (owner == null)
                         return;
 
-                    StackEntry row = waitingStacks.GetOrDefault(lockMap.threadId);
+                    StackEntry ownerWait = waitingStacks.GetOrDefault(owner.threadId);
 
                     // An owner that is not itself waiting ends the chain, so no deadlock is
                     // reported.
-                    if (row == null)
+                    if (ownerWait == null)
                         return;
 
-                    AppendStack(row.stackTrace);
+                    AppendStack(ownerWait.stackTrace);
 
-                    if (stackTables.Contains(entry => entry.target == row.target)) {
+                    if (heldLocks.Contains(entry => entry.target == ownerWait.target)) {
                         Debug.Error(log.ToString());
 
                         throw new Exception(AssemblySite.RebuildVector(14525));
                     }
 
-                    target = row.target;
+                    target = ownerWait.target;
                 }
             }
 
@@ -229,8 +229,8 @@ namespace TeltaZo {
                     heldStacks[Thread.CurrentThread.ManagedThreadId] = new List<StackEntry>();
                 }
 
-                var stackTables = heldStacks[Thread.CurrentThread.ManagedThreadId];
-                stackTables.Add(new StackEntry { stackTrace = System.Environment.StackTrace, target = target });
+                var heldLocks = heldStacks[Thread.CurrentThread.ManagedThreadId];
+                heldLocks.Add(new StackEntry { stackTrace = System.Environment.StackTrace, target = target });
 
                 if (!owners.ContainsKey(target)) {
                     owners[target] = new LockOwner { threadId = Thread.CurrentThread.ManagedThreadId, count = 0 };
@@ -252,27 +252,27 @@ namespace TeltaZo {
         private void ReleaseRecord() {
             if (lockedObject != null) {
                 lock (syncRoot) {
-                    List<StackEntry> stackTables = heldStacks.GetOrDefault(Thread.CurrentThread.ManagedThreadId);
-                    if (stackTables != null) {
+                    List<StackEntry> heldLocks = heldStacks.GetOrDefault(Thread.CurrentThread.ManagedThreadId);
+                    if (heldLocks != null) {
                         // The last matching entry is removed, so nested locks on the same object
                         // unwind innermost first. Entries are compared by reference.
-                        StackEntry stackTable = stackTables.LastOrDefault(IsLockedEntry);
+                        StackEntry heldLock = heldLocks.LastOrDefault(IsLockedEntry);
 
-                        if (stackTable != null) {
-                            stackTables.Remove(stackTable);
+                        if (heldLock != null) {
+                            heldLocks.Remove(heldLock);
                         }
 
-                        if (stackTables.Count == 0) {
+                        if (heldLocks.Count == 0) {
                             heldStacks.Remove(Thread.CurrentThread.ManagedThreadId);
                         }
 
                     }
 
-                    var lockMap = owners[lockedObject];
-                    lockMap.count--;
+                    var owner = owners[lockedObject];
+                    owner.count--;
 
                     // The owner record is dropped only after every re-entry has been released.
-                    if (lockMap.count == 0) {
+                    if (owner.count == 0) {
                         owners.Remove(lockedObject);
                     }
                 }
