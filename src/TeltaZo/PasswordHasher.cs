@@ -19,15 +19,15 @@ namespace TeltaZo
         {
             if (password == null) throw new ArgumentNullException(BelleLio.AssemblySite.RebuildVector(14579));
             byte[] salt;
-            byte[] buffer2;
+            byte[] hash;
             using (Rfc2898DeriveBytes bytes = new Rfc2898DeriveBytes(password, SaltSize, HashIter))
             {
                 salt = bytes.Salt;
-                buffer2 = bytes.GetBytes(HashSize);
+                hash = bytes.GetBytes(HashSize);
             }
             byte[] dst = new byte[49];
             Buffer.BlockCopy(salt, 0, dst, 1, SaltSize);
-            Buffer.BlockCopy(buffer2, 0, dst, 25, HashSize);
+            Buffer.BlockCopy(hash, 0, dst, 25, HashSize);
             return Convert.ToBase64String(dst);
         }
 
@@ -41,21 +41,20 @@ namespace TeltaZo
         ///     </returns>
         public static bool VerifyHashedPassword(string hashedPassword, string password)
         {
-            int num = 49;
             if (hashedPassword == null) return false;
             if (password == null) throw new ArgumentNullException(BelleLio.AssemblySite.RebuildVector(14579));
-            byte[] buffer2 = Convert.FromBase64String(hashedPassword);
-            if (buffer2.Length != num || buffer2[0] != 0x00) return false;
+            byte[] hashedPasswordBytes = Convert.FromBase64String(hashedPassword);
+            if (hashedPasswordBytes.Length != 49 || hashedPasswordBytes[0] != 0x00) return false;
             byte[] rgbSalt = new byte[SaltSize];
-            Buffer.BlockCopy(buffer2, 0x01, rgbSalt, 0x00, SaltSize);
-            byte[] array = new byte[HashSize];
-            Buffer.BlockCopy(buffer2, 0x19, array, 0x00, HashSize);
-            byte[] buffer5;
+            Buffer.BlockCopy(hashedPasswordBytes, 0x01, rgbSalt, 0x00, SaltSize);
+            byte[] storedHash = new byte[HashSize];
+            Buffer.BlockCopy(hashedPasswordBytes, 0x19, storedHash, 0x00, HashSize);
+            byte[] computedHash;
             using (Rfc2898DeriveBytes bytes = new Rfc2898DeriveBytes(password, rgbSalt, HashIter))
             {
-                buffer5 = bytes.GetBytes(HashSize);
+                computedHash = bytes.GetBytes(HashSize);
             }
-           return ByteArraysEqual(array, buffer5);
+           return ByteArraysEqual(storedHash, computedHash);
         }
 
         private static bool ByteArraysEqual(byte[] a, byte[] b)
