@@ -11,7 +11,7 @@ namespace TeltaZo
     /// </summary>
     public class Decryptor : IDisposable
     {
-        private TreeNodeStream transformer;
+        private TreeNodeStream cipher;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Decryptor"/> class.
@@ -20,7 +20,7 @@ namespace TeltaZo
         /// <param name="key">The key for encryption or decryption.</param>
         public Decryptor(EncryptionAlgorithm algID, string key)
         {
-            transformer = new TreeNodeStream(algID, key);
+            cipher = new TreeNodeStream(algID, key);
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace TeltaZo
         public String Decrypt(string MainString)
         {
             using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(MainString.Trim())))
-            using (CryptoStream css = new CryptoStream(ms, transformer.EncAlg.CreateDecryptor(), CryptoStreamMode.Read))
+            using (CryptoStream css = new CryptoStream(ms, cipher.EncAlg.CreateDecryptor(), CryptoStreamMode.Read))
             using (StreamReader sr = new StreamReader(css))
             {
                 var src = sr.ReadToEnd();
@@ -53,7 +53,7 @@ namespace TeltaZo
         /// <param name="target">The target.</param>
         public void Decrypt(Stream source, Stream target)
         {
-            using (CryptoStream css = new CryptoStream(source, transformer.EncAlg.CreateDecryptor(), CryptoStreamMode.Read)) {
+            using (CryptoStream css = new CryptoStream(source, cipher.EncAlg.CreateDecryptor(), CryptoStreamMode.Read)) {
                 css.CopyTo(target);
                 }
         }
@@ -70,8 +70,8 @@ namespace TeltaZo
         /// <returns>The result string.</returns>
         public static string Decrypt(string MainString, EncryptionAlgorithm algID, string EncryptionKey)
         {
-            using (var encryptor = new Decryptor(algID, EncryptionKey))
-                return encryptor.Decrypt(MainString);
+            using (var decryptor = new Decryptor(algID, EncryptionKey))
+                return decryptor.Decrypt(MainString);
         }
 
         /// <summary>
@@ -83,8 +83,8 @@ namespace TeltaZo
         /// <param name="EncryptionKey">The encryption key.</param>
         public static void Decrypt(Stream source, Stream target, EncryptionAlgorithm algID, string EncryptionKey)
         {
-            using (var encryptor = new Decryptor(algID, EncryptionKey))
-                encryptor.Decrypt(source, target);
+            using (var decryptor = new Decryptor(algID, EncryptionKey))
+                decryptor.Decrypt(source, target);
         }
         /// <summary>
         /// Decrypts the specified source.

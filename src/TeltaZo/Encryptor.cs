@@ -8,15 +8,15 @@ using BelleLio;
 namespace TeltaZo {
 	//To encrypt a string and reuturn the value as a string
 	public class Encryptor : IDisposable {
-		private TreeNodeStream enc = null;
+		private TreeNodeStream cipher = null;
 
 		public Encryptor(EncryptionAlgorithm algID, string key) {
-			enc = new TreeNodeStream(algID, key);
+			cipher = new TreeNodeStream(algID, key);
 		}
 
 		public string Encrypt(string MainString) {
 			using(MemoryStream msEncrypt = new MemoryStream())
-			using(CryptoStream csEncrypt = new CryptoStream(msEncrypt, enc.EncAlg.CreateEncryptor(), CryptoStreamMode.Write))
+			using(CryptoStream csEncrypt = new CryptoStream(msEncrypt, cipher.EncAlg.CreateEncryptor(), CryptoStreamMode.Write))
 			using(StreamWriter swEncrypt = new StreamWriter(csEncrypt)) {
 				swEncrypt.Write(MainString);
 				swEncrypt.Close();
@@ -28,13 +28,13 @@ namespace TeltaZo {
 		}
 
 		public void Encrypt(Stream source, Stream target) {
-			using(CryptoStream csEncrypt = new CryptoStream(target, enc.EncAlg.CreateEncryptor(), CryptoStreamMode.Write))
+			using(CryptoStream csEncrypt = new CryptoStream(target, cipher.EncAlg.CreateEncryptor(), CryptoStreamMode.Write))
 				source.CopyTo(csEncrypt);
 		}
 
 		public void Dispose() {
-			enc.Dispose();
-			enc = null;
+			cipher.Dispose();
+			cipher = null;
 		}
 
 		// Static Utilities 
