@@ -317,7 +317,7 @@ namespace TeltaZo
 
         public static int PowInt(int b, int e)
         {
-            if (e < 0) throw new Exception(Messagges.cPow1);
+            if (e < 0) throw new Exception(Messages.NegativeExponent);
             if (b == 0) return 0;
             if (e == 0) return 1;
             if (e == 1) return b;
@@ -332,7 +332,7 @@ namespace TeltaZo
         }
         public static long PowInt(long b, long e)
         {
-            if (e < 0) throw new Exception(Messagges.cPow1);
+            if (e < 0) throw new Exception(Messages.NegativeExponent);
             if (b == 0) return 0;
             if (e == 0) return 1;
             if (e == 1) return b;

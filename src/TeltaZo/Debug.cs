@@ -17,8 +17,8 @@ namespace TeltaZo
     }
 
     /// <summary>Error texts of the library.</summary>
-    internal static class Messagges
+    internal static class Messages
     {
-        public const string cPow1 = "PowInt: the exponent must not be negative";
+        public const string NegativeExponent = "PowInt: the exponent must not be negative";
     }
 }
