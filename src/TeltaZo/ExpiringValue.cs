@@ -48,10 +48,10 @@ namespace TeltaZo
         /// </summary>
         public void ForceExpire()
         {
-            TestDispose();
+            DisposeStoredValue();
             lastKeepLive = DateTime.MinValue;
         }
-        void TestDispose()
+        void DisposeStoredValue()
         {
             // Dispose previous object.
             if (!storedValue?.Equals(nullValue)??false)
@@ -64,7 +64,7 @@ namespace TeltaZo
             {
                 if (!isValid) {
                     // Value expired
-                        TestDispose();
+                        DisposeStoredValue();
                     return nullValue;
                 }
                 if (autoKeepAlive)
