@@ -81,7 +81,7 @@ namespace TeltaZo
                 watcherStarted = true;
             }
 
-            System.Threading.Tasks.Task watcher = System.Threading.Tasks.Task.Run(delegate ()
+            Task.Run(delegate ()
             {
                 while (true)
                 {

@@ -5,7 +5,7 @@ namespace TeltaZo {
 		public System.DateTime dt;
 
 		public DateTimeEventArgs() {
-			dt = (DateTime)Defs.Null;
+			dt = Defs.Null;
 		}
 
 		public DateTimeEventArgs(System.DateTime dt) {

@@ -10,7 +10,7 @@ namespace TeltaZo
 		{
 			var _createWhen = DateTime.Now;
 
-			Task yield = Task.Run(() =>
+			Task.Run(() =>
 			{
 				//Polling defined to a minimum of 0.5 sec 
 				while (((DateTime.Now - _createWhen) < delay) && (!cancellationToken.IsCancellationRequested))
