@@ -353,7 +353,7 @@ namespace TeltaZo.Pdf
 				{
 					throw new System.Exception(text);
 				}
-				return CultureUti.ToStringUSA(3.141592653589793);
+				return CultureUti.ToStringUSA(System.Math.PI);
 			}
 			if (name == BelleLio.AssemblySite.RebuildVector(22788))
 			{
@@ -396,7 +396,7 @@ namespace TeltaZo.Pdf
 					return Round(double.Parse(args[0], CultureUti.ciUSA), int.Parse(args[1]));
 				case 3:
 				{
-					double num2 = (vScale != null) ? MathUti.ScaleValue((object)args[1], vScale) : 1;
+					double num2 = (vScale != null) ? MathUti.ScaleValue(args[1], vScale) : 1;
 					int decimals = MathUti.ScaleDecimals(int.Parse(args[2]), num2, false);
 					return Round(double.Parse(args[0], CultureUti.ciUSA) * num2, decimals);
 				}
@@ -412,7 +412,7 @@ namespace TeltaZo.Pdf
 					return RoundCulture(double.Parse(args[0], CultureUti.ciUSA), int.Parse(args[1]));
 				case 3:
 				{
-					double num3 = (vScale != null) ? MathUti.ScaleValue((object)args[1], vScale) : 1;
+					double num3 = (vScale != null) ? MathUti.ScaleValue(args[1], vScale) : 1;
 					int decimals2 = MathUti.ScaleDecimals(int.Parse(args[2]), num3, false);
 					return RoundCulture(double.Parse(args[0], CultureUti.ciUSA) * num3, decimals2);
 				}
@@ -1408,7 +1408,7 @@ namespace TeltaZo.Pdf
 				double factor = 1;
 				if (vScale != null && attributes.ContainsKey(BelleLio.AssemblySite.RebuildVector(25030)))
 				{
-					factor = MathUti.ScaleValue((object)attributes[BelleLio.AssemblySite.RebuildVector(25030)], vScale);
+					factor = MathUti.ScaleValue(attributes[BelleLio.AssemblySite.RebuildVector(25030)], vScale);
 				}
 				if (attributes.ContainsKey(BelleLio.AssemblySite.RebuildVector(25039)))
 				{
