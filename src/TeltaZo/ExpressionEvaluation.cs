@@ -176,20 +176,20 @@ namespace TeltaZo
 			{
 				return fields[name];
 			}
-			Double i = Defs.Null;
+			Double value = Defs.Null;
 			if (OnField != null)
 			{
 				FieldArgs field = new FieldArgs();
 				field.FieldName = name;
 				field.Value = Defs.Null;
 				OnField(this, field);
-				i = field.Value;
+				value = field.Value;
 			}
-			if (i == Defs.Null)
+			if (value == Defs.Null)
 			{
 				throw new Exception(AssemblySite.RebuildVector(9811) + name + AssemblySite.RebuildVector(2347));
 			}
-			return i;
+			return value;
 		}
 		private int GetFunctionParamCount(string name)
 		{
@@ -373,7 +373,7 @@ namespace TeltaZo
 						{
 							return new SeparatorToken();
 						}
-						return this.NextToken(ref position, ch == ',' ? true : expectOperand);
+						return this.NextToken(ref position, expectOperand);
 					}
 				case ',':
 					{
@@ -437,14 +437,14 @@ namespace TeltaZo
                 case '[':
                     {
                         position++;
-                        var nome = string.Empty;
+                        var name = string.Empty;
                         while (position < this.expression.Length && this.expression[position] != ']')
                         {
-                            nome += this.expression[position];
+                            name += this.expression[position];
                             position++;
                         }
                         position++;  // skip ]
-                        return new FieldToken(this.fieldsToLower ? nome.ToLower() : nome);
+                        return new FieldToken(this.fieldsToLower ? name.ToLower() : name);
                     }
 
 
@@ -510,18 +510,18 @@ namespace TeltaZo
 			if (token.GetType() == typeof(CloseBracketToken))
 			{
 				expectOperand = false;
-				bool flag = false;
+				bool openFound = false;
 				while (operators.Count > 0)
 				{
 					Token node = operators.Pop();
 					if (node.GetType() == typeof(OpenBracketToken))
 					{
-						flag = true;
+						openFound = true;
 						break;
 					}
 					this.tokens.Add(node);
 				}
-				if (!flag)
+				if (!openFound)
 				{
 					throw new Exception(AssemblySite.RebuildVector(9971) + this.expression + AssemblySite.RebuildVector(10105) + (lastPosition + 1).ToString() + AssemblySite.RebuildVector(10134));
 				}
@@ -556,22 +556,22 @@ namespace TeltaZo
 			Stack<Token> operators = new Stack<Token>();
 			int position = 0;
 			int lastPosition = 0;
-			Token o = null;
+			Token previous = null;
 			while (position < this.expression.Length)
 			{
 				Token node = this.NextToken(ref position, expectOperand);
 				if (!((node is OperatorToken) || (node is CloseBracketToken)))
 				{
-					if (o is NumberToken || o is FieldToken)
+					if (previous is NumberToken || previous is FieldToken)
 					{
-                        var cp = new BinaryOperatorToken(AssemblySite.RebuildVector(3862), 11, 2);
+                        var implied = new BinaryOperatorToken(AssemblySite.RebuildVector(3862), 11, 2);
 						expectOperand = false;
-						this.AddToken(cp, operators, ref expectOperand, ref lastPosition);
+						this.AddToken(implied, operators, ref expectOperand, ref lastPosition);
 					}
 				}
 				this.AddToken(node, operators, ref expectOperand, ref lastPosition);
 				lastPosition = position;
-				o = node;
+				previous = node;
 			}
 			while (operators.Count > 0)
 			{
@@ -602,38 +602,38 @@ namespace TeltaZo
 				if (node is FieldToken)
 				{
 					string key = ((FieldToken)node).name;
-					Double ordinal = 0;
+					Double value = 0;
 					if (cache.ContainsKey(key))
 					{
-						ordinal = cache[key];
+						value = cache[key];
 					}
 					else
 					{
-						ordinal = this.GetFieldValue(key);
-						cache[key] = ordinal;
+						value = this.GetFieldValue(key);
+						cache[key] = value;
 					}
-					stack.Push(ordinal);
+					stack.Push(value);
 					continue;
 				}
 				if (!(node is OperatorToken))
 				{
 					continue;
 				}
-				OperatorToken qd = node as OperatorToken;
-				if (qd.name == AssemblySite.RebuildVector(1866))
+				OperatorToken op = node as OperatorToken;
+				if (op.name == AssemblySite.RebuildVector(1866))
 				{
 					continue;
 				}
-				List<Double> parameters = new List<Double>(qd.paramCount);
-				parameters.Resize(qd.paramCount);
-				for (int i = 0; i < qd.paramCount; i++)
+				List<Double> parameters = new List<Double>(op.paramCount);
+				parameters.Resize(op.paramCount);
+				for (int i = 0; i < op.paramCount; i++)
 				{
-					parameters[qd.paramCount - i - 1] = stack.Pop();
+					parameters[op.paramCount - i - 1] = stack.Pop();
 				}
 				Double result;
 				try
 				{
-					result = this.CallFunction(qd.name, parameters);
+					result = this.CallFunction(op.name, parameters);
 					if (MathUti.IsNaN(result))
 					{
 						return Defs.Null;
