@@ -90,13 +90,11 @@ namespace TeltaZo
                 measureBitmap = new Bitmap(1, 1);
                 measureGraphics = Graphics.FromImage(measureBitmap);
             }
-            SizeF size = measureGraphics.MeasureString(text, font, 0, stringFormat);
-            return size;
+            return measureGraphics.MeasureString(text, font, 0, stringFormat);
         }
         public static Size MeasureDisplayStringWidth(string text, Font font)
         {
-            SizeF size = MeasureDisplayString(text, font);
-            return size.ToSize();
+            return MeasureDisplayString(text, font).ToSize();
         }
         abstract class Element : IDisposable
         {
@@ -146,9 +144,9 @@ namespace TeltaZo
                         int totalWidth = 0;
                         foreach (var item in items)
                         {
-                            int dh = item.Image.Height;
+                            int height = item.Image.Height;
                             baseLineMax = Math.Max(baseLineMax, item.baseLine);
-                            bottomHalfHeight = Math.Max(bottomHalfHeight, dh - item.baseLine);
+                            bottomHalfHeight = Math.Max(bottomHalfHeight, height - item.baseLine);
                             totalWidth += item.Image.Width;
                         }
                         if (totalWidth == 0
@@ -201,12 +199,12 @@ namespace TeltaZo
                     {
                         using (Font f = owner.GetFont(false, isSmall))
                         {
-                            SizeF sh = Formula.MeasureDisplayString(text, f);
-                            sh.Width = sh.Width * 0.95f;
+                            SizeF size = Formula.MeasureDisplayString(text, f);
+                            size.Width = size.Width * 0.95f;
                             float offsetX = -f.Size * 0.1f;
                             int offsetY = 0;
-                            bitmap = new Bitmap((int)(sh.Width + 1f + 2f * offsetX), (int)sh.Height);
-                            baseLine = (int)(sh.Height / 2f) - offsetY;
+                            bitmap = new Bitmap((int)(size.Width + 1f + 2f * offsetX), (int)size.Height);
+                            baseLine = (int)(size.Height / 2f) - offsetY;
                             using (Graphics g = Graphics.FromImage(bitmap))
                             {
                                 g.Clear(owner.bkColor);
@@ -239,16 +237,16 @@ namespace TeltaZo
                     {
                         using (Font f = owner.GetFont(true, isSmall))
                         {
-                            SizeF sh = Formula.MeasureDisplayString(text, f);
+                            SizeF size = Formula.MeasureDisplayString(text, f);
                             float offsetX = -f.Size * 0.1f;
-                            int ya = (int)(sh.Height / 10f);
-                            bitmap = new Bitmap((int)(sh.Width + 1f + 2f * offsetX), (int)sh.Height);
-                            baseLine = (int)(sh.Height / 2f);
+                            int offsetY = (int)(size.Height / 10f);
+                            bitmap = new Bitmap((int)(size.Width + 1f + 2f * offsetX), (int)size.Height);
+                            baseLine = (int)(size.Height / 2f);
                             using (Graphics g = Graphics.FromImage(bitmap))
                             {
                                 g.Clear(owner.bkColor);
                                 g.TextRenderingHint = owner.textColor != Color.Transparent ? TextRenderingHint.AntiAliasGridFit : TextRenderingHint.ClearTypeGridFit;
-                                g.DrawString(text, f, owner.textBrush, offsetX, (float)(-ya), Formula.stringFormat);
+                                g.DrawString(text, f, owner.textBrush, offsetX, -offsetY, Formula.stringFormat);
                             }
                         }
                     }
@@ -631,10 +629,10 @@ namespace TeltaZo
                 if (c == '^')
                 {
                     x++;
-                    Element y = DaltaraUti.GetRight<Element>(list.items, 0);
-                    Element item = ParseArgument(text, ref x, true);
+                    Element baseElement = DaltaraUti.GetRight<Element>(list.items, 0);
+                    Element exponent = ParseArgument(text, ref x, true);
                     list.items.RemoveAt(list.items.Count - 1);
-                    list.items.Add(new SuperscriptElement(this, y, item) { isSmall = small });
+                    list.items.Add(new SuperscriptElement(this, baseElement, exponent) { isSmall = small });
                     x--;
                     continue;
                 }
