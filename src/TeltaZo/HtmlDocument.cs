@@ -22,8 +22,7 @@ namespace TeltaZo
             int column = 0;
             html = Regex.Replace(html, AssemblySite.RebuildVector(13249), delegate (Match match) {
                 string removed = match.Groups[1].Value;
-                var splitOptions = StringSplitOptions.None;
-                int newLines = removed.Split(new string[] { Environment.NewLine }, splitOptions).Length - 1;
+                int newLines = removed.Split(new string[] { Environment.NewLine }, StringSplitOptions.None).Length - 1;
                 if (newLines > 0) return new string('\n', newLines);
                 return string.Empty;
             }, RegexOptions.Singleline);

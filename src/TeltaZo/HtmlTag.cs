@@ -57,8 +57,8 @@ namespace TeltaZo
 			get
 			{
 				StringBuilder sb = new StringBuilder();
-				foreach(var attribut in attributes)
-					sb.Append(" " + attribut.Key + "=\"" + attribut.Value + "\"");
+				foreach(var attribute in attributes)
+					sb.Append(" " + attribute.Key + "=\"" + attribute.Value + "\"");
 				return sb.ToString();
 			}
 		}
