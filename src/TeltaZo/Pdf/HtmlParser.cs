@@ -52,13 +52,13 @@ namespace TeltaZo.Pdf
 			: this(null, html, css, js, customData)
 		{
 		}
-		public HtmlParser(HtmlParser.Shared @global, string html, string css = null, string js = null, object customData = null)
+		public HtmlParser(HtmlParser.Shared shared, string html, string css = null, string js = null, object customData = null)
 		{
 			template = html;
 			this.css = css;
 			this.js = js;
 			customDataValue = customData;
-			shared = @global;
+			this.shared = shared;
 			if (!template.Contains(BelleLio.AssemblySite.RebuildVector(25163)))
 			{
 				template = BelleLio.AssemblySite.RebuildVector(22408) + template + BelleLio.AssemblySite.RebuildVector(22483);
@@ -322,9 +322,9 @@ namespace TeltaZo.Pdf
 			{
 				return CultureUti.ToStringUSA(result, false);
 			}
-			if (bool.TryParse(expression, out bool result2))
+			if (bool.TryParse(expression, out bool boolean))
 			{
-				if (!result2)
+				if (!boolean)
 				{
 					return BelleLio.AssemblySite.RebuildVector(2142);
 				}
@@ -337,12 +337,12 @@ namespace TeltaZo.Pdf
 			}
 			string name = match.Groups[1].Value;
 			System.Text.RegularExpressions.MatchCollection matchCollection = System.Text.RegularExpressions.Regex.Matches(match.Groups[2].Value, BelleLio.AssemblySite.RebuildVector(22583));
-			System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+			System.Collections.Generic.List<string> args = new System.Collections.Generic.List<string>();
 			foreach (System.Text.RegularExpressions.Match item in matchCollection)
 			{
-				list.Add(Evaluate(item.Value));
+				args.Add(Evaluate(item.Value));
 			}
-			return CallFunction(name, list);
+			return CallFunction(name, args);
 		}
 		private string CallFunction(string name, System.Collections.Generic.List<string> args)
 		{
@@ -365,12 +365,12 @@ namespace TeltaZo.Pdf
 			}
 			if (name == BelleLio.AssemblySite.RebuildVector(22839))
 			{
-				string text2 = string.Empty;
+				string joined = string.Empty;
 				foreach (string item in args)
 				{
-					text2 += item;
+					joined += item;
 				}
-				return text2;
+				return joined;
 			}
 			if (name == BelleLio.AssemblySite.RebuildVector(22865))
 			{
@@ -396,9 +396,9 @@ namespace TeltaZo.Pdf
 					return Round(double.Parse(args[0], CultureUti.ciUSA), int.Parse(args[1]));
 				case 3:
 				{
-					double num2 = (vScale != null) ? MathUti.ScaleValue(args[1], vScale) : 1;
-					int decimals = MathUti.ScaleDecimals(int.Parse(args[2]), num2, false);
-					return Round(double.Parse(args[0], CultureUti.ciUSA) * num2, decimals);
+					double factor = (vScale != null) ? MathUti.ScaleValue(args[1], vScale) : 1;
+					int decimals = MathUti.ScaleDecimals(int.Parse(args[2]), factor, false);
+					return Round(double.Parse(args[0], CultureUti.ciUSA) * factor, decimals);
 				}
 				default:
 					throw new System.Exception(text);
@@ -412,9 +412,9 @@ namespace TeltaZo.Pdf
 					return RoundCulture(double.Parse(args[0], CultureUti.ciUSA), int.Parse(args[1]));
 				case 3:
 				{
-					double num3 = (vScale != null) ? MathUti.ScaleValue(args[1], vScale) : 1;
-					int decimals2 = MathUti.ScaleDecimals(int.Parse(args[2]), num3, false);
-					return RoundCulture(double.Parse(args[0], CultureUti.ciUSA) * num3, decimals2);
+					double factor = (vScale != null) ? MathUti.ScaleValue(args[1], vScale) : 1;
+					int decimals = MathUti.ScaleDecimals(int.Parse(args[2]), factor, false);
+					return RoundCulture(double.Parse(args[0], CultureUti.ciUSA) * factor, decimals);
 				}
 				default:
 					throw new System.Exception(text);
@@ -574,18 +574,18 @@ namespace TeltaZo.Pdf
 				});
 				foreach (string value in array)
 				{
-					string text3 = value.Trim();
-					if (text3.StartsWith(BelleLio.AssemblySite.RebuildVector(23135)))
+					string entry = value.Trim();
+					if (entry.StartsWith(BelleLio.AssemblySite.RebuildVector(23135)))
 					{
-						text = text3;
+						text = entry;
 					}
-					else if (text3.StartsWith(BelleLio.AssemblySite.RebuildVector(23148)))
+					else if (entry.StartsWith(BelleLio.AssemblySite.RebuildVector(23148)))
 					{
-						text2 = text3;
+						text2 = entry;
 					}
-					else if (text3.StartsWith(BelleLio.AssemblySite.RebuildVector(23163)))
+					else if (entry.StartsWith(BelleLio.AssemblySite.RebuildVector(23163)))
 					{
-						a = StringUti.SplitFirst(text3, ':')[1];
+						a = StringUti.SplitFirst(entry, ':')[1];
 					}
 				}
 			}
@@ -596,40 +596,40 @@ namespace TeltaZo.Pdf
 			{
 				return name + BelleLio.AssemblySite.RebuildVector(15524);
 			}
-			string text4;
+			string imageHtml;
 			if (StringUti.IsNull(text) || StringUti.IsNull(text2))
 			{
-				text4 = ((!inlineImageArgs.value.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Png)) ? (BelleLio.AssemblySite.RebuildVector(23241) + ImageUti.EncodeBase64(inlineImageArgs.value, System.Drawing.Imaging.ImageFormat.Jpeg, 0.95) + BelleLio.AssemblySite.RebuildVector(2347)) : (BelleLio.AssemblySite.RebuildVector(23176) + ImageUti.EncodeBase64(inlineImageArgs.value, System.Drawing.Imaging.ImageFormat.Png, 0.95) + BelleLio.AssemblySite.RebuildVector(2347)));
+				imageHtml = ((!inlineImageArgs.value.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Png)) ? (BelleLio.AssemblySite.RebuildVector(23241) + ImageUti.EncodeBase64(inlineImageArgs.value, System.Drawing.Imaging.ImageFormat.Jpeg, 0.95) + BelleLio.AssemblySite.RebuildVector(2347)) : (BelleLio.AssemblySite.RebuildVector(23176) + ImageUti.EncodeBase64(inlineImageArgs.value, System.Drawing.Imaging.ImageFormat.Png, 0.95) + BelleLio.AssemblySite.RebuildVector(2347)));
 				if (!StringUti.IsNull(style))
 				{
-					text4 = text4 + BelleLio.AssemblySite.RebuildVector(23308) + style + BelleLio.AssemblySite.RebuildVector(2347);
+					imageHtml = imageHtml + BelleLio.AssemblySite.RebuildVector(23308) + style + BelleLio.AssemblySite.RebuildVector(2347);
 				}
-				text4 += BelleLio.AssemblySite.RebuildVector(13509);
+				imageHtml += BelleLio.AssemblySite.RebuildVector(13509);
 			}
 			else
 			{
-				text4 = BelleLio.AssemblySite.RebuildVector(23325) + style + BelleLio.AssemblySite.RebuildVector(23350) + ImageUti.EncodeBase64(inlineImageArgs.value, System.Drawing.Imaging.ImageFormat.Png, 0.95) + BelleLio.AssemblySite.RebuildVector(23482) + a + BelleLio.AssemblySite.RebuildVector(23632);
+				imageHtml = BelleLio.AssemblySite.RebuildVector(23325) + style + BelleLio.AssemblySite.RebuildVector(23350) + ImageUti.EncodeBase64(inlineImageArgs.value, System.Drawing.Imaging.ImageFormat.Png, 0.95) + BelleLio.AssemblySite.RebuildVector(23482) + a + BelleLio.AssemblySite.RebuildVector(23632);
 			}
 			if (!inlineImageArgs.notDispose)
 			{
 				inlineImageArgs.value.Dispose();
 			}
-			return text4;
+			return imageHtml;
 		}
 		private string FormulaImage(System.Collections.Generic.List<string> args)
 		{
-			System.Collections.Generic.Dictionary<string, string> dictionary = ParseNamedArgs(args);
+			System.Collections.Generic.Dictionary<string, string> namedArgs = ParseNamedArgs(args);
 			string text = BelleLio.RegistryAttribute.nodeMap;
 			float fontHeightPt = formulaFontHeight;
-			if (dictionary.Count > 0)
+			if (namedArgs.Count > 0)
 			{
-				if (dictionary.ContainsKey(BelleLio.AssemblySite.RebuildVector(23651)))
+				if (namedArgs.ContainsKey(BelleLio.AssemblySite.RebuildVector(23651)))
 				{
-					text = dictionary[BelleLio.AssemblySite.RebuildVector(23651)];
+					text = namedArgs[BelleLio.AssemblySite.RebuildVector(23651)];
 				}
-				if (dictionary.ContainsKey(BelleLio.AssemblySite.RebuildVector(23662)))
+				if (namedArgs.ContainsKey(BelleLio.AssemblySite.RebuildVector(23662)))
 				{
-					fontHeightPt = float.Parse(dictionary[BelleLio.AssemblySite.RebuildVector(23662)], CultureUti.ciUSA);
+					fontHeightPt = float.Parse(namedArgs[BelleLio.AssemblySite.RebuildVector(23662)], CultureUti.ciUSA);
 				}
 			}
 			else
@@ -638,15 +638,15 @@ namespace TeltaZo.Pdf
 			}
 			using (Formula formula = new Formula(args[0], BelleLio.AssemblySite.RebuildVector(23679), fontHeightPt))
 			{
-				using (System.Drawing.Bitmap value = formula.bmp)
+				using (System.Drawing.Bitmap bitmap = formula.bmp)
 				{
-					string text2 = BelleLio.AssemblySite.RebuildVector(23176) + ImageUti.EncodeBase64(value) + BelleLio.AssemblySite.RebuildVector(2347);
+					string imageHtml = BelleLio.AssemblySite.RebuildVector(23176) + ImageUti.EncodeBase64(bitmap) + BelleLio.AssemblySite.RebuildVector(2347);
 					if (!StringUti.IsNull(text))
 					{
-						text2 = text2 + BelleLio.AssemblySite.RebuildVector(23308) + text + BelleLio.AssemblySite.RebuildVector(2347);
+						imageHtml = imageHtml + BelleLio.AssemblySite.RebuildVector(23308) + text + BelleLio.AssemblySite.RebuildVector(2347);
 					}
-					text2 += BelleLio.AssemblySite.RebuildVector(13509);
-					return text2;
+					imageHtml += BelleLio.AssemblySite.RebuildVector(13509);
+					return imageHtml;
 				}
 			}
 		}
@@ -694,12 +694,12 @@ namespace TeltaZo.Pdf
 		}
 		private string Sum(System.Collections.Generic.List<string> args)
 		{
-			double num = 0.0;
+			double sum = 0.0;
 			foreach (string item in args)
 			{
-				num += StringUti.ToDoubleUSA(item, 0.0);
+				sum += StringUti.ToDoubleUSA(item, 0.0);
 			}
-			return CultureUti.ToStringUSA(num);
+			return CultureUti.ToStringUSA(sum);
 		}
 		private string Subtract(System.Collections.Generic.List<string> args)
 		{
@@ -711,12 +711,12 @@ namespace TeltaZo.Pdf
 		}
 		private string Multiply(System.Collections.Generic.List<string> args)
 		{
-			double num = 1.0;
+			double product = 1.0;
 			foreach (string item in args)
 			{
-				num *= StringUti.ToDoubleUSA(item, 0.0);
+				product *= StringUti.ToDoubleUSA(item, 0.0);
 			}
-			return CultureUti.ToStringUSA(num);
+			return CultureUti.ToStringUSA(product);
 		}
 		private string Divide(System.Collections.Generic.List<string> args)
 		{
@@ -1028,12 +1028,12 @@ namespace TeltaZo.Pdf
 					column.cell = htmlTag;
 					foreach (System.Collections.Generic.KeyValuePair<string, string> attribute in htmlTag.attributes)
 					{
-						string text = attribute.Key.ToLower();
-						if (text == BelleLio.AssemblySite.RebuildVector(24430))
+						string key = attribute.Key.ToLower();
+						if (key == BelleLio.AssemblySite.RebuildVector(24430))
 						{
 							column.width = int.Parse(attribute.Value);
 						}
-						else if (text == BelleLio.AssemblySite.RebuildVector(24441))
+						else if (key == BelleLio.AssemblySite.RebuildVector(24441))
 						{
 							column.merge = bool.Parse(attribute.Value);
 						}
@@ -1446,29 +1446,29 @@ namespace TeltaZo.Pdf
 		}
 		private bool IsConditionTrue(HtmlTag tag)
 		{
-			string text = string.Empty;
-			string text2 = string.Empty;
+			string expression = string.Empty;
+			string command = string.Empty;
 			foreach (System.Collections.Generic.KeyValuePair<string, string> attribute in tag.attributes)
 			{
-				string text3 = attribute.Key.ToLower();
-				if (text3 == BelleLio.AssemblySite.RebuildVector(25056))
+				string key = attribute.Key.ToLower();
+				if (key == BelleLio.AssemblySite.RebuildVector(25056))
 				{
-					text = attribute.Value;
+					expression = attribute.Value;
 				}
-				else if (text3 == BelleLio.AssemblySite.RebuildVector(25075))
+				else if (key == BelleLio.AssemblySite.RebuildVector(25075))
 				{
-					text2 = attribute.Value;
+					command = attribute.Value;
 				}
 			}
-			if (!StringUti.IsNull(text2))
+			if (!StringUti.IsNull(command))
 			{
-				return StringUti.ToInt(Evaluate(text2), 0) > 0;
+				return StringUti.ToInt(Evaluate(command), 0) > 0;
 			}
-			if (StringUti.IsNull(text))
+			if (StringUti.IsNull(expression))
 			{
 				return false;
 			}
-			ExpressionEvaluation expressionEvaluation = new ExpressionEvaluation(text, false);
+			ExpressionEvaluation expressionEvaluation = new ExpressionEvaluation(expression, false);
 			expressionEvaluation.OnField += new ExpressionEvaluation.FieldEvent(OnConditionField);
 			return !MathUti.IsZero(expressionEvaluation.Evaluate());
 		}
@@ -1499,22 +1499,22 @@ namespace TeltaZo.Pdf
 				return null;
 			}
 			HtmlTag htmlTag = System.Linq.Enumerable.First(new HtmlDocument(content)) as HtmlTag;
-			string text = string.Empty;
+			string name = string.Empty;
 			foreach (System.Collections.Generic.KeyValuePair<string, string> attribute in htmlTag.attributes)
 			{
 				if (attribute.Key.ToLower() == BelleLio.AssemblySite.RebuildVector(14450))
 				{
-					text = attribute.Value;
+					name = attribute.Value;
 				}
 			}
-			if (StringUti.IsNull(text))
+			if (StringUti.IsNull(name))
 			{
 				return BelleLio.AssemblySite.RebuildVector(25106);
 			}
 			string innerHtml = htmlTag.innerHtml;
-			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+			System.Text.StringBuilder output = new System.Text.StringBuilder();
 			HtmlParser.RepeatArgs repeatArgs = new HtmlParser.RepeatArgs();
-			repeatArgs.name = text;
+			repeatArgs.name = name;
 			repeatArgs.eof = false;
 			repeatArgs.index = 0;
 			while (!repeatArgs.eof)
@@ -1523,11 +1523,11 @@ namespace TeltaZo.Pdf
 				repeatHandler(this, repeatArgs);
 				if (!repeatArgs.eof)
 				{
-					stringBuilder.Append(Process(innerHtml, false));
+					output.Append(Process(innerHtml, false));
 				}
 				repeatArgs.index++;
 			}
-			return stringBuilder.ToString();
+			return output.ToString();
 		}
 		public event HtmlParser.RepeatEvent onRepeat
 		{
@@ -1669,12 +1669,12 @@ namespace TeltaZo.Pdf
 				}
 				if (memberInfo == BelleLio.StoreDictionary.nodeMap)
 				{
-					foreach (System.Reflection.MemberInfo current2 in ReflectUti.EnumFields(type, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy, true))
+					foreach (System.Reflection.MemberInfo current in ReflectUti.EnumFields(type, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy, true))
 					{
 						string text2 = BelleLio.RegistryAttribute.nodeMap;
 						if (text2 == null)
 						{
-							SerializeAttribute serializeAttribute = ReflectUti.Attribute<SerializeAttribute>(current2);
+							SerializeAttribute serializeAttribute = ReflectUti.Attribute<SerializeAttribute>(current);
 							if (serializeAttribute != null)
 							{
 								text2 = prefix + serializeAttribute.name;
@@ -1682,7 +1682,7 @@ namespace TeltaZo.Pdf
 						}
 						if (text2 != null && text2 == name)
 						{
-							memberInfo = current2;
+							memberInfo = current;
 							break;
 						}
 					}
@@ -1719,14 +1719,14 @@ namespace TeltaZo.Pdf
 					}
 					return true;
 				}
-				int num = name.IndexOf('.');
-				if (num >= 0)
+				int dot = name.IndexOf('.');
+				if (dot >= 0)
 				{
-					string fieldName = name.Substring(0, num);
+					string fieldName = name.Substring(0, dot);
 					memberInfo = ReflectUti.FindField(type, fieldName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy);
 					if (memberInfo != BelleLio.StoreDictionary.nodeMap)
 					{
-						return FindValue(name.Substring(num + 1), ReflectUti.GetValue(memberInfo, target), ref result, null, false);
+						return FindValue(name.Substring(dot + 1), ReflectUti.GetValue(memberInfo, target), ref result, null, false);
 					}
 				}
 				return false;
@@ -1851,8 +1851,8 @@ namespace TeltaZo.Pdf
 				}
 				public void Set(object o, string prefix = null)
 				{
-					System.Collections.Generic.List<object> list = new System.Collections.Generic.List<object>();
-					AddFields(o, prefix, list);
+					System.Collections.Generic.List<object> visited = new System.Collections.Generic.List<object>();
+					AddFields(o, prefix, visited);
 				}
 				private void AddFields(object target, string prefix, System.Collections.Generic.List<object> visited)
 				{
@@ -1867,8 +1867,8 @@ namespace TeltaZo.Pdf
 						{
 							continue;
 						}
-						string text = ReflectUti.Name(current, prefix);
-						if (StringUti.IsNull(text))
+						string name = ReflectUti.Name(current, prefix);
+						if (StringUti.IsNull(name))
 						{
 							continue;
 						}
@@ -1880,17 +1880,17 @@ namespace TeltaZo.Pdf
 							{
 								if (value is Angle)
 								{
-									vFields[text] = ((Angle)value).deg;
+									vFields[name] = ((Angle)value).deg;
 								}
 								else if (value is ISerializableAsValue)
 								{
-									vFields[text] = ((ISerializableAsValue)value).SerializableValue;
+									vFields[name] = ((ISerializableAsValue)value).SerializableValue;
 								}
-								AddFields(value, text + BelleLio.AssemblySite.RebuildVector(57), visited);
+								AddFields(value, name + BelleLio.AssemblySite.RebuildVector(57), visited);
 							}
 							else if (!ReflectUti.IsNull(value))
 							{
-								vFields[text] = value;
+								vFields[name] = value;
 							}
 						}
 					}
