@@ -9,7 +9,7 @@ namespace TeltaZo
 
         public static void Encrypt(this Stream source, Stream target, string Key)
         {
-            Encryptor.Encrypt(source, target, EncryptionAlgorithm.Rijndael, Key??StringUti.fo);
+            Encryptor.Encrypt(source, target, EncryptionAlgorithm.Rijndael, Key??StringUti.DefaultEncryptKey);
         }
         #endregion
 
@@ -17,7 +17,7 @@ namespace TeltaZo
 
         public static void Encrypt(this Byte[] source, Stream target, string Key)
         {
-            Encryptor.Encrypt(source, target, EncryptionAlgorithm.Rijndael, Key??StringUti.fo);
+            Encryptor.Encrypt(source, target, EncryptionAlgorithm.Rijndael, Key??StringUti.DefaultEncryptKey);
         }
         #endregion
 
@@ -25,12 +25,12 @@ namespace TeltaZo
 
         public static void Decrypt(this Byte[] source, Stream target, string Key)
         {
-            Decryptor.Decrypt(source, target, EncryptionAlgorithm.Rijndael, Key??StringUti.fo);
+            Decryptor.Decrypt(source, target, EncryptionAlgorithm.Rijndael, Key??StringUti.DefaultEncryptKey);
         }
 
         public static void Decrypt(this Stream source, Stream target, string Key)
         {
-            Decryptor.Decrypt(source, target, EncryptionAlgorithm.Rijndael, Key??StringUti.fo);
+            Decryptor.Decrypt(source, target, EncryptionAlgorithm.Rijndael, Key??StringUti.DefaultEncryptKey);
         }
         #endregion
     }

@@ -16,7 +16,7 @@ namespace TeltaZo
         /// <summary>Longest text that IsLocalized takes for a single localized key.</summary>
         public const int LOCALIZE_MAX_LENGTH = 256;
         /// <summary>Default key of EncryptUti.</summary>
-        public const string fo = "TeltaZo.EncryptUti";
+        public const string DefaultEncryptKey = "TeltaZo.EncryptUti";
 
         public static bool IsNull(this string s) { return string.IsNullOrEmpty(s); }
 
