@@ -16,7 +16,7 @@ namespace TeltaZo
         #region Enums
 
         [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Auto)]
-        struct PathLoader
+        struct SHFILEOPSTRUCT
         {
             public IntPtr hwnd;
             [MarshalAs(UnmanagedType.U4)]
@@ -31,7 +31,7 @@ namespace TeltaZo
         }
 
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
-        static extern int SHFileOperation(ref PathLoader FileOp);
+        static extern int SHFileOperation(ref SHFILEOPSTRUCT FileOp);
 
         static Dictionary<string, string> mimeBuf = new Dictionary<string, string>();
 
@@ -41,8 +41,8 @@ namespace TeltaZo
 
         public static IEnumerable<string> FileEnum(string StartDir, string Pattern)
         {
-            string[] StartDirs = Directory.GetFiles(StartDir, Pattern);
-            foreach (string S1 in StartDirs)
+            string[] Files = Directory.GetFiles(StartDir, Pattern);
+            foreach (string S1 in Files)
                 yield return S1;
 
             string[] SubDirs = Directory.GetDirectories(StartDir);
@@ -101,7 +101,7 @@ namespace TeltaZo
             if ((GetOriginalName(sourceFolder).Equals(GetOriginalName(destFolder), StringComparison.CurrentCultureIgnoreCase))
                 || GetOriginalName(destFolder).StartsWith(GetOriginalName(sourceFolder) + Path.DirectorySeparatorChar, StringComparison.CurrentCultureIgnoreCase))
                 return 0;  // Avoid circular copy.
-            bool y = false;
+            bool destCreated = false;
             int iCountCopied = 0;
             // Find and copy the files in this folder.
             string[] fs = Directory.GetFiles(sourceFolder, searchPattern ?? "*.*", SearchOption.TopDirectoryOnly);
@@ -113,8 +113,8 @@ namespace TeltaZo
                     if (!filter(fi_src, fi_dst))
                         continue;  // The filter prevents the file from copying.
                 // Create destination folder.
-                if (!y) {
-                    y = true;
+                if (!destCreated) {
+                    destCreated = true;
                     // Create directory when we know we need to copy at least one file in the folder.
                     if (!Directory.Exists(destFolder))
                         Directory.CreateDirectory(destFolder);
@@ -188,12 +188,12 @@ namespace TeltaZo
         }
         public static void DeleteToTrash(string filename)
         {
-            PathLoader fileop = new PathLoader {
+            SHFILEOPSTRUCT fileop = new SHFILEOPSTRUCT {
                 wFunc = 3,
                 pFrom = filename + "\0\0",
                 fFlags = 80
             };
-            var quit = SHFileOperation(ref fileop);
+            SHFileOperation(ref fileop);
         }
 
         #endregion
