@@ -20,8 +20,8 @@ namespace TeltaZo {
 	/// </summary>
 	public static class JunctionPoint {
 		/// <summary>
-		/// These mirror Win32 values. The methods below pass the same control codes and tag as
-		/// literals, and only ERROR_NOT_A_REPARSE_POINT is read by name.
+		/// These mirror Win32 values. The methods below use the control codes, the mount-point
+		/// tag and ERROR_NOT_A_REPARSE_POINT; the other error codes go unused.
 		/// </summary>
 		private const int ERROR_NOT_A_REPARSE_POINT = 4390; // from winerror.h
 		private const int ERROR_REPARSE_ATTRIBUTE_CONFLICT = 4391;
@@ -78,8 +78,7 @@ namespace TeltaZo {
 
 				REPARSE_DATA_BUFFER reparseDataBuffer = new REPARSE_DATA_BUFFER();
 
-				// 0xa0000003 is the same value as IO_REPARSE_TAG_MOUNT_POINT.
-				reparseDataBuffer.ReparseTag = 0xa0000003u;
+				reparseDataBuffer.ReparseTag = IO_REPARSE_TAG_MOUNT_POINT;
 				// The data length counts the four 2-byte offset and length fields (8 bytes), the
 				// path bytes, and two 2-byte terminators: one after the substitute name and one
 				// for the empty print name. For a 20-byte path this gives 8 + 20 + 4 = 32.
@@ -103,10 +102,10 @@ namespace TeltaZo {
 					Marshal.StructureToPtr(reparseDataBuffer, inBuffer, false);
 
 					int bytesReturned;
-					// 0x900a4 equals FSCTL_SET_REPARSE_POINT. The input size is the 8-byte header
+					// The input size is the 8-byte header
 					// (tag, data length, reserved) plus ReparseDataLength, so a 20-byte path sends
 					// 8 + 32 = 40 bytes.
-					bool result = DeviceIoControl(handle.DangerousGetHandle(), 0x900a4, inBuffer, pathBuffer.Length + 20, IntPtr.Zero, 0, out bytesReturned, IntPtr.Zero);
+					bool result = DeviceIoControl(handle.DangerousGetHandle(), FSCTL_SET_REPARSE_POINT, inBuffer, pathBuffer.Length + 20, IntPtr.Zero, 0, out bytesReturned, IntPtr.Zero);
 
 					if (!result)
 						ThrowLastWin32Error(AssemblySite.RebuildVector(14077));
@@ -139,7 +138,7 @@ namespace TeltaZo {
 			using (SafeFileHandle handle = OpenReparsePoint(junctionPoint, EFileAccess.GenericWrite)) {
 				REPARSE_DATA_BUFFER reparseDataBuffer = new REPARSE_DATA_BUFFER();
 
-				reparseDataBuffer.ReparseTag = 0xa0000003u;
+				reparseDataBuffer.ReparseTag = IO_REPARSE_TAG_MOUNT_POINT;
 				reparseDataBuffer.ReparseDataLength = 0;
 				reparseDataBuffer.PathBuffer = new byte[0x3ff0];
 
@@ -149,9 +148,9 @@ namespace TeltaZo {
 					Marshal.StructureToPtr(reparseDataBuffer, inBuffer, false);
 
 					int bytesReturned;
-					// 0x900ac equals FSCTL_DELETE_REPARSE_POINT. A delete sends only the 8-byte
+					// A delete sends only the 8-byte
 					// header, holding the tag and a zero data length.
-					bool result = DeviceIoControl(handle.DangerousGetHandle(), 0x900ac, inBuffer, 8, IntPtr.Zero, 0, out bytesReturned, IntPtr.Zero);
+					bool result = DeviceIoControl(handle.DangerousGetHandle(), FSCTL_DELETE_REPARSE_POINT, inBuffer, 8, IntPtr.Zero, 0, out bytesReturned, IntPtr.Zero);
 
 					if (!result)
 						ThrowLastWin32Error(AssemblySite.RebuildVector(14201));
@@ -213,7 +212,7 @@ namespace TeltaZo {
 			try {
 				int bytesReturned;
 				bool result = DeviceIoControl(handle.DangerousGetHandle(),
-					0x900a8, IntPtr.Zero, 0,
+					FSCTL_GET_REPARSE_POINT, IntPtr.Zero, 0,
 					outBuffer, outBufferSize, out bytesReturned, IntPtr.Zero);
 
 				if (!result) {
@@ -229,7 +228,7 @@ namespace TeltaZo {
 
 				// Reparse points with any other tag are rejected, so only mount-point data yields
 				// a target.
-				if (reparseDataBuffer.ReparseTag != 0xa0000003u) {
+				if (reparseDataBuffer.ReparseTag != IO_REPARSE_TAG_MOUNT_POINT) {
 					return null; // not a junction
 				}
 
