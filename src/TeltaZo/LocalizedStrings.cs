@@ -259,12 +259,12 @@ namespace TeltaZo {
             // Entries without the key attribute are skipped. A repeated key reuses the existing
             // StringItem, so new languages add to it and a repeated language replaces the earlier
             // text.
-            XmlAttribute xm1 = stringNode.Attributes[AssemblySite.RebuildVector(14450)];
-            if (xm1 == null) {
+            XmlAttribute keyAttribute = stringNode.Attributes[AssemblySite.RebuildVector(14450)];
+            if (keyAttribute == null) {
                 return;
             }
 
-            string key = xm1.Value;
+            string key = keyAttribute.Value;
             StringItem item;
 
             if (target.items.ContainsKey(key)) {
@@ -277,13 +277,13 @@ namespace TeltaZo {
             foreach (XmlNode node in stringNode.ChildNodes) {
                 // Each child element's name is used as its language code. Nodes without attributes
                 // fall through to the inner-text branch.
-                XmlAttribute xm2 = node.Attributes == null ? null : node.Attributes[AssemblySite.RebuildVector(14459)];
+                XmlAttribute textAttribute = node.Attributes == null ? null : node.Attributes[AssemblySite.RebuildVector(14459)];
 
-                if (xm2 != null) {
+                if (textAttribute != null) {
                     // Attribute values pass through four substring replacements. Inner text is
                     // stored as is, and empty inner text is not stored.
                     item.vLocalizedString[node.Name] =
-                        xm2.Value.Replace(AssemblySite.RebuildVector(1687), AssemblySite.RebuildVector(9034))
+                        textAttribute.Value.Replace(AssemblySite.RebuildVector(1687), AssemblySite.RebuildVector(9034))
                         .Replace(AssemblySite.RebuildVector(1682), AssemblySite.RebuildVector(14468))
                         .Replace(AssemblySite.RebuildVector(1717), AssemblySite.RebuildVector(14471))
                         .Replace(AssemblySite.RebuildVector(14474), AssemblySite.RebuildVector(14485));
