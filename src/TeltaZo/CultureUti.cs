@@ -12,12 +12,12 @@ namespace TeltaZo
     public static class CultureUti
     {
         class PropertyBinding {
-            public object  o;
-            public PropertyInfo p;
-            public PropertyBinding(object o, PropertyInfo p)
+            public object  target;
+            public PropertyInfo property;
+            public PropertyBinding(object target, PropertyInfo property)
             {
-                this.o = o;
-                this.p = p;
+                this.target = target;
+                this.property = property;
             }
         }
 
@@ -257,11 +257,11 @@ namespace TeltaZo
         {
             string key = text.Substring(1).Replace(StringUti.LOCALIZE_BEGIN, "").Replace(StringUti.LOCALIZE_END, "");
 
-            PropertyBinding css;
+            PropertyBinding binding;
             if (propertyMap.ContainsKey(key))
             {
-                css = propertyMap[key];
-                return css.p.GetValue(css.o, null) as string;
+                binding = propertyMap[key];
+                return binding.property.GetValue(binding.target, null) as string;
             }
 
             foreach (LocalizedStrings v in localizedStrings)
