@@ -109,7 +109,7 @@ namespace TeltaZo
         Decoder utf8Decode = encoder.GetDecoder();
         byte[] todecode_byte = Convert.FromBase64String(data);
         char[] decoded_char = new char[utf8Decode.GetCharCount(todecode_byte, 0, todecode_byte.Length)];
-        int charCount = utf8Decode.GetChars(todecode_byte, 0, todecode_byte.Length, decoded_char, 0);
+        utf8Decode.GetChars(todecode_byte, 0, todecode_byte.Length, decoded_char, 0);
         return new String(decoded_char);
       } catch (Exception ex) {
         throw new Exception("Error in base64Decode" + ex.Message);
@@ -146,8 +146,7 @@ namespace TeltaZo
     public static string GetAssemblyFilename {
       get
       {
-        Uri UriCodeBase2 = new Uri(System.Reflection.Assembly.GetCallingAssembly().GetName().CodeBase);
-        return UriCodeBase2.LocalPath;
+        return new Uri(System.Reflection.Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath;
       } 
     }
 
@@ -381,10 +380,10 @@ namespace TeltaZo
           using (FileStream stream_file = new FileStream(fileTarget, FileMode.Create)) {
             int BufferSize = 20 * 1024;
             byte[] data = new byte[BufferSize];
-            int bufSize;
-            while ((bufSize = stream_response.Read(data, 0, BufferSize)) > 0 && (Progress == null || Progress(TotaleRead))) {
-              stream_file.Write(data, 0, bufSize);
-              TotaleRead += bufSize;
+            int bytesRead;
+            while ((bytesRead = stream_response.Read(data, 0, BufferSize)) > 0 && (Progress == null || Progress(TotaleRead))) {
+              stream_file.Write(data, 0, bytesRead);
+              TotaleRead += bytesRead;
             }
           }
         }
@@ -1020,15 +1019,15 @@ namespace TeltaZo
     /// </summary>
     public static string ReplaceHtmlSymbolToText(string s) {
       var sb = new System.Text.StringBuilder(s);
-      var sb1 = sb.Replace(@"&lt;", "<");
-      var sb2 = sb.Replace(@"&gt;", ">");
-      var sb3 = sb.Replace(@"&quot;", @"""");
-      var sb4 = sb.Replace(@"&minus;", @"-");
-      var sb5 = sb.Replace(@"&apos;", @"'");
-      var sb6 = sb.Replace(@"&frasl;", @"/");
-      var sb7 = sb.Replace(@"&nbsp;", @" ");
-      var sb8 = sb.Replace(@"&raquo;", @"»");
-      var sb9 = sb.Replace(@"&laquo;", @"«");
+      sb.Replace(@"&lt;", "<");
+      sb.Replace(@"&gt;", ">");
+      sb.Replace(@"&quot;", @"""");
+      sb.Replace(@"&minus;", @"-");
+      sb.Replace(@"&apos;", @"'");
+      sb.Replace(@"&frasl;", @"/");
+      sb.Replace(@"&nbsp;", @" ");
+      sb.Replace(@"&raquo;", @"»");
+      sb.Replace(@"&laquo;", @"«");
       return sb.ToString();
     }
     /// <summary>
