@@ -443,20 +443,20 @@ namespace TeltaZo {
 		}
 
 		public static void InitDynamicDllLoad() {
-			var modern_applications=SetDefaultDllDirectories(LOAD_LIBRARY_SEARCH_DEFAULT_DIRS);
-			var work= AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
+			SetDefaultDllDirectories(LOAD_LIBRARY_SEARCH_DEFAULT_DIRS);
+			var appBase= AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
 
-			string x;
+			string loaderFolder;
 			if(!Environment.Is64BitProcess) {
-				x = @"dll_loader\x86";
+				loaderFolder = @"dll_loader\x86";
 			}
 			else {
-				x = @"dll_loader\x64";
+				loaderFolder = @"dll_loader\x64";
 			}
-			var _datax=AddDllDirectory(Path.Combine(work,x));
+			AddDllDirectory(Path.Combine(appBase,loaderFolder));
 		}
 		public static void AddDllSearchFolder(string path) {
-			var _datax=AddDllDirectory(path);
+			AddDllDirectory(path);
 		}
 		public static Exception InnerestException(this Exception exception) {
 			return exception.InnerException?.InnerestException()?? exception;
