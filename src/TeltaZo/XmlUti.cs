@@ -57,8 +57,6 @@ namespace TeltaZo
 
 		public static String ToHTML(this XmlNode element, int level = 0)
 		{
-			int levelLocal = level;
-
 			StringBuilder sb = new StringBuilder();
 
 			if (element is XmlElement)
@@ -72,7 +70,7 @@ namespace TeltaZo
 				String s2 = "&nbsp;&nbsp;";
 				String s10 = "..";
 
-				sb.AppendLine("<div style='padding-left:" + levelLocal.ToString() + "em;'>" + tag_s + s1);
+				sb.AppendLine("<div style='padding-left:" + level.ToString() + "em;'>" + tag_s + s1);
 				foreach (XmlAttribute attrib in element.Attributes)
 				{
 					sb.AppendLine("<span style='color:blue;'>" + WebUtility.HtmlEncode(attrib.Name) + "&gt" + s10 + s2 + "&lt" + WebUtility.HtmlEncode(attrib.Value) + "&gt" + s2);
@@ -95,7 +93,7 @@ namespace TeltaZo
 
 				if (element.ChildNodes.Count > 0)
 				{
-					sb.AppendLine("<div style='padding-left:" + levelLocal.ToString() + "em;'>" + tag_e + s1.Insert(3, "/") + tag_c + "&nbsp;</div>");
+					sb.AppendLine("<div style='padding-left:" + level.ToString() + "em;'>" + tag_e + s1.Insert(3, "/") + tag_c + "&nbsp;</div>");
 				}
 			}
 			else if (element is XmlText)
@@ -104,7 +102,7 @@ namespace TeltaZo
 				String tag_s = "<span style='font-style:italic;'>";
 				String s1 = "&lt" + WebUtility.HtmlEncode(element.Value) + "&gt";
 
-				sb.AppendLine("<div style='padding-left:" + levelLocal.ToString() + "em;'>" + tag_s + s1);
+				sb.AppendLine("<div style='padding-left:" + level.ToString() + "em;'>" + tag_s + s1);
 				sb.AppendLine(tag_b + "&nbsp;</div>");
 			}
 
