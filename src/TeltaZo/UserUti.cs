@@ -15,7 +15,7 @@ namespace TeltaZo
 		}
 
 		public static int idUser { get { try { return user?.id ?? (int)Defs.Null; } catch (Exception e) { return (int)Defs.Null; } } }
-		public static String userName { get { return user?.name ?? null; } }
+		public static String userName { get { return user?.name; } }
 		public static User user { get { return User_fn?.Invoke(); } }
 
 		public class User
