@@ -48,9 +48,9 @@ namespace TeltaZo
 		{
 			private readonly float _value;
 
-			internal Unit(Object _value)
+			internal Unit(Object value)
 			{
-				this._value = Convert.ToUInt32(_value);
+				this._value = Convert.ToUInt32(value);
 			}
 
 			public float kb { get { return _value; } }
