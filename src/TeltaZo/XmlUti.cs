@@ -66,14 +66,14 @@ namespace TeltaZo
 				String tag_s = "<span style='font-style:italic;'>";
 				String tag_e = "</span>";
 
-				String s1 = "&lt" + WebUtility.HtmlEncode(element.Name) + "&gt";
-				String s2 = "&nbsp;&nbsp;";
-				String s10 = "..";
+				String label = "&lt" + WebUtility.HtmlEncode(element.Name) + "&gt";
+				String gap = "&nbsp;&nbsp;";
+				String dots = "..";
 
-				sb.AppendLine("<div style='padding-left:" + level.ToString() + "em;'>" + tag_s + s1);
+				sb.AppendLine("<div style='padding-left:" + level.ToString() + "em;'>" + tag_s + label);
 				foreach (XmlAttribute attrib in element.Attributes)
 				{
-					sb.AppendLine("<span style='color:blue;'>" + WebUtility.HtmlEncode(attrib.Name) + "&gt" + s10 + s2 + "&lt" + WebUtility.HtmlEncode(attrib.Value) + "&gt" + s2);
+					sb.AppendLine("<span style='color:blue;'>" + WebUtility.HtmlEncode(attrib.Name) + "&gt" + dots + gap + "&lt" + WebUtility.HtmlEncode(attrib.Value) + "&gt" + gap);
 				}
 
 				if (element.ChildNodes.Count == 0)
@@ -93,16 +93,16 @@ namespace TeltaZo
 
 				if (element.ChildNodes.Count > 0)
 				{
-					sb.AppendLine("<div style='padding-left:" + level.ToString() + "em;'>" + tag_e + s1.Insert(3, "/") + tag_c + "&nbsp;</div>");
+					sb.AppendLine("<div style='padding-left:" + level.ToString() + "em;'>" + tag_e + label.Insert(3, "/") + tag_c + "&nbsp;</div>");
 				}
 			}
 			else if (element is XmlText)
 			{
 				String tag_b = "<span style='color:blue;'>";
 				String tag_s = "<span style='font-style:italic;'>";
-				String s1 = "&lt" + WebUtility.HtmlEncode(element.Value) + "&gt";
+				String label = "&lt" + WebUtility.HtmlEncode(element.Value) + "&gt";
 
-				sb.AppendLine("<div style='padding-left:" + level.ToString() + "em;'>" + tag_s + s1);
+				sb.AppendLine("<div style='padding-left:" + level.ToString() + "em;'>" + tag_s + label);
 				sb.AppendLine(tag_b + "&nbsp;</div>");
 			}
 
