@@ -154,22 +154,22 @@ namespace TeltaZo
             }
 
             // Make a path of just the origin
-            List<int> calcActivePath = new List<int>();
-            List<int> calculatedPath = new List<int>();
-            calcActivePath.Add(iStart);
+            List<int> openList = new List<int>();
+            List<int> closedList = new List<int>();
+            openList.Add(iStart);
 
             // Runs until the open list is empty or the destination is taken from it.
-            while (calcActivePath.Count > 0)
+            while (openList.Count > 0)
             {
                 // Find the open node with the lowest cost
                 int currentNode = -1;
                 double currentCost = 0;
                 // Linear scan of the open list. On equal costs the earlier entry wins, because
                 // only a strictly lower cost replaces it. currentNode is a position in
-                // calcActivePath, not a node index.
-                for (int i = 0; i < calcActivePath.Count; i++)
+                // openList, not a node index.
+                for (int i = 0; i < openList.Count; i++)
                 {
-                    double tempCost = nodes[calcActivePath[i]].totalCost;
+                    double tempCost = nodes[openList[i]].totalCost;
                     if (currentNode < 0 || tempCost < currentCost)
                     {
                         currentCost = tempCost;
@@ -178,12 +178,12 @@ namespace TeltaZo
                 }
 
                 // Get the coordinate of the node with the lowest cost value
-                int host = calcActivePath[currentNode];
+                int host = openList[currentNode];
                 if (host == iEnd)
                     break;
 
                 // remove this coordinate from the list of available sites
-                calcActivePath.RemoveAt(currentNode);
+                openList.RemoveAt(currentNode);
 
                 SiteInfo currentSite = nodes[host];
 
@@ -192,57 +192,57 @@ namespace TeltaZo
                 {
                     // Links are undirected: whichever end matches host gives the neighbour. Every
                     // link is scanned for every expanded node.
-                    ILink cp = vLink[i];
-                    int lnk;
-                    if (cp.iNode1 == host)
-                        lnk = cp.iNode2;
-                    else if (cp.iNode2 == host)
-                        lnk = cp.iNode1;
+                    ILink link = vLink[i];
+                    int neighbour;
+                    if (link.iNode1 == host)
+                        neighbour = link.iNode2;
+                    else if (link.iNode2 == host)
+                        neighbour = link.iNode1;
                     else
-                        lnk = -1;
-                    if (lnk < 0)
+                        neighbour = -1;
+                    if (neighbour < 0)
                         continue;
                     // Skipping the parent avoids stepping straight back along the link just used.
-                    if (lnk == currentSite.parent)
+                    if (neighbour == currentSite.parent)
                         continue;
-                    SiteInfo candidateSite = nodes[lnk];
+                    SiteInfo candidateSite = nodes[neighbour];
                     // Cost is the distance so far plus the neighbour's heuristic. For example, 3
-                    // travelled, a link of 2 and a heuristic of 4 give distCorie 5 and totalCost
+                    // travelled, a link of 2 and a heuristic of 4 give distanceFromOrigin 5 and totalCost
                     // 9.
-                    double distCorie = currentSite.distanceFromOrigin + cp.distance;
-                    double totalCost = distCorie + candidateSite.heuristicDistance;
+                    double distanceFromOrigin = currentSite.distanceFromOrigin + link.distance;
+                    double totalCost = distanceFromOrigin + candidateSite.heuristicDistance;
                     // A neighbour that is already open or closed keeps its record when its cost is
                     // no worse. Otherwise it is taken out of whichever list holds it and reopened
                     // with host as parent. The start node keeps parent -1, because its closed cost
                     // of 0 is never beaten by non-negative distances.
-                    int n1 = calcActivePath.IndexOf(lnk);
+                    int n1 = openList.IndexOf(neighbour);
                     if (n1 >= 0)
                         if (candidateSite.totalCost <= totalCost)
                             // path presente e meglio
                             continue;
 
-                    int n2 = calculatedPath.IndexOf(lnk);
+                    int n2 = closedList.IndexOf(neighbour);
                     if (n2 >= 0)
                         if (candidateSite.totalCost <= totalCost)
                             continue;
 
                     if (n1 >= 0)
-                        calcActivePath.RemoveAt(n1);
+                        openList.RemoveAt(n1);
                     if (n2 >= 0)
-                        calculatedPath.RemoveAt(n2);
+                        closedList.RemoveAt(n2);
                     candidateSite.parent = host;
-                    candidateSite.distanceFromOrigin = distCorie;
+                    candidateSite.distanceFromOrigin = distanceFromOrigin;
                     candidateSite.totalCost = totalCost;
-                    calcActivePath.Add(lnk);
+                    openList.Add(neighbour);
                 }
 
                 // add site to completed path
-                calculatedPath.Add(host);
+                closedList.Add(host);
             }
 
             pathLength = 0;
             // A non-empty open list here means the loop stopped on iEnd.
-            if (calcActivePath.Count > 0)
+            if (openList.Count > 0)
             {
                 // Return the optimal distance along the path
                 pathLength = nodes[iEnd].distanceFromOrigin;
