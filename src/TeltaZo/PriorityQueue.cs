@@ -7,18 +7,18 @@ namespace TeltaZo
     {
         #region Objects
 
-        private class ActionQueue
+        private class Entry
         {
             public int Level;
             public T element;
-            public ActionQueue()
+            public Entry()
             {
             }
         }
 
         #endregion
 
-        LinkedList<ActionQueue> nodes = new LinkedList<ActionQueue>();
+        LinkedList<Entry> nodes = new LinkedList<Entry>();
 
         #region Methods
 
@@ -26,37 +26,37 @@ namespace TeltaZo
 
         public void Enqueue(T element, int Level = 5)
         {
-            ActionQueue stuff = new ActionQueue();
+            Entry entry = new Entry();
 
-            stuff.Level = Level;
-            stuff.element = element;
+            entry.Level = Level;
+            entry.element = element;
         
             if (nodes.Count == 0)
             {
-                var node = nodes.AddLast(stuff);
+                nodes.AddLast(entry);
                 return;
             }
             else
             {
-                LinkedListNode<ActionQueue> current = nodes.Last;
+                LinkedListNode<Entry> current = nodes.Last;
             
                 while (current != null && current.Value.Level >= Level)
                     current = current.Previous;
 
                 if (current == null)
                 {
-                    var node = nodes.AddFirst(stuff);
+                    nodes.AddFirst(entry);
                 }
                 else
                 {
-                    var node = nodes.AddAfter(current, stuff);
+                    nodes.AddAfter(current, entry);
                 }
             }
         }
 
         public T Dequeue()
         {
-            LinkedListNode<ActionQueue> node = nodes.Last;
+            LinkedListNode<Entry> node = nodes.Last;
             if (node != null)
             {
                 nodes.Remove(node);
@@ -82,9 +82,9 @@ namespace TeltaZo
 
         public bool Contains(T item)
         {
-            foreach (ActionQueue stuff in nodes)
+            foreach (Entry entry in nodes)
             {
-                if (stuff.element.Equals(item))
+                if (entry.element.Equals(item))
                     return true;
             }
             
@@ -96,8 +96,8 @@ namespace TeltaZo
             if (array == null || arrayIndex < 0)
                 return;
 
-            foreach (ActionQueue stuff in nodes)
-                array[arrayIndex++] = stuff.element;
+            foreach (Entry entry in nodes)
+                array[arrayIndex++] = entry.element;
         }
 
         public int Count
@@ -112,11 +112,11 @@ namespace TeltaZo
 
         public bool Remove(T item)
         {
-            foreach (ActionQueue stuff in nodes)
+            foreach (Entry entry in nodes)
             {
-                if (stuff.element.Equals(item))
+                if (entry.element.Equals(item))
                 {
-                    return nodes.Remove(stuff);
+                    return nodes.Remove(entry);
                 }
             }
 
@@ -148,7 +148,7 @@ namespace TeltaZo
             PriorityQueue<T> queue;
             bool atStart;
 
-            LinkedListNode<ActionQueue> currentNode;
+            LinkedListNode<Entry> currentNode;
 
             public PriorityQueueEnumerator(PriorityQueue<T> queue)
             {
