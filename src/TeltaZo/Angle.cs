@@ -106,9 +106,9 @@ namespace TeltaZo
             set { angleRad = Math.PI * value / 180; }
         }
 
-        public void Assign(Defs.TNull dummy)
+        public void Assign(Defs.TNull @null)
         {
-            angleRad = dummy;
+            angleRad = @null;
         }
 
         public void Assign(Angle a)
@@ -263,14 +263,14 @@ namespace TeltaZo
         /// null. Example: 350° and 10° give 340° folded to 20° one way and 20° the other, so the
         /// result is 20°.
         /// </summary>
-        public Angle Dist(Angle _Ang)
+        public Angle Dist(Angle other)
         {
-            if (isNull || _Ang.isNull)
+            if (isNull || other.isNull)
                 return new Angle(Defs.Null);
-            double dist1 = (this - _Ang).Normalized().rad;
+            double dist1 = (this - other).Normalized().rad;
             if (dist1 > Math.PI)
                 dist1 = 2 * Math.PI - dist1;
-            double dist2 = (_Ang - this).Normalized().rad;
+            double dist2 = (other - this).Normalized().rad;
             if (dist2 > Math.PI)
                 dist2 = 2 * Math.PI - dist2;
             return new Angle(Math.Min(dist1, dist2), Rad);
