@@ -296,51 +296,51 @@ namespace TeltaZo
 		
 		public static Bitmap Resize(this Bitmap src, int width, int height, ImageResizeType type = ImageResizeType.Stretch)
 		{
-			bool before = type == ImageResizeType.FitMin;
-			bool after = type == ImageResizeType.Min || type == ImageResizeType.FitMin;
-			bool manual = type == ImageResizeType.Max;
+			bool padToBox = type == ImageResizeType.FitMin;
+			bool alwaysRedraw = type == ImageResizeType.Min || type == ImageResizeType.FitMin;
+			bool coverBox = type == ImageResizeType.Max;
 			int bmpWidth = src.Width;
-			int bmpHeigth = src.Height;
+			int bmpHeight = src.Height;
 			if (width.IsNull())
 				if (height.IsNull())
 					throw new InvalidOperationException("Не указаны обе стороны изображения");
 			if (width.IsNull())
 			{
-				bmpWidth = bmpWidth * height/bmpHeigth;
-				bmpHeigth = height;
+				bmpWidth = bmpWidth * height/bmpHeight;
+				bmpHeight = height;
 			}
 			else if (height.IsNull())
 			{
-				bmpHeigth = bmpHeigth*width/bmpWidth;
+				bmpHeight = bmpHeight*width/bmpWidth;
 				bmpWidth = width;
 			}
 			else
 			{
 				double wr = (double) bmpWidth/(double) width;
-				double hr = (double) bmpHeigth/(double) height;
-				if ((wr < hr) == manual)
+				double hr = (double) bmpHeight/(double) height;
+				if ((wr < hr) == coverBox)
 				{
 					bmpWidth = width;
-					bmpHeigth = (int) (bmpHeigth/wr);
+					bmpHeight = (int) (bmpHeight/wr);
 				}
 				else
 				{
 					bmpWidth = (int) (bmpWidth/hr);
-					bmpHeigth = height;
+					bmpHeight = height;
 				}
 			}
-			if (after || manual || bmpWidth > 80 || bmpHeigth > 80)
+			if (alwaysRedraw || coverBox || bmpWidth > 80 || bmpHeight > 80)
 			{
-				Bitmap bmp = new Bitmap(before || manual ? width : bmpWidth, before || manual ? height : bmpHeigth, PixelFormat.Format32bppArgb);
+				Bitmap bmp = new Bitmap(padToBox || coverBox ? width : bmpWidth, padToBox || coverBox ? height : bmpHeight, PixelFormat.Format32bppArgb);
 				using (Graphics graph = Graphics.FromImage(bmp))
 				{
 					graph.Clear(Color.Transparent);
 					graph.InterpolationMode = InterpolationMode.HighQualityBicubic;
-					graph.DrawImage(src, before || manual ? (width - bmpWidth) / 2 : 0, before ? (height - bmpHeigth) / 2 : 0, bmpWidth, bmpHeigth);
+					graph.DrawImage(src, padToBox || coverBox ? (width - bmpWidth) / 2 : 0, padToBox ? (height - bmpHeight) / 2 : 0, bmpWidth, bmpHeight);
 				}
 				return bmp;
 			}
-			return new Bitmap(src.GetThumbnailImage(bmpWidth, bmpHeigth, null, IntPtr.Zero));
+			return new Bitmap(src.GetThumbnailImage(bmpWidth, bmpHeight, null, IntPtr.Zero));
 		}
 
 		public static Bitmap Clip(this Bitmap src, int x, int y, int w, int h)
