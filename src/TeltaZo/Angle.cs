@@ -70,8 +70,7 @@ namespace TeltaZo
             }
             double seno = sin / mod;
             double coseno = cos / mod;
-            double rad = (Math.Asin(seno) < 0 ? Math.PI * 2 - Math.Acos(coseno) : Math.Acos(coseno));
-            angleRad = rad;
+            angleRad = (Math.Asin(seno) < 0 ? Math.PI * 2 - Math.Acos(coseno) : Math.Acos(coseno));
         }
 
         public override bool Equals(object obj)

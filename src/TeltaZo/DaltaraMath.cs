@@ -227,7 +227,7 @@ namespace TeltaZo
         /// </summary>
         public static decimal Floor(this decimal Value)
         {
-            return Convert.ToDecimal((double)Math.Floor((double)Value + 0.00000001));
+            return Convert.ToDecimal(Math.Floor((double)Value + 0.00000001));
         }
 
 
@@ -244,7 +244,7 @@ namespace TeltaZo
         /// </summary>
         public static decimal Ceil(this decimal Value)
         {
-            return Convert.ToDecimal((double)Math.Floor((double)Value - 0.00000001) + 1);
+            return Convert.ToDecimal(Math.Floor((double)Value - 0.00000001) + 1);
         }
         //------------------------------------------
         public static double Fractional(this double value)
@@ -516,8 +516,8 @@ namespace TeltaZo
         /// </summary>
         public static float Round(this float v, int decimals)
         {
-            float mul = (float)Math.Pow(10, (double)decimals);
-            return (int)((float)v * mul + (v < 0 ? -0.5f : 0.5f)) / mul;
+            float mul = (float)Math.Pow(10, decimals);
+            return (int)(v * mul + (v < 0 ? -0.5f : 0.5f)) / mul;
         }
 
         public static bool TryParseUSA(this string text, out double v)
@@ -646,7 +646,7 @@ namespace TeltaZo
             else if (value is decimal)
             {
                 decimal nv = (decimal)value;
-                value = nv.IsNull() ? new decimal(-1, -1, -1, false, 0) : nv * (decimal)scale;
+                value = nv.IsNull() ? decimal.MaxValue : nv * (decimal)scale;
             }
             return value;
         }
@@ -666,7 +666,7 @@ namespace TeltaZo
             }
             else if (value is decimal)
             {
-                value = ((decimal)value).IsNull() ? new decimal(-1, -1, -1, false, 0) : (decimal)value * sc;
+                value = ((decimal)value).IsNull() ? decimal.MaxValue : (decimal)value * sc;
             }
             return value;
         }

@@ -316,8 +316,8 @@ namespace TeltaZo
 			}
 			else
 			{
-				double wr = (double) bmpWidth/(double) width;
-				double hr = (double) bmpHeight/(double) height;
+				double wr = (double) bmpWidth/width;
+				double hr = (double) bmpHeight/height;
 				if ((wr < hr) == coverBox)
 				{
 					bmpWidth = width;
@@ -414,7 +414,7 @@ namespace TeltaZo
 			{
 				byte[] image = System.Convert.FromBase64String(imageText);
 				memoryStream.Write(image, 0, image.Length);
-				var position = memoryStream.Seek(0, SeekOrigin.Begin);
+				memoryStream.Seek(0, SeekOrigin.Begin);
 				return Image.FromStream(memoryStream).Duplicate();
 			} finally
 			{
