@@ -22,7 +22,7 @@ namespace TeltaZo
         bool nested = false;
         bool globalLock = false;
         bool root = false;
-        Transaction t = null;
+        Transaction rootTransaction = null;
         DbTransaction _transaction = null;
 
         public Transaction(DbConnection connection, bool useGlobalLock = false)
@@ -38,18 +38,18 @@ namespace TeltaZo
 
                     _transaction = connection.BeginTransaction();
                     transactions[connection] = this;
-                    t = this;
+                    rootTransaction = this;
                     return;
                 }
                 else
                 {
-                    t = transactions[connection];
+                    rootTransaction = transactions[connection];
                 }
             }
         }
         public void Dispose()
         {
-            t.nested = t.nested || !commit;
+            rootTransaction.nested = rootTransaction.nested || !commit;
 
             if (root)
             {
