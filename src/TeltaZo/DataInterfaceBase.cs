@@ -216,14 +216,14 @@ namespace TeltaZo
 			PopulateClass(t, o, vField, vScale);
 		}
 
-		private void PopulateClass(Type objectType, object o, Dictionary<string, FieldInfo> vEdits, Dictionary<object, double> vScale = null, string fontID = null)
+		private void PopulateClass(Type objectType, object o, Dictionary<string, FieldInfo> vEdits, Dictionary<object, double> vScale = null, string prefix = null)
 		{
 			if (objectType == null)
 				return;
 
 			foreach (MemberInfo m in ReflectUti.EnumFields(objectType, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy, true))
 			{
-				if (fontID != null && !ReflectUti.HasAttribute<NameAttribute>(m) && !ReflectUti.HasAttribute<SerializeAttribute>(m) && !ReflectUti.HasAttribute<VisibleAttribute>(m))
+				if (prefix != null && !ReflectUti.HasAttribute<NameAttribute>(m) && !ReflectUti.HasAttribute<SerializeAttribute>(m) && !ReflectUti.HasAttribute<VisibleAttribute>(m))
 					continue;
 
 				if (ReflectUti.HasAttribute<VisibleAttribute>(m))
@@ -234,7 +234,7 @@ namespace TeltaZo
 					if (!ReflectUti.Attribute<SerializeAttribute>(m).visible)
 						continue;
 				
-				var name = ReflectUti.Name(m, fontID, false, preferSerialize);
+				var name = ReflectUti.Name(m, prefix, false, preferSerialize);
 				if (StringUti.IsNull(name))
 					continue;
 
@@ -273,7 +273,7 @@ namespace TeltaZo
 									if (cd != null && !StringUti.IsNull(cd.FieldNameDefaultValue))
 									{
 										string nf = cd.FieldNameDefaultValue;
-										string fn = StringUti.IsNull(fontID) ? nf : nf.StartsWith(fontID) ? nf.Substring(fontID.Length) : nf;
+										string fn = StringUti.IsNull(prefix) ? nf : nf.StartsWith(prefix) ? nf.Substring(prefix.Length) : nf;
 										var pp = ReflectUti.FindField(objectType, fn, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
 										if (pp != null)
 										{
@@ -608,17 +608,17 @@ namespace TeltaZo
 				SetRecord(o, null, forceNull);
 			}
 
-			void SetRecord(object o, string fontID, bool forceNull = false)
+			void SetRecord(object o, string prefix, bool forceNull = false)
 			{
 				if (o == null)
 					return;
 
 				foreach (MemberInfo m in ReflectUti.EnumFields(o.GetType(), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy, true))
 				{
-					if (fontID != null && !ReflectUti.HasAttribute<SerializeAttribute>(m))
+					if (prefix != null && !ReflectUti.HasAttribute<SerializeAttribute>(m))
 						continue;
 					
-					var name = ReflectUti.Name(m, fontID, false, parent.preferSerialize);
+					var name = ReflectUti.Name(m, prefix, false, parent.preferSerialize);
 					if (StringUti.IsNull(name))
 						continue;
 
@@ -669,14 +669,14 @@ namespace TeltaZo
 				GetRecord(o, vScale, null, fieldNameFilter);
 			}
 
-			void GetRecord(object o, Dictionary<object, double> vScale, string fontID, string fieldNameFilter = null)
+			void GetRecord(object o, Dictionary<object, double> vScale, string prefix, string fieldNameFilter = null)
 			{
 				if (o == null)
 					return;
 
 				foreach (MemberInfo m in ReflectUti.EnumFields(o.GetType(), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy, true))
 				{
-					if (fontID != null)
+					if (prefix != null)
 						if (!ReflectUti.HasAttribute<SerializeAttribute>(m) && !ReflectUti.HasAttribute<NameAttribute>(m) && !ReflectUti.HasAttribute<VisibleAttribute>(m))
 							continue;
 
@@ -690,7 +690,7 @@ namespace TeltaZo
 					if (!StringUti.IsNull(fieldNameFilter) && name != fieldNameFilter)
 						continue;
 
-					name = StringUti.Concat(fontID, name, null);
+					name = StringUti.Concat(prefix, name, null);
 
 					if (ReflectUti.FieldType(m).IsEnum)
 					{
