@@ -11,13 +11,13 @@ namespace TeltaZo
 {
     public class RecordReader
     {
-        RecordInterface nodeMap;
-        internal RecordReader(RecordInterface nodeMap)
+        RecordInterface recordInterface;
+        internal RecordReader(RecordInterface recordInterface)
         {
-            this.nodeMap = nodeMap;
+            this.recordInterface = recordInterface;
         }
 
-        public RecordInterface ri { get { return nodeMap; } }
+        public RecordInterface ri { get { return recordInterface; } }
 
         public void GetRecord(object o, bool preferSerialize = false)
         {
