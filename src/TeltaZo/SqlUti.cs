@@ -99,7 +99,7 @@ namespace TeltaZo
 						}
 					}
 				}
-				Dictionary<string, int> strs1 = SqlUti.SetCache<Dictionary<string, int>>(str, strs);
+				SqlUti.SetCache<Dictionary<string, int>>(str, strs);
 			}
 			for (int j = Columns.Count - 1; j >= 0; j--)
 			{
@@ -162,28 +162,28 @@ namespace TeltaZo
 					using (DataTable schemaTable = dbDataReader.GetSchemaTable())
 					{
 						dbDataReader.Close();
-						string str1 = (string)null;
+						string str1 = null;
 						foreach (DataRow row in schemaTable.Rows)
 						{
 							if (row.IsNull(SchemaTableColumn.BaseTableName))
 							{
-								return (string)null;
+								return null;
 							}
 							string str2 = row[SchemaTableColumn.BaseTableName].ToString();
 							if (str2 == string.Empty)
 							{
-								return (string)null;
+								return null;
 							}
 							if (str1 != null)
 							{
 								if (str2 != str1)
 								{
-									return (string)null;
+									return null;
 								}
 							}
 							if (SqlUti.IsView(str2, Connection))
 							{
-								return (string)null;
+								return null;
 							}
 							str1 = str2;
 						}
@@ -213,7 +213,7 @@ namespace TeltaZo
 				using (DbDataAdapter dbDataAdapter = SqlUti.DataAdapterFromConnection(Sql, Connection))
 				{
 					dbDataAdapter.SelectCommand.Transaction = Transaction.GetTransaction(Connection);
-					DataTable dataTable2 = dbDataAdapter.FillSchema(dataTable1, SchemaType.Source);
+					dbDataAdapter.FillSchema(dataTable1, SchemaType.Source);
 					dataTable = SqlUti.SetCache<DataTable>(str, dataTable1);
 				}
 			}
@@ -278,7 +278,7 @@ namespace TeltaZo
 				}
 				else
 				{
-					StringBuilder stringBuilderPointer = stringBuilder.AppendLine(str);
+					stringBuilder.AppendLine(str);
 				}
 			}
 			SqlUti.ExecuteBatch(stringBuilder, Connection, timeout);
@@ -308,7 +308,7 @@ namespace TeltaZo
 				string str = lines[i];
 				if (str.Trim().ToLower() != separator)
 				{
-					StringBuilder stringBuilderPointer = stringBuilder.AppendLine(str.Trim());
+					stringBuilder.AppendLine(str.Trim());
 				}
 				else
 				{
@@ -316,7 +316,7 @@ namespace TeltaZo
 					{
 						SqlUti.ExecuteCommand(stringBuilder.ToString(), connection, 2147483647);
 					}
-					StringBuilder stringBuilderPointer1 = stringBuilder.Clear();
+					stringBuilder.Clear();
 				}
 			}
 			if (stringBuilder.Length > 0)
@@ -443,13 +443,13 @@ namespace TeltaZo
 			}
 			if (scalar is int)
 			{
-				return (decimal)((int)scalar);
+				return (int)scalar;
 			}
 			if (!(scalar is byte))
 			{
 				return Default;
 			}
-			return (decimal)((byte)scalar);
+			return (byte)scalar;
 		}
 
 		public static double GetScalarAsDouble(string sCommand, DbConnection Connection)
@@ -474,17 +474,17 @@ namespace TeltaZo
 			}
 			if (scalar is float)
 			{
-				return (double)((float)scalar);
+				return (float)scalar;
 			}
 			if (scalar is int)
 			{
-				return (double)((int)scalar);
+				return (int)scalar;
 			}
 			if (!(scalar is byte))
 			{
 				return Default;
 			}
-			return (double)((byte)scalar);
+			return (byte)scalar;
 		}
 
 		public static List<T> GetFieldArray<T>(string sql, string field, DbConnection connection)
@@ -533,11 +533,11 @@ namespace TeltaZo
 			}
 			if (scalar is short)
 			{
-				return (int)((short)scalar);
+				return (short)scalar;
 			}
 			if (scalar is byte)
 			{
-				return (int)((byte)scalar);
+				return (byte)scalar;
 			}
 			if (!(scalar is bool))
 			{
@@ -567,7 +567,7 @@ namespace TeltaZo
 			if (TableName.Contains("."))
 			{
 				string[] chrArray = TableName.Split(new char[] { '.' });
-				if ((int)chrArray.Length == 3)
+				if (chrArray.Length == 3)
 				{
 					database = chrArray[0];
 					TableName = chrArray[2];
@@ -614,8 +614,7 @@ namespace TeltaZo
 			if (oField is TimeSpan)
 			{
 				TimeSpan timeSpan = (TimeSpan)oField;
-				DateTime dateTimePointer = default(DateTime);
-				return dateTimePointer.AddMilliseconds(timeSpan.TotalMilliseconds);
+				return default(DateTime).AddMilliseconds(timeSpan.TotalMilliseconds);
 			}
 			return (DateTime)oField;
 		}
@@ -785,7 +784,7 @@ namespace TeltaZo
 			}
 			if (oField.GetType() == typeof(float))
 			{
-				return (double)((float)oField);
+				return (float)oField;
 			}
 			if (oField.GetType() == typeof(decimal))
 			{
@@ -793,11 +792,11 @@ namespace TeltaZo
 			}
 			if (oField.GetType() == typeof(int))
 			{
-				return (double)((int)oField);
+				return (int)oField;
 			}
 			if (oField.GetType() == typeof(long))
 			{
-				return (double)((long)oField);
+				return (long)oField;
 			}
 			if (oField.GetType() == typeof(Angle))
 			{
@@ -1075,13 +1074,13 @@ namespace TeltaZo
 			try
 			{
 				dbDataAdapter.SelectCommand.Transaction = Transaction.GetTransaction(Connection);
-				int num = dbDataAdapter.Fill(dataTable);
+				dbDataAdapter.Fill(dataTable);
 			}
 			finally
 			{
 				if (dbDataAdapter != null)
 				{
-					((IDisposable)dbDataAdapter).Dispose();
+					dbDataAdapter.Dispose();
 				}
 			}
 			return dataTable;
@@ -1089,7 +1088,7 @@ namespace TeltaZo
 
 		public static DataTable GetTableSchema(string TableName, DbConnection Connection)
 		{
-			return SqlUti.GetTableSchema(TableName, (string)null, Connection);
+			return SqlUti.GetTableSchema(TableName, null, Connection);
 		}
 
 		public static DataTable ReadTableSchema(this DbConnection connection, string tableName, string sql = null)
@@ -1104,7 +1103,7 @@ namespace TeltaZo
 				dbDataAdapter.SelectCommand.Transaction = Transaction.GetTransaction(connection);
 				try
 				{
-					DataTable dataTable1 = dbDataAdapter.FillSchema(dataTable, SchemaType.Source);
+					dbDataAdapter.FillSchema(dataTable, SchemaType.Source);
 					dbDataAdapter.SelectCommand.Transaction = null;
 					if (connection.GetType() == typeof(SqlConnection) && tableName != null)
 					{
@@ -1175,7 +1174,7 @@ namespace TeltaZo
 			{
 				if (!recordInterface.Eof)
 				{
-					bool flag = SqlUti.UpdateRow(dt, recordInterface);
+					SqlUti.UpdateRow(dt, recordInterface);
 				}
 			}
 		}
@@ -1294,7 +1293,7 @@ namespace TeltaZo
 			{
 				dbParameter.Value = DBNull.Value;
 			}
-			int num = command.Parameters.Add(dbParameter);
+			command.Parameters.Add(dbParameter);
 		}
 
 		public static string SurroundField(string Field, DbConnection Connection)
@@ -1338,7 +1337,7 @@ namespace TeltaZo
 		{
 			try
 			{
-				int scalarAsInt = SqlUti.GetScalarAsInt("SELECT 1", Connection);
+				SqlUti.GetScalarAsInt("SELECT 1", Connection);
 				return true;
 			}
 			catch
@@ -1534,7 +1533,7 @@ namespace TeltaZo
 				{
 					return;
 				}
-				SqlUti.LoadMembers(recordInterface, obj, tableSchema, (string)null, vScale);
+				SqlUti.LoadMembers(recordInterface, obj, tableSchema, null, vScale);
 			}
 		}
 
@@ -1659,12 +1658,7 @@ namespace TeltaZo
 
 		public static T GetObject<T>(this DbConnection connection, string tableName, string @where) where T : class
 		{
-			DbConnection dbConnection = connection;
-			string str = "SELECT * FROM [";
-			string str1 = tableName;
-			string str2 = "]";
-			string str3 = (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : null);
-			return dbConnection.GetObject<T>(str + str1 + str2 + str3);
+			return connection.GetObject<T>("SELECT * FROM [" + tableName + "]" + (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : null));
 		}
 
 		public static T GetObject<T>(this DbConnection connection, string sql) where T : class
@@ -1680,12 +1674,7 @@ namespace TeltaZo
 
 		public static bool GetObject<T>(this DbConnection connection, string tableName, string @where, T obj) where T : class
 		{
-			DbConnection dbConnection = connection;
-			string str = "SELECT * FROM [";
-			string str1 = tableName;
-			string str2 = "]";
-			string str3 = (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : null);
-			return dbConnection.GetObject<T>(str + str1 + str2 + str3, obj);
+			return connection.GetObject<T>("SELECT * FROM [" + tableName + "]" + (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : null), obj);
 		}
 
 		public static bool GetObject<T>(this DbConnection connection, string sql, T o) where T : class
@@ -1805,7 +1794,7 @@ namespace TeltaZo
 		{
 			if (Defs.IsNull(id) || id == 0)
 			{
-				int num = connection.Insert(tableName, values, 2147483647);
+				connection.Insert(tableName, values, 2147483647);
 				return;
 			}
 			connection.Update(tableName, id, values);
@@ -1817,12 +1806,12 @@ namespace TeltaZo
 			if (Defs.IsNull(id) && values.ContainsKey("Id"))
 			{
 				id = (int)ReflectUti.ConvertTo(values["Id"], typeof(int));
-				bool flag = values.Remove("Id");
+				values.Remove("Id");
 			}
 			if (Defs.IsNull(id) && values.ContainsKey(str))
 			{
 				id = (int)ReflectUti.ConvertTo(values[str], typeof(int));
-				bool flag1 = values.Remove(str);
+				values.Remove(str);
 			}
 			connection.Update(tableName, string.Format("{0}={1}", str, id), values);
 		}
@@ -1911,7 +1900,7 @@ namespace TeltaZo
 		{
 			try
 			{
-				int num = command.ExecuteNonQuery();
+				command.ExecuteNonQuery();
 			}
 			catch (Exception exception1)
 			{
@@ -1948,7 +1937,7 @@ namespace TeltaZo
 			if (Defs.IsNull(id) && values.ContainsKey(str))
 			{
 				id = (int)ReflectUti.ConvertTo(values[str], typeof(int));
-				bool flag = values.Remove(str);
+				values.Remove(str);
 			}
 			bool item = tableSchema.Columns[str].AutoIncrement;
 			Transaction transaction = (item ? null : new Transaction(connection, true));
@@ -1997,8 +1986,7 @@ namespace TeltaZo
 						SqlUti.AddInsertValue(tableSchema, dbCommand, "Category", UserUti.idUser, ref empty, ref str1);
 					}
 					string str2 = (!item ? string.Concat(new string[] { "INSERT INTO ", tableName, " (", str, empty, ") VALUES (", num.ToString(), str1, ")" }) : string.Concat(new string[] { "INSERT INTO ", tableName, " (", empty.Substring(1), ") VALUES (", str1.Substring(1), ")SELECT SCOPE_IDENTITY()" }));
-					string str3 = str2;
-					dbCommand.CommandText = str3;
+					dbCommand.CommandText = str2;
 					dbCommand.Prepare();
 					if (!item)
 					{
@@ -2128,7 +2116,7 @@ namespace TeltaZo
 				using (DbCommand dbCommand = connection.CreateCommand())
 				{
 					dbCommand.Transaction = Transaction.GetTransaction(connection);
-					StringBuilder stringBuilderPointer = stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
+					stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
 					bool flag = true;
 					foreach (DataColumn column in tableSchema.Columns)
 					{
@@ -2136,13 +2124,13 @@ namespace TeltaZo
 						{
 							if (!flag)
 							{
-								StringBuilder stringBuilderPointer1 = stringBuilder.Append(",");
+								stringBuilder.Append(",");
 							}
-							StringBuilder stringBuilderPointer2 = stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
+							stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
 							flag = false;
 						}
 					}
-					StringBuilder stringBuilderPointer3 = stringBuilder.Append(") VALUES (");
+					stringBuilder.Append(") VALUES (");
 					Dictionary<string, DbParameter> strs1 = new Dictionary<string, DbParameter>();
 					foreach (DataColumn dataColumn in tableSchema.Columns)
 					{
@@ -2152,10 +2140,10 @@ namespace TeltaZo
 						}
 						if (strs1.Count > 0)
 						{
-							StringBuilder stringBuilderPointer4 = stringBuilder.Append(",");
+							stringBuilder.Append(",");
 						}
 						string str3 = string.Format("@par{0}", strs1.Count);
-						StringBuilder stringBuilderPointer5 = stringBuilder.Append(str3);
+						stringBuilder.Append(str3);
 						DbParameter parameter = item.GetParameter(str3, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
 						if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
@@ -2163,9 +2151,9 @@ namespace TeltaZo
 							parameter.Size = dataColumn.MaxLength;
 						}
 						strs1[dataColumn.ColumnName] = parameter;
-						int num1 = dbCommand.Parameters.Add(parameter);
+						dbCommand.Parameters.Add(parameter);
 					}
-					StringBuilder stringBuilderPointer6 = stringBuilder.Append(")");
+					stringBuilder.Append(")");
 					dbCommand.CommandText = stringBuilder.ToString();
 					dbCommand.Prepare();
 					foreach (T t in list)
@@ -2241,7 +2229,7 @@ namespace TeltaZo
 				using (DbCommand dbCommand = connection.CreateCommand())
 				{
 					dbCommand.Transaction = Transaction.GetTransaction(connection);
-					StringBuilder stringBuilderPointer = stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
+					stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
 					bool flag = true;
 					foreach (DataColumn column in tableSchema.Columns)
 					{
@@ -2249,13 +2237,13 @@ namespace TeltaZo
 						{
 							if (!flag)
 							{
-								StringBuilder stringBuilderPointer1 = stringBuilder.Append(",");
+								stringBuilder.Append(",");
 							}
-							StringBuilder stringBuilderPointer2 = stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
+							stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
 							flag = false;
 						}
 					}
-					StringBuilder stringBuilderPointer3 = stringBuilder.Append(") VALUES (");
+					stringBuilder.Append(") VALUES (");
 					Dictionary<string, DbParameter> strs = new Dictionary<string, DbParameter>();
 					foreach (DataColumn dataColumn in tableSchema.Columns)
 					{
@@ -2265,10 +2253,10 @@ namespace TeltaZo
 						}
 						if (strs.Count > 0)
 						{
-							StringBuilder stringBuilderPointer4 = stringBuilder.Append(",");
+							stringBuilder.Append(",");
 						}
 						string str1 = string.Format("@par{0}", strs.Count);
-						StringBuilder stringBuilderPointer5 = stringBuilder.Append(str1);
+						stringBuilder.Append(str1);
 						DbParameter parameter = item.GetParameter(str1, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
 						if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
@@ -2276,9 +2264,9 @@ namespace TeltaZo
 							parameter.Size = dataColumn.MaxLength;
 						}
 						strs[dataColumn.ColumnName] = parameter;
-						int num1 = dbCommand.Parameters.Add(parameter);
+						dbCommand.Parameters.Add(parameter);
 					}
-					StringBuilder stringBuilderPointer6 = stringBuilder.Append(")");
+					stringBuilder.Append(")");
 					dbCommand.CommandText = stringBuilder.ToString();
 					dbCommand.Prepare();
 					foreach (Dictionary<string, object> value in list)
@@ -2373,7 +2361,7 @@ namespace TeltaZo
 					IdentityField = str1,
 					AutoIncrement = tableSchema.Columns[str1].AutoIncrement
 				};
-				StringBuilder stringBuilderPointer = stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
+				stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
 				bool flag1 = true;
 				foreach (DataColumn column in tableSchema.Columns)
 				{
@@ -2383,12 +2371,12 @@ namespace TeltaZo
 					}
 					if (!flag1)
 					{
-						StringBuilder stringBuilderPointer1 = stringBuilder.Append(",");
+						stringBuilder.Append(",");
 					}
-					StringBuilder stringBuilderPointer2 = stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
+					stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
 					flag1 = false;
 				}
-				StringBuilder stringBuilderPointer3 = stringBuilder.Append(") VALUES (");
+				stringBuilder.Append(") VALUES (");
 				insertTemplate.Parameters = new Dictionary<string, DbParameter>();
 				foreach (DataColumn dataColumn in tableSchema.Columns)
 				{
@@ -2398,10 +2386,10 @@ namespace TeltaZo
 					}
 					if (insertTemplate.Parameters.Count > 0)
 					{
-						StringBuilder stringBuilderPointer4 = stringBuilder.Append(",");
+						stringBuilder.Append(",");
 					}
 					string str2 = string.Format("@par{0}", insertTemplate.Parameters.Count);
-					StringBuilder stringBuilderPointer5 = stringBuilder.Append(str2);
+					stringBuilder.Append(str2);
 					DbParameter parameter = sqlHelper.GetParameter(str2, connection);
 					parameter.DbType = SqlUti.GetDbType(dataColumn);
 					if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
@@ -2410,10 +2398,10 @@ namespace TeltaZo
 					}
 					insertTemplate.Parameters[dataColumn.ColumnName] = parameter;
 				}
-				StringBuilder stringBuilderPointer6 = stringBuilder.Append(")");
+				stringBuilder.Append(")");
 				if (insertTemplate.AutoIncrement)
 				{
-					StringBuilder stringBuilderPointer7 = stringBuilder.Append("SELECT SCOPE_IDENTITY()");
+					stringBuilder.Append("SELECT SCOPE_IDENTITY()");
 				}
 				insertTemplate.CommandText = stringBuilder.ToString();
 			}
@@ -2445,7 +2433,7 @@ namespace TeltaZo
 			}
 			foreach (DbParameter dbParameter in bulkInsert.Parameters.Values)
 			{
-				int num = bulkInsert.Command.Parameters.Add(dbParameter);
+				bulkInsert.Command.Parameters.Add(dbParameter);
 			}
 			bulkInsert.Command.CommandText = insertTemplate.CommandText;
 			bulkInsert.Command.Prepare();
@@ -2499,7 +2487,7 @@ namespace TeltaZo
 			{
 				if (dbConnection != null)
 				{
-					((IDisposable)dbConnection).Dispose();
+					dbConnection.Dispose();
 				}
 			}
 		}
@@ -2525,7 +2513,7 @@ namespace TeltaZo
 			connection.Disposed += (sender, e) =>
 			{
 				SqlUti.ConnectionInfo removed;
-				bool flag = SqlUti.openConnections.TryRemove(connection, out removed);
+				SqlUti.openConnections.TryRemove(connection, out removed);
 				SqlUti.CheckOpenConnections();
 			};
 			return connection;
@@ -2544,7 +2532,7 @@ namespace TeltaZo
 				dbCommand.CommandTimeout = (!Defs.IsNull(timeout) ? timeout : DefaultCommandTimeout);
 				SqlUti.ExecuteLogged(dbCommand);
 			}
-			StringBuilder stringBuilderPointer = batch.Clear();
+			batch.Clear();
 		}
 
 		private static void AppendInsertField(string parameter, ref string fields, ref string values, string fieldName, DbConnection connection)
@@ -2565,14 +2553,14 @@ namespace TeltaZo
 			if (SqlUti.openConnections.Count > 1)
 			{
 				StringBuilder stringBuilder = new StringBuilder();
-				StringBuilder stringBuilderPointer = stringBuilder.Append(string.Format("Database Monitor: {0} Connessioni presenti!", SqlUti.openConnections.Count));
+				stringBuilder.Append(string.Format("Database Monitor: {0} Connessioni presenti!", SqlUti.openConnections.Count));
 				int num = 0;
 				foreach (SqlUti.ConnectionInfo value in ReflectUti.Secure<SqlUti.ConnectionInfo>(SqlUti.openConnections.Values).Where(t => t.Opened < DateTime.UtcNow.AddMinutes(-1)).OrderBy(t => t.Opened))
 				{
-					StringBuilder stringBuilderPointer1 = stringBuilder.Append(string.Format("\r\n==== {0} Inizio = {1} ======\r\n", ++num, value.Opened));
+					stringBuilder.Append(string.Format("\r\n==== {0} Inizio = {1} ======\r\n", ++num, value.Opened));
 					foreach (string str in StringUti.ToLines(value.StackTrace, false).Where(t => t.Contains(" AS SqlConnection ") || t.Contains("Stack Trace: ")))
 					{
-						StringBuilder stringBuilderPointer2 = stringBuilder.Append(string.Concat("   ", str, "\r\n"));
+						stringBuilder.Append(string.Concat("   ", str, "\r\n"));
 					}
 				}
 				Debug.File(stringBuilder.ToString());
@@ -2610,8 +2598,7 @@ namespace TeltaZo
 			{
 				if (!StringUti.IsNull(name))
 				{
-					string str = string.Concat("[", name, "]");
-					return str;
+					return string.Concat("[", name, "]");
 				}
 				return name;
 			}
@@ -2649,7 +2636,7 @@ namespace TeltaZo
 					while (!recordInterface.Eof)
 					{
 						yield return recordInterface.GetString(0);
-						bool read = recordInterface.Read();
+						recordInterface.Read();
 					}
 				}
 			}
