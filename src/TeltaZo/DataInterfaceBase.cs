@@ -297,7 +297,7 @@ namespace TeltaZo
 											if (df is INumericField)
 											{
 												INumericField inf = df as INumericField;
-												string unit = (df as INumericField).unit;
+												string unit = inf.unit;
 												int si = inf.decimalsCount;
 												if (unit != null)
 													value = MathUti.Round((double)MathUti.ScaleValue(SqlUti.GetValueAsReal(vv), unit, vScale), MathUti.ScaleDecimals(si, unit, vScale));
@@ -530,12 +530,12 @@ namespace TeltaZo
 
 		public Record GetRecord(object o = null, bool forceSave = false)
 		{
-			return GetRecord(o, (Dictionary<object, double>)null, forceSave);
+			return GetRecord(o, null, forceSave);
 		}
 
 		public Record GetRecord(Dictionary<object, double> vScale, bool forceSave = false)
 		{
-			return GetRecord((object)null, vScale, forceSave);
+			return GetRecord(null, vScale, forceSave);
 		}
 
 		public Record GetRecord(object o, Dictionary<object, double> vScale, bool forceSave = false)
