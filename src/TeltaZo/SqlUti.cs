@@ -247,12 +247,12 @@ namespace TeltaZo
 		public static void Delete(this DbConnection connection, string tableName, int id)
 		{
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
-			SqlUti.ExecuteCommand(string.Format("DELETE FROM {0} WHERE {1}={2}", SqlUti.Enclose(connection, tableName), SqlUti.IdentityField(tableSchema), id), connection, 2147483647);
+			SqlUti.ExecuteCommand(string.Format("DELETE FROM {0} WHERE {1}={2}", SqlUti.Enclose(connection, tableName), SqlUti.IdentityField(tableSchema), id), connection, int.MaxValue);
 		}
 
 		public static void Delete(this DbConnection connection, string tableName, string @where)
 		{
-			SqlUti.ExecuteCommand(string.Concat("DELETE FROM ", SqlUti.Enclose(connection, tableName), (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : "")), connection, 2147483647);
+			SqlUti.ExecuteCommand(string.Concat("DELETE FROM ", SqlUti.Enclose(connection, tableName), (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : "")), connection, int.MaxValue);
 		}
 
 		public static void ExecuteCommand(this DbConnection connection, string command, TimeSpan timeout)
@@ -262,10 +262,10 @@ namespace TeltaZo
 
 		public static void ExecuteCommand(this DbConnection connection, string command)
 		{
-			SqlUti.ExecuteCommand(command, connection, 2147483647);
+			SqlUti.ExecuteCommand(command, connection, int.MaxValue);
 		}
 
-		public static void ExecuteCommand(string sCommand, DbConnection Connection, int timeout = 2147483647)
+		public static void ExecuteCommand(string sCommand, DbConnection Connection, int timeout = int.MaxValue)
 		{
 			string[] strArrays = StringUti.ToLines(sCommand, true);
 			StringBuilder stringBuilder = new StringBuilder();
@@ -314,14 +314,14 @@ namespace TeltaZo
 				{
 					if (stringBuilder.Length > 0)
 					{
-						SqlUti.ExecuteCommand(stringBuilder.ToString(), connection, 2147483647);
+						SqlUti.ExecuteCommand(stringBuilder.ToString(), connection, int.MaxValue);
 					}
 					stringBuilder.Clear();
 				}
 			}
 			if (stringBuilder.Length > 0)
 			{
-				SqlUti.ExecuteCommand(stringBuilder.ToString(), connection, 2147483647);
+				SqlUti.ExecuteCommand(stringBuilder.ToString(), connection, int.MaxValue);
 			}
 		}
 
@@ -915,16 +915,16 @@ namespace TeltaZo
 		{
 			string str = string.Concat("Data Source=", Server, ";Initial Catalog=", Database, ";");
 			str = (!string.IsNullOrEmpty(Login) ? string.Concat(str, "User ID=", Login, ";Password=", Password, ";") : string.Concat(str, "Integrated Security=True;"));
-			return SqlUti.ConnectSql(str, 2147483647);
+			return SqlUti.ConnectSql(str, int.MaxValue);
 		}
 
 		[Obsolete("Use ConnectSql(string ConnectionString)")]
 		public static DbConnection ConnectSql(string ConnectionString, string Database)
 		{
-			return SqlUti.ConnectSql(ConnectionString, 2147483647);
+			return SqlUti.ConnectSql(ConnectionString, int.MaxValue);
 		}
 
-		public static DbConnection ConnectSql(string ConnectionString, int timeOut = 2147483647)
+		public static DbConnection ConnectSql(string ConnectionString, int timeOut = int.MaxValue)
 		{
 			SqlConnection sqlConnection = new SqlConnection();
 			try
@@ -957,7 +957,7 @@ namespace TeltaZo
 		[Obsolete("Use ConnectSql(string ConnectionString)")]
 		public static DbConnection MSSqlConnect(string ConnectionString)
 		{
-			return SqlUti.ConnectSql(ConnectionString, 2147483647);
+			return SqlUti.ConnectSql(ConnectionString, int.MaxValue);
 		}
 
 		public static string GenNumericCode(string tableName, string fieldName, int length, DbConnection connection, int blockSize = 3)
@@ -1794,7 +1794,7 @@ namespace TeltaZo
 		{
 			if (Defs.IsNull(id) || id == 0)
 			{
-				connection.Insert(tableName, values, 2147483647);
+				connection.Insert(tableName, values, int.MaxValue);
 				return;
 			}
 			connection.Update(tableName, id, values);
@@ -1918,17 +1918,17 @@ namespace TeltaZo
 			sql = string.Concat(sql, SqlUti.SurroundField(fieldName, connection), "=", (text != null ? text.ToString() : null));
 		}
 
-		public static int Save(this DbConnection connection, string tableName, object obj, int id = 2147483647, bool recursive = false)
+		public static int Save(this DbConnection connection, string tableName, object obj, int id = int.MaxValue, bool recursive = false)
 		{
 			if (Defs.IsNull(id))
 			{
-				return connection.Insert(tableName, obj, 2147483647, false);
+				return connection.Insert(tableName, obj, int.MaxValue, false);
 			}
 			connection.Update(tableName, obj, id, false);
 			return id;
 		}
 
-		public static int Insert(this DbConnection connection, string tableName, Dictionary<string, object> values, int id = 2147483647)
+		public static int Insert(this DbConnection connection, string tableName, Dictionary<string, object> values, int id = int.MaxValue)
 		{
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 			string str = SqlUti.IdentityField(tableSchema);
@@ -2012,7 +2012,7 @@ namespace TeltaZo
 			return num;
 		}
 
-		public static void Update(this DbConnection connection, string tableName, object obj, int id = 2147483647, bool recursive = false)
+		public static void Update(this DbConnection connection, string tableName, object obj, int id = int.MaxValue, bool recursive = false)
 		{
 			if (obj == null)
 			{
@@ -2041,7 +2041,7 @@ namespace TeltaZo
 			connection.Update(tableName, id, strs);
 		}
 
-		public static int Insert(this DbConnection connection, string tableName, object obj, int id = 2147483647, bool recursive = false)
+		public static int Insert(this DbConnection connection, string tableName, object obj, int id = int.MaxValue, bool recursive = false)
 		{
 			if (obj == null)
 			{
@@ -2107,7 +2107,7 @@ namespace TeltaZo
 			Transaction transaction = (item1 ? null : new Transaction(connection, true));
 			try
 			{
-				int num = 2147483647;
+				int num = int.MaxValue;
 				if (!item1)
 				{
 					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
@@ -2220,7 +2220,7 @@ namespace TeltaZo
 			Transaction transaction = (item1 ? null : new Transaction(connection, true));
 			try
 			{
-				int num = 2147483647;
+				int num = int.MaxValue;
 				if (!item1)
 				{
 					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
@@ -2420,7 +2420,7 @@ namespace TeltaZo
 				Command = connection.CreateCommand()
 			};
 			bulkInsert.Command.Transaction = Transaction.GetTransaction(connection);
-			bulkInsert.NextId = 2147483647;
+			bulkInsert.NextId = int.MaxValue;
 			bulkInsert.Parameters = new Dictionary<string, DbParameter>();
 			foreach (KeyValuePair<string, DbParameter> keyValuePair in insertTemplate.Parameters)
 			{
@@ -2477,7 +2477,7 @@ namespace TeltaZo
 
 		public static void ShrinkAspNetState(string connectionString)
 		{
-			DbConnection dbConnection = SqlUti.ConnectSql(connectionString, 2147483647);
+			DbConnection dbConnection = SqlUti.ConnectSql(connectionString, int.MaxValue);
 			try
 			{
 				SqlUti.ShrinkAspNetState(dbConnection);
