@@ -665,8 +665,8 @@ namespace TeltaZo
 			if (oField.GetType() == typeof(string))
 			{
 				int num = _default;
-				bool dt = int.TryParse((string)oField, out num);
-				return dt ? num : _default;
+				bool parsed = int.TryParse((string)oField, out num);
+				return parsed ? num : _default;
 			}
 			return (int)oField;
 		}
@@ -700,8 +700,8 @@ namespace TeltaZo
 			if (oField.GetType() == typeof(string))
 			{
 				long num = _default;
-				bool fi = long.TryParse((string)oField, out num);
-				return fi ? num : _default;
+				bool parsed = long.TryParse((string)oField, out num);
+				return parsed ? num : _default;
 			}
 			return (long)oField;
 		}
@@ -761,8 +761,8 @@ namespace TeltaZo
 			if (oField.GetType() == typeof(string))
 			{
 				decimal num = _default;
-				bool @in = decimal.TryParse((string)oField, NumberStyles.Number, ci, out num);
-				return @in ? num : _default;
+				bool parsed = decimal.TryParse((string)oField, NumberStyles.Number, ci, out num);
+				return parsed ? num : _default;
 			}
 			return _default;
 		}
@@ -1034,19 +1034,19 @@ namespace TeltaZo
 				string str2 = str1.Substring(2, str1.Length - 4);
 				if (str2.StartsWith(string.Concat(Table, "_")) || str2.StartsWith(string.Concat(Table, ".")))
 				{
-					string empty = null;
+					string format = null;
 					int num2 = str2.IndexOf('|');
 					if (num2 >= 0)
 					{
-						empty = str2.Substring(num2 + 1);
+						format = str2.Substring(num2 + 1);
 						str2 = str2.Substring(0, num2);
 					}
 					string str3 = str2.Substring(Table.Length + 1);
 					object field = ri.GetField(str3);
 					string str4 = (field != null ? field.ToString() : string.Empty);
-					if (field != null && !StringUti.IsNull(empty) && field is DateTime)
+					if (field != null && !StringUti.IsNull(format) && field is DateTime)
 					{
-						str4 = ((DateTime)field).ToString(empty);
+						str4 = ((DateTime)field).ToString(format);
 					}
 					str = str.Replace(str1, str4);
 					num = num + str4.Length;
@@ -1132,29 +1132,29 @@ namespace TeltaZo
 
 		public static DataTable GetTableSchema(string TableName, string Sql, DbConnection Connection)
 		{
-			DataTable tableName = null;
+			DataTable schema = null;
 			if (StringUti.IsNull(Sql))
 			{
 				Sql = string.Concat("SELECT * FROM ", SqlUti.SurroundField(TableName, Connection));
 			}
-			string str = string.Concat(Connection.Database, " ", Sql);
+			string cacheKey = string.Concat(Connection.Database, " ", Sql);
 			if (TableName == null)
 			{
 				TableName = SqlUti.SqlTable(Sql, Connection);
 			}
 			using (ApplicationManager.Wait())
 			{
-				if (SqlUti.schemaCache.ContainsKey(str))
+				if (SqlUti.schemaCache.ContainsKey(cacheKey))
 				{
-					tableName = SqlUti.schemaCache[str];
+					schema = SqlUti.schemaCache[cacheKey];
 				}
-				if (tableName == null)
+				if (schema == null)
 				{
-					tableName = SqlUti.ReadTableSchema(Connection, TableName, Sql);
-					SqlUti.schemaCache[str] = tableName;
+					schema = SqlUti.ReadTableSchema(Connection, TableName, Sql);
+					SqlUti.schemaCache[cacheKey] = schema;
 				}
 			}
-			return tableName;
+			return schema;
 		}
 
 		public static void AddRow(DataTable dt, string TableName, int Id, DbConnection Connection)
@@ -1196,10 +1196,10 @@ namespace TeltaZo
 
 		public static bool UpdateRow(DataTable dt, RecordInterface ri)
 		{
-			int @int = ri.GetInt("Id");
+			int id = ri.GetInt("Id");
 			foreach (DataRow row in dt.Rows)
 			{
-				if (SqlUti.GetValueAsInt(row[0], 0) != @int)
+				if (SqlUti.GetValueAsInt(row[0], 0) != id)
 				{
 					continue;
 				}
@@ -1939,11 +1939,11 @@ namespace TeltaZo
 				id = (int)ReflectUti.ConvertTo(values[str], typeof(int));
 				values.Remove(str);
 			}
-			bool item = tableSchema.Columns[str].AutoIncrement;
-			Transaction transaction = (item ? null : new Transaction(connection, true));
+			bool autoIncrement = tableSchema.Columns[str].AutoIncrement;
+			Transaction transaction = (autoIncrement ? null : new Transaction(connection, true));
 			try
 			{
-				if (!item && !tableSchema.Columns[str].AutoIncrement)
+				if (!autoIncrement && !tableSchema.Columns[str].AutoIncrement)
 				{
 					int scalarAsInt = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection);
 					num = (Defs.IsNull(id) ? scalarAsInt + 1 : id);
@@ -1952,43 +1952,43 @@ namespace TeltaZo
 				{
 					num = id;
 				}
-				string empty = string.Empty;
-				string str1 = string.Empty;
+				string sqlFields = string.Empty;
+				string sqlValues = string.Empty;
 				using (DbCommand dbCommand = connection.CreateCommand())
 				{
 					dbCommand.Transaction = Transaction.GetTransaction(connection);
 					foreach (KeyValuePair<string, object> value in values)
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, value.Key, value.Value, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, value.Key, value.Value, ref sqlFields, ref sqlValues);
 					}
 					if (tableSchema.Columns.Contains("Created") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "Created"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "Created", DateTime.UtcNow, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "Created", DateTime.UtcNow, ref sqlFields, ref sqlValues);
 					}
 					if (tableSchema.Columns.Contains("LDate") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "LDate"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "LDate", DateTime.UtcNow, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "LDate", DateTime.UtcNow, ref sqlFields, ref sqlValues);
 					}
 					if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("CUser") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "CUser"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "CUser", UserUti.idUser, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "CUser", UserUti.idUser, ref sqlFields, ref sqlValues);
 					}
 					if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("Author") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "Author"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "Author", UserUti.idUser, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "Author", UserUti.idUser, ref sqlFields, ref sqlValues);
 					}
 					if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("LUser") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "LUser"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "LUser", UserUti.idUser, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "LUser", UserUti.idUser, ref sqlFields, ref sqlValues);
 					}
 					if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("Category") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "Category"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "Category", UserUti.idUser, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "Category", UserUti.idUser, ref sqlFields, ref sqlValues);
 					}
-					string str2 = (!item ? string.Concat(new string[] { "INSERT INTO ", tableName, " (", str, empty, ") VALUES (", num.ToString(), str1, ")" }) : string.Concat(new string[] { "INSERT INTO ", tableName, " (", empty.Substring(1), ") VALUES (", str1.Substring(1), ")SELECT SCOPE_IDENTITY()" }));
-					dbCommand.CommandText = str2;
+					string sql = (!autoIncrement ? string.Concat(new string[] { "INSERT INTO ", tableName, " (", str, sqlFields, ") VALUES (", num.ToString(), sqlValues, ")" }) : string.Concat(new string[] { "INSERT INTO ", tableName, " (", sqlFields.Substring(1), ") VALUES (", sqlValues.Substring(1), ")SELECT SCOPE_IDENTITY()" }));
+					dbCommand.CommandText = sql;
 					dbCommand.Prepare();
-					if (!item)
+					if (!autoIncrement)
 					{
 						SqlUti.ExecuteLogged(dbCommand);
 					}
@@ -2085,7 +2085,7 @@ namespace TeltaZo
 			{
 				return;
 			}
-			SqlHelper item = SqlUti.helpers[type];
+			SqlHelper helper = SqlUti.helpers[type];
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 			string str = SqlUti.IdentityField(tableSchema);
 			tableName = SqlUti.SurroundField(tableName, connection);
@@ -2103,12 +2103,12 @@ namespace TeltaZo
 					}
 				}
 			}
-			bool item1 = tableSchema.Columns[str1].AutoIncrement;
-			Transaction transaction = (item1 ? null : new Transaction(connection, true));
+			bool autoIncrement = tableSchema.Columns[str1].AutoIncrement;
+			Transaction transaction = (autoIncrement ? null : new Transaction(connection, true));
 			try
 			{
 				int num = int.MaxValue;
-				if (!item1)
+				if (!autoIncrement)
 				{
 					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
 				}
@@ -2144,7 +2144,7 @@ namespace TeltaZo
 						}
 						string str3 = string.Format("@par{0}", strs1.Count);
 						stringBuilder.Append(str3);
-						DbParameter parameter = item.GetParameter(str3, connection);
+						DbParameter parameter = helper.GetParameter(str3, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
 						if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
 						{
@@ -2212,16 +2212,16 @@ namespace TeltaZo
 			{
 				return;
 			}
-			SqlHelper item = SqlUti.helpers[type];
+			SqlHelper helper = SqlUti.helpers[type];
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 			tableName = SqlUti.SurroundField(tableName, connection);
 			string str = SqlUti.IdentityField(tableSchema);
-			bool item1 = tableSchema.Columns[str].AutoIncrement;
-			Transaction transaction = (item1 ? null : new Transaction(connection, true));
+			bool autoIncrement = tableSchema.Columns[str].AutoIncrement;
+			Transaction transaction = (autoIncrement ? null : new Transaction(connection, true));
 			try
 			{
 				int num = int.MaxValue;
-				if (!item1)
+				if (!autoIncrement)
 				{
 					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
 				}
@@ -2257,7 +2257,7 @@ namespace TeltaZo
 						}
 						string str1 = string.Format("@par{0}", strs.Count);
 						stringBuilder.Append(str1);
-						DbParameter parameter = item.GetParameter(str1, connection);
+						DbParameter parameter = helper.GetParameter(str1, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
 						if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
 						{
