@@ -268,24 +268,24 @@ namespace TeltaZo
 									if (df is ICanSuspendChangeEvent)
 										((ICanSuspendChangeEvent)df).SuspendChangedEvent();
 
-									object vv = ReflectUti.GetValue(m, o);
-									IHasDefault cd = control as IHasDefault;
-									if (cd != null && !StringUti.IsNull(cd.FieldNameDefaultValue))
+									object memberValue = ReflectUti.GetValue(m, o);
+									IHasDefault hasDefault = control as IHasDefault;
+									if (hasDefault != null && !StringUti.IsNull(hasDefault.FieldNameDefaultValue))
 									{
-										string nf = cd.FieldNameDefaultValue;
-										string fn = StringUti.IsNull(prefix) ? nf : nf.StartsWith(prefix) ? nf.Substring(prefix.Length) : nf;
-										var pp = ReflectUti.FindField(objectType, fn, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
-										if (pp != null)
+										string defaultFieldName = hasDefault.FieldNameDefaultValue;
+										string memberName = StringUti.IsNull(prefix) ? defaultFieldName : defaultFieldName.StartsWith(prefix) ? defaultFieldName.Substring(prefix.Length) : defaultFieldName;
+										var defaultMember = ReflectUti.FindField(objectType, memberName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
+										if (defaultMember != null)
 										{
-											object vv1 = ReflectUti.GetValue(pp, o);
-											if (vv1 != null)
-												cd.defaultFieldValue = vv1;
+											object defaultValue = ReflectUti.GetValue(defaultMember, o);
+											if (defaultValue != null)
+												hasDefault.defaultFieldValue = defaultValue;
 										}
 									}
 
-									if (!ReflectUti.IsNull(vv))
+									if (!ReflectUti.IsNull(memberValue))
 									{
-										value = MathUti.ScaleValue(vv, sa, vScale);
+										value = MathUti.ScaleValue(memberValue, sa, vScale);
 
 										if (forDigits)
 										{
@@ -300,7 +300,7 @@ namespace TeltaZo
 												string unit = inf.unit;
 												int si = inf.decimalsCount;
 												if (unit != null)
-													value = MathUti.Round((double)MathUti.ScaleValue(SqlUti.GetValueAsReal(vv), unit, vScale), MathUti.ScaleDecimals(si, unit, vScale));
+													value = MathUti.Round((double)MathUti.ScaleValue(SqlUti.GetValueAsReal(memberValue), unit, vScale), MathUti.ScaleDecimals(si, unit, vScale));
 												else if (!Defs.IsNull(si))
 													value = MathUti.Round(SqlUti.GetValueAsDecimal(value), si);
 											}
