@@ -53,26 +53,26 @@ namespace TeltaZo
 
 		public static void SetColumns(string TableName, DataColumnCollection Columns, DbConnection Connection)
 		{
-			string str = "LOG4_" + TableName;
+			string cacheKey = "LOG4_" + TableName;
 			foreach (DataColumn dataColumn in Columns)
 			{
 				if (!dataColumn.ColumnName.StartsWith("Id"))
 				{
 					if ((!dataColumn.AllowDBNull || dataColumn.DataType == typeof(bool)) && dataColumn.DataType == typeof(string))
 					{
-						str = str + "_" + dataColumn.ColumnName;
+						cacheKey = cacheKey + "_" + dataColumn.ColumnName;
 					}
 				}
 			}
-			Dictionary<string, int> strs;
-			if (SqlUti.HasCache(str))
+			Dictionary<string, int> maxLengths;
+			if (SqlUti.HasCache(cacheKey))
 			{
-				strs = SqlUti.GetCache<Dictionary<string, int>>(str);
+				maxLengths = SqlUti.GetCache<Dictionary<string, int>>(cacheKey);
 			}
 			else
 			{
-				strs = new Dictionary<string, int>();
-				string str1 = "";
+				maxLengths = new Dictionary<string, int>();
+				string sql = "";
 				foreach (DataColumn column in Columns)
 				{
 					if (column.ColumnName.StartsWith("Id"))
@@ -85,21 +85,21 @@ namespace TeltaZo
 						{
 							continue;
 						}
-						str1 = string.Concat(str1, (str1.Length == 0 ? "SELECT " : ","));
-						str1 = string.Concat(new string[] { str1, "MAX(LEN(", TableName, ".[", column.ColumnName, "])) AS [", column.ColumnName, "]" });
+						sql = string.Concat(sql, (sql.Length == 0 ? "SELECT " : ","));
+						sql = string.Concat(new string[] { sql, "MAX(LEN(", TableName, ".[", column.ColumnName, "])) AS [", column.ColumnName, "]" });
 					}
 				}
-				if (str1.Length > 0)
+				if (sql.Length > 0)
 				{
-					using (RecordInterface recordInterface = new RecordInterface(string.Concat(str1, " FROM ", TableName), Connection, false))
+					using (RecordInterface recordInterface = new RecordInterface(string.Concat(sql, " FROM ", TableName), Connection, false))
 					{
 						for (int i = 0; i < recordInterface.FieldCount; i++)
 						{
-							strs[recordInterface.GetFieldName(i)] = recordInterface.GetInt(i);
+							maxLengths[recordInterface.GetFieldName(i)] = recordInterface.GetInt(i);
 						}
 					}
 				}
-				SqlUti.SetCache<Dictionary<string, int>>(str, strs);
+				SqlUti.SetCache<Dictionary<string, int>>(cacheKey, maxLengths);
 			}
 			for (int j = Columns.Count - 1; j >= 0; j--)
 			{
@@ -142,7 +142,7 @@ namespace TeltaZo
 				{
 					continue;
 				}
-				int len = strs.ContainsKey(item.ColumnName) ? strs[item.ColumnName] : 0;
+				int len = maxLengths.ContainsKey(item.ColumnName) ? maxLengths[item.ColumnName] : 0;
 				if (len <= 0)
 				{
 					continue;
