@@ -2574,10 +2574,6 @@ namespace TeltaZo
 			public string Command;
 
 			public DbDataAdapter DataAdapter;
-
-			public GetDataAdapterArgs()
-			{
-			}
 		}
 
 		private class SqlServerHelper : SqlHelper
@@ -2588,10 +2584,6 @@ namespace TeltaZo
 				{
 					return typeof(SqlConnection);
 				}
-			}
-
-			public SqlServerHelper()
-			{
 			}
 
 			public override string Enclose(string name)
@@ -2655,10 +2647,6 @@ namespace TeltaZo
 			internal bool AutoIncrement;
 
 			internal Dictionary<string, DbParameter> Parameters;
-
-			public InsertTemplate()
-			{
-			}
 		}
 
 		public class BulkInsert : IDisposable
@@ -2676,10 +2664,6 @@ namespace TeltaZo
 			internal Dictionary<string, MemberInfo> Members;
 
 			internal bool AutoIncrement;
-
-			public BulkInsert()
-			{
-			}
 
 			public void Dispose()
 			{
