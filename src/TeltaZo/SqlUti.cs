@@ -1802,18 +1802,18 @@ namespace TeltaZo
 
 		public static void Update(this DbConnection connection, string tableName, int id, Dictionary<string, object> values)
 		{
-			string str = SqlUti.IdentityField(SqlUti.GetTableSchema(tableName, connection));
+			string identityField = SqlUti.IdentityField(SqlUti.GetTableSchema(tableName, connection));
 			if (Defs.IsNull(id) && values.ContainsKey("Id"))
 			{
 				id = (int)ReflectUti.ConvertTo(values["Id"], typeof(int));
 				values.Remove("Id");
 			}
-			if (Defs.IsNull(id) && values.ContainsKey(str))
+			if (Defs.IsNull(id) && values.ContainsKey(identityField))
 			{
-				id = (int)ReflectUti.ConvertTo(values[str], typeof(int));
-				values.Remove(str);
+				id = (int)ReflectUti.ConvertTo(values[identityField], typeof(int));
+				values.Remove(identityField);
 			}
-			connection.Update(tableName, string.Format("{0}={1}", str, id), values);
+			connection.Update(tableName, string.Format("{0}={1}", identityField, id), values);
 		}
 
 		public static void Update(this DbConnection connection, string tableName, int id, string fieldName, object value)
@@ -1931,21 +1931,21 @@ namespace TeltaZo
 		public static int Insert(this DbConnection connection, string tableName, Dictionary<string, object> values, int id = int.MaxValue)
 		{
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
-			string str = SqlUti.IdentityField(tableSchema);
+			string identityField = SqlUti.IdentityField(tableSchema);
 			tableName = SqlUti.SurroundField(tableName, connection);
 			int num = 0;
-			if (Defs.IsNull(id) && values.ContainsKey(str))
+			if (Defs.IsNull(id) && values.ContainsKey(identityField))
 			{
-				id = (int)ReflectUti.ConvertTo(values[str], typeof(int));
-				values.Remove(str);
+				id = (int)ReflectUti.ConvertTo(values[identityField], typeof(int));
+				values.Remove(identityField);
 			}
-			bool autoIncrement = tableSchema.Columns[str].AutoIncrement;
+			bool autoIncrement = tableSchema.Columns[identityField].AutoIncrement;
 			Transaction transaction = (autoIncrement ? null : new Transaction(connection, true));
 			try
 			{
-				if (!autoIncrement && !tableSchema.Columns[str].AutoIncrement)
+				if (!autoIncrement && !tableSchema.Columns[identityField].AutoIncrement)
 				{
-					int scalarAsInt = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection);
+					int scalarAsInt = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(identityField), ") FROM ", tableName), connection);
 					num = (Defs.IsNull(id) ? scalarAsInt + 1 : id);
 				}
 				else
@@ -1985,7 +1985,7 @@ namespace TeltaZo
 					{
 						SqlUti.AddInsertValue(tableSchema, dbCommand, "Category", UserUti.idUser, ref sqlFields, ref sqlValues);
 					}
-					string sql = (!autoIncrement ? string.Concat(new string[] { "INSERT INTO ", tableName, " (", str, sqlFields, ") VALUES (", num.ToString(), sqlValues, ")" }) : string.Concat(new string[] { "INSERT INTO ", tableName, " (", sqlFields.Substring(1), ") VALUES (", sqlValues.Substring(1), ")SELECT SCOPE_IDENTITY()" }));
+					string sql = (!autoIncrement ? string.Concat(new string[] { "INSERT INTO ", tableName, " (", identityField, sqlFields, ") VALUES (", num.ToString(), sqlValues, ")" }) : string.Concat(new string[] { "INSERT INTO ", tableName, " (", sqlFields.Substring(1), ") VALUES (", sqlValues.Substring(1), ")SELECT SCOPE_IDENTITY()" }));
 					dbCommand.CommandText = sql;
 					dbCommand.Prepare();
 					if (!autoIncrement)
@@ -2090,7 +2090,7 @@ namespace TeltaZo
 			string str = SqlUti.IdentityField(tableSchema);
 			tableName = SqlUti.SurroundField(tableName, connection);
 			string str1 = SqlUti.IdentityField(tableSchema);
-			Dictionary<string, MemberInfo> strs = new Dictionary<string, MemberInfo>();
+			Dictionary<string, MemberInfo> members = new Dictionary<string, MemberInfo>();
 			using (IEnumerator<MemberInfo> enumerator = ReflectUti.EnumFields(typeof(T), MemberFlags, recursive).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -2099,7 +2099,7 @@ namespace TeltaZo
 					string str2 = ReflectUti.Name(current, null, false, true);
 					if (!StringUti.IsNull(str2) && tableSchema.Columns.Contains(str2) && str2 != str)
 					{
-						strs[str2] = current;
+						members[str2] = current;
 					}
 				}
 			}
@@ -2131,18 +2131,18 @@ namespace TeltaZo
 						}
 					}
 					stringBuilder.Append(") VALUES (");
-					Dictionary<string, DbParameter> strs1 = new Dictionary<string, DbParameter>();
+					Dictionary<string, DbParameter> parameters = new Dictionary<string, DbParameter>();
 					foreach (DataColumn dataColumn in tableSchema.Columns)
 					{
 						if (dataColumn.AutoIncrement)
 						{
 							continue;
 						}
-						if (strs1.Count > 0)
+						if (parameters.Count > 0)
 						{
 							stringBuilder.Append(",");
 						}
-						string str3 = string.Format("@par{0}", strs1.Count);
+						string str3 = string.Format("@par{0}", parameters.Count);
 						stringBuilder.Append(str3);
 						DbParameter parameter = helper.GetParameter(str3, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
@@ -2150,7 +2150,7 @@ namespace TeltaZo
 						{
 							parameter.Size = dataColumn.MaxLength;
 						}
-						strs1[dataColumn.ColumnName] = parameter;
+						parameters[dataColumn.ColumnName] = parameter;
 						dbCommand.Parameters.Add(parameter);
 					}
 					stringBuilder.Append(")");
@@ -2159,18 +2159,18 @@ namespace TeltaZo
 					foreach (T t in list)
 					{
 						bool flag1 = false;
-						foreach (DbParameter value in strs1.Values)
+						foreach (DbParameter value in parameters.Values)
 						{
 							value.Value = DBNull.Value;
 						}
-						foreach (KeyValuePair<string, MemberInfo> keyValuePair in strs)
+						foreach (KeyValuePair<string, MemberInfo> keyValuePair in members)
 						{
-							if (strs1.ContainsKey(keyValuePair.Key))
+							if (parameters.ContainsKey(keyValuePair.Key))
 							{
 								object value1 = ReflectUti.GetValue(keyValuePair.Value, t);
 								if (!ReflectUti.IsNull(value1))
 								{
-									strs1[keyValuePair.Key].Value = value1;
+									parameters[keyValuePair.Key].Value = value1;
 								}
 							}
 							if (keyValuePair.Key != str1)
@@ -2179,9 +2179,9 @@ namespace TeltaZo
 							}
 							flag1 = true;
 						}
-						if (!flag1 && strs1.ContainsKey(str1))
+						if (!flag1 && parameters.ContainsKey(str1))
 						{
-							strs1[str1].Value = num;
+							parameters[str1].Value = num;
 							num = num + 1;
 						}
 						SqlUti.ExecuteLogged(dbCommand);
@@ -2244,18 +2244,18 @@ namespace TeltaZo
 						}
 					}
 					stringBuilder.Append(") VALUES (");
-					Dictionary<string, DbParameter> strs = new Dictionary<string, DbParameter>();
+					Dictionary<string, DbParameter> parameters = new Dictionary<string, DbParameter>();
 					foreach (DataColumn dataColumn in tableSchema.Columns)
 					{
 						if (dataColumn.AutoIncrement)
 						{
 							continue;
 						}
-						if (strs.Count > 0)
+						if (parameters.Count > 0)
 						{
 							stringBuilder.Append(",");
 						}
-						string str1 = string.Format("@par{0}", strs.Count);
+						string str1 = string.Format("@par{0}", parameters.Count);
 						stringBuilder.Append(str1);
 						DbParameter parameter = helper.GetParameter(str1, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
@@ -2263,7 +2263,7 @@ namespace TeltaZo
 						{
 							parameter.Size = dataColumn.MaxLength;
 						}
-						strs[dataColumn.ColumnName] = parameter;
+						parameters[dataColumn.ColumnName] = parameter;
 						dbCommand.Parameters.Add(parameter);
 					}
 					stringBuilder.Append(")");
@@ -2272,15 +2272,15 @@ namespace TeltaZo
 					foreach (Dictionary<string, object> value in list)
 					{
 						bool flag1 = false;
-						foreach (DbParameter dbParameter in strs.Values)
+						foreach (DbParameter dbParameter in parameters.Values)
 						{
 							dbParameter.Value = DBNull.Value;
 						}
 						foreach (KeyValuePair<string, object> keyValuePair in value)
 						{
-							if (strs.ContainsKey(keyValuePair.Key))
+							if (parameters.ContainsKey(keyValuePair.Key))
 							{
-								strs[keyValuePair.Key].Value = keyValuePair.Value ?? DBNull.Value;
+								parameters[keyValuePair.Key].Value = keyValuePair.Value ?? DBNull.Value;
 							}
 							if (keyValuePair.Key != str)
 							{
@@ -2288,9 +2288,9 @@ namespace TeltaZo
 							}
 							flag1 = true;
 						}
-						if (!flag1 && strs.ContainsKey(str))
+						if (!flag1 && parameters.ContainsKey(str))
 						{
-							strs[str].Value = num;
+							parameters[str].Value = num;
 							num = num + 1;
 						}
 						SqlUti.ExecuteLogged(dbCommand);
