@@ -216,14 +216,14 @@ namespace TeltaZo
 			PopulateClass(t, o, vField, vScale);
 		}
 
-		private void PopulateClass(Type objectType, object o, Dictionary<string, FieldInfo> vEdits, Dictionary<object, double> vScale = null, string fontID = null)
+		private void PopulateClass(Type objectType, object o, Dictionary<string, FieldInfo> vEdits, Dictionary<object, double> vScale = null, string prefix = null)
 		{
 			if (objectType == null)
 				return;
 
 			foreach (MemberInfo m in ReflectUti.EnumFields(objectType, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy, true))
 			{
-				if (fontID != null && !ReflectUti.HasAttribute<NameAttribute>(m) && !ReflectUti.HasAttribute<SerializeAttribute>(m) && !ReflectUti.HasAttribute<VisibleAttribute>(m))
+				if (prefix != null && !ReflectUti.HasAttribute<NameAttribute>(m) && !ReflectUti.HasAttribute<SerializeAttribute>(m) && !ReflectUti.HasAttribute<VisibleAttribute>(m))
 					continue;
 
 				if (ReflectUti.HasAttribute<VisibleAttribute>(m))
@@ -234,7 +234,7 @@ namespace TeltaZo
 					if (!ReflectUti.Attribute<SerializeAttribute>(m).visible)
 						continue;
 				
-				var name = ReflectUti.Name(m, fontID, false, preferSerialize);
+				var name = ReflectUti.Name(m, prefix, false, preferSerialize);
 				if (StringUti.IsNull(name))
 					continue;
 
@@ -268,24 +268,24 @@ namespace TeltaZo
 									if (df is ICanSuspendChangeEvent)
 										((ICanSuspendChangeEvent)df).SuspendChangedEvent();
 
-									object vv = ReflectUti.GetValue(m, o);
-									IHasDefault cd = control as IHasDefault;
-									if (cd != null && !StringUti.IsNull(cd.FieldNameDefaultValue))
+									object memberValue = ReflectUti.GetValue(m, o);
+									IHasDefault hasDefault = control as IHasDefault;
+									if (hasDefault != null && !StringUti.IsNull(hasDefault.FieldNameDefaultValue))
 									{
-										string nf = cd.FieldNameDefaultValue;
-										string fn = StringUti.IsNull(fontID) ? nf : nf.StartsWith(fontID) ? nf.Substring(fontID.Length) : nf;
-										var pp = ReflectUti.FindField(objectType, fn, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
-										if (pp != null)
+										string defaultFieldName = hasDefault.FieldNameDefaultValue;
+										string memberName = StringUti.IsNull(prefix) ? defaultFieldName : defaultFieldName.StartsWith(prefix) ? defaultFieldName.Substring(prefix.Length) : defaultFieldName;
+										var defaultMember = ReflectUti.FindField(objectType, memberName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
+										if (defaultMember != null)
 										{
-											object vv1 = ReflectUti.GetValue(pp, o);
-											if (vv1 != null)
-												cd.defaultFieldValue = vv1;
+											object defaultValue = ReflectUti.GetValue(defaultMember, o);
+											if (defaultValue != null)
+												hasDefault.defaultFieldValue = defaultValue;
 										}
 									}
 
-									if (!ReflectUti.IsNull(vv))
+									if (!ReflectUti.IsNull(memberValue))
 									{
-										value = MathUti.ScaleValue(vv, sa, vScale);
+										value = MathUti.ScaleValue(memberValue, sa, vScale);
 
 										if (forDigits)
 										{
@@ -297,10 +297,10 @@ namespace TeltaZo
 											if (df is INumericField)
 											{
 												INumericField inf = df as INumericField;
-												string unit = (df as INumericField).unit;
+												string unit = inf.unit;
 												int si = inf.decimalsCount;
 												if (unit != null)
-													value = MathUti.Round((double)MathUti.ScaleValue(SqlUti.GetValueAsReal(vv), unit, vScale), MathUti.ScaleDecimals(si, unit, vScale));
+													value = MathUti.Round((double)MathUti.ScaleValue(SqlUti.GetValueAsReal(memberValue), unit, vScale), MathUti.ScaleDecimals(si, unit, vScale));
 												else if (!Defs.IsNull(si))
 													value = MathUti.Round(SqlUti.GetValueAsDecimal(value), si);
 											}
@@ -530,12 +530,12 @@ namespace TeltaZo
 
 		public Record GetRecord(object o = null, bool forceSave = false)
 		{
-			return GetRecord(o, (Dictionary<object, double>)null, forceSave);
+			return GetRecord(o, null, forceSave);
 		}
 
 		public Record GetRecord(Dictionary<object, double> vScale, bool forceSave = false)
 		{
-			return GetRecord((object)null, vScale, forceSave);
+			return GetRecord(null, vScale, forceSave);
 		}
 
 		public Record GetRecord(object o, Dictionary<object, double> vScale, bool forceSave = false)
@@ -608,17 +608,17 @@ namespace TeltaZo
 				SetRecord(o, null, forceNull);
 			}
 
-			void SetRecord(object o, string fontID, bool forceNull = false)
+			void SetRecord(object o, string prefix, bool forceNull = false)
 			{
 				if (o == null)
 					return;
 
 				foreach (MemberInfo m in ReflectUti.EnumFields(o.GetType(), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy, true))
 				{
-					if (fontID != null && !ReflectUti.HasAttribute<SerializeAttribute>(m))
+					if (prefix != null && !ReflectUti.HasAttribute<SerializeAttribute>(m))
 						continue;
 					
-					var name = ReflectUti.Name(m, fontID, false, parent.preferSerialize);
+					var name = ReflectUti.Name(m, prefix, false, parent.preferSerialize);
 					if (StringUti.IsNull(name))
 						continue;
 
@@ -669,14 +669,14 @@ namespace TeltaZo
 				GetRecord(o, vScale, null, fieldNameFilter);
 			}
 
-			void GetRecord(object o, Dictionary<object, double> vScale, string fontID, string fieldNameFilter = null)
+			void GetRecord(object o, Dictionary<object, double> vScale, string prefix, string fieldNameFilter = null)
 			{
 				if (o == null)
 					return;
 
 				foreach (MemberInfo m in ReflectUti.EnumFields(o.GetType(), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy, true))
 				{
-					if (fontID != null)
+					if (prefix != null)
 						if (!ReflectUti.HasAttribute<SerializeAttribute>(m) && !ReflectUti.HasAttribute<NameAttribute>(m) && !ReflectUti.HasAttribute<VisibleAttribute>(m))
 							continue;
 
@@ -690,7 +690,7 @@ namespace TeltaZo
 					if (!StringUti.IsNull(fieldNameFilter) && name != fieldNameFilter)
 						continue;
 
-					name = StringUti.Concat(fontID, name, null);
+					name = StringUti.Concat(prefix, name, null);
 
 					if (ReflectUti.FieldType(m).IsEnum)
 					{

@@ -53,26 +53,26 @@ namespace TeltaZo
 
 		public static void SetColumns(string TableName, DataColumnCollection Columns, DbConnection Connection)
 		{
-			string str = "LOG4_" + TableName;
+			string cacheKey = "LOG4_" + TableName;
 			foreach (DataColumn dataColumn in Columns)
 			{
 				if (!dataColumn.ColumnName.StartsWith("Id"))
 				{
 					if ((!dataColumn.AllowDBNull || dataColumn.DataType == typeof(bool)) && dataColumn.DataType == typeof(string))
 					{
-						str = str + "_" + dataColumn.ColumnName;
+						cacheKey = cacheKey + "_" + dataColumn.ColumnName;
 					}
 				}
 			}
-			Dictionary<string, int> strs;
-			if (SqlUti.HasCache(str))
+			Dictionary<string, int> maxLengths;
+			if (SqlUti.HasCache(cacheKey))
 			{
-				strs = SqlUti.GetCache<Dictionary<string, int>>(str);
+				maxLengths = SqlUti.GetCache<Dictionary<string, int>>(cacheKey);
 			}
 			else
 			{
-				strs = new Dictionary<string, int>();
-				string str1 = "";
+				maxLengths = new Dictionary<string, int>();
+				string sql = "";
 				foreach (DataColumn column in Columns)
 				{
 					if (column.ColumnName.StartsWith("Id"))
@@ -85,21 +85,21 @@ namespace TeltaZo
 						{
 							continue;
 						}
-						str1 = string.Concat(str1, (str1.Length == 0 ? "SELECT " : ","));
-						str1 = string.Concat(new string[] { str1, "MAX(LEN(", TableName, ".[", column.ColumnName, "])) AS [", column.ColumnName, "]" });
+						sql = string.Concat(sql, (sql.Length == 0 ? "SELECT " : ","));
+						sql = string.Concat(new string[] { sql, "MAX(LEN(", TableName, ".[", column.ColumnName, "])) AS [", column.ColumnName, "]" });
 					}
 				}
-				if (str1.Length > 0)
+				if (sql.Length > 0)
 				{
-					using (RecordInterface recordInterface = new RecordInterface(string.Concat(str1, " FROM ", TableName), Connection, false))
+					using (RecordInterface recordInterface = new RecordInterface(string.Concat(sql, " FROM ", TableName), Connection, false))
 					{
 						for (int i = 0; i < recordInterface.FieldCount; i++)
 						{
-							strs[recordInterface.GetFieldName(i)] = recordInterface.GetInt(i);
+							maxLengths[recordInterface.GetFieldName(i)] = recordInterface.GetInt(i);
 						}
 					}
 				}
-				Dictionary<string, int> strs1 = SqlUti.SetCache<Dictionary<string, int>>(str, strs);
+				SqlUti.SetCache<Dictionary<string, int>>(cacheKey, maxLengths);
 			}
 			for (int j = Columns.Count - 1; j >= 0; j--)
 			{
@@ -142,7 +142,7 @@ namespace TeltaZo
 				{
 					continue;
 				}
-				int len = strs.ContainsKey(item.ColumnName) ? strs[item.ColumnName] : 0;
+				int len = maxLengths.ContainsKey(item.ColumnName) ? maxLengths[item.ColumnName] : 0;
 				if (len <= 0)
 				{
 					continue;
@@ -162,28 +162,28 @@ namespace TeltaZo
 					using (DataTable schemaTable = dbDataReader.GetSchemaTable())
 					{
 						dbDataReader.Close();
-						string str1 = (string)null;
+						string str1 = null;
 						foreach (DataRow row in schemaTable.Rows)
 						{
 							if (row.IsNull(SchemaTableColumn.BaseTableName))
 							{
-								return (string)null;
+								return null;
 							}
 							string str2 = row[SchemaTableColumn.BaseTableName].ToString();
 							if (str2 == string.Empty)
 							{
-								return (string)null;
+								return null;
 							}
 							if (str1 != null)
 							{
 								if (str2 != str1)
 								{
-									return (string)null;
+									return null;
 								}
 							}
 							if (SqlUti.IsView(str2, Connection))
 							{
-								return (string)null;
+								return null;
 							}
 							str1 = str2;
 						}
@@ -213,7 +213,7 @@ namespace TeltaZo
 				using (DbDataAdapter dbDataAdapter = SqlUti.DataAdapterFromConnection(Sql, Connection))
 				{
 					dbDataAdapter.SelectCommand.Transaction = Transaction.GetTransaction(Connection);
-					DataTable dataTable2 = dbDataAdapter.FillSchema(dataTable1, SchemaType.Source);
+					dbDataAdapter.FillSchema(dataTable1, SchemaType.Source);
 					dataTable = SqlUti.SetCache<DataTable>(str, dataTable1);
 				}
 			}
@@ -247,12 +247,12 @@ namespace TeltaZo
 		public static void Delete(this DbConnection connection, string tableName, int id)
 		{
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
-			SqlUti.ExecuteCommand(string.Format("DELETE FROM {0} WHERE {1}={2}", SqlUti.Enclose(connection, tableName), SqlUti.IdentityField(tableSchema), id), connection, 2147483647);
+			SqlUti.ExecuteCommand(string.Format("DELETE FROM {0} WHERE {1}={2}", SqlUti.Enclose(connection, tableName), SqlUti.IdentityField(tableSchema), id), connection, int.MaxValue);
 		}
 
 		public static void Delete(this DbConnection connection, string tableName, string @where)
 		{
-			SqlUti.ExecuteCommand(string.Concat("DELETE FROM ", SqlUti.Enclose(connection, tableName), (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : "")), connection, 2147483647);
+			SqlUti.ExecuteCommand(string.Concat("DELETE FROM ", SqlUti.Enclose(connection, tableName), (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : "")), connection, int.MaxValue);
 		}
 
 		public static void ExecuteCommand(this DbConnection connection, string command, TimeSpan timeout)
@@ -262,10 +262,10 @@ namespace TeltaZo
 
 		public static void ExecuteCommand(this DbConnection connection, string command)
 		{
-			SqlUti.ExecuteCommand(command, connection, 2147483647);
+			SqlUti.ExecuteCommand(command, connection, int.MaxValue);
 		}
 
-		public static void ExecuteCommand(string sCommand, DbConnection Connection, int timeout = 2147483647)
+		public static void ExecuteCommand(string sCommand, DbConnection Connection, int timeout = int.MaxValue)
 		{
 			string[] strArrays = StringUti.ToLines(sCommand, true);
 			StringBuilder stringBuilder = new StringBuilder();
@@ -278,7 +278,7 @@ namespace TeltaZo
 				}
 				else
 				{
-					StringBuilder stringBuilderPointer = stringBuilder.AppendLine(str);
+					stringBuilder.AppendLine(str);
 				}
 			}
 			SqlUti.ExecuteBatch(stringBuilder, Connection, timeout);
@@ -308,20 +308,20 @@ namespace TeltaZo
 				string str = lines[i];
 				if (str.Trim().ToLower() != separator)
 				{
-					StringBuilder stringBuilderPointer = stringBuilder.AppendLine(str.Trim());
+					stringBuilder.AppendLine(str.Trim());
 				}
 				else
 				{
 					if (stringBuilder.Length > 0)
 					{
-						SqlUti.ExecuteCommand(stringBuilder.ToString(), connection, 2147483647);
+						SqlUti.ExecuteCommand(stringBuilder.ToString(), connection, int.MaxValue);
 					}
-					StringBuilder stringBuilderPointer1 = stringBuilder.Clear();
+					stringBuilder.Clear();
 				}
 			}
 			if (stringBuilder.Length > 0)
 			{
-				SqlUti.ExecuteCommand(stringBuilder.ToString(), connection, 2147483647);
+				SqlUti.ExecuteCommand(stringBuilder.ToString(), connection, int.MaxValue);
 			}
 		}
 
@@ -443,13 +443,13 @@ namespace TeltaZo
 			}
 			if (scalar is int)
 			{
-				return (decimal)((int)scalar);
+				return (int)scalar;
 			}
 			if (!(scalar is byte))
 			{
 				return Default;
 			}
-			return (decimal)((byte)scalar);
+			return (byte)scalar;
 		}
 
 		public static double GetScalarAsDouble(string sCommand, DbConnection Connection)
@@ -474,17 +474,17 @@ namespace TeltaZo
 			}
 			if (scalar is float)
 			{
-				return (double)((float)scalar);
+				return (float)scalar;
 			}
 			if (scalar is int)
 			{
-				return (double)((int)scalar);
+				return (int)scalar;
 			}
 			if (!(scalar is byte))
 			{
 				return Default;
 			}
-			return (double)((byte)scalar);
+			return (byte)scalar;
 		}
 
 		public static List<T> GetFieldArray<T>(string sql, string field, DbConnection connection)
@@ -533,11 +533,11 @@ namespace TeltaZo
 			}
 			if (scalar is short)
 			{
-				return (int)((short)scalar);
+				return (short)scalar;
 			}
 			if (scalar is byte)
 			{
-				return (int)((byte)scalar);
+				return (byte)scalar;
 			}
 			if (!(scalar is bool))
 			{
@@ -567,7 +567,7 @@ namespace TeltaZo
 			if (TableName.Contains("."))
 			{
 				string[] chrArray = TableName.Split(new char[] { '.' });
-				if ((int)chrArray.Length == 3)
+				if (chrArray.Length == 3)
 				{
 					database = chrArray[0];
 					TableName = chrArray[2];
@@ -614,8 +614,7 @@ namespace TeltaZo
 			if (oField is TimeSpan)
 			{
 				TimeSpan timeSpan = (TimeSpan)oField;
-				DateTime dateTimePointer = default(DateTime);
-				return dateTimePointer.AddMilliseconds(timeSpan.TotalMilliseconds);
+				return default(DateTime).AddMilliseconds(timeSpan.TotalMilliseconds);
 			}
 			return (DateTime)oField;
 		}
@@ -666,8 +665,8 @@ namespace TeltaZo
 			if (oField.GetType() == typeof(string))
 			{
 				int num = _default;
-				bool dt = int.TryParse((string)oField, out num);
-				return dt ? num : _default;
+				bool parsed = int.TryParse((string)oField, out num);
+				return parsed ? num : _default;
 			}
 			return (int)oField;
 		}
@@ -701,8 +700,8 @@ namespace TeltaZo
 			if (oField.GetType() == typeof(string))
 			{
 				long num = _default;
-				bool fi = long.TryParse((string)oField, out num);
-				return fi ? num : _default;
+				bool parsed = long.TryParse((string)oField, out num);
+				return parsed ? num : _default;
 			}
 			return (long)oField;
 		}
@@ -762,8 +761,8 @@ namespace TeltaZo
 			if (oField.GetType() == typeof(string))
 			{
 				decimal num = _default;
-				bool @in = decimal.TryParse((string)oField, NumberStyles.Number, ci, out num);
-				return @in ? num : _default;
+				bool parsed = decimal.TryParse((string)oField, NumberStyles.Number, ci, out num);
+				return parsed ? num : _default;
 			}
 			return _default;
 		}
@@ -785,7 +784,7 @@ namespace TeltaZo
 			}
 			if (oField.GetType() == typeof(float))
 			{
-				return (double)((float)oField);
+				return (float)oField;
 			}
 			if (oField.GetType() == typeof(decimal))
 			{
@@ -793,11 +792,11 @@ namespace TeltaZo
 			}
 			if (oField.GetType() == typeof(int))
 			{
-				return (double)((int)oField);
+				return (int)oField;
 			}
 			if (oField.GetType() == typeof(long))
 			{
-				return (double)((long)oField);
+				return (long)oField;
 			}
 			if (oField.GetType() == typeof(Angle))
 			{
@@ -916,16 +915,16 @@ namespace TeltaZo
 		{
 			string str = string.Concat("Data Source=", Server, ";Initial Catalog=", Database, ";");
 			str = (!string.IsNullOrEmpty(Login) ? string.Concat(str, "User ID=", Login, ";Password=", Password, ";") : string.Concat(str, "Integrated Security=True;"));
-			return SqlUti.ConnectSql(str, 2147483647);
+			return SqlUti.ConnectSql(str, int.MaxValue);
 		}
 
 		[Obsolete("Use ConnectSql(string ConnectionString)")]
 		public static DbConnection ConnectSql(string ConnectionString, string Database)
 		{
-			return SqlUti.ConnectSql(ConnectionString, 2147483647);
+			return SqlUti.ConnectSql(ConnectionString, int.MaxValue);
 		}
 
-		public static DbConnection ConnectSql(string ConnectionString, int timeOut = 2147483647)
+		public static DbConnection ConnectSql(string ConnectionString, int timeOut = int.MaxValue)
 		{
 			SqlConnection sqlConnection = new SqlConnection();
 			try
@@ -958,7 +957,7 @@ namespace TeltaZo
 		[Obsolete("Use ConnectSql(string ConnectionString)")]
 		public static DbConnection MSSqlConnect(string ConnectionString)
 		{
-			return SqlUti.ConnectSql(ConnectionString, 2147483647);
+			return SqlUti.ConnectSql(ConnectionString, int.MaxValue);
 		}
 
 		public static string GenNumericCode(string tableName, string fieldName, int length, DbConnection connection, int blockSize = 3)
@@ -1035,19 +1034,19 @@ namespace TeltaZo
 				string str2 = str1.Substring(2, str1.Length - 4);
 				if (str2.StartsWith(string.Concat(Table, "_")) || str2.StartsWith(string.Concat(Table, ".")))
 				{
-					string empty = null;
+					string format = null;
 					int num2 = str2.IndexOf('|');
 					if (num2 >= 0)
 					{
-						empty = str2.Substring(num2 + 1);
+						format = str2.Substring(num2 + 1);
 						str2 = str2.Substring(0, num2);
 					}
 					string str3 = str2.Substring(Table.Length + 1);
 					object field = ri.GetField(str3);
 					string str4 = (field != null ? field.ToString() : string.Empty);
-					if (field != null && !StringUti.IsNull(empty) && field is DateTime)
+					if (field != null && !StringUti.IsNull(format) && field is DateTime)
 					{
-						str4 = ((DateTime)field).ToString(empty);
+						str4 = ((DateTime)field).ToString(format);
 					}
 					str = str.Replace(str1, str4);
 					num = num + str4.Length;
@@ -1075,13 +1074,13 @@ namespace TeltaZo
 			try
 			{
 				dbDataAdapter.SelectCommand.Transaction = Transaction.GetTransaction(Connection);
-				int num = dbDataAdapter.Fill(dataTable);
+				dbDataAdapter.Fill(dataTable);
 			}
 			finally
 			{
 				if (dbDataAdapter != null)
 				{
-					((IDisposable)dbDataAdapter).Dispose();
+					dbDataAdapter.Dispose();
 				}
 			}
 			return dataTable;
@@ -1089,7 +1088,7 @@ namespace TeltaZo
 
 		public static DataTable GetTableSchema(string TableName, DbConnection Connection)
 		{
-			return SqlUti.GetTableSchema(TableName, (string)null, Connection);
+			return SqlUti.GetTableSchema(TableName, null, Connection);
 		}
 
 		public static DataTable ReadTableSchema(this DbConnection connection, string tableName, string sql = null)
@@ -1104,7 +1103,7 @@ namespace TeltaZo
 				dbDataAdapter.SelectCommand.Transaction = Transaction.GetTransaction(connection);
 				try
 				{
-					DataTable dataTable1 = dbDataAdapter.FillSchema(dataTable, SchemaType.Source);
+					dbDataAdapter.FillSchema(dataTable, SchemaType.Source);
 					dbDataAdapter.SelectCommand.Transaction = null;
 					if (connection.GetType() == typeof(SqlConnection) && tableName != null)
 					{
@@ -1133,29 +1132,29 @@ namespace TeltaZo
 
 		public static DataTable GetTableSchema(string TableName, string Sql, DbConnection Connection)
 		{
-			DataTable tableName = null;
+			DataTable schema = null;
 			if (StringUti.IsNull(Sql))
 			{
 				Sql = string.Concat("SELECT * FROM ", SqlUti.SurroundField(TableName, Connection));
 			}
-			string str = string.Concat(Connection.Database, " ", Sql);
+			string cacheKey = string.Concat(Connection.Database, " ", Sql);
 			if (TableName == null)
 			{
 				TableName = SqlUti.SqlTable(Sql, Connection);
 			}
 			using (ApplicationManager.Wait())
 			{
-				if (SqlUti.schemaCache.ContainsKey(str))
+				if (SqlUti.schemaCache.ContainsKey(cacheKey))
 				{
-					tableName = SqlUti.schemaCache[str];
+					schema = SqlUti.schemaCache[cacheKey];
 				}
-				if (tableName == null)
+				if (schema == null)
 				{
-					tableName = SqlUti.ReadTableSchema(Connection, TableName, Sql);
-					SqlUti.schemaCache[str] = tableName;
+					schema = SqlUti.ReadTableSchema(Connection, TableName, Sql);
+					SqlUti.schemaCache[cacheKey] = schema;
 				}
 			}
-			return tableName;
+			return schema;
 		}
 
 		public static void AddRow(DataTable dt, string TableName, int Id, DbConnection Connection)
@@ -1175,7 +1174,7 @@ namespace TeltaZo
 			{
 				if (!recordInterface.Eof)
 				{
-					bool flag = SqlUti.UpdateRow(dt, recordInterface);
+					SqlUti.UpdateRow(dt, recordInterface);
 				}
 			}
 		}
@@ -1197,10 +1196,10 @@ namespace TeltaZo
 
 		public static bool UpdateRow(DataTable dt, RecordInterface ri)
 		{
-			int @int = ri.GetInt("Id");
+			int id = ri.GetInt("Id");
 			foreach (DataRow row in dt.Rows)
 			{
-				if (SqlUti.GetValueAsInt(row[0], 0) != @int)
+				if (SqlUti.GetValueAsInt(row[0], 0) != id)
 				{
 					continue;
 				}
@@ -1294,7 +1293,7 @@ namespace TeltaZo
 			{
 				dbParameter.Value = DBNull.Value;
 			}
-			int num = command.Parameters.Add(dbParameter);
+			command.Parameters.Add(dbParameter);
 		}
 
 		public static string SurroundField(string Field, DbConnection Connection)
@@ -1338,7 +1337,7 @@ namespace TeltaZo
 		{
 			try
 			{
-				int scalarAsInt = SqlUti.GetScalarAsInt("SELECT 1", Connection);
+				SqlUti.GetScalarAsInt("SELECT 1", Connection);
 				return true;
 			}
 			catch
@@ -1534,7 +1533,7 @@ namespace TeltaZo
 				{
 					return;
 				}
-				SqlUti.LoadMembers(recordInterface, obj, tableSchema, (string)null, vScale);
+				SqlUti.LoadMembers(recordInterface, obj, tableSchema, null, vScale);
 			}
 		}
 
@@ -1659,12 +1658,7 @@ namespace TeltaZo
 
 		public static T GetObject<T>(this DbConnection connection, string tableName, string @where) where T : class
 		{
-			DbConnection dbConnection = connection;
-			string str = "SELECT * FROM [";
-			string str1 = tableName;
-			string str2 = "]";
-			string str3 = (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : null);
-			return dbConnection.GetObject<T>(str + str1 + str2 + str3);
+			return connection.GetObject<T>("SELECT * FROM [" + tableName + "]" + (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : null));
 		}
 
 		public static T GetObject<T>(this DbConnection connection, string sql) where T : class
@@ -1680,12 +1674,7 @@ namespace TeltaZo
 
 		public static bool GetObject<T>(this DbConnection connection, string tableName, string @where, T obj) where T : class
 		{
-			DbConnection dbConnection = connection;
-			string str = "SELECT * FROM [";
-			string str1 = tableName;
-			string str2 = "]";
-			string str3 = (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : null);
-			return dbConnection.GetObject<T>(str + str1 + str2 + str3, obj);
+			return connection.GetObject<T>("SELECT * FROM [" + tableName + "]" + (!StringUti.IsNull(@where) ? string.Concat(" WHERE ", @where) : null), obj);
 		}
 
 		public static bool GetObject<T>(this DbConnection connection, string sql, T o) where T : class
@@ -1805,7 +1794,7 @@ namespace TeltaZo
 		{
 			if (Defs.IsNull(id) || id == 0)
 			{
-				int num = connection.Insert(tableName, values, 2147483647);
+				connection.Insert(tableName, values, int.MaxValue);
 				return;
 			}
 			connection.Update(tableName, id, values);
@@ -1813,18 +1802,18 @@ namespace TeltaZo
 
 		public static void Update(this DbConnection connection, string tableName, int id, Dictionary<string, object> values)
 		{
-			string str = SqlUti.IdentityField(SqlUti.GetTableSchema(tableName, connection));
+			string identityField = SqlUti.IdentityField(SqlUti.GetTableSchema(tableName, connection));
 			if (Defs.IsNull(id) && values.ContainsKey("Id"))
 			{
 				id = (int)ReflectUti.ConvertTo(values["Id"], typeof(int));
-				bool flag = values.Remove("Id");
+				values.Remove("Id");
 			}
-			if (Defs.IsNull(id) && values.ContainsKey(str))
+			if (Defs.IsNull(id) && values.ContainsKey(identityField))
 			{
-				id = (int)ReflectUti.ConvertTo(values[str], typeof(int));
-				bool flag1 = values.Remove(str);
+				id = (int)ReflectUti.ConvertTo(values[identityField], typeof(int));
+				values.Remove(identityField);
 			}
-			connection.Update(tableName, string.Format("{0}={1}", str, id), values);
+			connection.Update(tableName, string.Format("{0}={1}", identityField, id), values);
 		}
 
 		public static void Update(this DbConnection connection, string tableName, int id, string fieldName, object value)
@@ -1911,7 +1900,7 @@ namespace TeltaZo
 		{
 			try
 			{
-				int num = command.ExecuteNonQuery();
+				command.ExecuteNonQuery();
 			}
 			catch (Exception exception1)
 			{
@@ -1929,78 +1918,77 @@ namespace TeltaZo
 			sql = string.Concat(sql, SqlUti.SurroundField(fieldName, connection), "=", (text != null ? text.ToString() : null));
 		}
 
-		public static int Save(this DbConnection connection, string tableName, object obj, int id = 2147483647, bool recursive = false)
+		public static int Save(this DbConnection connection, string tableName, object obj, int id = int.MaxValue, bool recursive = false)
 		{
 			if (Defs.IsNull(id))
 			{
-				return connection.Insert(tableName, obj, 2147483647, false);
+				return connection.Insert(tableName, obj, int.MaxValue, false);
 			}
 			connection.Update(tableName, obj, id, false);
 			return id;
 		}
 
-		public static int Insert(this DbConnection connection, string tableName, Dictionary<string, object> values, int id = 2147483647)
+		public static int Insert(this DbConnection connection, string tableName, Dictionary<string, object> values, int id = int.MaxValue)
 		{
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
-			string str = SqlUti.IdentityField(tableSchema);
+			string identityField = SqlUti.IdentityField(tableSchema);
 			tableName = SqlUti.SurroundField(tableName, connection);
 			int num = 0;
-			if (Defs.IsNull(id) && values.ContainsKey(str))
+			if (Defs.IsNull(id) && values.ContainsKey(identityField))
 			{
-				id = (int)ReflectUti.ConvertTo(values[str], typeof(int));
-				bool flag = values.Remove(str);
+				id = (int)ReflectUti.ConvertTo(values[identityField], typeof(int));
+				values.Remove(identityField);
 			}
-			bool item = tableSchema.Columns[str].AutoIncrement;
-			Transaction transaction = (item ? null : new Transaction(connection, true));
+			bool autoIncrement = tableSchema.Columns[identityField].AutoIncrement;
+			Transaction transaction = (autoIncrement ? null : new Transaction(connection, true));
 			try
 			{
-				if (!item && !tableSchema.Columns[str].AutoIncrement)
+				if (!autoIncrement && !tableSchema.Columns[identityField].AutoIncrement)
 				{
-					int scalarAsInt = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection);
+					int scalarAsInt = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(identityField), ") FROM ", tableName), connection);
 					num = (Defs.IsNull(id) ? scalarAsInt + 1 : id);
 				}
 				else
 				{
 					num = id;
 				}
-				string empty = string.Empty;
-				string str1 = string.Empty;
+				string sqlFields = string.Empty;
+				string sqlValues = string.Empty;
 				using (DbCommand dbCommand = connection.CreateCommand())
 				{
 					dbCommand.Transaction = Transaction.GetTransaction(connection);
 					foreach (KeyValuePair<string, object> value in values)
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, value.Key, value.Value, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, value.Key, value.Value, ref sqlFields, ref sqlValues);
 					}
 					if (tableSchema.Columns.Contains("Created") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "Created"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "Created", DateTime.UtcNow, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "Created", DateTime.UtcNow, ref sqlFields, ref sqlValues);
 					}
 					if (tableSchema.Columns.Contains("LDate") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "LDate"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "LDate", DateTime.UtcNow, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "LDate", DateTime.UtcNow, ref sqlFields, ref sqlValues);
 					}
 					if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("CUser") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "CUser"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "CUser", UserUti.idUser, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "CUser", UserUti.idUser, ref sqlFields, ref sqlValues);
 					}
 					if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("Author") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "Author"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "Author", UserUti.idUser, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "Author", UserUti.idUser, ref sqlFields, ref sqlValues);
 					}
 					if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("LUser") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "LUser"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "LUser", UserUti.idUser, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "LUser", UserUti.idUser, ref sqlFields, ref sqlValues);
 					}
 					if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("Category") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "Category"))
 					{
-						SqlUti.AddInsertValue(tableSchema, dbCommand, "Category", UserUti.idUser, ref empty, ref str1);
+						SqlUti.AddInsertValue(tableSchema, dbCommand, "Category", UserUti.idUser, ref sqlFields, ref sqlValues);
 					}
-					string str2 = (!item ? string.Concat(new string[] { "INSERT INTO ", tableName, " (", str, empty, ") VALUES (", num.ToString(), str1, ")" }) : string.Concat(new string[] { "INSERT INTO ", tableName, " (", empty.Substring(1), ") VALUES (", str1.Substring(1), ")SELECT SCOPE_IDENTITY()" }));
-					string str3 = str2;
-					dbCommand.CommandText = str3;
+					string sql = (!autoIncrement ? string.Concat(new string[] { "INSERT INTO ", tableName, " (", identityField, sqlFields, ") VALUES (", num.ToString(), sqlValues, ")" }) : string.Concat(new string[] { "INSERT INTO ", tableName, " (", sqlFields.Substring(1), ") VALUES (", sqlValues.Substring(1), ")SELECT SCOPE_IDENTITY()" }));
+					dbCommand.CommandText = sql;
 					dbCommand.Prepare();
-					if (!item)
+					if (!autoIncrement)
 					{
 						SqlUti.ExecuteLogged(dbCommand);
 					}
@@ -2024,7 +2012,7 @@ namespace TeltaZo
 			return num;
 		}
 
-		public static void Update(this DbConnection connection, string tableName, object obj, int id = 2147483647, bool recursive = false)
+		public static void Update(this DbConnection connection, string tableName, object obj, int id = int.MaxValue, bool recursive = false)
 		{
 			if (obj == null)
 			{
@@ -2053,7 +2041,7 @@ namespace TeltaZo
 			connection.Update(tableName, id, strs);
 		}
 
-		public static int Insert(this DbConnection connection, string tableName, object obj, int id = 2147483647, bool recursive = false)
+		public static int Insert(this DbConnection connection, string tableName, object obj, int id = int.MaxValue, bool recursive = false)
 		{
 			if (obj == null)
 			{
@@ -2097,12 +2085,12 @@ namespace TeltaZo
 			{
 				return;
 			}
-			SqlHelper item = SqlUti.helpers[type];
+			SqlHelper helper = SqlUti.helpers[type];
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 			string str = SqlUti.IdentityField(tableSchema);
 			tableName = SqlUti.SurroundField(tableName, connection);
 			string str1 = SqlUti.IdentityField(tableSchema);
-			Dictionary<string, MemberInfo> strs = new Dictionary<string, MemberInfo>();
+			Dictionary<string, MemberInfo> members = new Dictionary<string, MemberInfo>();
 			using (IEnumerator<MemberInfo> enumerator = ReflectUti.EnumFields(typeof(T), MemberFlags, recursive).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -2111,16 +2099,16 @@ namespace TeltaZo
 					string str2 = ReflectUti.Name(current, null, false, true);
 					if (!StringUti.IsNull(str2) && tableSchema.Columns.Contains(str2) && str2 != str)
 					{
-						strs[str2] = current;
+						members[str2] = current;
 					}
 				}
 			}
-			bool item1 = tableSchema.Columns[str1].AutoIncrement;
-			Transaction transaction = (item1 ? null : new Transaction(connection, true));
+			bool autoIncrement = tableSchema.Columns[str1].AutoIncrement;
+			Transaction transaction = (autoIncrement ? null : new Transaction(connection, true));
 			try
 			{
-				int num = 2147483647;
-				if (!item1)
+				int num = int.MaxValue;
+				if (!autoIncrement)
 				{
 					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
 				}
@@ -2128,7 +2116,7 @@ namespace TeltaZo
 				using (DbCommand dbCommand = connection.CreateCommand())
 				{
 					dbCommand.Transaction = Transaction.GetTransaction(connection);
-					StringBuilder stringBuilderPointer = stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
+					stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
 					bool flag = true;
 					foreach (DataColumn column in tableSchema.Columns)
 					{
@@ -2136,53 +2124,53 @@ namespace TeltaZo
 						{
 							if (!flag)
 							{
-								StringBuilder stringBuilderPointer1 = stringBuilder.Append(",");
+								stringBuilder.Append(",");
 							}
-							StringBuilder stringBuilderPointer2 = stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
+							stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
 							flag = false;
 						}
 					}
-					StringBuilder stringBuilderPointer3 = stringBuilder.Append(") VALUES (");
-					Dictionary<string, DbParameter> strs1 = new Dictionary<string, DbParameter>();
+					stringBuilder.Append(") VALUES (");
+					Dictionary<string, DbParameter> parameters = new Dictionary<string, DbParameter>();
 					foreach (DataColumn dataColumn in tableSchema.Columns)
 					{
 						if (dataColumn.AutoIncrement)
 						{
 							continue;
 						}
-						if (strs1.Count > 0)
+						if (parameters.Count > 0)
 						{
-							StringBuilder stringBuilderPointer4 = stringBuilder.Append(",");
+							stringBuilder.Append(",");
 						}
-						string str3 = string.Format("@par{0}", strs1.Count);
-						StringBuilder stringBuilderPointer5 = stringBuilder.Append(str3);
-						DbParameter parameter = item.GetParameter(str3, connection);
+						string str3 = string.Format("@par{0}", parameters.Count);
+						stringBuilder.Append(str3);
+						DbParameter parameter = helper.GetParameter(str3, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
 						if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
 						{
 							parameter.Size = dataColumn.MaxLength;
 						}
-						strs1[dataColumn.ColumnName] = parameter;
-						int num1 = dbCommand.Parameters.Add(parameter);
+						parameters[dataColumn.ColumnName] = parameter;
+						dbCommand.Parameters.Add(parameter);
 					}
-					StringBuilder stringBuilderPointer6 = stringBuilder.Append(")");
+					stringBuilder.Append(")");
 					dbCommand.CommandText = stringBuilder.ToString();
 					dbCommand.Prepare();
 					foreach (T t in list)
 					{
 						bool flag1 = false;
-						foreach (DbParameter value in strs1.Values)
+						foreach (DbParameter value in parameters.Values)
 						{
 							value.Value = DBNull.Value;
 						}
-						foreach (KeyValuePair<string, MemberInfo> keyValuePair in strs)
+						foreach (KeyValuePair<string, MemberInfo> keyValuePair in members)
 						{
-							if (strs1.ContainsKey(keyValuePair.Key))
+							if (parameters.ContainsKey(keyValuePair.Key))
 							{
 								object value1 = ReflectUti.GetValue(keyValuePair.Value, t);
 								if (!ReflectUti.IsNull(value1))
 								{
-									strs1[keyValuePair.Key].Value = value1;
+									parameters[keyValuePair.Key].Value = value1;
 								}
 							}
 							if (keyValuePair.Key != str1)
@@ -2191,9 +2179,9 @@ namespace TeltaZo
 							}
 							flag1 = true;
 						}
-						if (!flag1 && strs1.ContainsKey(str1))
+						if (!flag1 && parameters.ContainsKey(str1))
 						{
-							strs1[str1].Value = num;
+							parameters[str1].Value = num;
 							num = num + 1;
 						}
 						SqlUti.ExecuteLogged(dbCommand);
@@ -2224,16 +2212,16 @@ namespace TeltaZo
 			{
 				return;
 			}
-			SqlHelper item = SqlUti.helpers[type];
+			SqlHelper helper = SqlUti.helpers[type];
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 			tableName = SqlUti.SurroundField(tableName, connection);
 			string str = SqlUti.IdentityField(tableSchema);
-			bool item1 = tableSchema.Columns[str].AutoIncrement;
-			Transaction transaction = (item1 ? null : new Transaction(connection, true));
+			bool autoIncrement = tableSchema.Columns[str].AutoIncrement;
+			Transaction transaction = (autoIncrement ? null : new Transaction(connection, true));
 			try
 			{
-				int num = 2147483647;
-				if (!item1)
+				int num = int.MaxValue;
+				if (!autoIncrement)
 				{
 					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
 				}
@@ -2241,7 +2229,7 @@ namespace TeltaZo
 				using (DbCommand dbCommand = connection.CreateCommand())
 				{
 					dbCommand.Transaction = Transaction.GetTransaction(connection);
-					StringBuilder stringBuilderPointer = stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
+					stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
 					bool flag = true;
 					foreach (DataColumn column in tableSchema.Columns)
 					{
@@ -2249,50 +2237,50 @@ namespace TeltaZo
 						{
 							if (!flag)
 							{
-								StringBuilder stringBuilderPointer1 = stringBuilder.Append(",");
+								stringBuilder.Append(",");
 							}
-							StringBuilder stringBuilderPointer2 = stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
+							stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
 							flag = false;
 						}
 					}
-					StringBuilder stringBuilderPointer3 = stringBuilder.Append(") VALUES (");
-					Dictionary<string, DbParameter> strs = new Dictionary<string, DbParameter>();
+					stringBuilder.Append(") VALUES (");
+					Dictionary<string, DbParameter> parameters = new Dictionary<string, DbParameter>();
 					foreach (DataColumn dataColumn in tableSchema.Columns)
 					{
 						if (dataColumn.AutoIncrement)
 						{
 							continue;
 						}
-						if (strs.Count > 0)
+						if (parameters.Count > 0)
 						{
-							StringBuilder stringBuilderPointer4 = stringBuilder.Append(",");
+							stringBuilder.Append(",");
 						}
-						string str1 = string.Format("@par{0}", strs.Count);
-						StringBuilder stringBuilderPointer5 = stringBuilder.Append(str1);
-						DbParameter parameter = item.GetParameter(str1, connection);
+						string str1 = string.Format("@par{0}", parameters.Count);
+						stringBuilder.Append(str1);
+						DbParameter parameter = helper.GetParameter(str1, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
 						if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
 						{
 							parameter.Size = dataColumn.MaxLength;
 						}
-						strs[dataColumn.ColumnName] = parameter;
-						int num1 = dbCommand.Parameters.Add(parameter);
+						parameters[dataColumn.ColumnName] = parameter;
+						dbCommand.Parameters.Add(parameter);
 					}
-					StringBuilder stringBuilderPointer6 = stringBuilder.Append(")");
+					stringBuilder.Append(")");
 					dbCommand.CommandText = stringBuilder.ToString();
 					dbCommand.Prepare();
 					foreach (Dictionary<string, object> value in list)
 					{
 						bool flag1 = false;
-						foreach (DbParameter dbParameter in strs.Values)
+						foreach (DbParameter dbParameter in parameters.Values)
 						{
 							dbParameter.Value = DBNull.Value;
 						}
 						foreach (KeyValuePair<string, object> keyValuePair in value)
 						{
-							if (strs.ContainsKey(keyValuePair.Key))
+							if (parameters.ContainsKey(keyValuePair.Key))
 							{
-								strs[keyValuePair.Key].Value = keyValuePair.Value ?? DBNull.Value;
+								parameters[keyValuePair.Key].Value = keyValuePair.Value ?? DBNull.Value;
 							}
 							if (keyValuePair.Key != str)
 							{
@@ -2300,9 +2288,9 @@ namespace TeltaZo
 							}
 							flag1 = true;
 						}
-						if (!flag1 && strs.ContainsKey(str))
+						if (!flag1 && parameters.ContainsKey(str))
 						{
-							strs[str].Value = num;
+							parameters[str].Value = num;
 							num = num + 1;
 						}
 						SqlUti.ExecuteLogged(dbCommand);
@@ -2373,7 +2361,7 @@ namespace TeltaZo
 					IdentityField = str1,
 					AutoIncrement = tableSchema.Columns[str1].AutoIncrement
 				};
-				StringBuilder stringBuilderPointer = stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
+				stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
 				bool flag1 = true;
 				foreach (DataColumn column in tableSchema.Columns)
 				{
@@ -2383,12 +2371,12 @@ namespace TeltaZo
 					}
 					if (!flag1)
 					{
-						StringBuilder stringBuilderPointer1 = stringBuilder.Append(",");
+						stringBuilder.Append(",");
 					}
-					StringBuilder stringBuilderPointer2 = stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
+					stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
 					flag1 = false;
 				}
-				StringBuilder stringBuilderPointer3 = stringBuilder.Append(") VALUES (");
+				stringBuilder.Append(") VALUES (");
 				insertTemplate.Parameters = new Dictionary<string, DbParameter>();
 				foreach (DataColumn dataColumn in tableSchema.Columns)
 				{
@@ -2398,10 +2386,10 @@ namespace TeltaZo
 					}
 					if (insertTemplate.Parameters.Count > 0)
 					{
-						StringBuilder stringBuilderPointer4 = stringBuilder.Append(",");
+						stringBuilder.Append(",");
 					}
 					string str2 = string.Format("@par{0}", insertTemplate.Parameters.Count);
-					StringBuilder stringBuilderPointer5 = stringBuilder.Append(str2);
+					stringBuilder.Append(str2);
 					DbParameter parameter = sqlHelper.GetParameter(str2, connection);
 					parameter.DbType = SqlUti.GetDbType(dataColumn);
 					if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
@@ -2410,10 +2398,10 @@ namespace TeltaZo
 					}
 					insertTemplate.Parameters[dataColumn.ColumnName] = parameter;
 				}
-				StringBuilder stringBuilderPointer6 = stringBuilder.Append(")");
+				stringBuilder.Append(")");
 				if (insertTemplate.AutoIncrement)
 				{
-					StringBuilder stringBuilderPointer7 = stringBuilder.Append("SELECT SCOPE_IDENTITY()");
+					stringBuilder.Append("SELECT SCOPE_IDENTITY()");
 				}
 				insertTemplate.CommandText = stringBuilder.ToString();
 			}
@@ -2432,7 +2420,7 @@ namespace TeltaZo
 				Command = connection.CreateCommand()
 			};
 			bulkInsert.Command.Transaction = Transaction.GetTransaction(connection);
-			bulkInsert.NextId = 2147483647;
+			bulkInsert.NextId = int.MaxValue;
 			bulkInsert.Parameters = new Dictionary<string, DbParameter>();
 			foreach (KeyValuePair<string, DbParameter> keyValuePair in insertTemplate.Parameters)
 			{
@@ -2445,7 +2433,7 @@ namespace TeltaZo
 			}
 			foreach (DbParameter dbParameter in bulkInsert.Parameters.Values)
 			{
-				int num = bulkInsert.Command.Parameters.Add(dbParameter);
+				bulkInsert.Command.Parameters.Add(dbParameter);
 			}
 			bulkInsert.Command.CommandText = insertTemplate.CommandText;
 			bulkInsert.Command.Prepare();
@@ -2489,7 +2477,7 @@ namespace TeltaZo
 
 		public static void ShrinkAspNetState(string connectionString)
 		{
-			DbConnection dbConnection = SqlUti.ConnectSql(connectionString, 2147483647);
+			DbConnection dbConnection = SqlUti.ConnectSql(connectionString, int.MaxValue);
 			try
 			{
 				SqlUti.ShrinkAspNetState(dbConnection);
@@ -2499,7 +2487,7 @@ namespace TeltaZo
 			{
 				if (dbConnection != null)
 				{
-					((IDisposable)dbConnection).Dispose();
+					dbConnection.Dispose();
 				}
 			}
 		}
@@ -2525,7 +2513,7 @@ namespace TeltaZo
 			connection.Disposed += (sender, e) =>
 			{
 				SqlUti.ConnectionInfo removed;
-				bool flag = SqlUti.openConnections.TryRemove(connection, out removed);
+				SqlUti.openConnections.TryRemove(connection, out removed);
 				SqlUti.CheckOpenConnections();
 			};
 			return connection;
@@ -2544,7 +2532,7 @@ namespace TeltaZo
 				dbCommand.CommandTimeout = (!Defs.IsNull(timeout) ? timeout : DefaultCommandTimeout);
 				SqlUti.ExecuteLogged(dbCommand);
 			}
-			StringBuilder stringBuilderPointer = batch.Clear();
+			batch.Clear();
 		}
 
 		private static void AppendInsertField(string parameter, ref string fields, ref string values, string fieldName, DbConnection connection)
@@ -2565,14 +2553,14 @@ namespace TeltaZo
 			if (SqlUti.openConnections.Count > 1)
 			{
 				StringBuilder stringBuilder = new StringBuilder();
-				StringBuilder stringBuilderPointer = stringBuilder.Append(string.Format("Database Monitor: {0} Connessioni presenti!", SqlUti.openConnections.Count));
+				stringBuilder.Append(string.Format("Database Monitor: {0} Connessioni presenti!", SqlUti.openConnections.Count));
 				int num = 0;
 				foreach (SqlUti.ConnectionInfo value in ReflectUti.Secure<SqlUti.ConnectionInfo>(SqlUti.openConnections.Values).Where(t => t.Opened < DateTime.UtcNow.AddMinutes(-1)).OrderBy(t => t.Opened))
 				{
-					StringBuilder stringBuilderPointer1 = stringBuilder.Append(string.Format("\r\n==== {0} Inizio = {1} ======\r\n", ++num, value.Opened));
+					stringBuilder.Append(string.Format("\r\n==== {0} Inizio = {1} ======\r\n", ++num, value.Opened));
 					foreach (string str in StringUti.ToLines(value.StackTrace, false).Where(t => t.Contains(" AS SqlConnection ") || t.Contains("Stack Trace: ")))
 					{
-						StringBuilder stringBuilderPointer2 = stringBuilder.Append(string.Concat("   ", str, "\r\n"));
+						stringBuilder.Append(string.Concat("   ", str, "\r\n"));
 					}
 				}
 				Debug.File(stringBuilder.ToString());
@@ -2586,10 +2574,6 @@ namespace TeltaZo
 			public string Command;
 
 			public DbDataAdapter DataAdapter;
-
-			public GetDataAdapterArgs()
-			{
-			}
 		}
 
 		private class SqlServerHelper : SqlHelper
@@ -2602,16 +2586,11 @@ namespace TeltaZo
 				}
 			}
 
-			public SqlServerHelper()
-			{
-			}
-
 			public override string Enclose(string name)
 			{
 				if (!StringUti.IsNull(name))
 				{
-					string str = string.Concat("[", name, "]");
-					return str;
+					return string.Concat("[", name, "]");
 				}
 				return name;
 			}
@@ -2649,7 +2628,7 @@ namespace TeltaZo
 					while (!recordInterface.Eof)
 					{
 						yield return recordInterface.GetString(0);
-						bool read = recordInterface.Read();
+						recordInterface.Read();
 					}
 				}
 			}
@@ -2668,10 +2647,6 @@ namespace TeltaZo
 			internal bool AutoIncrement;
 
 			internal Dictionary<string, DbParameter> Parameters;
-
-			public InsertTemplate()
-			{
-			}
 		}
 
 		public class BulkInsert : IDisposable
@@ -2689,10 +2664,6 @@ namespace TeltaZo
 			internal Dictionary<string, MemberInfo> Members;
 
 			internal bool AutoIncrement;
-
-			public BulkInsert()
-			{
-			}
 
 			public void Dispose()
 			{
