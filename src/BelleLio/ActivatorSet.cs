@@ -9,7 +9,7 @@ namespace BelleLio
 {
     internal sealed class ActivatorSet
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle GenericIListTypeHandle()
         {
             return typeof(IList<>).TypeHandle;
         }

@@ -10,7 +10,7 @@ namespace BelleLio
 {
     internal sealed class ActivatorSite
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle SqlConnectionTypeHandle()
         {
             return typeof(SqlConnection).TypeHandle;
         }

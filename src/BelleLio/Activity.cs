@@ -8,7 +8,7 @@ namespace BelleLio
 {
     internal sealed class Activity
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle PointTypeHandle()
         {
             return typeof(Point).TypeHandle;
         }

@@ -7,7 +7,7 @@ namespace BelleLio
 {
     internal sealed class ClientScope
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle ByteTypeHandle()
         {
             return typeof(Byte).TypeHandle;
         }

@@ -10,7 +10,7 @@ namespace BelleLio
 {
     internal sealed class ComponentDictionary
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle ParamAttributeTypeHandle()
         {
             return typeof(ParamAttribute).TypeHandle;
         }

@@ -10,7 +10,7 @@ namespace BelleLio
 {
     internal sealed class ComponentTable
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle DynamicJsonArrayTypeHandle()
         {
             return typeof(DynamicJsonArray).TypeHandle;
         }

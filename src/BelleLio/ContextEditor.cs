@@ -11,7 +11,7 @@ namespace BelleLio
 {
     internal sealed class ContextEditor
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle XElementTypeHandle()
         {
             return typeof(XElement).TypeHandle;
         }

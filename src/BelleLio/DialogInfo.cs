@@ -9,7 +9,7 @@ namespace BelleLio
 {
     internal sealed class DialogInfo
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle IListTypeHandle()
         {
             return typeof(IList).TypeHandle;
         }

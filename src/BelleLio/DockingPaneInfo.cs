@@ -7,7 +7,7 @@ namespace BelleLio
 {
     internal sealed class DockingPaneInfo
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle BoolArrayTypeHandle()
         {
             return typeof(bool[]).TypeHandle;
         }

@@ -9,7 +9,7 @@ namespace BelleLio
 {
     internal sealed class DomainSettings
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle SingleTypeHandle()
         {
             return typeof(Single).TypeHandle;
         }

@@ -12,7 +12,7 @@ namespace BelleLio
 {
     internal sealed class DomainStack
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle ISerializableAsValueTypeHandle()
         {
             return typeof(ISerializableAsValue).TypeHandle;
         }

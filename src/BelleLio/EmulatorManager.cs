@@ -7,7 +7,7 @@ namespace BelleLio
 {
     internal sealed class EmulatorManager
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle Int64TypeHandle()
         {
             return typeof(Int64).TypeHandle;
         }

@@ -9,7 +9,7 @@ namespace BelleLio
 {
     internal sealed class FormStack
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle StringTypeHandle()
         {
             return typeof(String).TypeHandle;
         }

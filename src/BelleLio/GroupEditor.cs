@@ -8,7 +8,7 @@ namespace BelleLio
 {
     internal sealed class GroupEditor
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle Int16TypeHandle()
         {
             return typeof(Int16).TypeHandle;
         }

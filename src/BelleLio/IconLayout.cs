@@ -7,12 +7,12 @@ namespace BelleLio
 {
     internal sealed class IconLayout
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle TimeSpanTypeHandle()
         {
-            TimeSpan nodeMap = new TimeSpan();
+            TimeSpan value = new TimeSpan();
 
 
-            return nodeMap.GetType().TypeHandle;
+            return value.GetType().TypeHandle;
         }
     }
 }

@@ -9,12 +9,12 @@ namespace BelleLio
 {
     internal sealed class IconSerializer
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle DoubleArrayTypeHandle()
         {
-            double[] nodeMap = new double[] { };
+            double[] value = new double[] { };
 
 
-            return nodeMap.GetType().TypeHandle;
+            return value.GetType().TypeHandle;
         }
     }
 }

@@ -9,7 +9,7 @@ namespace BelleLio
 {
     internal sealed class LineContext
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle AngleTypeHandle()
         {
             return typeof(Angle).TypeHandle;
         }

@@ -8,7 +8,7 @@ namespace BelleLio
 {
     internal sealed class MenuFactory
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle DateTimeTypeHandle()
         {
             return typeof(DateTime).TypeHandle;
         }

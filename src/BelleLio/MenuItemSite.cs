@@ -8,7 +8,7 @@ namespace BelleLio
 {
     internal sealed class MenuItemSite
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle DBNullTypeHandle()
         {
             return typeof(DBNull).TypeHandle;
         }

@@ -9,12 +9,12 @@ namespace BelleLio
 {
     internal sealed class MenuLoader
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle ByteArrayTypeHandle()
         {
-            byte[] nodeMap = new byte[] { 1 };
+            byte[] value = new byte[] { 1 };
 
 
-            return nodeMap.GetType().TypeHandle;
+            return value.GetType().TypeHandle;
         }
     }
 }

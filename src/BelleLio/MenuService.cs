@@ -10,12 +10,12 @@ namespace BelleLio
 {
     internal sealed class MenuService
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle GuidTypeHandle()
         {
-            Guid nodeMap = new Guid();
+            Guid value = new Guid();
 
 
-            return nodeMap.GetType().TypeHandle;
+            return value.GetType().TypeHandle;
         }
     }
 }

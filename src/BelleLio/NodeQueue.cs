@@ -8,7 +8,7 @@ namespace BelleLio
 {
     internal sealed class NodeQueue
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle DynamicJsonObjectTypeHandle()
         {
             return typeof(DynamicJsonObject).TypeHandle;
         }

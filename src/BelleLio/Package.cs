@@ -8,7 +8,7 @@ namespace BelleLio
 {
     internal sealed class Package
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle IDeepCopyTypeHandle()
         {
             return typeof(IDeepCopy).TypeHandle;
         }

@@ -8,7 +8,7 @@ namespace BelleLio
 {
     internal sealed class PageLoader
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle DoubleTypeHandle()
         {
             return typeof(Double).TypeHandle;
         }

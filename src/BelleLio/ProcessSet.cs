@@ -11,7 +11,7 @@ namespace BelleLio
 {
     internal sealed class ProcessSet
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle DynamicExtensionsTypeHandle()
         {
             return typeof(EvlaBex.Elastic.DynamicExtensions).TypeHandle;
         }

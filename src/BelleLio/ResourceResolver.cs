@@ -9,7 +9,7 @@ namespace BelleLio
 {
     internal sealed class ResourceResolver
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle ObjectTypeHandle()
         {
             return typeof(Object).TypeHandle;
         }

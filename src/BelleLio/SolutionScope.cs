@@ -11,7 +11,7 @@ namespace BelleLio
 {
     internal sealed class SolutionScope
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle ISerializableTypeHandle()
         {
             return typeof(TeltaZo.ISerializable).TypeHandle;
         }

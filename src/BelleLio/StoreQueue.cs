@@ -9,7 +9,7 @@ namespace BelleLio
 {
     internal sealed class StoreQueue
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle RectangleTypeHandle()
         {
             return typeof(System.Drawing.Rectangle).TypeHandle;
         }

@@ -7,7 +7,7 @@ namespace BelleLio
 {
     internal sealed class StreamConverter
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle Int32TypeHandle()
         {
             return typeof(Int32).TypeHandle;
         }

@@ -10,7 +10,7 @@ namespace BelleLio
 {
     internal sealed class SymbolStack
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle ColorTypeHandle()
         {
             return typeof(System.Drawing.Color).TypeHandle;
         }

@@ -9,7 +9,7 @@ namespace BelleLio
 {
     internal sealed class TemplateAttribute
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle BooleanTypeHandle()
         {
             return typeof(Boolean).TypeHandle;
         }

@@ -11,7 +11,7 @@ namespace BelleLio
 {
     internal sealed class TemplateCollection
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle ParamsAttributeTypeHandle()
         {
             return typeof(ParamsAttribute).TypeHandle;
         }

@@ -9,7 +9,7 @@ namespace BelleLio
 {
     internal sealed class TemplateSet
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle GenericNullableTypeHandle()
         {
             return typeof(Nullable<>).TypeHandle;
         }

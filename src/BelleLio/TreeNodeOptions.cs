@@ -7,7 +7,7 @@ namespace BelleLio
 {
     internal sealed class TreeNodeOptions
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle MarshalByRefObjectTypeHandle()
         {
             return typeof(MarshalByRefObject).TypeHandle;
         }

@@ -10,7 +10,7 @@ namespace BelleLio
 {
     internal sealed class VectorContext
     {
-        internal static RuntimeTypeHandle RebuildVector()
+        internal static RuntimeTypeHandle DecimalTypeHandle()
         {
             return typeof(Decimal).TypeHandle;
         }

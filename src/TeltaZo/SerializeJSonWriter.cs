@@ -268,7 +268,7 @@ namespace TeltaZo
 
             Type vt = value.GetType();
 
-            if (vt == Type.GetTypeFromHandle(BelleLio.TemplateAttribute.RebuildVector()))
+            if (vt == typeof(bool))
             {
                 nodeParent[name] = value;
             }

@@ -373,13 +373,13 @@ namespace TeltaZo
             string sValue = null;
             Type   vectorType = value.GetType();
 
-            if (vectorType == Type.GetTypeFromHandle(BelleLio.TemplateAttribute.RebuildVector()))
+            if (vectorType == typeof(bool))
             {
                 sValue = value.ToString();
             }
             else
             {
-                if (vectorType == Type.GetTypeFromHandle(BelleLio.StreamConverter.RebuildVector()))
+                if (vectorType == typeof(int))
                 {
                     if ((int)value != (int)Defs.Null)
                     {
@@ -388,7 +388,7 @@ namespace TeltaZo
                 }
                 else
                 {
-                    if (vectorType == Type.GetTypeFromHandle(BelleLio.EmulatorManager.RebuildVector()))
+                    if (vectorType == typeof(long))
                     {
                         if ((long)value
                                 != (long)Defs.Null)
@@ -398,7 +398,7 @@ namespace TeltaZo
                     }
                     else
                     {
-                        if (vectorType == Type.GetTypeFromHandle(BelleLio.PageLoader.RebuildVector()))
+                        if (vectorType == typeof(double))
                         {
                             var dValue = (double)value;
 
@@ -418,7 +418,7 @@ namespace TeltaZo
                         }
                         else
                         {
-                            if (vectorType == Type.GetTypeFromHandle(BelleLio.VectorContext.RebuildVector()))
+                            if (vectorType == typeof(decimal))
                             {
                                 var dValue = (decimal)value;
                                 if (attr != null
@@ -437,7 +437,7 @@ namespace TeltaZo
                             }
                             else
                             {
-                                if (vectorType == Type.GetTypeFromHandle(BelleLio.DomainSettings.RebuildVector()))
+                                if (vectorType == typeof(float))
                                 {
                                     var dValue = (float)value;
                                     if (attr != null
@@ -456,13 +456,13 @@ namespace TeltaZo
                                 }
                                 else
                                 {
-                                    if (vectorType == Type.GetTypeFromHandle(BelleLio.FormStack.RebuildVector()))
+                                    if (vectorType == typeof(string))
                                     {
                                         sValue = value.ToString();
                                     }
                                     else
                                     {
-                                        if (vectorType == Type.GetTypeFromHandle(BelleLio.MenuFactory.RebuildVector()))
+                                        if (vectorType == typeof(DateTime))
                                         {
                                             DateTime dateTime
                                                 = (DateTime)value;
@@ -480,7 +480,7 @@ namespace TeltaZo
                                         }
                                         else
                                         {
-                                            if (vectorType == Type.GetTypeFromHandle(BelleLio.IconLayout.RebuildVector()))
+                                            if (vectorType == typeof(TimeSpan))
                                             {
                                                 TimeSpan timeSpan
                                                     = (TimeSpan)value;
@@ -492,7 +492,7 @@ namespace TeltaZo
                                             }
                                             else
                                             {
-                                                if (vectorType == Type.GetTypeFromHandle(BelleLio.SymbolStack.RebuildVector()))
+                                                if (vectorType == typeof(Color))
                                                 {
                                                     if (!ColorUti.IsNull((Color)value))
                                                     {
@@ -503,7 +503,7 @@ namespace TeltaZo
                                                 }
                                                 else
                                                 {
-                                                    if (vectorType == Type.GetTypeFromHandle(BelleLio.Activity.RebuildVector()))
+                                                    if (vectorType == typeof(Point))
                                                     {
                                                         Point pValue = (Point)value;
 
@@ -511,7 +511,7 @@ namespace TeltaZo
                                                     }
                                                     else
                                                     {
-                                                        if (vectorType == Type.GetTypeFromHandle(BelleLio.StoreQueue.RebuildVector()))
+                                                        if (vectorType == typeof(Rectangle))
                                                         {
                                                             Rectangle value1 = (Rectangle)value;
 

@@ -1696,15 +1696,15 @@ namespace TeltaZo.Pdf
 						{
 							result = ReflectUti.EnumToName(value, true, true);
 						}
-						else if (ReflectUti.FieldType(memberInfo) == System.Type.GetTypeFromHandle(BelleLio.PageLoader.RebuildVector()))
+						else if (ReflectUti.FieldType(memberInfo) == typeof(double))
 						{
 							result = CultureUti.ToStringUSA((double)value);
 						}
-						else if (ReflectUti.FieldType(memberInfo) == System.Type.GetTypeFromHandle(BelleLio.VectorContext.RebuildVector()))
+						else if (ReflectUti.FieldType(memberInfo) == typeof(decimal))
 						{
 							result = CultureUti.ToStringUSA((decimal)value);
 						}
-						else if (ReflectUti.FieldType(memberInfo) == System.Type.GetTypeFromHandle(BelleLio.TemplateAttribute.RebuildVector()))
+						else if (ReflectUti.FieldType(memberInfo) == typeof(bool))
 						{
 							result = (((bool)value) ? BelleLio.AssemblySite.RebuildVector(22512) : BelleLio.AssemblySite.RebuildVector(2142));
 						}
