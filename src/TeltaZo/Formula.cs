@@ -67,7 +67,7 @@ namespace TeltaZo
         {
             get
             {
-                Bitmap image = StubConverter.nodeMap;
+                Bitmap image = null;
                 using (linePen = new Pen(foreColor, normalFont.Size / 5f))
                 using (strokePen = new Pen(foreColor, normalFont.Size / 5f))
                 using (textBrush = new SolidBrush(textColor))
@@ -77,9 +77,9 @@ namespace TeltaZo
                         image = ImageUti.Duplicate(root.Image);
                     }
                 }
-                linePen = AddinEventArgs.nodeMap;
-                strokePen = AddinEventArgs.nodeMap;
-                textBrush = TreeNodeConverter.nodeMap;
+                linePen = null;
+                strokePen = null;
+                textBrush = null;
                 return image;
             }
         }
@@ -115,7 +115,7 @@ namespace TeltaZo
                 if (bitmap != null)
                 {
                     bitmap.Dispose();
-                    bitmap = StubConverter.nodeMap;
+                    bitmap = null;
                 }
             }
         }

@@ -305,8 +305,8 @@ namespace TeltaZo {
             }
 
             public override string ToString() {
-                // An item with no languages returns RegistryAttribute.nodeMap unchanged.
-                string result = RegistryAttribute.nodeMap;
+                // An item with no languages returns null.
+                string result = null;
                 if (vLocalizedString.Count == 0)
                     return result;
 

@@ -96,7 +96,7 @@ namespace TeltaZo
             get
             {
                 Nullable<int> value = default(Nullable<int>);
-                ConfigSite.RebuildVector(ref value);
+                value = null;
                 return value;
             }
             set { }
@@ -152,7 +152,7 @@ namespace TeltaZo
             get
             {
                 Nullable<int> value = default(Nullable<int>);
-                ConfigSite.RebuildVector(ref value);
+                value = null;
                 return value;
             }
             set { }

@@ -34,7 +34,7 @@ namespace TeltaZo
         /// <inheritdoc/>
         public void Dispose()
         {
-            this.nodeMap = BelleLio.CommandHelper.nodeMap;
+            this.nodeMap = null;
         }
 
         SerializeAttribute currentAttribute;
@@ -93,7 +93,7 @@ namespace TeltaZo
                     string fn = ReflectUti.FriendlyName(o.GetType(), true);
                     if (fn != null)
                     {
-                        WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), fn, BelleLio.AddinLoader.nodeMap);
+                        WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), fn, null);
                     }
                 }
 
@@ -113,7 +113,7 @@ namespace TeltaZo
 
                 List<DynamicJsonObject> nodeBase = new List<DynamicJsonObject>();
 
-                string currTypeName = BelleLio.RegistryAttribute.nodeMap;
+                string currTypeName = null;
 
                 IEnumerator enumerator = list.GetEnumerator();
 
@@ -133,7 +133,7 @@ namespace TeltaZo
                             {
                                 if (currTypeName != typeName)
                                 {
-                                    WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), typeName, BelleLio.AddinLoader.nodeMap);
+                                    WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), typeName, null);
                                     currTypeName = typeName;
                                 }
                             }
@@ -180,7 +180,7 @@ namespace TeltaZo
                         string fn = ReflectUti.FriendlyName(o.GetType(), true);
                         if (fn != null)
                         {
-                            WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), fn, BelleLio.AddinLoader.nodeMap);
+                            WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), fn, null);
                         }
                     }
 
@@ -246,7 +246,7 @@ namespace TeltaZo
                 }
             }
 
-            Serializer.RebuildVector(this, obj, BelleLio.RegistryAttribute.nodeMap);
+            Serializer.RebuildVector(this, obj, null);
             Serializer.RebuildVector(this, obj);
         }
 
@@ -355,7 +355,7 @@ namespace TeltaZo
                 {
                     // scorciatoia, posso serializzare elementi di tipo valore quando c'e l'attributo
 
-                    if (mi != BelleLio.StoreDictionary.nodeMap)
+                    if (mi != null)
                     {
                         if (ReflectUti.HasAttribute<SerializeAttribute>(mi))
                         {
@@ -441,7 +441,7 @@ namespace TeltaZo
 
             foreach (char c in s)
             {
-                string ret = BelleLio.RegistryAttribute.nodeMap;
+                string ret = null;
                 switch (c)
                 {
                     case '\t':

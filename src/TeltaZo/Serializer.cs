@@ -91,7 +91,7 @@ namespace TeltaZo
             ISerializeKeepUnknown ku = obj as ISerializeKeepUnknown;
             if (ku != null)
             {
-                ku.unknowns = VectorStream.nodeMap;
+                ku.unknowns = null;
             }
             RebuildVector(reader, obj);
             ChangeClient(reader, obj);
@@ -103,7 +103,7 @@ namespace TeltaZo
         }
         public static void WriteProperties(object obj, ISerializerWriter writer)
         {
-            RebuildVector(writer, obj, RegistryAttribute.nodeMap);
+            RebuildVector(writer, obj, null);
             RebuildVector(writer, obj);
         }
 
@@ -149,7 +149,7 @@ namespace TeltaZo
             if (ku != null)
             {
                 // Each read keeps the unknowns of its own node; writes keep them for later saves.
-                ku.unknowns = VectorStream.nodeMap;
+                ku.unknowns = null;
                 foreach (var name in reader.AttributeNames.Where(name => !readNames.Contains(name)))
                 {
                     object val = reader.ReadAttribute(name);
@@ -233,7 +233,7 @@ namespace TeltaZo
                     Color mclr = (Color)value;
                     return mclr.IsEmpty;
                 }
-                return value == VectorStream.nodeMap;
+                return value == null;
             }
 
             // With defaults
@@ -359,7 +359,7 @@ namespace TeltaZo
         internal static void RebuildVector(this ISerializerWriter writer, object obj)
         {
             SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
-            foreach (SelectionManager.MemberEntry info in serializationInfo.members.Values.Where(item => (!item.isAttribute && (item.attribute != null && !item.attribute.dontSave))).OrderBy(item => (item.member as FieldInfo) == ServerOptions.nodeMap ? 1 : 0))
+            foreach (SelectionManager.MemberEntry info in serializationInfo.members.Values.Where(item => (!item.isAttribute && (item.attribute != null && !item.attribute.dontSave))).OrderBy(item => (item.member as FieldInfo) == null ? 1 : 0))
             {
                 if (((writer.fullSave || !info.attribute.saveOnlyFull)))
                 {

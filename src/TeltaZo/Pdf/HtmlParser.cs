@@ -83,7 +83,7 @@ namespace TeltaZo.Pdf
 				return;
 			}
 			System.IO.File.Delete(tempFile);
-			tempFile = BelleLio.RegistryAttribute.nodeMap;
+			tempFile = null;
 		}
 		public string uri
 		{
@@ -111,7 +111,7 @@ namespace TeltaZo.Pdf
 			bool inCommand = false;
 			bool allowMultiLine = false;
 			System.Text.StringBuilder tag = new System.Text.StringBuilder();
-			string block = BelleLio.RegistryAttribute.nodeMap;
+			string block = null;
 			int nesting = 0;
 			char previous = '.';
 			try
@@ -153,7 +153,7 @@ namespace TeltaZo.Pdf
 									inCommand = false;
 									inTag = false;
 									output.Append(ProcessBlock(block.ToLower(), content));
-									block = BelleLio.RegistryAttribute.nodeMap;
+									block = null;
 								}
 							}
 						}
@@ -386,7 +386,7 @@ namespace TeltaZo.Pdf
 				{
 					throw new System.Exception(text);
 				}
-				return InlineImage(args[0], (args.Count >= 2) ? args[1] : BelleLio.RegistryAttribute.nodeMap);
+				return InlineImage(args[0], (args.Count >= 2) ? args[1] : null);
 			}
 			if (name == BelleLio.AssemblySite.RebuildVector(22953))
 			{
@@ -517,7 +517,7 @@ namespace TeltaZo.Pdf
 				HtmlParser.CommandArgs commandArgs = new HtmlParser.CommandArgs();
 				commandArgs.command = name;
 				commandArgs.args = args;
-				commandArgs.result = BelleLio.RegistryAttribute.nodeMap;
+				commandArgs.result = null;
 				commandHandler(this, commandArgs);
 				if (commandArgs.result != null)
 				{
@@ -619,7 +619,7 @@ namespace TeltaZo.Pdf
 		private string FormulaImage(System.Collections.Generic.List<string> args)
 		{
 			System.Collections.Generic.Dictionary<string, string> dictionary = ParseNamedArgs(args);
-			string text = BelleLio.RegistryAttribute.nodeMap;
+			string text = null;
 			float fontHeightPt = formulaFontHeight;
 			if (dictionary.Count > 0)
 			{
@@ -634,7 +634,7 @@ namespace TeltaZo.Pdf
 			}
 			else
 			{
-				text = ((args.Count >= 2) ? args[1] : BelleLio.RegistryAttribute.nodeMap);
+				text = ((args.Count >= 2) ? args[1] : null);
 			}
 			using (Formula formula = new Formula(args[0], BelleLio.AssemblySite.RebuildVector(23679), fontHeightPt))
 			{
@@ -787,8 +787,8 @@ namespace TeltaZo.Pdf
 				System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
 				xmlDocument.XmlResolver = null;
 				xmlDocument.LoadXml(match.Value);
-				System.Xml.XmlNode fallback = BelleLio.FileLoader.nodeMap;
-				System.Xml.XmlNode selected = BelleLio.FileLoader.nodeMap;
+				System.Xml.XmlNode fallback = null;
+				System.Xml.XmlNode selected = null;
 				foreach (System.Xml.XmlNode node in xmlDocument.ChildNodes[0].ChildNodes)
 				{
 					if (node.Name.Equals(CultureUti.TwoLetterISOLanguageName, System.StringComparison.CurrentCultureIgnoreCase))
@@ -922,7 +922,7 @@ namespace TeltaZo.Pdf
 				{
 					HtmlParser.Column column = context.columns[j];
 					output.Append(BelleLio.AssemblySite.RebuildVector(24174));
-					string cssClass = column.attributes.ContainsKey(BelleLio.AssemblySite.RebuildVector(24181)) ? column.attributes[BelleLio.AssemblySite.RebuildVector(24181)] : BelleLio.RegistryAttribute.nodeMap;
+					string cssClass = column.attributes.ContainsKey(BelleLio.AssemblySite.RebuildVector(24181)) ? column.attributes[BelleLio.AssemblySite.RebuildVector(24181)] : null;
 					if (column.cell == null)
 					{
 						cssClass = StringUti.Append(cssClass, BelleLio.AssemblySite.RebuildVector(24192), BelleLio.AssemblySite.RebuildVector(54));
@@ -1210,7 +1210,7 @@ namespace TeltaZo.Pdf
 			}
 			header.Append(BelleLio.AssemblySite.RebuildVector(24163));
 			header.Append(BelleLio.AssemblySite.RebuildVector(24650));
-			string groupField = BelleLio.RegistryAttribute.nodeMap;
+			string groupField = null;
 			foreach (HtmlParser.Column column in columns)
 			{
 				if (column.IsSpanning)
@@ -1220,7 +1220,7 @@ namespace TeltaZo.Pdf
 				}
 			}
 			System.Collections.Generic.List<HtmlParser.GridItem> items = new System.Collections.Generic.List<HtmlParser.GridItem>();
-			string lastGroup = BelleLio.RegistryAttribute.nodeMap;
+			string lastGroup = null;
 			for (int j = 0; j < tableArgs.rows.Count; j++)
 			{
 				HtmlParser.TableArgs.Row row = tableArgs.rows[j];
@@ -1637,13 +1637,13 @@ namespace TeltaZo.Pdf
 				{
 					return false;
 				}
-				System.Reflection.MemberInfo memberInfo = BelleLio.StoreDictionary.nodeMap;
+				System.Reflection.MemberInfo memberInfo = null;
 				System.Type type = target.GetType();
-				if (memberInfo == BelleLio.StoreDictionary.nodeMap)
+				if (memberInfo == null)
 				{
 					foreach (System.Reflection.MemberInfo current in ReflectUti.EnumFields(type, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy, true))
 					{
-						string text = BelleLio.RegistryAttribute.nodeMap;
+						string text = null;
 						if (text == null)
 						{
 							NameAttribute nameAttribute = ReflectUti.Attribute<NameAttribute>(current);
@@ -1667,11 +1667,11 @@ namespace TeltaZo.Pdf
 						}
 					}
 				}
-				if (memberInfo == BelleLio.StoreDictionary.nodeMap)
+				if (memberInfo == null)
 				{
 					foreach (System.Reflection.MemberInfo current2 in ReflectUti.EnumFields(type, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy, true))
 					{
-						string text2 = BelleLio.RegistryAttribute.nodeMap;
+						string text2 = null;
 						if (text2 == null)
 						{
 							SerializeAttribute serializeAttribute = ReflectUti.Attribute<SerializeAttribute>(current2);
@@ -1687,7 +1687,7 @@ namespace TeltaZo.Pdf
 						}
 					}
 				}
-				if (memberInfo != BelleLio.StoreDictionary.nodeMap)
+				if (memberInfo != null)
 				{
 					object value = ReflectUti.GetValue(memberInfo, target);
 					if (value != null)
@@ -1724,7 +1724,7 @@ namespace TeltaZo.Pdf
 				{
 					string fieldName = name.Substring(0, num);
 					memberInfo = ReflectUti.FindField(type, fieldName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy);
-					if (memberInfo != BelleLio.StoreDictionary.nodeMap)
+					if (memberInfo != null)
 					{
 						return FindValue(name.Substring(num + 1), ReflectUti.GetValue(memberInfo, target), ref result, null, false);
 					}
