@@ -7,7 +7,7 @@ namespace BelleLio
 {
     static class QueueSite
     {
-        public static bool RebuildVector(System.Type type)
+        public static bool CanConvert(System.Type type)
         {
             if (type == typeof(double[]))
             {
@@ -17,7 +17,7 @@ namespace BelleLio
             return false;
         }
 
-        public static string RebuildVector(System.Type type, object value)
+        public static string ConvertToString(System.Type type, object value)
         {
             if (value == null)
             {
@@ -41,7 +41,7 @@ namespace BelleLio
             return null;
         }
 
-        public static object ChangeClient(System.Type type, string value)
+        public static object ConvertFromString(System.Type type, string value)
         {
             if (value.IsNull())
             {

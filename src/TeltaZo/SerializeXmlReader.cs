@@ -590,7 +590,7 @@ namespace TeltaZo
 						}
 
 						if (type.IsEnum) return ReflectUti.EnumFromName(type, sa.Value, false, false);
-						return BelleLio.QueueSite.ChangeClient(type, sa.Value);
+						return BelleLio.QueueSite.ConvertFromString(type, sa.Value);
 					}
 			}
 			catch { return null; }

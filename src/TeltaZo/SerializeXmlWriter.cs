@@ -550,7 +550,7 @@ namespace TeltaZo
                                                                         || !ReflectUti.Attribute<SerializeAttribute>(
                                                                                mi).nativeSerializer)
                                                                     {
-                                                                        sValue = QueueSite.RebuildVector(vectorType, value);
+                                                                        sValue = QueueSite.ConvertToString(vectorType, value);
                                                                     }
                                                                     else
                                                                     {

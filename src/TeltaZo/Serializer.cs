@@ -79,7 +79,7 @@ namespace TeltaZo
             {
                 return true;
             }
-            return QueueSite.RebuildVector(type);
+            return QueueSite.CanConvert(type);
         }
 
         public static void ReadProperties(this ISerializable obj, ISerializerReader reader)
