@@ -8,7 +8,7 @@ namespace BelleLio
     {
         static Ipsum()
         {
-            nodeMap = new String[] {
+            words = new String[] {
                 "reprehenderit", "dolore", "aliqua.", "esse", "consequat.", "magna", "veniam,", "enim", "veniam,", "minim",
                 "laboris", "do", "nostrud", "Duis", "ea", "voluptate", "esse", "consequat.", "commodo", "ut",
                 "fugiat", "Excepteur", "do", "irure", "do", "reprehenderit", "dolore", "aliqua.", "do", "consequat.",
@@ -71,7 +71,7 @@ namespace BelleLio
                 "voluptate", "quis" };
         }
 
-        private static string[] nodeMap;
+        private static string[] words;
 
         public static string GetWords(int NumWords)
         {
@@ -81,7 +81,7 @@ namespace BelleLio
             Random Randomizer = new Random();
             for (int i = 0; i < NumWords-5; i++)
             {
-                sb.Append(", " + nodeMap[Randomizer.Next(nodeMap.Length-1)]);
+                sb.Append(", " + words[Randomizer.Next(words.Length-1)]);
             }
             sb.Append(".");
 
@@ -98,10 +98,10 @@ namespace BelleLio
                 if (i == 0)
                     sb.Append("Lorem ipsum dolor sit amet");
                 else
-                    sb.Append(nodeMap[Randomizer.Next(nodeMap.Length - 1)]);
+                    sb.Append(words[Randomizer.Next(words.Length - 1)]);
                 for (int n = 0; n < num; n++)
                 {
-                    sb.Append(", " + nodeMap[Randomizer.Next(nodeMap.Length - 1)]);
+                    sb.Append(", " + words[Randomizer.Next(words.Length - 1)]);
                 }
                 sb.Append("." + Environment.NewLine + Environment.NewLine);
             }
