@@ -2,10 +2,10 @@ namespace BelleLio
 {
     internal class PcitureFactory
     {
-        internal DriveInfo nodeMap;
-        internal string fk;
-        internal object fl;
+        internal DriveInfo kind;
+        internal string name;
+        internal object value;
 
-        internal enum DriveInfo { nodeMap, versionCount, syncObjectToken }
+        internal enum DriveInfo { attribute, versionCount, syncObjectToken }
     }
 }

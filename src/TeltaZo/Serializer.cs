@@ -164,7 +164,7 @@ namespace TeltaZo
                         lst = new List<PcitureFactory>();
                         ku.unknowns = lst;
                     }
-                    lst.Add(new PcitureFactory { nodeMap = PcitureFactory.DriveInfo.nodeMap, fk = name, fl = val });
+                    lst.Add(new PcitureFactory { kind = PcitureFactory.DriveInfo.attribute, name = name, value = val });
                 }
             }
         }
@@ -347,9 +347,9 @@ namespace TeltaZo
                 var lst = ku.unknowns as List<PcitureFactory>;
                 if (lst != null && lst != null)
                 {
-                    foreach (PcitureFactory info in lst.Where(item => item.nodeMap == PcitureFactory.DriveInfo.nodeMap))
+                    foreach (PcitureFactory info in lst.Where(item => item.kind == PcitureFactory.DriveInfo.attribute))
                     {
-                        bool write = writer.WriteAttribute(info.fk, info.fl);
+                        bool write = writer.WriteAttribute(info.name, info.value);
                     }
                 }
             }
