@@ -7,8 +7,8 @@ namespace BelleLio
 {
     internal struct StreamSerializer
     {
-        public Type nodeMap;
+        public Type type;
         public String name;
-        public Boolean flag;
+        public Boolean ignoreCase;
     }
 }

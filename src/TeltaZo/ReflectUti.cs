@@ -1098,7 +1098,7 @@ namespace TeltaZo {
                 return null;
             if (ignoreCase)
                 text = text.ToLower();
-            StreamSerializer key = new StreamSerializer { nodeMap = type, name = text, flag = ignoreCase };
+            StreamSerializer key = new StreamSerializer { type = type, name = text, ignoreCase = ignoreCase };
             object cached;
             lock (enumNameCache) {
                 cached = ReflectUti.enumNameCache.GetOrDefault(key);
