@@ -4,6 +4,6 @@ namespace BelleLio
 {
     static class ConditionToken
     {
-        public static TeltaZo.Resources.LanguageClassCommon nodeMap = new LanguageClassCommon();
+        public static TeltaZo.Resources.LanguageClassCommon Common = new LanguageClassCommon();
     }
 }

@@ -9,18 +9,18 @@ namespace BelleLio
 {
     static class EmulatorSerializer
     {
-        static internal bool RebuildVector<TKey, TValue>(this SortedList<TKey, TValue> a)
+        static internal bool IsEmpty<TKey, TValue>(this SortedList<TKey, TValue> a)
         {
             return a.Count == 0;
         }
 
-        static internal void RebuildVector<TNode>(this SortedList<double, TNode> a, TNode node) where TNode : class, AStar2<TNode>.INode
+        static internal void Push<TNode>(this SortedList<double, TNode> a, TNode node) where TNode : class, AStar2<TNode>.INode
         {
             // SortedList.Add throws on a key its comparer reports as equal.
             a.Add(node.totalCost, node);
         }
 
-        static internal AStar2<TNode>.INode RebuildVector<TNode>(this SortedList<double, TNode> a) where TNode : class, AStar2<TNode>.INode
+        static internal AStar2<TNode>.INode Pop<TNode>(this SortedList<double, TNode> a) where TNode : class, AStar2<TNode>.INode
         {
             TNode node = a.Values[0];
 
