@@ -10,9 +10,9 @@ namespace BelleLio
 {
     internal sealed class ActivatorConverter
     {
-        internal static Type[] RebuildVector(int nodeMap)
+        internal static Type[] NewArray(int length)
         {
-            return new Type[nodeMap];
+            return new Type[length];
         }
     }
 }

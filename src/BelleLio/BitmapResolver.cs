@@ -7,9 +7,9 @@ namespace BelleLio
 {
 internal sealed class BitmapResolver
 {
-    internal static bool[] RebuildVector(int nodeMap)
+    internal static bool[] NewArray(int length)
     {
-        return new bool[nodeMap];
+        return new bool[length];
     }
 }
 }

@@ -5,9 +5,9 @@ namespace BelleLio
 {
     internal sealed class ConditionHelper
     {
-        internal static void RebuildVector(ref char? nodeMap)
+        internal static void Reset(ref char? value)
         {
-            nodeMap = null;
+            value = null;
         }
     }
 }

@@ -5,9 +5,9 @@ namespace BelleLio
 {
     internal sealed class ConfigList
     {
-        internal static decimal[] RebuildVector(int nodeMap)
+        internal static decimal[] NewArray(int length)
         {
-            return new decimal[nodeMap];
+            return new decimal[length];
         }
     }
 }

@@ -8,9 +8,9 @@ namespace BelleLio
 {
     internal sealed class ConfigSite
     {
-        internal static void RebuildVector(ref int? nodeMap)
+        internal static void Reset(ref int? value)
         {
-            nodeMap = null;
+            value = null;
         }
     }
 }

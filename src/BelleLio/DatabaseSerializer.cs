@@ -7,9 +7,9 @@ namespace BelleLio
 {
     internal sealed class DatabaseSerializer
     {
-        internal static void RebuildVector(ref SpinWait nodeMap)
+        internal static void Reset(ref SpinWait value)
         {
-            nodeMap = new SpinWait();
+            value = new SpinWait();
         }
     }
 }

@@ -8,9 +8,9 @@ namespace BelleLio
 {
     internal sealed class DirectoryEditor
     {
-        internal static float[] RebuildVector(int nodeMap)
+        internal static float[] NewArray(int length)
         {
-            return new float[nodeMap];
+            return new float[length];
         }
     }
 }

@@ -7,9 +7,9 @@ namespace BelleLio
 {
     internal sealed class DirectoryLoader
     {
-        internal static char[] RebuildVector(int nodeMap)
+        internal static char[] NewArray(int length)
         {
-            return new char[nodeMap];
+            return new char[length];
         }
     }
 }

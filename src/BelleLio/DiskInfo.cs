@@ -7,9 +7,9 @@ namespace BelleLio
 {
     internal sealed class DiskInfo
     {
-        internal static void RebuildVector(ref CancellationToken? nodeMap)
+        internal static void Reset(ref CancellationToken? value)
         {
-            nodeMap = null;
+            value = null;
         }
     }
 }

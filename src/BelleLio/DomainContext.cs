@@ -7,9 +7,9 @@ namespace BelleLio
 {
     internal sealed class DomainContext
     {
-        internal static DateTime[] RebuildVector(int nodeMap)
+        internal static DateTime[] NewArray(int length)
         {
-            return new DateTime[nodeMap];
+            return new DateTime[length];
         }
     }
 }

@@ -7,9 +7,9 @@ namespace BelleLio
 {
 internal sealed class DriveContext
 {
-    internal static void RebuildVector(ref Point nodeMap)
+    internal static void Reset(ref Point value)
     {
-        nodeMap = new Point();
+        value = new Point();
     }
 }
 }

@@ -10,9 +10,9 @@ namespace BelleLio
 {
     internal sealed class EmulatorStack
     {
-        internal static void RebuildVector(ref Dictionary<String, Object>.Enumerator nodeMap)
+        internal static void Reset(ref Dictionary<String, Object>.Enumerator value)
         {
-            nodeMap = default;
+            value = default;
         }
     }
 }

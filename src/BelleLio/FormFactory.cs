@@ -10,9 +10,9 @@ namespace BelleLio
 {
     internal sealed class FormFactory
     {
-        internal static void RebuildVector(ref List<IDisposable>.Enumerator nodeMap)
+        internal static void Reset(ref List<IDisposable>.Enumerator value)
         {
-            nodeMap = default;
+            value = default;
         }
     }
 }

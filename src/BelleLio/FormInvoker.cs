@@ -7,9 +7,9 @@ namespace BelleLio
 {
     internal sealed class FormInvoker
     {
-        internal static Int64[] RebuildVector(int nodeMap)
+        internal static Int64[] NewArray(int length)
         {
-            return new Int64[nodeMap];
+            return new Int64[length];
         }
     }
 }

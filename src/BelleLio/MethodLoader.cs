@@ -11,9 +11,9 @@ namespace BelleLio
 {
     internal sealed class MethodLoader
     {
-        internal static void RebuildVector(ref Dictionary<String, Type>.Enumerator nodeMap)
+        internal static void Reset(ref Dictionary<String, Type>.Enumerator value)
         {
-            nodeMap = default;
+            value = default;
         }
     }
 }

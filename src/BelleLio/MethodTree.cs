@@ -9,9 +9,9 @@ namespace BelleLio
 {
     internal sealed class MethodTree
     {
-        internal static void RebuildVector(ref List<SerializeBinaryReader.BookmarkFactory>.Enumerator nodeMap)
+        internal static void Reset(ref List<SerializeBinaryReader.BookmarkFactory>.Enumerator value)
         {
-            nodeMap = default;
+            value = default;
         }
     }
 }

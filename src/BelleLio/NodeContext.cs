@@ -8,9 +8,9 @@ namespace BelleLio
 {
     internal sealed class NodeContext
     {
-        internal static Object[] RebuildVector(int nodeMap)
+        internal static Object[] NewArray(int length)
         {
-            return new Object[nodeMap];
+            return new Object[length];
         }
     }
 }

@@ -11,9 +11,9 @@ namespace BelleLio
 {
     internal sealed class OptionsDictionary
     {
-        internal static void RebuildVector(ref List<Type>.Enumerator nodeMap)
+        internal static void Reset(ref List<Type>.Enumerator value)
         {
-            nodeMap = default;
+            value = default;
         }
     }
 }

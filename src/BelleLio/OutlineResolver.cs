@@ -7,9 +7,9 @@ namespace BelleLio
 {
     internal sealed class OutlineResolver
     {
-        internal static void RebuildVector(ref Rectangle nodeMap)
+        internal static void Reset(ref Rectangle value)
         {
-            nodeMap = new Rectangle();
+            value = new Rectangle();
         }
     }
 }

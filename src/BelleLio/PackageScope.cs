@@ -10,9 +10,9 @@ namespace BelleLio
 {
     internal sealed class PackageScope
     {
-        internal static void RebuildVector(ref List<HtmlElement>.Enumerator nodeMap)
+        internal static void Reset(ref List<HtmlElement>.Enumerator value)
         {
-            nodeMap = default;
+            value = default;
         }
     }
 }

@@ -10,9 +10,9 @@ namespace BelleLio
 {
     internal sealed class PageLayout
     {
-        internal static Single[][] RebuildVector(int nodeMap)
+        internal static Single[][] NewArray(int length)
         {
-            return new Single[nodeMap][];
+            return new Single[length][];
         }
     }
 }

@@ -10,9 +10,9 @@ namespace BelleLio
 {
     internal sealed class PcitureLayout
     {
-        internal static System.Drawing.Point[] RebuildVector(int nodeMap)
+        internal static System.Drawing.Point[] NewArray(int length)
         {
-            return new System.Drawing.Point[nodeMap];
+            return new System.Drawing.Point[length];
         }
     }
 }

@@ -11,9 +11,9 @@ namespace BelleLio
 {
     internal sealed class ProcessTable
     {
-        internal static void RebuildVector(ref TimeSpan? nodeMap)
+        internal static void Reset(ref TimeSpan? value)
         {
-            nodeMap = null;
+            value = null;
         }
     }
 }

@@ -7,9 +7,9 @@ namespace BelleLio
 {
     internal sealed class RegistryTree
     {
-        internal static Color[] RebuildVector(int nodeMap)
+        internal static Color[] NewArray(int length)
         {
-            return new Color[nodeMap];
+            return new Color[length];
         }
     }
 }

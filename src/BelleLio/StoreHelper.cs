@@ -6,9 +6,9 @@ namespace BelleLio
 {
 internal sealed class StoreHelper
 {
-    internal static void RebuildVector(ref StreamSerializer nodeMap)
+    internal static void Reset(ref StreamSerializer value)
     {
-        nodeMap = new StreamSerializer();
+        value = new StreamSerializer();
     }
 }
 }

@@ -7,9 +7,9 @@ namespace BelleLio
 {
 internal sealed class StoreType
 {
-    internal static void RebuildVector(ref Boolean? nodeMap)
+    internal static void Reset(ref Boolean? value)
     {
-        nodeMap = default;
+        value = default;
     }
 }
 }

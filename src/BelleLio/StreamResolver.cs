@@ -8,9 +8,9 @@ namespace BelleLio
 {
     internal sealed class StreamResolver
     {
-        internal static void RebuildVector(ref TimeSpan nodeMap)
+        internal static void Reset(ref TimeSpan value)
         {
-            nodeMap = new TimeSpan();
+            value = new TimeSpan();
         }
     }
 }

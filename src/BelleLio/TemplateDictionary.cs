@@ -9,9 +9,9 @@ namespace BelleLio
 {
     internal sealed class TemplateDictionary
     {
-        internal static void RebuildVector(ref DateTime nodeMap)
+        internal static void Reset(ref DateTime value)
         {
-            nodeMap = new DateTime();
+            value = new DateTime();
         }
     }
 }

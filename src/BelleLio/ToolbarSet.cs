@@ -7,9 +7,9 @@ namespace BelleLio
 {
     internal sealed class ToolbarSet
     {
-        internal static Int32[] RebuildVector(int nodeMap)
+        internal static Int32[] NewArray(int length)
         {
-            return new Int32[nodeMap];
+            return new Int32[length];
         }
     }
 }

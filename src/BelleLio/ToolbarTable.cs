@@ -7,9 +7,9 @@ namespace BelleLio
 {
     internal sealed class ToolbarTable
     {
-        internal static String[] RebuildVector(int nodeMap)
+        internal static String[] NewArray(int length)
         {
-            return new String[nodeMap];
+            return new String[length];
         }
     }
 }

@@ -9,9 +9,9 @@ namespace BelleLio
 {
     internal sealed class ViewEditor
     {
-        internal static Double[] RebuildVector(int nodeMap)
+        internal static Double[] NewArray(int length)
         {
-            return new Double[nodeMap];
+            return new Double[length];
         }
     }
 }

@@ -9,9 +9,9 @@ namespace BelleLio
 {
     internal sealed class XmlFileInvoker
     {
-        internal static void RebuildVector(ref Dictionary<Type, String>.KeyCollection.Enumerator nodeMap)
+        internal static void Reset(ref Dictionary<Type, String>.KeyCollection.Enumerator value)
         {
-            nodeMap = default;
+            value = default;
         }
     }
 }

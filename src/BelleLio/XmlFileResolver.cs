@@ -7,9 +7,9 @@ namespace BelleLio
 {
 internal sealed class XmlFileResolver
 {
-    internal static void RebuildVector(ref Decimal nodeMap)
+    internal static void Reset(ref Decimal value)
     {
-        nodeMap = default;
+        value = default;
     }
 }
 }
