@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class ActionDesigner
     {
-        internal static HashSet<Type> nodeMap;
+        internal static HashSet<Type> types;
     }
 }

@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class ActivatorInvoker
     {
-        internal static TwoLong nodeMap;
+        internal static TwoLong pair;
     }
 }

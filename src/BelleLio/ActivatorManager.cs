@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class ActivatorManager
     {
-        internal static DbTransaction nodeMap;
+        internal static DbTransaction transaction;
     }
 }

@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class AddinEventArgs
     {
-        internal static Pen nodeMap;
+        internal static Pen pen;
     }
 }

@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class AddinLoader
     {
-        internal static SerializeAttribute nodeMap;
+        internal static SerializeAttribute attribute;
     }
 }

@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class AssemblyAttribute
     {
-        internal static IEnumerator<MemberInfo> nodeMap;
+        internal static IEnumerator<MemberInfo> memberEnumerator;
     }
 }

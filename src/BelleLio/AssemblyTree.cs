@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class AssemblyTree
     {
-        internal static TeltaZo.Transaction nodeMap;
+        internal static TeltaZo.Transaction transaction;
     }
 }

@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class AssistantLayout
     {
-        internal static Action nodeMap;
+        internal static Action action;
     }
 }

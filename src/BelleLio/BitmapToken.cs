@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class BitmapToken
     {
-        internal static Func<Int64, Boolean> nodeMap;
+        internal static Func<Int64, Boolean> predicate;
     }
 }

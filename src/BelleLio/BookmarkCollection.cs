@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class BookmarkCollection
     {
-        internal static System.Net.IWebProxy nodeMap;
+        internal static System.Net.IWebProxy proxy;
     }
 }

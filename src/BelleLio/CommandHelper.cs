@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class CommandHelper
     {
-        internal static ExpandoObject nodeMap;
+        internal static ExpandoObject expando;
     }
 }

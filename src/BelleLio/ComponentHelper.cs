@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class ComponentHelper
     {
-        internal static Mutex nodeMap;
+        internal static Mutex mutex;
     }
 }

@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class ComponentInvoker
     {
-        internal static Dictionary<String, System.Reflection.Assembly> nodeMap;
+        internal static Dictionary<String, System.Reflection.Assembly> assemblies;
     }
 }

@@ -11,6 +11,6 @@ namespace BelleLio
 {
     internal sealed class ConfigEditor
     {
-        internal static System.Xml.XmlDocument nodeMap;
+        internal static System.Xml.XmlDocument document;
     }
 }

@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class ConnectionLoader
     {
-        internal static System.Reflection.Assembly nodeMap;
+        internal static System.Reflection.Assembly assembly;
     }
 }

@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class ContextLoader
     {
-        internal static TreeNodeStream nodeMap;
+        internal static TreeNodeStream stream;
     }
 }

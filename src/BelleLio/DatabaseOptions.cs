@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class DatabaseOptions
     {
-        internal static StreamWriter nodeMap;
+        internal static StreamWriter writer;
     }
 }

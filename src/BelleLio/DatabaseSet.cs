@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class DatabaseSet
     {
-        internal static BinaryWriter nodeMap;
+        internal static BinaryWriter writer;
     }
 }

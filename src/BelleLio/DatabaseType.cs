@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class DatabaseType
     {
-        internal static IEnumerator<RecordReader> nodeMap;
+        internal static IEnumerator<RecordReader> recordEnumerator;
     }
 }

@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class DeploymentStack
     {
-        internal static IEnumerator<string> nodeMap;
+        internal static IEnumerator<string> stringEnumerator;
     }
 }

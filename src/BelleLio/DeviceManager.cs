@@ -10,6 +10,6 @@ namespace BelleLio
 {
     internal sealed class DeviceManager
     {
-        internal static String[] nodeMap;
+        internal static String[] strings;
     }
 }

@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class DiskOptions
     {
-        internal static SymmetricAlgorithm nodeMap;
+        internal static SymmetricAlgorithm algorithm;
     }
 }

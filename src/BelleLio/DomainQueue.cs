@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class DomainQueue
     {
-        internal static System.TimeZoneInfo nodeMap;
+        internal static System.TimeZoneInfo timeZone;
     }
 }

@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class EditorTree
     {
-        internal static PropertyInfo nodeMap;
+        internal static PropertyInfo property;
     }
 }

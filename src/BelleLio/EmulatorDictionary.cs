@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class EmulatorDictionary
     {
-        internal static IEnumerator nodeMap;
+        internal static IEnumerator enumerator;
     }
 }

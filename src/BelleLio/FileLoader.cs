@@ -11,6 +11,6 @@ namespace BelleLio
 {
     internal sealed class FileLoader
     {
-        internal static System.Xml.XmlNode nodeMap;
+        internal static System.Xml.XmlNode node;
     }
 }

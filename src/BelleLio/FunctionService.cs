@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class FunctionService
     {
-        internal static System.Xml.XmlAttribute nodeMap;
+        internal static System.Xml.XmlAttribute attribute;
     }
 }

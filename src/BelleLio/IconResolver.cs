@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class IconResolver
     {
-        internal static MethodInfo nodeMap;
+        internal static MethodInfo method;
     }
 }

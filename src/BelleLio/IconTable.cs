@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class IconTable
     {
-        internal static RecordInterface nodeMap;
+        internal static RecordInterface records;
     }
 }

@@ -10,6 +10,6 @@ namespace BelleLio
 {
     internal sealed class LineDesigner
     {
-        internal static DataTable nodeMap;
+        internal static DataTable table;
     }
 }

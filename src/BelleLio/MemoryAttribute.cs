@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class MemoryAttribute
     {
-        internal static TeltaZo.HtmlElement nodeMap;
+        internal static TeltaZo.HtmlElement element;
     }
 }

@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class MenuTable
     {
-        internal static System.Data.Common.DbCommand nodeMap;
+        internal static System.Data.Common.DbCommand command;
     }
 }

@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class NetworkResolver
     {
-        internal static AutoExpiringObject nodeMap;
+        internal static AutoExpiringObject expiringObject;
     }
 }

@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class PageDesigner
     {
-        internal static Image nodeMap;
+        internal static Image image;
     }
 }

@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class PathSerializer
     {
-        internal static IEnumerator<Enum> nodeMap;
+        internal static IEnumerator<Enum> enumEnumerator;
     }
 }

@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class PluginSet
     {
-        internal static System.Data.Common.DbCommandBuilder nodeMap;
+        internal static System.Data.Common.DbCommandBuilder commandBuilder;
     }
 }

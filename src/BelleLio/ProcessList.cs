@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class ProcessList
     {
-        internal static List<string> nodeMap;
+        internal static List<string> strings;
     }
 }

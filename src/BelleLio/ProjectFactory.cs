@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class ProjectFactory
     {
-        internal static FieldInfo[] nodeMap;
+        internal static FieldInfo[] fields;
     }
 }

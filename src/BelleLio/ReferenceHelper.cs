@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class ReferenceHelper
     {
-        internal static RecordReader nodeMap;
+        internal static RecordReader record;
     }
 }

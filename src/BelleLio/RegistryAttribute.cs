@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class RegistryAttribute
     {
-        internal static string nodeMap;
+        internal static string text;
     }
 }

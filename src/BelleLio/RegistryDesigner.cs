@@ -10,6 +10,6 @@ namespace BelleLio
 {
     internal sealed class RegistryDesigner
     {
-        internal static Dictionary<String, Object> nodeMap;
+        internal static Dictionary<String, Object> dictionary;
     }
 }

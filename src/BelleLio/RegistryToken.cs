@@ -10,6 +10,6 @@ namespace BelleLio
 {
     internal sealed class RegistryToken
     {
-        internal static IEnumerator<TeltaZo.HtmlElement> nodeMap;
+        internal static IEnumerator<TeltaZo.HtmlElement> elementEnumerator;
     }
 }

@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class SelectionFactory
     {
-        internal static TeltaZo.INumericField nodeMap;
+        internal static TeltaZo.INumericField field;
     }
 }

@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class ServerHelper
     {
-        internal static TwoInteger nodeMap;
+        internal static TwoInteger pair;
     }
 }

@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class ServerOptions
     {
-        internal static FieldInfo nodeMap;
+        internal static FieldInfo field;
     }
 }

@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class StoreDictionary
     {
-        internal static MemberInfo nodeMap;
+        internal static MemberInfo member;
     }
 }

@@ -5,6 +5,6 @@ namespace BelleLio
 {
     internal sealed class StreamEventArgs
     {
-        internal static System.Collections.Specialized.NameValueCollection nodeMap;
+        internal static System.Collections.Specialized.NameValueCollection collection;
     }
 }

@@ -5,6 +5,6 @@ namespace BelleLio
 {
     internal sealed class StubConverter
     {
-        internal static System.Drawing.Bitmap nodeMap;
+        internal static System.Drawing.Bitmap bitmap;
     }
 }

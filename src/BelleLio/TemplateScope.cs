@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class TemplateScope
     {
-        internal static Object[] nodeMap;
+        internal static Object[] objects;
     }
 }

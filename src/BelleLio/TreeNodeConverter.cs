@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class TreeNodeConverter
     {
-        internal static System.Drawing.Brush nodeMap;
+        internal static System.Drawing.Brush brush;
     }
 }

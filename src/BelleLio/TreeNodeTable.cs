@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class TreeNodeTable
     {
-        internal static System.Data.Common.DbConnection nodeMap;
+        internal static System.Data.Common.DbConnection connection;
     }
 }

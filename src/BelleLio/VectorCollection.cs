@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class VectorCollection
     {
-        internal static System.Collections.Generic.Dictionary<String, String> nodeMap;
+        internal static System.Collections.Generic.Dictionary<String, String> dictionary;
     }
 }

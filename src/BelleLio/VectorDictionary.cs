@@ -9,6 +9,6 @@ namespace BelleLio
 {
     internal sealed class VectorDictionary
     {
-        internal static System.Xml.XmlWriter nodeMap;
+        internal static System.Xml.XmlWriter writer;
     }
 }

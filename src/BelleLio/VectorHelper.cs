@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class VectorHelper
     {
-        internal static Type nodeMap;
+        internal static Type type;
     }
 }

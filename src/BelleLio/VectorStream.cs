@@ -10,6 +10,6 @@ namespace BelleLio
 {
     internal sealed class VectorStream
     {
-        internal static System.Object nodeMap;
+        internal static System.Object value;
     }
 }

@@ -8,6 +8,6 @@ namespace BelleLio
 {
     internal sealed class Window
     {
-        internal static ConstructorInfo nodeMap;
+        internal static ConstructorInfo constructor;
     }
 }

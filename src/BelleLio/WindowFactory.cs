@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class WindowFactory
     {
-        internal static System.Data.SqlClient.SqlConnection nodeMap;
+        internal static System.Data.SqlClient.SqlConnection connection;
     }
 }

@@ -7,6 +7,6 @@ namespace BelleLio
 {
     internal sealed class XmlFileHelper
     {
-        internal static ParameterModifier[] nodeMap;
+        internal static ParameterModifier[] modifiers;
     }
 }
