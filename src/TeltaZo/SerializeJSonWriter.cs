@@ -34,7 +34,7 @@ namespace TeltaZo
         /// <inheritdoc/>
         public void Dispose()
         {
-            this.currentNode = BelleLio.CommandHelper.nodeMap;
+            this.currentNode = null;
         }
 
         SerializeAttribute currentAttribute;
@@ -92,7 +92,7 @@ namespace TeltaZo
                     string fn = ReflectUti.FriendlyName(o.GetType(), true);
                     if (fn != null)
                     {
-                        WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), fn, BelleLio.AddinLoader.nodeMap);
+                        WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), fn, null);
                     }
                 }
 
@@ -112,7 +112,7 @@ namespace TeltaZo
 
                 List<DynamicJsonObject> nodeBase = new List<DynamicJsonObject>();
 
-                string currTypeName = BelleLio.RegistryAttribute.nodeMap;
+                string currTypeName = null;
 
                 IEnumerator enumerator = list.GetEnumerator();
 
@@ -132,7 +132,7 @@ namespace TeltaZo
                             {
                                 if (currTypeName != typeName)
                                 {
-                                    WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), typeName, BelleLio.AddinLoader.nodeMap);
+                                    WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), typeName, null);
                                     currTypeName = typeName;
                                 }
                             }
@@ -179,7 +179,7 @@ namespace TeltaZo
                         string fn = ReflectUti.FriendlyName(o.GetType(), true);
                         if (fn != null)
                         {
-                            WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), fn, BelleLio.AddinLoader.nodeMap);
+                            WriteAttribute((System.Reflection.MemberInfo)null, BelleLio.AssemblySite.RebuildVector(1574), fn, null);
                         }
                     }
 
@@ -245,7 +245,7 @@ namespace TeltaZo
                 }
             }
 
-            Serializer.WriteAttributes(this, obj, BelleLio.RegistryAttribute.nodeMap);
+            Serializer.WriteAttributes(this, obj, null);
             Serializer.WriteChildren(this, obj);
         }
 
@@ -267,7 +267,7 @@ namespace TeltaZo
 
             Type vt = value.GetType();
 
-            if (vt == Type.GetTypeFromHandle(BelleLio.TemplateAttribute.RebuildVector()))
+            if (vt == typeof(bool))
             {
                 nodeParent[name] = value;
             }
@@ -354,7 +354,7 @@ namespace TeltaZo
                 {
                     // scorciatoia, posso serializzare elementi di tipo valore quando c'e l'attributo
 
-                    if (mi != BelleLio.StoreDictionary.nodeMap)
+                    if (mi != null)
                     {
                         if (ReflectUti.HasAttribute<SerializeAttribute>(mi))
                         {
@@ -440,7 +440,7 @@ namespace TeltaZo
 
             foreach (char c in s)
             {
-                string ret = BelleLio.RegistryAttribute.nodeMap;
+                string ret = null;
                 switch (c)
                 {
                     case '\t':

@@ -79,7 +79,7 @@ namespace TeltaZo
             {
                 return true;
             }
-            return QueueSite.RebuildVector(type);
+            return QueueSite.CanConvert(type);
         }
 
         public static void ReadProperties(this ISerializable obj, ISerializerReader reader)
@@ -91,7 +91,7 @@ namespace TeltaZo
             ISerializeKeepUnknown ku = obj as ISerializeKeepUnknown;
             if (ku != null)
             {
-                ku.unknowns = VectorStream.nodeMap;
+                ku.unknowns = null;
             }
             ReadAttributes(reader, obj);
             ReadChildren(reader, obj);
@@ -103,7 +103,7 @@ namespace TeltaZo
         }
         public static void WriteProperties(object obj, ISerializerWriter writer)
         {
-            WriteAttributes(writer, obj, RegistryAttribute.nodeMap);
+            WriteAttributes(writer, obj, null);
             WriteChildren(writer, obj);
         }
 
@@ -149,7 +149,7 @@ namespace TeltaZo
             if (ku != null)
             {
                 // Each read keeps the unknowns of its own node; writes keep them for later saves.
-                ku.unknowns = VectorStream.nodeMap;
+                ku.unknowns = null;
                 foreach (var name in reader.AttributeNames.Where(name => !readNames.Contains(name)))
                 {
                     object val = reader.ReadAttribute(name);
@@ -164,7 +164,7 @@ namespace TeltaZo
                         lst = new List<PcitureFactory>();
                         ku.unknowns = lst;
                     }
-                    lst.Add(new PcitureFactory { nodeMap = PcitureFactory.DriveInfo.nodeMap, fk = name, fl = val });
+                    lst.Add(new PcitureFactory { kind = PcitureFactory.DriveInfo.attribute, name = name, value = val });
                 }
             }
         }
@@ -233,7 +233,7 @@ namespace TeltaZo
                     Color mclr = (Color)value;
                     return mclr.IsEmpty;
                 }
-                return value == VectorStream.nodeMap;
+                return value == null;
             }
 
             // With defaults
@@ -347,9 +347,9 @@ namespace TeltaZo
                 var lst = ku.unknowns as List<PcitureFactory>;
                 if (lst != null)
                 {
-                    foreach (PcitureFactory info in lst.Where(item => item.nodeMap == PcitureFactory.DriveInfo.nodeMap))
+                    foreach (PcitureFactory info in lst.Where(item => item.kind == PcitureFactory.DriveInfo.attribute))
                     {
-                        bool write = writer.WriteAttribute(info.fk, info.fl);
+                        bool write = writer.WriteAttribute(info.name, info.value);
                     }
                 }
             }
@@ -359,7 +359,7 @@ namespace TeltaZo
         internal static void WriteChildren(this ISerializerWriter writer, object obj)
         {
             SelectionManager serializationInfo = SelectionManager.Get(obj.GetType());
-            foreach (SelectionManager.MemberEntry info in serializationInfo.members.Values.Where(item => (!item.isAttribute && (item.attribute != null && !item.attribute.dontSave))).OrderBy(item => (item.member as FieldInfo) == ServerOptions.nodeMap ? 1 : 0))
+            foreach (SelectionManager.MemberEntry info in serializationInfo.members.Values.Where(item => (!item.isAttribute && (item.attribute != null && !item.attribute.dontSave))).OrderBy(item => (item.member as FieldInfo) == null ? 1 : 0))
             {
                 if (((writer.fullSave || !info.attribute.saveOnlyFull)))
                 {
