@@ -101,8 +101,8 @@ namespace TeltaZo
             }
             if (o is decimal)
             {
-                decimal d2 = (decimal) o;
-                return d2.ToStringUSA(false);
+                decimal dec = (decimal) o;
+                return dec.ToStringUSA(false);
             }
             if (o is Color)
             {
@@ -116,8 +116,8 @@ namespace TeltaZo
             }
             if (o is TimeSpan)
             {
-                TimeSpan time2 = (TimeSpan) o;
-                return XmlConvert.ToString(time2);
+                TimeSpan span = (TimeSpan) o;
+                return XmlConvert.ToString(span);
             }
             return o.ToString();
         }
@@ -625,18 +625,18 @@ namespace TeltaZo
         public static Dictionary<TKey, TClass> ReadDictionaryFromString<TKey,TClass>(string fieldId, string json) where TClass:class
         {
             List<TClass> list;
-            Dictionary<TKey, TClass> dictionary2;
+            Dictionary<TKey, TClass> dictionary;
             list=ReadListFromString<TClass>(json);
             if (list == null)
             {
                 return null;
             }
-            dictionary2 = new Dictionary<TKey,TClass>();
-            foreach (TClass fc2 in list)
+            dictionary = new Dictionary<TKey,TClass>();
+            foreach (TClass item in list)
             {
-                dictionary2[ReflectUti.GetField(typeof(TClass), fc2, fieldId, default(TKey))]=fc2;
+                dictionary[ReflectUti.GetField(typeof(TClass), item, fieldId, default(TKey))]=item;
             }
-            return dictionary2;
+            return dictionary;
         }
 
         public static T ReadFromString<T>(string JSon) where T:class
