@@ -406,8 +406,8 @@ namespace TeltaZo
 
 		public static T ReadFromString<T>(String binaryString, String name) where T : class {
 			using (MemoryStream ms = new MemoryStream()) {
-				byte[] ba0 = binaryString.DecodeBase64ToBytes();
-				ms.Write(ba0);
+				byte[] bytes = binaryString.DecodeBase64ToBytes();
+				ms.Write(bytes);
 				ms.Position = 0;
 				using (SerializeBinaryReader tr = new SerializeBinaryReader(ms)) {
 					if (tr.nodes.Count == 0 || tr.Current.name != name) return default(T);

@@ -216,11 +216,11 @@ namespace TeltaZo
                     }
                     else
                     {
-                        object key2 = de.Key;
-                        if (key2 is int)
+                        object entryKey = de.Key;
+                        if (entryKey is int)
                         {
                             int value;
-                            value = (int)key2;
+                            value = (int)entryKey;
 
                             Write(de.Value, String.Format(BelleLio.AssemblySite.RebuildVector(1722), value));
                             continue;

@@ -341,10 +341,10 @@ namespace TeltaZo
 
 				if (value == null && !isEmpty)
 				{
-					string type2 = ReadAttribute(null, "type", typeof(string)) as string;
+					string typeName = ReadAttribute(null, "type", typeof(string)) as string;
 
-					Type type3 = StringUti.IsNull(type2) ? null : ReflectUti.FindType(type2, valueType);
-					if ((value = CreateInstance(type3 ?? valueType)) == null)
+					Type instanceType = StringUti.IsNull(typeName) ? null : ReflectUti.FindType(typeName, valueType);
+					if ((value = CreateInstance(instanceType ?? valueType)) == null)
 						continue;
 
 					ISerializeBeforeRead isbr = value as ISerializeBeforeRead;

@@ -513,11 +513,11 @@ namespace TeltaZo
                                                     {
                                                         if (vectorType == typeof(Rectangle))
                                                         {
-                                                            Rectangle value1 = (Rectangle)value;
+                                                            Rectangle rValue = (Rectangle)value;
 
-                                                            sValue = value1.X + AssemblySite.RebuildVector(8090) + value1.Y
-                                                                + AssemblySite.RebuildVector(8090) + (value1.X + value1.Width) +
-                                                                AssemblySite.RebuildVector(8090) + (value1.Y + value1.Height);
+                                                            sValue = rValue.X + AssemblySite.RebuildVector(8090) + rValue.Y
+                                                                + AssemblySite.RebuildVector(8090) + (rValue.X + rValue.Width) +
+                                                                AssemblySite.RebuildVector(8090) + (rValue.Y + rValue.Height);
                                                         }
                                                         else
                                                         {
@@ -536,10 +536,10 @@ namespace TeltaZo
                                                             {
                                                                 if (value is ISerializableAsValue)
                                                                 {
-                                                                    string v1 = ((ISerializableAsValue)value).SerializableValue;
-                                                                    if (v1 != null)
+                                                                    string serializableValue = ((ISerializableAsValue)value).SerializableValue;
+                                                                    if (serializableValue != null)
                                                                     {
-                                                                        sValue = v1;
+                                                                        sValue = serializableValue;
                                                                     }
                                                                 }
                                                                 else
