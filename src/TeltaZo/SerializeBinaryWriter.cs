@@ -189,19 +189,19 @@ namespace TeltaZo
                 // texts can be serialized as unique values without handler overhead
                 ISerializableAsValue value = (ISerializableAsValue)o;
                 // Save node anyway (for simetrical reading)
-                long position = BeginNode(
+                BeginNode(
                     name == null ? ReflectUti.TypeName(o.GetType()) : name, o);
 
                 if (saveType)
                 {
                     if (!StringUti.IsNull(ReflectUti.FriendlyName(o.GetType(), true)))
                     {
-                        bool typeWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(1574)",
+                        WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(1574)",
                             ReflectUti.FriendlyName(o.GetType(), true),
                             null);
                     }
                 }
-                bool valueWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10991)", value.SerializableValue,
+                WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10991)", value.SerializableValue,
                     null);
                 EndNode();
 
@@ -209,14 +209,14 @@ namespace TeltaZo
             else if (o is ISerializable)
             {
                 ISerializable serializable = (ISerializable)o;
-                long position = BeginNode(
+                BeginNode(
                     name == null ? ReflectUti.TypeName(o.GetType()) : name, o);
 
                 if (saveType)
                 {
                     if (!StringUti.IsNull(ReflectUti.FriendlyName(o.GetType(), true)))
                     {
-                        bool typeWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(1574)",
+                        WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(1574)",
                             ReflectUti.FriendlyName(o.GetType(), true),
                             null);
                     }
@@ -264,7 +264,7 @@ namespace TeltaZo
                     }
                 }
                 // Save node anyway (for unserialization)
-                long position = BeginNode(
+                BeginNode(
                     name == null ? ReflectUti.TypeName(o.GetType()) : name, o);
 
                 Type type = o.GetType();
@@ -272,7 +272,7 @@ namespace TeltaZo
                 {
                     if (!StringUti.IsNull(ReflectUti.FriendlyName(o.GetType(), true)))
                     {
-                        bool typeWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(1574)",
+                        WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(1574)",
                             ReflectUti.FriendlyName(o.GetType(), true),
                             null);
                     }
@@ -281,7 +281,7 @@ namespace TeltaZo
                 {
                     string attributeName = "BelleLio.AssemblySite.RebuildVector(10980)";
                     ISerializableAsValue sav = o as ISerializableAsValue;
-                    bool valueWritten = WriteAttribute(null, attributeName, sav != null ? sav.SerializableValue : o,
+                    WriteAttribute(null, attributeName, sav != null ? sav.SerializableValue : o,
                         null);
                 }
                 else
@@ -452,12 +452,12 @@ namespace TeltaZo
                 foreach (object item in dictionary.Keys)
                 {
                     object itemValue = dictionary[item];
-                    long position = BeginNode(rowName, itemValue);
-                    bool keyWritten = WriteAttribute(null, keyName, item,
+                    BeginNode(rowName, itemValue);
+                    WriteAttribute(null, keyName, item,
                         null);
                     if (itemValue != null)
                     {
-                        bool valueWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10980)",
+                        WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10980)",
                             itemValue, null);
                     }
                     EndNode();
@@ -468,8 +468,8 @@ namespace TeltaZo
                 foreach (object item in dictionary.Keys)
                 {
                     object itemNode = dictionary[item];
-                    long position = BeginNode(rowName, itemNode);
-                    bool keyWritten = WriteAttribute(null, keyName, item,
+                    BeginNode(rowName, itemNode);
+                    WriteAttribute(null, keyName, item,
                         null);
                     if (itemNode != null)
                     {
@@ -479,7 +479,7 @@ namespace TeltaZo
                             {
                                 if (!StringUti.IsNull(ReflectUti.FriendlyName(itemNode.GetType(), true)))
                                 {
-                                    bool typeWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(11103)",
+                                    WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(11103)",
                                         ReflectUti.FriendlyName(itemNode.GetType(), true),
                                         null);
                                 }
@@ -502,7 +502,7 @@ namespace TeltaZo
                         }
                         else if (Serializer.IsAttribute(itemNode.GetType()))
                         {
-                            bool valueWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10980)",
+                            WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10980)",
                                 itemNode, null);
                         }
                         else
@@ -512,7 +512,7 @@ namespace TeltaZo
                             {
                                 if (!StringUti.IsNull(ReflectUti.FriendlyName(itemNode.GetType(), true)))
                                 {
-                                    bool typeWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(11103)",
+                                    WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(11103)",
                                         ReflectUti.FriendlyName(itemNode.GetType(), true),
                                         null);
                                 }
@@ -522,7 +522,7 @@ namespace TeltaZo
                     }
                     else
                     {
-                        bool nullWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10980)", "BelleLio.AssemblySite.RebuildVector(10886)",
+                        WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10980)", "BelleLio.AssemblySite.RebuildVector(10886)",
                             null);
                     }
                     EndNode();
@@ -552,8 +552,8 @@ namespace TeltaZo
                 {
                     if (item != null)
                     {
-                        long position = BeginNode(rowName, item);
-                        bool valueWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10980)",
+                        BeginNode(rowName, item);
+                        WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10980)",
                             item, null);
                         EndNode();
                     }
@@ -565,12 +565,12 @@ namespace TeltaZo
                 {
                     if (item != null)
                     {
-                        long position = BeginNode(rowName, item);
+                        BeginNode(rowName, item);
                         if (saveType)
                         {
                             if (!StringUti.IsNull(ReflectUti.FriendlyName(item.GetType(), true)))
                             {
-                                bool typeWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(11103)",
+                                WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(11103)",
                                     ReflectUti.FriendlyName(item.GetType(), true),
                                     null);
                             }
@@ -595,7 +595,7 @@ namespace TeltaZo
                         }
                         else if (Serializer.IsAttribute(item.GetType()))
                         {
-                            bool valueWritten = WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10980)",
+                            WriteAttribute(null, "BelleLio.AssemblySite.RebuildVector(10980)",
                                 item, null);
                         }
                         else

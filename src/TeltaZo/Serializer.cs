@@ -349,7 +349,7 @@ namespace TeltaZo
                 {
                     foreach (PcitureFactory info in lst.Where(item => item.kind == PcitureFactory.DriveInfo.attribute))
                     {
-                        bool write = writer.WriteAttribute(info.name, info.value);
+                        writer.WriteAttribute(info.name, info.value);
                     }
                 }
             }

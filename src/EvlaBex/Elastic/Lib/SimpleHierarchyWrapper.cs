@@ -72,7 +72,7 @@ namespace EvlaBex.Elastic.Lib
 
         public void RemoveAttribute(string key)
         {
-            bool result = this.attributes.Remove(key);
+            this.attributes.Remove(key);
         }
 
         public void AddElement(ElasticObject element)
@@ -93,7 +93,7 @@ namespace EvlaBex.Elastic.Lib
                 // needs two calls.
                 if (this.children[element.InternalName].Contains(element))
                 {
-                    bool result = this.children[element.InternalName].Remove(element);
+                    this.children[element.InternalName].Remove(element);
                 }
             }
         }
