@@ -340,12 +340,12 @@ namespace TeltaZo
             int i = 0, ix;
             while ((ix = text.IndexOf(StringUti.LOCALIZE_BEGIN, i)) >= 0)
             {
-                int ix1 = text.IndexOf(StringUti.LOCALIZE_END, ix + 2);
-                if (ix != 0 && ix1 < 0) { bt.Append(text.Substring(i + 1)); i = -1; break; }
+                int endIndex = text.IndexOf(StringUti.LOCALIZE_END, ix + 2);
+                if (ix != 0 && endIndex < 0) { bt.Append(text.Substring(i + 1)); i = -1; break; }
 
                 if (ix > i) bt.Append(text.Substring(i, ix - i));
-                bt.Append(DelocalizeSingle(text.Substring(ix + 1, ix1 - ix - 1)));
-                i = ix1 + 2;
+                bt.Append(DelocalizeSingle(text.Substring(ix + 1, endIndex - ix - 1)));
+                i = endIndex + 2;
             }
 
             if (i >= 0) bt.Append(text.Substring(i));

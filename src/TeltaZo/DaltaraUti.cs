@@ -411,8 +411,8 @@ namespace TeltaZo {
 						var mgr=new System.Resources.ResourceManager(resfile,asm);
 						if(mgr!=null) {
 							using(var ms= new MemoryStream()) {
-								var stream2=mgr.GetStream(key);
-								stream2.CopyTo(ms);
+								var resourceStream=mgr.GetStream(key);
+								resourceStream.CopyTo(ms);
 								ris=ms.ToArray();
 							}
 						}

@@ -81,10 +81,10 @@ namespace TeltaZo
             int ix, from = 0;
             while ((ix = content.IndexOf(begin, from, StringComparison.Ordinal)) >= 0)
             {
-                int ix1 = content.IndexOf(end, ix + begin.Length, StringComparison.Ordinal);
-                if (ix1 < 0) break;
+                int endIndex = content.IndexOf(end, ix + begin.Length, StringComparison.Ordinal);
+                if (endIndex < 0) break;
                 int start = removeBegin ? ix : ix + begin.Length;
-                int stop = removeEnd ? ix1 + end.Length : ix1;
+                int stop = removeEnd ? endIndex + end.Length : endIndex;
                 content = content.Remove(start, stop - start);
                 from = start + (removeEnd ? 0 : end.Length);
             }
