@@ -385,10 +385,10 @@ namespace TeltaZo
                     if (bitmap == null)
                     {
                         int width = baseElement.Image.Width + Math.Max(upper.Image.Width, lower.Image.Width);
-                        int height1 = Math.Max(baseElement.Image.Height / 2, upper.Image.Height);
-                        int height2 = Math.Max(baseElement.Image.Height / 2, lower.Image.Height);
-                        int upHeight = height1 - baseElement.Image.Height / 2;
-                        int height = height1 + height2;
+                        int topHeight = Math.Max(baseElement.Image.Height / 2, upper.Image.Height);
+                        int bottomHeight = Math.Max(baseElement.Image.Height / 2, lower.Image.Height);
+                        int upHeight = topHeight - baseElement.Image.Height / 2;
+                        int height = topHeight + bottomHeight;
                         bitmap = new Bitmap(width, height);
                         baseLine = baseElement.baseLine + upHeight;
                         using (Graphics g = Graphics.FromImage(bitmap))
@@ -425,22 +425,22 @@ namespace TeltaZo
                 {
                     if (bitmap == null)
                     {
-                        int x1 = cross.Image.Width;
-                        int y1 = cross.Image.Height;
-                        int x2 = top.Image.Width;
-                        int y2 = top.Image.Height;
-                        int x3 = bottom.Image.Width;
-                        int y3 = bottom.Image.Height;
-                        int width = MathUti.Max<int>(x1, x2, x3);
-                        int height = y1 + y2 + y3;
+                        int crossWidth = cross.Image.Width;
+                        int crossHeight = cross.Image.Height;
+                        int topWidth = top.Image.Width;
+                        int topHeight = top.Image.Height;
+                        int bottomWidth = bottom.Image.Width;
+                        int bottomHeight = bottom.Image.Height;
+                        int width = MathUti.Max<int>(crossWidth, topWidth, bottomWidth);
+                        int height = crossHeight + topHeight + bottomHeight;
                         bitmap = new Bitmap(width, height);
-                        baseLine = y2 + cross.baseLine;
+                        baseLine = topHeight + cross.baseLine;
                         using (Graphics g = Graphics.FromImage(bitmap))
                         {
                             g.Clear(owner.bkColor);
-                            g.DrawImage(top.Image, (width - x2) / 2, 0);
-                            g.DrawImage(bottom.Image, (width - x3) / 2, y2 + y1);
-                            g.DrawImage(cross.Image, (width - x1) / 2, y2);
+                            g.DrawImage(top.Image, (width - topWidth) / 2, 0);
+                            g.DrawImage(bottom.Image, (width - bottomWidth) / 2, topHeight + crossHeight);
+                            g.DrawImage(cross.Image, (width - crossWidth) / 2, topHeight);
                         }
                     }
                     return bitmap;
