@@ -287,22 +287,22 @@ namespace TeltaZo.Pdf
 		}
 		private System.Collections.Generic.Dictionary<string, string> ParseNamedArgs(System.Collections.Generic.List<string> args)
 		{
-			System.Collections.Generic.Dictionary<string, string> dictionary = new System.Collections.Generic.Dictionary<string, string>();
+			System.Collections.Generic.Dictionary<string, string> namedArgs = new System.Collections.Generic.Dictionary<string, string>();
 			foreach (string item in args)
 			{
 				if (System.Linq.Enumerable.Contains<char>(item, '='))
 				{
-					string[] array = item.Split(new char[1]
+					string[] parts = item.Split(new char[1]
 					{
 						'='
 					});
-					if (array.Length == 2)
+					if (parts.Length == 2)
 					{
-						dictionary[array[0].ToLower()] = array[1];
+						namedArgs[parts[0].ToLower()] = parts[1];
 					}
 				}
 			}
-			return dictionary;
+			return namedArgs;
 		}
 		private string Evaluate(string expression)
 		{
@@ -899,12 +899,12 @@ namespace TeltaZo.Pdf
 			}
 			System.Text.StringBuilder output = new System.Text.StringBuilder();
 			output.Append(BelleLio.AssemblySite.RebuildVector(24086));
-			foreach (System.Collections.Generic.KeyValuePair<string, string> attribute2 in table.attributes)
+			foreach (System.Collections.Generic.KeyValuePair<string, string> attribute in table.attributes)
 			{
-				string key = attribute2.Key.ToLower();
+				string key = attribute.Key.ToLower();
 				if (!(key == BelleLio.AssemblySite.RebuildVector(14450)) && !(key == BelleLio.AssemblySite.RebuildVector(23981)) && !(key == BelleLio.AssemblySite.RebuildVector(24002)))
 				{
-					output.Append(BelleLio.AssemblySite.RebuildVector(54) + attribute2.Key + BelleLio.AssemblySite.RebuildVector(13543) + attribute2.Value + BelleLio.AssemblySite.RebuildVector(13548));
+					output.Append(BelleLio.AssemblySite.RebuildVector(54) + attribute.Key + BelleLio.AssemblySite.RebuildVector(13543) + attribute.Value + BelleLio.AssemblySite.RebuildVector(13548));
 				}
 			}
 			output.Append(BelleLio.AssemblySite.RebuildVector(10788));
@@ -1671,16 +1671,16 @@ namespace TeltaZo.Pdf
 				{
 					foreach (System.Reflection.MemberInfo current in ReflectUti.EnumFields(type, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.FlattenHierarchy, true))
 					{
-						string text2 = null;
-						if (text2 == null)
+						string serializedName = null;
+						if (serializedName == null)
 						{
 							SerializeAttribute serializeAttribute = ReflectUti.Attribute<SerializeAttribute>(current);
 							if (serializeAttribute != null)
 							{
-								text2 = prefix + serializeAttribute.name;
+								serializedName = prefix + serializeAttribute.name;
 							}
 						}
-						if (text2 != null && text2 == name)
+						if (serializedName != null && serializedName == name)
 						{
 							memberInfo = current;
 							break;
