@@ -162,33 +162,33 @@ namespace TeltaZo
 					using (DataTable schemaTable = dbDataReader.GetSchemaTable())
 					{
 						dbDataReader.Close();
-						string str1 = null;
+						string tableName = null;
 						foreach (DataRow row in schemaTable.Rows)
 						{
 							if (row.IsNull(SchemaTableColumn.BaseTableName))
 							{
 								return null;
 							}
-							string str2 = row[SchemaTableColumn.BaseTableName].ToString();
-							if (str2 == string.Empty)
+							string baseTableName = row[SchemaTableColumn.BaseTableName].ToString();
+							if (baseTableName == string.Empty)
 							{
 								return null;
 							}
-							if (str1 != null)
+							if (tableName != null)
 							{
-								if (str2 != str1)
+								if (baseTableName != tableName)
 								{
 									return null;
 								}
 							}
-							if (SqlUti.IsView(str2, Connection))
+							if (SqlUti.IsView(baseTableName, Connection))
 							{
 								return null;
 							}
-							str1 = str2;
+							tableName = baseTableName;
 						}
 						dbDataReader.Close();
-						return str1;
+						return tableName;
 					}
 				}
 			}
@@ -973,14 +973,14 @@ namespace TeltaZo
 					char chr;
 					if ((i + 1) % (blockSize + 1) != 0)
 					{
-						int num1 = DaltaraUti.rand.Next(0, 9);
-						if (num1 >= 9)
+						int digit = DaltaraUti.rand.Next(0, 9);
+						if (digit >= 9)
 						{
-							chr = (char)(65 + (num1 - 9));
+							chr = (char)(65 + (digit - 9));
 						}
 						else
 						{
-							chr = (char)(49 + num1);
+							chr = (char)(49 + digit);
 						}
 						if (chr >= 'O')
 						{
@@ -1016,47 +1016,47 @@ namespace TeltaZo
 
 		public static string Replace(this string _s, string Table, RecordInterface ri)
 		{
-			int num = 0;
-			string str = _s.Replace("[", "[[").Replace("]", "]]");
+			int start = 0;
+			string text = _s.Replace("[", "[[").Replace("]", "]]");
 			while (true)
 			{
-				num = str.IndexOf("[[", num);
-				if (num < 0)
+				start = text.IndexOf("[[", start);
+				if (start < 0)
 				{
 					break;
 				}
-				int num1 = str.IndexOf("]]", num);
-				if (num1 < 0)
+				int end = text.IndexOf("]]", start);
+				if (end < 0)
 				{
 					break;
 				}
-				string str1 = str.Substring(num, num1 - num + 2);
-				string str2 = str1.Substring(2, str1.Length - 4);
-				if (str2.StartsWith(string.Concat(Table, "_")) || str2.StartsWith(string.Concat(Table, ".")))
+				string placeholder = text.Substring(start, end - start + 2);
+				string name = placeholder.Substring(2, placeholder.Length - 4);
+				if (name.StartsWith(string.Concat(Table, "_")) || name.StartsWith(string.Concat(Table, ".")))
 				{
 					string format = null;
-					int num2 = str2.IndexOf('|');
-					if (num2 >= 0)
+					int pipe = name.IndexOf('|');
+					if (pipe >= 0)
 					{
-						format = str2.Substring(num2 + 1);
-						str2 = str2.Substring(0, num2);
+						format = name.Substring(pipe + 1);
+						name = name.Substring(0, pipe);
 					}
-					string str3 = str2.Substring(Table.Length + 1);
-					object field = ri.GetField(str3);
-					string str4 = (field != null ? field.ToString() : string.Empty);
+					string fieldName = name.Substring(Table.Length + 1);
+					object field = ri.GetField(fieldName);
+					string value = (field != null ? field.ToString() : string.Empty);
 					if (field != null && !StringUti.IsNull(format) && field is DateTime)
 					{
-						str4 = ((DateTime)field).ToString(format);
+						value = ((DateTime)field).ToString(format);
 					}
-					str = str.Replace(str1, str4);
-					num = num + str4.Length;
+					text = text.Replace(placeholder, value);
+					start = start + value.Length;
 				}
 				else
 				{
-					num = num1 + 2;
+					start = end + 2;
 				}
 			}
-			return str;
+			return text;
 		}
 
 		public static DataTable GetTable(string Select, DbConnection Connection)
