@@ -1838,11 +1838,11 @@ namespace TeltaZo
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 			string identityField = SqlUti.IdentityField(tableSchema);
 			tableName = SqlUti.SurroundField(tableName, connection);
-			bool flag = true;
+			bool first = true;
 			using (DbCommand dbCommand = connection.CreateCommand())
 			{
 				dbCommand.Transaction = Transaction.GetTransaction(connection);
-				string str = string.Concat("UPDATE ", tableName, " SET ");
+				string sql = string.Concat("UPDATE ", tableName, " SET ");
 				foreach (KeyValuePair<string, object> keyValuePair in
 					from t in values
 					where t.Key != identityField
@@ -1861,36 +1861,36 @@ namespace TeltaZo
 						{
 							SqlUti.AddParameter(dbCommand, item, value);
 						}
-						SqlUti.AppendAssignment(item.ColumnName, SqlUti.ParameterName(item.ColumnName, connection), ref str, ref flag, connection);
+						SqlUti.AppendAssignment(item.ColumnName, SqlUti.ParameterName(item.ColumnName, connection), ref sql, ref first, connection);
 					}
 					else
 					{
-						SqlUti.AppendAssignment(item.ColumnName, SqlUti.ToSql(sqlText.value), ref str, ref flag, connection);
+						SqlUti.AppendAssignment(item.ColumnName, SqlUti.ToSql(sqlText.value), ref sql, ref first, connection);
 					}
 				}
 				if (tableSchema.Columns.IndexOf("LDate") >= 0 && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "LDate"))
 				{
 					DataColumn dataColumn = tableSchema.Columns["LDate"];
 					SqlUti.AddParameter(dbCommand, dataColumn, DateTime.UtcNow);
-					SqlUti.AppendAssignment(dataColumn.ColumnName, SqlUti.ParameterName(dataColumn.ColumnName, connection), ref str, ref flag, connection);
+					SqlUti.AppendAssignment(dataColumn.ColumnName, SqlUti.ParameterName(dataColumn.ColumnName, connection), ref sql, ref first, connection);
 				}
 				if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("LUser") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "LUser"))
 				{
-					DataColumn item1 = tableSchema.Columns["LUser"];
-					SqlUti.AddParameter(dbCommand, item1, UserUti.idUser);
-					SqlUti.AppendAssignment(item1.ColumnName, SqlUti.ParameterName(item1.ColumnName, connection), ref str, ref flag, connection);
+					DataColumn userColumn = tableSchema.Columns["LUser"];
+					SqlUti.AddParameter(dbCommand, userColumn, UserUti.idUser);
+					SqlUti.AppendAssignment(userColumn.ColumnName, SqlUti.ParameterName(userColumn.ColumnName, connection), ref sql, ref first, connection);
 				}
 				if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("Category") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "Category"))
 				{
-					DataColumn dataColumn1 = tableSchema.Columns["Category"];
-					SqlUti.AddParameter(dbCommand, dataColumn1, UserUti.idUser);
-					SqlUti.AppendAssignment(dataColumn1.ColumnName, SqlUti.ParameterName(dataColumn1.ColumnName, connection), ref str, ref flag, connection);
+					DataColumn categoryColumn = tableSchema.Columns["Category"];
+					SqlUti.AddParameter(dbCommand, categoryColumn, UserUti.idUser);
+					SqlUti.AppendAssignment(categoryColumn.ColumnName, SqlUti.ParameterName(categoryColumn.ColumnName, connection), ref sql, ref first, connection);
 				}
 				if (!StringUti.IsNull(@where))
 				{
-					str = string.Concat(str, " WHERE ", @where);
+					sql = string.Concat(sql, " WHERE ", @where);
 				}
-				dbCommand.CommandText = str;
+				dbCommand.CommandText = sql;
 				dbCommand.Prepare();
 				SqlUti.ExecuteLogged(dbCommand);
 			}
