@@ -2048,30 +2048,30 @@ namespace TeltaZo
 				return (int)Defs.Null;
 			}
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
-			string str = SqlUti.IdentityField(tableSchema);
+			string identityField = SqlUti.IdentityField(tableSchema);
 			Type type = obj.GetType();
-			Dictionary<string, object> strs = new Dictionary<string, object>();
+			Dictionary<string, object> values = new Dictionary<string, object>();
 			using (IEnumerator<MemberInfo> enumerator = ReflectUti.EnumFields(type, MemberFlags, recursive).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					MemberInfo current = enumerator.Current;
-					string str1 = ReflectUti.Name(current, null, false, true);
-					if (!StringUti.IsNull(str1) && tableSchema.Columns.Contains(str1) && str1 != str)
+					string name = ReflectUti.Name(current, null, false, true);
+					if (!StringUti.IsNull(name) && tableSchema.Columns.Contains(name) && name != identityField)
 					{
 						object value = ReflectUti.GetValue(current, obj);
-						if (!StringUti.IsNull(str1) && !ReflectUti.IsNull(value))
+						if (!StringUti.IsNull(name) && !ReflectUti.IsNull(value))
 						{
-							strs[str1] = value;
+							values[name] = value;
 						}
 					}
 				}
 			}
-			if (strs.Count == 0)
+			if (values.Count == 0)
 			{
 				return (int)Defs.Null;
 			}
-			return connection.Insert(tableName, strs, id);
+			return connection.Insert(tableName, values, id);
 		}
 
 		public static void Insert<T>(this DbConnection connection, string tableName, List<T> list, bool recursive = false)
@@ -2087,30 +2087,29 @@ namespace TeltaZo
 			}
 			SqlHelper helper = SqlUti.helpers[type];
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
-			string str = SqlUti.IdentityField(tableSchema);
+			string identityField = SqlUti.IdentityField(tableSchema);
 			tableName = SqlUti.SurroundField(tableName, connection);
-			string str1 = SqlUti.IdentityField(tableSchema);
 			Dictionary<string, MemberInfo> members = new Dictionary<string, MemberInfo>();
 			using (IEnumerator<MemberInfo> enumerator = ReflectUti.EnumFields(typeof(T), MemberFlags, recursive).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					MemberInfo current = enumerator.Current;
-					string str2 = ReflectUti.Name(current, null, false, true);
-					if (!StringUti.IsNull(str2) && tableSchema.Columns.Contains(str2) && str2 != str)
+					string name = ReflectUti.Name(current, null, false, true);
+					if (!StringUti.IsNull(name) && tableSchema.Columns.Contains(name) && name != identityField)
 					{
-						members[str2] = current;
+						members[name] = current;
 					}
 				}
 			}
-			bool autoIncrement = tableSchema.Columns[str1].AutoIncrement;
+			bool autoIncrement = tableSchema.Columns[identityField].AutoIncrement;
 			Transaction transaction = (autoIncrement ? null : new Transaction(connection, true));
 			try
 			{
 				int num = int.MaxValue;
 				if (!autoIncrement)
 				{
-					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
+					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(identityField), ") FROM ", tableName), connection) + 1;
 				}
 				StringBuilder stringBuilder = new StringBuilder();
 				using (DbCommand dbCommand = connection.CreateCommand())
@@ -2142,9 +2141,9 @@ namespace TeltaZo
 						{
 							stringBuilder.Append(",");
 						}
-						string str3 = string.Format("@par{0}", parameters.Count);
-						stringBuilder.Append(str3);
-						DbParameter parameter = helper.GetParameter(str3, connection);
+						string parameterName = string.Format("@par{0}", parameters.Count);
+						stringBuilder.Append(parameterName);
+						DbParameter parameter = helper.GetParameter(parameterName, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
 						if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
 						{
@@ -2158,30 +2157,30 @@ namespace TeltaZo
 					dbCommand.Prepare();
 					foreach (T t in list)
 					{
-						bool flag1 = false;
-						foreach (DbParameter value in parameters.Values)
+						bool hasIdentity = false;
+						foreach (DbParameter dbParameter in parameters.Values)
 						{
-							value.Value = DBNull.Value;
+							dbParameter.Value = DBNull.Value;
 						}
 						foreach (KeyValuePair<string, MemberInfo> keyValuePair in members)
 						{
 							if (parameters.ContainsKey(keyValuePair.Key))
 							{
-								object value1 = ReflectUti.GetValue(keyValuePair.Value, t);
-								if (!ReflectUti.IsNull(value1))
+								object value = ReflectUti.GetValue(keyValuePair.Value, t);
+								if (!ReflectUti.IsNull(value))
 								{
-									parameters[keyValuePair.Key].Value = value1;
+									parameters[keyValuePair.Key].Value = value;
 								}
 							}
-							if (keyValuePair.Key != str1)
+							if (keyValuePair.Key != identityField)
 							{
 								continue;
 							}
-							flag1 = true;
+							hasIdentity = true;
 						}
-						if (!flag1 && parameters.ContainsKey(str1))
+						if (!hasIdentity && parameters.ContainsKey(identityField))
 						{
-							parameters[str1].Value = num;
+							parameters[identityField].Value = num;
 							num = num + 1;
 						}
 						SqlUti.ExecuteLogged(dbCommand);
@@ -2215,15 +2214,15 @@ namespace TeltaZo
 			SqlHelper helper = SqlUti.helpers[type];
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 			tableName = SqlUti.SurroundField(tableName, connection);
-			string str = SqlUti.IdentityField(tableSchema);
-			bool autoIncrement = tableSchema.Columns[str].AutoIncrement;
+			string identityField = SqlUti.IdentityField(tableSchema);
+			bool autoIncrement = tableSchema.Columns[identityField].AutoIncrement;
 			Transaction transaction = (autoIncrement ? null : new Transaction(connection, true));
 			try
 			{
 				int num = int.MaxValue;
 				if (!autoIncrement)
 				{
-					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
+					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(identityField), ") FROM ", tableName), connection) + 1;
 				}
 				StringBuilder stringBuilder = new StringBuilder();
 				using (DbCommand dbCommand = connection.CreateCommand())
@@ -2255,9 +2254,9 @@ namespace TeltaZo
 						{
 							stringBuilder.Append(",");
 						}
-						string str1 = string.Format("@par{0}", parameters.Count);
-						stringBuilder.Append(str1);
-						DbParameter parameter = helper.GetParameter(str1, connection);
+						string parameterName = string.Format("@par{0}", parameters.Count);
+						stringBuilder.Append(parameterName);
+						DbParameter parameter = helper.GetParameter(parameterName, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
 						if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
 						{
@@ -2269,28 +2268,28 @@ namespace TeltaZo
 					stringBuilder.Append(")");
 					dbCommand.CommandText = stringBuilder.ToString();
 					dbCommand.Prepare();
-					foreach (Dictionary<string, object> value in list)
+					foreach (Dictionary<string, object> row in list)
 					{
-						bool flag1 = false;
+						bool hasIdentity = false;
 						foreach (DbParameter dbParameter in parameters.Values)
 						{
 							dbParameter.Value = DBNull.Value;
 						}
-						foreach (KeyValuePair<string, object> keyValuePair in value)
+						foreach (KeyValuePair<string, object> keyValuePair in row)
 						{
 							if (parameters.ContainsKey(keyValuePair.Key))
 							{
 								parameters[keyValuePair.Key].Value = keyValuePair.Value ?? DBNull.Value;
 							}
-							if (keyValuePair.Key != str)
+							if (keyValuePair.Key != identityField)
 							{
 								continue;
 							}
-							flag1 = true;
+							hasIdentity = true;
 						}
-						if (!flag1 && parameters.ContainsKey(str))
+						if (!hasIdentity && parameters.ContainsKey(identityField))
 						{
-							parameters[str].Value = num;
+							parameters[identityField].Value = num;
 							num = num + 1;
 						}
 						SqlUti.ExecuteLogged(dbCommand);
