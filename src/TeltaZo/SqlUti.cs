@@ -2321,59 +2321,59 @@ namespace TeltaZo
 		public static SqlUti.BulkInsert BeginInsert(this DbConnection connection, string tableName, List<string> fields = null)
 		{
 			Type type = connection.GetType();
-			string str = string.Concat(tableName, "!", type.Name);
+			string cacheKey = string.Concat(tableName, "!", type.Name);
 			if (fields != null)
 			{
 				foreach (string field in fields)
 				{
-					str = string.Concat(str, "!", field);
+					cacheKey = string.Concat(cacheKey, "!", field);
 				}
 			}
 			if (!SqlUti.helpers.ContainsKey(type))
 			{
 				return null;
 			}
-			bool flag = false;
+			bool isNew = false;
 			SqlUti.InsertTemplate insertTemplate;
 			using (new Lock(SqlUti.insertTemplates))
 			{
-				insertTemplate = ReflectUti.GetOrDefault<string, SqlUti.InsertTemplate>(SqlUti.insertTemplates, str, null);
+				insertTemplate = ReflectUti.GetOrDefault<string, SqlUti.InsertTemplate>(SqlUti.insertTemplates, cacheKey, null);
 			}
 			if (insertTemplate == null)
 			{
 				using (new Lock(SqlUti.insertTemplates))
 				{
-					insertTemplate = ReflectUti.GetOrDefault<string, SqlUti.InsertTemplate>(SqlUti.insertTemplates, str, null);
+					insertTemplate = ReflectUti.GetOrDefault<string, SqlUti.InsertTemplate>(SqlUti.insertTemplates, cacheKey, null);
 				}
 			}
 			if (insertTemplate == null)
 			{
-				flag = true;
+				isNew = true;
 				SqlHelper sqlHelper = SqlUti.helpers[type];
 				DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 				StringBuilder stringBuilder = new StringBuilder();
-				string str1 = SqlUti.IdentityField(tableSchema);
+				string identityField = SqlUti.IdentityField(tableSchema);
 				insertTemplate = new SqlUti.InsertTemplate()
 				{
 					TableName = tableName,
 					Schema = tableSchema,
-					IdentityField = str1,
-					AutoIncrement = tableSchema.Columns[str1].AutoIncrement
+					IdentityField = identityField,
+					AutoIncrement = tableSchema.Columns[identityField].AutoIncrement
 				};
 				stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
-				bool flag1 = true;
+				bool first = true;
 				foreach (DataColumn column in tableSchema.Columns)
 				{
 					if ((fields != null && !fields.Contains(column.ColumnName) || column.AutoIncrement))
 					{
 						continue;
 					}
-					if (!flag1)
+					if (!first)
 					{
 						stringBuilder.Append(",");
 					}
 					stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
-					flag1 = false;
+					first = false;
 				}
 				stringBuilder.Append(") VALUES (");
 				insertTemplate.Parameters = new Dictionary<string, DbParameter>();
@@ -2387,9 +2387,9 @@ namespace TeltaZo
 					{
 						stringBuilder.Append(",");
 					}
-					string str2 = string.Format("@par{0}", insertTemplate.Parameters.Count);
-					stringBuilder.Append(str2);
-					DbParameter parameter = sqlHelper.GetParameter(str2, connection);
+					string parameterName = string.Format("@par{0}", insertTemplate.Parameters.Count);
+					stringBuilder.Append(parameterName);
+					DbParameter parameter = sqlHelper.GetParameter(parameterName, connection);
 					parameter.DbType = SqlUti.GetDbType(dataColumn);
 					if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
 					{
@@ -2404,11 +2404,11 @@ namespace TeltaZo
 				}
 				insertTemplate.CommandText = stringBuilder.ToString();
 			}
-			if (flag)
+			if (isNew)
 			{
 				using (new Lock(SqlUti.insertTemplates))
 				{
-					SqlUti.insertTemplates[str] = insertTemplate;
+					SqlUti.insertTemplates[cacheKey] = insertTemplate;
 				}
 			}
 			SqlUti.BulkInsert bulkInsert = new SqlUti.BulkInsert()
@@ -2427,8 +2427,8 @@ namespace TeltaZo
 			}
 			if (!bulkInsert.AutoIncrement)
 			{
-				string str3 = string.Concat(new string[] { "SELECT MAX(", bulkInsert.IdentityField, ") FROM ", tableName });
-				bulkInsert.NextId = SqlUti.GetScalarAsInt(str3, connection) + 1;
+				string sql = string.Concat(new string[] { "SELECT MAX(", bulkInsert.IdentityField, ") FROM ", tableName });
+				bulkInsert.NextId = SqlUti.GetScalarAsInt(sql, connection) + 1;
 			}
 			foreach (DbParameter dbParameter in bulkInsert.Parameters.Values)
 			{
