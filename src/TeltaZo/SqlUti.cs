@@ -2116,17 +2116,17 @@ namespace TeltaZo
 				{
 					dbCommand.Transaction = Transaction.GetTransaction(connection);
 					stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
-					bool flag = true;
+					bool first = true;
 					foreach (DataColumn column in tableSchema.Columns)
 					{
 						if (!column.AutoIncrement)
 						{
-							if (!flag)
+							if (!first)
 							{
 								stringBuilder.Append(",");
 							}
 							stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
-							flag = false;
+							first = false;
 						}
 					}
 					stringBuilder.Append(") VALUES (");
@@ -2229,17 +2229,17 @@ namespace TeltaZo
 				{
 					dbCommand.Transaction = Transaction.GetTransaction(connection);
 					stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
-					bool flag = true;
+					bool first = true;
 					foreach (DataColumn column in tableSchema.Columns)
 					{
 						if (!column.AutoIncrement)
 						{
-							if (!flag)
+							if (!first)
 							{
 								stringBuilder.Append(",");
 							}
 							stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
-							flag = false;
+							first = false;
 						}
 					}
 					stringBuilder.Append(") VALUES (");
