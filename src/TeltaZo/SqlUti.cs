@@ -2020,25 +2020,25 @@ namespace TeltaZo
 			}
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 			Type type = obj.GetType();
-			Dictionary<string, object> strs = new Dictionary<string, object>();
+			Dictionary<string, object> values = new Dictionary<string, object>();
 			using (IEnumerator<MemberInfo> enumerator = ReflectUti.EnumFields(type, MemberFlags, recursive).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					MemberInfo current = enumerator.Current;
-					string str = ReflectUti.Name(current, null, false, true);
-					if (!StringUti.IsNull(str) && tableSchema.Columns.Contains(str))
+					string name = ReflectUti.Name(current, null, false, true);
+					if (!StringUti.IsNull(name) && tableSchema.Columns.Contains(name))
 					{
 						object value = ReflectUti.GetValue(current, obj);
-						strs[str] = (ReflectUti.IsNull(value) ? DBNull.Value : value);
+						values[name] = (ReflectUti.IsNull(value) ? DBNull.Value : value);
 					}
 				}
 			}
-			if (strs.Count == 0)
+			if (values.Count == 0)
 			{
 				return;
 			}
-			connection.Update(tableName, id, strs);
+			connection.Update(tableName, id, values);
 		}
 
 		public static int Insert(this DbConnection connection, string tableName, object obj, int id = int.MaxValue, bool recursive = false)
