@@ -162,33 +162,33 @@ namespace TeltaZo
 					using (DataTable schemaTable = dbDataReader.GetSchemaTable())
 					{
 						dbDataReader.Close();
-						string str1 = null;
+						string tableName = null;
 						foreach (DataRow row in schemaTable.Rows)
 						{
 							if (row.IsNull(SchemaTableColumn.BaseTableName))
 							{
 								return null;
 							}
-							string str2 = row[SchemaTableColumn.BaseTableName].ToString();
-							if (str2 == string.Empty)
+							string baseTableName = row[SchemaTableColumn.BaseTableName].ToString();
+							if (baseTableName == string.Empty)
 							{
 								return null;
 							}
-							if (str1 != null)
+							if (tableName != null)
 							{
-								if (str2 != str1)
+								if (baseTableName != tableName)
 								{
 									return null;
 								}
 							}
-							if (SqlUti.IsView(str2, Connection))
+							if (SqlUti.IsView(baseTableName, Connection))
 							{
 								return null;
 							}
-							str1 = str2;
+							tableName = baseTableName;
 						}
 						dbDataReader.Close();
-						return str1;
+						return tableName;
 					}
 				}
 			}
@@ -973,14 +973,14 @@ namespace TeltaZo
 					char chr;
 					if ((i + 1) % (blockSize + 1) != 0)
 					{
-						int num1 = DaltaraUti.rand.Next(0, 9);
-						if (num1 >= 9)
+						int digit = DaltaraUti.rand.Next(0, 9);
+						if (digit >= 9)
 						{
-							chr = (char)(65 + (num1 - 9));
+							chr = (char)(65 + (digit - 9));
 						}
 						else
 						{
-							chr = (char)(49 + num1);
+							chr = (char)(49 + digit);
 						}
 						if (chr >= 'O')
 						{
@@ -1016,47 +1016,47 @@ namespace TeltaZo
 
 		public static string Replace(this string _s, string Table, RecordInterface ri)
 		{
-			int num = 0;
-			string str = _s.Replace("[", "[[").Replace("]", "]]");
+			int start = 0;
+			string text = _s.Replace("[", "[[").Replace("]", "]]");
 			while (true)
 			{
-				num = str.IndexOf("[[", num);
-				if (num < 0)
+				start = text.IndexOf("[[", start);
+				if (start < 0)
 				{
 					break;
 				}
-				int num1 = str.IndexOf("]]", num);
-				if (num1 < 0)
+				int end = text.IndexOf("]]", start);
+				if (end < 0)
 				{
 					break;
 				}
-				string str1 = str.Substring(num, num1 - num + 2);
-				string str2 = str1.Substring(2, str1.Length - 4);
-				if (str2.StartsWith(string.Concat(Table, "_")) || str2.StartsWith(string.Concat(Table, ".")))
+				string placeholder = text.Substring(start, end - start + 2);
+				string name = placeholder.Substring(2, placeholder.Length - 4);
+				if (name.StartsWith(string.Concat(Table, "_")) || name.StartsWith(string.Concat(Table, ".")))
 				{
 					string format = null;
-					int num2 = str2.IndexOf('|');
-					if (num2 >= 0)
+					int pipe = name.IndexOf('|');
+					if (pipe >= 0)
 					{
-						format = str2.Substring(num2 + 1);
-						str2 = str2.Substring(0, num2);
+						format = name.Substring(pipe + 1);
+						name = name.Substring(0, pipe);
 					}
-					string str3 = str2.Substring(Table.Length + 1);
-					object field = ri.GetField(str3);
-					string str4 = (field != null ? field.ToString() : string.Empty);
+					string fieldName = name.Substring(Table.Length + 1);
+					object field = ri.GetField(fieldName);
+					string value = (field != null ? field.ToString() : string.Empty);
 					if (field != null && !StringUti.IsNull(format) && field is DateTime)
 					{
-						str4 = ((DateTime)field).ToString(format);
+						value = ((DateTime)field).ToString(format);
 					}
-					str = str.Replace(str1, str4);
-					num = num + str4.Length;
+					text = text.Replace(placeholder, value);
+					start = start + value.Length;
 				}
 				else
 				{
-					num = num1 + 2;
+					start = end + 2;
 				}
 			}
-			return str;
+			return text;
 		}
 
 		public static DataTable GetTable(string Select, DbConnection Connection)
@@ -1838,11 +1838,11 @@ namespace TeltaZo
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 			string identityField = SqlUti.IdentityField(tableSchema);
 			tableName = SqlUti.SurroundField(tableName, connection);
-			bool flag = true;
+			bool first = true;
 			using (DbCommand dbCommand = connection.CreateCommand())
 			{
 				dbCommand.Transaction = Transaction.GetTransaction(connection);
-				string str = string.Concat("UPDATE ", tableName, " SET ");
+				string sql = string.Concat("UPDATE ", tableName, " SET ");
 				foreach (KeyValuePair<string, object> keyValuePair in
 					from t in values
 					where t.Key != identityField
@@ -1861,36 +1861,36 @@ namespace TeltaZo
 						{
 							SqlUti.AddParameter(dbCommand, item, value);
 						}
-						SqlUti.AppendAssignment(item.ColumnName, SqlUti.ParameterName(item.ColumnName, connection), ref str, ref flag, connection);
+						SqlUti.AppendAssignment(item.ColumnName, SqlUti.ParameterName(item.ColumnName, connection), ref sql, ref first, connection);
 					}
 					else
 					{
-						SqlUti.AppendAssignment(item.ColumnName, SqlUti.ToSql(sqlText.value), ref str, ref flag, connection);
+						SqlUti.AppendAssignment(item.ColumnName, SqlUti.ToSql(sqlText.value), ref sql, ref first, connection);
 					}
 				}
 				if (tableSchema.Columns.IndexOf("LDate") >= 0 && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "LDate"))
 				{
 					DataColumn dataColumn = tableSchema.Columns["LDate"];
 					SqlUti.AddParameter(dbCommand, dataColumn, DateTime.UtcNow);
-					SqlUti.AppendAssignment(dataColumn.ColumnName, SqlUti.ParameterName(dataColumn.ColumnName, connection), ref str, ref flag, connection);
+					SqlUti.AppendAssignment(dataColumn.ColumnName, SqlUti.ParameterName(dataColumn.ColumnName, connection), ref sql, ref first, connection);
 				}
 				if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("LUser") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "LUser"))
 				{
-					DataColumn item1 = tableSchema.Columns["LUser"];
-					SqlUti.AddParameter(dbCommand, item1, UserUti.idUser);
-					SqlUti.AppendAssignment(item1.ColumnName, SqlUti.ParameterName(item1.ColumnName, connection), ref str, ref flag, connection);
+					DataColumn userColumn = tableSchema.Columns["LUser"];
+					SqlUti.AddParameter(dbCommand, userColumn, UserUti.idUser);
+					SqlUti.AppendAssignment(userColumn.ColumnName, SqlUti.ParameterName(userColumn.ColumnName, connection), ref sql, ref first, connection);
 				}
 				if (!Defs.IsNull(UserUti.idUser) && tableSchema.Columns.Contains("Category") && !ReflectUti.Contains<KeyValuePair<string, object>>(values, t => t.Key == "Category"))
 				{
-					DataColumn dataColumn1 = tableSchema.Columns["Category"];
-					SqlUti.AddParameter(dbCommand, dataColumn1, UserUti.idUser);
-					SqlUti.AppendAssignment(dataColumn1.ColumnName, SqlUti.ParameterName(dataColumn1.ColumnName, connection), ref str, ref flag, connection);
+					DataColumn categoryColumn = tableSchema.Columns["Category"];
+					SqlUti.AddParameter(dbCommand, categoryColumn, UserUti.idUser);
+					SqlUti.AppendAssignment(categoryColumn.ColumnName, SqlUti.ParameterName(categoryColumn.ColumnName, connection), ref sql, ref first, connection);
 				}
 				if (!StringUti.IsNull(@where))
 				{
-					str = string.Concat(str, " WHERE ", @where);
+					sql = string.Concat(sql, " WHERE ", @where);
 				}
-				dbCommand.CommandText = str;
+				dbCommand.CommandText = sql;
 				dbCommand.Prepare();
 				SqlUti.ExecuteLogged(dbCommand);
 			}
@@ -2020,25 +2020,25 @@ namespace TeltaZo
 			}
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 			Type type = obj.GetType();
-			Dictionary<string, object> strs = new Dictionary<string, object>();
+			Dictionary<string, object> values = new Dictionary<string, object>();
 			using (IEnumerator<MemberInfo> enumerator = ReflectUti.EnumFields(type, MemberFlags, recursive).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					MemberInfo current = enumerator.Current;
-					string str = ReflectUti.Name(current, null, false, true);
-					if (!StringUti.IsNull(str) && tableSchema.Columns.Contains(str))
+					string name = ReflectUti.Name(current, null, false, true);
+					if (!StringUti.IsNull(name) && tableSchema.Columns.Contains(name))
 					{
 						object value = ReflectUti.GetValue(current, obj);
-						strs[str] = (ReflectUti.IsNull(value) ? DBNull.Value : value);
+						values[name] = (ReflectUti.IsNull(value) ? DBNull.Value : value);
 					}
 				}
 			}
-			if (strs.Count == 0)
+			if (values.Count == 0)
 			{
 				return;
 			}
-			connection.Update(tableName, id, strs);
+			connection.Update(tableName, id, values);
 		}
 
 		public static int Insert(this DbConnection connection, string tableName, object obj, int id = int.MaxValue, bool recursive = false)
@@ -2048,30 +2048,30 @@ namespace TeltaZo
 				return (int)Defs.Null;
 			}
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
-			string str = SqlUti.IdentityField(tableSchema);
+			string identityField = SqlUti.IdentityField(tableSchema);
 			Type type = obj.GetType();
-			Dictionary<string, object> strs = new Dictionary<string, object>();
+			Dictionary<string, object> values = new Dictionary<string, object>();
 			using (IEnumerator<MemberInfo> enumerator = ReflectUti.EnumFields(type, MemberFlags, recursive).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					MemberInfo current = enumerator.Current;
-					string str1 = ReflectUti.Name(current, null, false, true);
-					if (!StringUti.IsNull(str1) && tableSchema.Columns.Contains(str1) && str1 != str)
+					string name = ReflectUti.Name(current, null, false, true);
+					if (!StringUti.IsNull(name) && tableSchema.Columns.Contains(name) && name != identityField)
 					{
 						object value = ReflectUti.GetValue(current, obj);
-						if (!StringUti.IsNull(str1) && !ReflectUti.IsNull(value))
+						if (!StringUti.IsNull(name) && !ReflectUti.IsNull(value))
 						{
-							strs[str1] = value;
+							values[name] = value;
 						}
 					}
 				}
 			}
-			if (strs.Count == 0)
+			if (values.Count == 0)
 			{
 				return (int)Defs.Null;
 			}
-			return connection.Insert(tableName, strs, id);
+			return connection.Insert(tableName, values, id);
 		}
 
 		public static void Insert<T>(this DbConnection connection, string tableName, List<T> list, bool recursive = false)
@@ -2087,47 +2087,46 @@ namespace TeltaZo
 			}
 			SqlHelper helper = SqlUti.helpers[type];
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
-			string str = SqlUti.IdentityField(tableSchema);
+			string identityField = SqlUti.IdentityField(tableSchema);
 			tableName = SqlUti.SurroundField(tableName, connection);
-			string str1 = SqlUti.IdentityField(tableSchema);
 			Dictionary<string, MemberInfo> members = new Dictionary<string, MemberInfo>();
 			using (IEnumerator<MemberInfo> enumerator = ReflectUti.EnumFields(typeof(T), MemberFlags, recursive).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					MemberInfo current = enumerator.Current;
-					string str2 = ReflectUti.Name(current, null, false, true);
-					if (!StringUti.IsNull(str2) && tableSchema.Columns.Contains(str2) && str2 != str)
+					string name = ReflectUti.Name(current, null, false, true);
+					if (!StringUti.IsNull(name) && tableSchema.Columns.Contains(name) && name != identityField)
 					{
-						members[str2] = current;
+						members[name] = current;
 					}
 				}
 			}
-			bool autoIncrement = tableSchema.Columns[str1].AutoIncrement;
+			bool autoIncrement = tableSchema.Columns[identityField].AutoIncrement;
 			Transaction transaction = (autoIncrement ? null : new Transaction(connection, true));
 			try
 			{
 				int num = int.MaxValue;
 				if (!autoIncrement)
 				{
-					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
+					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(identityField), ") FROM ", tableName), connection) + 1;
 				}
 				StringBuilder stringBuilder = new StringBuilder();
 				using (DbCommand dbCommand = connection.CreateCommand())
 				{
 					dbCommand.Transaction = Transaction.GetTransaction(connection);
 					stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
-					bool flag = true;
+					bool first = true;
 					foreach (DataColumn column in tableSchema.Columns)
 					{
 						if (!column.AutoIncrement)
 						{
-							if (!flag)
+							if (!first)
 							{
 								stringBuilder.Append(",");
 							}
 							stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
-							flag = false;
+							first = false;
 						}
 					}
 					stringBuilder.Append(") VALUES (");
@@ -2142,9 +2141,9 @@ namespace TeltaZo
 						{
 							stringBuilder.Append(",");
 						}
-						string str3 = string.Format("@par{0}", parameters.Count);
-						stringBuilder.Append(str3);
-						DbParameter parameter = helper.GetParameter(str3, connection);
+						string parameterName = string.Format("@par{0}", parameters.Count);
+						stringBuilder.Append(parameterName);
+						DbParameter parameter = helper.GetParameter(parameterName, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
 						if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
 						{
@@ -2158,30 +2157,30 @@ namespace TeltaZo
 					dbCommand.Prepare();
 					foreach (T t in list)
 					{
-						bool flag1 = false;
-						foreach (DbParameter value in parameters.Values)
+						bool hasIdentity = false;
+						foreach (DbParameter dbParameter in parameters.Values)
 						{
-							value.Value = DBNull.Value;
+							dbParameter.Value = DBNull.Value;
 						}
 						foreach (KeyValuePair<string, MemberInfo> keyValuePair in members)
 						{
 							if (parameters.ContainsKey(keyValuePair.Key))
 							{
-								object value1 = ReflectUti.GetValue(keyValuePair.Value, t);
-								if (!ReflectUti.IsNull(value1))
+								object value = ReflectUti.GetValue(keyValuePair.Value, t);
+								if (!ReflectUti.IsNull(value))
 								{
-									parameters[keyValuePair.Key].Value = value1;
+									parameters[keyValuePair.Key].Value = value;
 								}
 							}
-							if (keyValuePair.Key != str1)
+							if (keyValuePair.Key != identityField)
 							{
 								continue;
 							}
-							flag1 = true;
+							hasIdentity = true;
 						}
-						if (!flag1 && parameters.ContainsKey(str1))
+						if (!hasIdentity && parameters.ContainsKey(identityField))
 						{
-							parameters[str1].Value = num;
+							parameters[identityField].Value = num;
 							num = num + 1;
 						}
 						SqlUti.ExecuteLogged(dbCommand);
@@ -2215,32 +2214,32 @@ namespace TeltaZo
 			SqlHelper helper = SqlUti.helpers[type];
 			DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 			tableName = SqlUti.SurroundField(tableName, connection);
-			string str = SqlUti.IdentityField(tableSchema);
-			bool autoIncrement = tableSchema.Columns[str].AutoIncrement;
+			string identityField = SqlUti.IdentityField(tableSchema);
+			bool autoIncrement = tableSchema.Columns[identityField].AutoIncrement;
 			Transaction transaction = (autoIncrement ? null : new Transaction(connection, true));
 			try
 			{
 				int num = int.MaxValue;
 				if (!autoIncrement)
 				{
-					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(str), ") FROM ", tableName), connection) + 1;
+					num = SqlUti.GetScalarAsInt(string.Concat("SELECT MAX(", connection.Enclose(identityField), ") FROM ", tableName), connection) + 1;
 				}
 				StringBuilder stringBuilder = new StringBuilder();
 				using (DbCommand dbCommand = connection.CreateCommand())
 				{
 					dbCommand.Transaction = Transaction.GetTransaction(connection);
 					stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
-					bool flag = true;
+					bool first = true;
 					foreach (DataColumn column in tableSchema.Columns)
 					{
 						if (!column.AutoIncrement)
 						{
-							if (!flag)
+							if (!first)
 							{
 								stringBuilder.Append(",");
 							}
 							stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
-							flag = false;
+							first = false;
 						}
 					}
 					stringBuilder.Append(") VALUES (");
@@ -2255,9 +2254,9 @@ namespace TeltaZo
 						{
 							stringBuilder.Append(",");
 						}
-						string str1 = string.Format("@par{0}", parameters.Count);
-						stringBuilder.Append(str1);
-						DbParameter parameter = helper.GetParameter(str1, connection);
+						string parameterName = string.Format("@par{0}", parameters.Count);
+						stringBuilder.Append(parameterName);
+						DbParameter parameter = helper.GetParameter(parameterName, connection);
 						parameter.DbType = SqlUti.GetDbType(dataColumn);
 						if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
 						{
@@ -2269,28 +2268,28 @@ namespace TeltaZo
 					stringBuilder.Append(")");
 					dbCommand.CommandText = stringBuilder.ToString();
 					dbCommand.Prepare();
-					foreach (Dictionary<string, object> value in list)
+					foreach (Dictionary<string, object> row in list)
 					{
-						bool flag1 = false;
+						bool hasIdentity = false;
 						foreach (DbParameter dbParameter in parameters.Values)
 						{
 							dbParameter.Value = DBNull.Value;
 						}
-						foreach (KeyValuePair<string, object> keyValuePair in value)
+						foreach (KeyValuePair<string, object> keyValuePair in row)
 						{
 							if (parameters.ContainsKey(keyValuePair.Key))
 							{
 								parameters[keyValuePair.Key].Value = keyValuePair.Value ?? DBNull.Value;
 							}
-							if (keyValuePair.Key != str)
+							if (keyValuePair.Key != identityField)
 							{
 								continue;
 							}
-							flag1 = true;
+							hasIdentity = true;
 						}
-						if (!flag1 && parameters.ContainsKey(str))
+						if (!hasIdentity && parameters.ContainsKey(identityField))
 						{
-							parameters[str].Value = num;
+							parameters[identityField].Value = num;
 							num = num + 1;
 						}
 						SqlUti.ExecuteLogged(dbCommand);
@@ -2322,59 +2321,59 @@ namespace TeltaZo
 		public static SqlUti.BulkInsert BeginInsert(this DbConnection connection, string tableName, List<string> fields = null)
 		{
 			Type type = connection.GetType();
-			string str = string.Concat(tableName, "!", type.Name);
+			string cacheKey = string.Concat(tableName, "!", type.Name);
 			if (fields != null)
 			{
 				foreach (string field in fields)
 				{
-					str = string.Concat(str, "!", field);
+					cacheKey = string.Concat(cacheKey, "!", field);
 				}
 			}
 			if (!SqlUti.helpers.ContainsKey(type))
 			{
 				return null;
 			}
-			bool flag = false;
+			bool isNew = false;
 			SqlUti.InsertTemplate insertTemplate;
 			using (new Lock(SqlUti.insertTemplates))
 			{
-				insertTemplate = ReflectUti.GetOrDefault<string, SqlUti.InsertTemplate>(SqlUti.insertTemplates, str, null);
+				insertTemplate = ReflectUti.GetOrDefault<string, SqlUti.InsertTemplate>(SqlUti.insertTemplates, cacheKey, null);
 			}
 			if (insertTemplate == null)
 			{
 				using (new Lock(SqlUti.insertTemplates))
 				{
-					insertTemplate = ReflectUti.GetOrDefault<string, SqlUti.InsertTemplate>(SqlUti.insertTemplates, str, null);
+					insertTemplate = ReflectUti.GetOrDefault<string, SqlUti.InsertTemplate>(SqlUti.insertTemplates, cacheKey, null);
 				}
 			}
 			if (insertTemplate == null)
 			{
-				flag = true;
+				isNew = true;
 				SqlHelper sqlHelper = SqlUti.helpers[type];
 				DataTable tableSchema = SqlUti.GetTableSchema(tableName, connection);
 				StringBuilder stringBuilder = new StringBuilder();
-				string str1 = SqlUti.IdentityField(tableSchema);
+				string identityField = SqlUti.IdentityField(tableSchema);
 				insertTemplate = new SqlUti.InsertTemplate()
 				{
 					TableName = tableName,
 					Schema = tableSchema,
-					IdentityField = str1,
-					AutoIncrement = tableSchema.Columns[str1].AutoIncrement
+					IdentityField = identityField,
+					AutoIncrement = tableSchema.Columns[identityField].AutoIncrement
 				};
 				stringBuilder.Append(string.Concat("INSERT INTO ", tableName, " ("));
-				bool flag1 = true;
+				bool first = true;
 				foreach (DataColumn column in tableSchema.Columns)
 				{
 					if ((fields != null && !fields.Contains(column.ColumnName) || column.AutoIncrement))
 					{
 						continue;
 					}
-					if (!flag1)
+					if (!first)
 					{
 						stringBuilder.Append(",");
 					}
 					stringBuilder.Append(SqlUti.SurroundField(column.ColumnName, connection));
-					flag1 = false;
+					first = false;
 				}
 				stringBuilder.Append(") VALUES (");
 				insertTemplate.Parameters = new Dictionary<string, DbParameter>();
@@ -2388,9 +2387,9 @@ namespace TeltaZo
 					{
 						stringBuilder.Append(",");
 					}
-					string str2 = string.Format("@par{0}", insertTemplate.Parameters.Count);
-					stringBuilder.Append(str2);
-					DbParameter parameter = sqlHelper.GetParameter(str2, connection);
+					string parameterName = string.Format("@par{0}", insertTemplate.Parameters.Count);
+					stringBuilder.Append(parameterName);
+					DbParameter parameter = sqlHelper.GetParameter(parameterName, connection);
 					parameter.DbType = SqlUti.GetDbType(dataColumn);
 					if (parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString)
 					{
@@ -2405,11 +2404,11 @@ namespace TeltaZo
 				}
 				insertTemplate.CommandText = stringBuilder.ToString();
 			}
-			if (flag)
+			if (isNew)
 			{
 				using (new Lock(SqlUti.insertTemplates))
 				{
-					SqlUti.insertTemplates[str] = insertTemplate;
+					SqlUti.insertTemplates[cacheKey] = insertTemplate;
 				}
 			}
 			SqlUti.BulkInsert bulkInsert = new SqlUti.BulkInsert()
@@ -2428,8 +2427,8 @@ namespace TeltaZo
 			}
 			if (!bulkInsert.AutoIncrement)
 			{
-				string str3 = string.Concat(new string[] { "SELECT MAX(", bulkInsert.IdentityField, ") FROM ", tableName });
-				bulkInsert.NextId = SqlUti.GetScalarAsInt(str3, connection) + 1;
+				string sql = string.Concat(new string[] { "SELECT MAX(", bulkInsert.IdentityField, ") FROM ", tableName });
+				bulkInsert.NextId = SqlUti.GetScalarAsInt(sql, connection) + 1;
 			}
 			foreach (DbParameter dbParameter in bulkInsert.Parameters.Values)
 			{
